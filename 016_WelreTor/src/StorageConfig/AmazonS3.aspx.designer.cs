@@ -1,0 +1,36 @@
+namespace WelreTor.StorageConfig
+{
+    public partial class AmazonS3
+    {
+        protected global::System.Web.UI.WebControls.Label ErrorMsg;
+        protected global::System.Web.UI.WebControls.TextBox TxtAccessKey;
+        protected global::System.Web.UI.WebControls.RequiredFieldValidator RequiredFieldValidator1;
+        protected global::System.Web.UI.WebControls.TextBox TxtSecretKey;
+        protected global::System.Web.UI.WebControls.RequiredFieldValidator RequiredFieldValidator2;
+        protected global::System.Web.UI.WebControls.Button BtnTestConnection;
+        protected global::System.Web.UI.WebControls.HiddenField HiddenFieldGoodConnection;
+        protected global::System.Web.UI.WebControls.Panel PanelPickBucket;
+        protected global::System.Web.UI.WebControls.Localize Loc;
+        protected global::System.Web.UI.WebControls.DropDownList DropDownListBuckets;
+        protected global::System.Web.UI.WebControls.Panel PanelCreateBucket;
+        protected global::System.Web.UI.WebControls.Localize LocForSSLYouBucNamShoConNo;
+        protected global::System.Web.UI.WebControls.Localize LocForExa;
+        protected global::System.Web.UI.WebControls.Panel Panel1;
+        protected global::System.Web.UI.WebControls.Localize LocNewBucNam;
+        protected global::System.Web.UI.WebControls.TextBox TxtNewBucket;
+        protected global::System.Web.UI.WebControls.RadioButton RadioButtonUS;
+        protected global::System.Web.UI.WebControls.RadioButton RadioButtonSFO;
+        protected global::System.Web.UI.WebControls.RadioButton RadioButtonEU;
+        protected global::System.Web.UI.WebControls.RadioButton RadioButtonAPS1;
+        protected global::System.Web.UI.WebControls.RadioButton RadioButtonAPN1;
+        protected global::System.Web.UI.WebControls.Button BtnCreateBucket;
+        protected global::System.Web.UI.WebControls.Panel PanelPickFolder;
+        protected global::System.Web.UI.WebControls.Panel PanelFolderDropDown;
+        protected global::System.Web.UI.WebControls.DropDownList DropDownListFolder;
+        protected global::System.Web.UI.WebControls.LinkButton LinkButtonNext;
+        protected global::System.Web.UI.WebControls.Localize LocBySigUpForGlaCloYouAgr;
+        protected global::System.Web.UI.WebControls.Localize LocTer;
+        protected global::System.Web.UI.WebControls.Localize LocPriPol;
+        protected global::System.Web.UI.WebControls.Localize LocTheAreNoOblOrComAndWe;
+    }
+}
