@@ -5,12 +5,13 @@ using System.Xml.Serialization;
 
 namespace user
 {
-    public enum ProductEdition { star,prof,prem,team};
-    public enum FileSysOperationType { updatedescription, addcomment, createdir, updatefile, deletefile, deletefolder, renamefile, renamefolder,deleteuser };
+    public enum ProductEdition { star,prof,prem,team, Basic, Business, Commercial, ENTERPRISE_COMPACT, FREE, Free, GCLOUD, Personal, Premium, Pro, Standard };
+    public enum FileSysOperationType { updatedescription, addcomment, createdir, updatefile, deletefile, deletefolder, renamefile, renamefolder,deleteuser,
+        ACCESSFILE, ADD_COMMENT, COPY_FILE_FOLDER, CREATE_FOLDER, ChangeDescription, Comment, DELETE_FILE, DELETE_FOLDER, DeleteDirectory, DeleteFile, EVENT_DEVICE_WIPE, FSOP_READ, FSOP_REMOVE, MOVE_FILE, MOVE_FILE_FOLDER, MkDir, PURGED_DELETED_FILE, PURGE_DELETED_FOLDER, PURGE_DETECTED_FOLDER, PURGE_PREVIOUS_FILE_VERSION, RENAME, RenameDirectory, RenameFile, SET_PERM, UPLOAD, UPLOAD_DESCRIPTION, UPLOAD_FILE, Update };
 
     /// <summary>
-    /// Callers may store or send these as integers, so new codes belong just before SUCCESS and
-    /// existing ones must keep their order.
+    /// Callers may store or send these as integers, so new codes go after SUCCESS and existing
+    /// ones keep their order and values.
     /// </summary>
     public enum FAILED_REASON
     {
@@ -81,19 +82,40 @@ namespace user
         STORAGE_CONFIG_NOT_COMPLETED,
         NEXT_AUTHENTICATOR,
         /// <summary>
-        /// SUCCESS is last, so it has the highest value rather than zero; a default-initialized
-        /// value reads as TOKEN_NULL, not success.
+        /// SUCCESS is not zero: a default-initialized value reads as TOKEN_NULL, not success.
         /// </summary>
-        SUCCESS
+        SUCCESS,
 
-
+        // Names the other parts use, after SUCCESS so that every existing value stays.
+        ADD_FILE_QUOTA_EXCEEDED, ALREADY_EXIST, AWS_ERROR, AccessKeyInvalid, AuthNotAvailableFromClient,
+        BROWSER_DECLINE, BROWSER_NOTSUPPORTED, CANT_CREATE_FOLDER, CONNECT_TO_BUCKET_FAILED,
+        CREATE_USER_ACCOUNT_ALREADY_EXIST, CREDENTIALS_MISSING, CURRENT_HOME_FOLDER_REMOVE,
+        DELETE_TOO_MANY_FILE, DIR_NOT_EMPTY, DOWNLOAD_NOAUTH, DirAlreadyExist, DirHaveSubDirs, DirNotExist,
+        DirPathNotExist, EMPTY_SHARE_TICKET, EMPTY_USER_SESSION, ERR_INVALID_SESSION, FAILED_ADDHOMEACLFAILED,
+        FAILED_CANNOTACCESSSHARE, FAILED_DOMAINNOTFOUND, FAILED_DONOTMATCH, FAILED_ENDPOINTEMPTY,
+        FAILED_EXISTSHARENAME, FAILED_EXISTSHAREWITHOTHERUSER, FAILED_INVALIDINPUT, FAILED_NOEMAIL,
+        FAILED_NOFIRSTNAME, FAILED_NOLASTNAME, FAILED_NOPASSWORD, FAILED_NOTFOUNDSTORAGESERVICE,
+        FAILED_NOTOWNERASUSER, FAILED_NOUSERPLAN, FAILED_SHAREFOLDERNOTALLOWED, FAILED_STORAGENAMEEXISTS,
+        FAILED_SYSINVALID, FAILED_UNSUBPATTERN, FAILED_USERNOTEXIST, FAILED_USERQUOTAEXCEEDED, FAILED_USRNF,
+        FILE_EXIST, FILE_NOT_EXIST, FILE_NOT_FOUND, FILE_PERMISION_DENIED, FOLDER_NOTEMPTY,
+        FOLDER_STRUCTURE_NOT_SUPPORTED, FeatureNotImplementedForBrowser, GoogleDrive, HTML4BrowserUnsupported,
+        HTML4_SESSION_NOT_SUPPORTED, INFO_MISSING, INVALID_CALL, INVALID_SYSTOKEN, Invalid, InvalidCredentials,
+        InvalidPassword, LICENSE_EXCEEDED, MISSING_STORAGE_INFORMATION, MOVE_FOLDER_FAILED_TOO_MANY,
+        NOT_AUTHORIZED, NOT_ENOUGH_STORAGE, NO_REASON, NO_SHARE_TICKET, OBJECT_ALREADY_EXIST, OVERCAPACITY,
+        RENAME_FOLDER_FAILED_NOT_EMPTY, REQUEST_STEP_NOT_SUPPORTED, RMDIR_NOT_EMPTY, RenameNameAlreadyExist,
+        SERVICE_NOT_AUTHORIZED, SERVICE_REQUEST_FAILED_TOO_MANY_FILES, SHARE_NOT_IN_ACL, SYSTEMTOKEN_INVALID,
+        TARGET_ALREADY_EXIST, TARGET_DIRECTORY_NOT_FOUND, TOO_MANY_ITEMS, allow_is_exceeded,
+        bad_store_config, delete_items_allow_is_exceeded, dirExist, dirFileExist, dirNotempty, dirTooBig,
+        dir_exist, file_exist, systemToken, system_token_wrong, toldNotempty, too_many_items, unempty_folder,
+        unsupportedReadmode
     };
 
     /// <summary>
     /// Tells an upload or download client which step to take next; failed is zero and so is the
     /// default.
     /// </summary>
-    public enum NEXT_STEP {failed, formupload, alternateurl, buildrequest, putformupload, sameetagcopydone};
+    public enum NEXT_STEP {failed, formupload, alternateurl, buildrequest, putformupload, sameetagcopydone,
+        DirectUploadWAZ, HTTPPOST, HTTP_UPLOAD_FILE, KEYVALUE_UPLOAD, MULTIPART, POST_TO_URL, PUT_TO_URL, UploadNextStep, WEBDAV, direct, nothing, sendbackwithheader };
 
     /// <summary>
     /// FullScanStartOnce is listed after Sleeping, so its numeric value is 3 even though it names a

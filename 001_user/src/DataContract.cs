@@ -7,7 +7,6 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using user;
-using user.Entity;
 
 namespace user
 {
@@ -725,9 +724,9 @@ namespace user
     [DataContract(Namespace = "")]
     public class FolderAclResult : Result
     {
-        private user.Entity.FolderACL _meta = null;
+        private user.FolderACL _meta = null;
         [DataMember(Order = 3)]
-        public user.Entity.FolderACL MetaList { get { return _meta; } set { _meta = value; } }
+        public user.FolderACL MetaList { get { return _meta; } set { _meta = value; } }
 
     }
 
