@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace user
+{
+    public static class GladCloudDomain
+    {
+        /// <summary>
+        /// The storage descriptor (XML) that a domain gives its sub-users: the domain's home
+        /// storage registration. Null when the domain has none.
+        /// </summary>
+        public static string GetSubUserStorageConfig(Guid DomainId)
+        {
+            List<NamedValue> list = DB.xaf_get_named_value_byuid(DomainId, Common.HomeStorageServiceString, Common.StorageDescriptorTag);
+            if (list == null || list.Count == 0)
+                return null;
+            return list[0].Value;
+        }
+    }
+}
