@@ -162,3 +162,18 @@ CREATE TABLE dbo."xaf_ResellerSale" (
     "SaleType" integer,
     "Ticket" varchar(200)
 );
+
+-- The catalogue of applications and storage services the install offers (enumapps, enumstorage).
+CREATE TABLE dbo."xaf_Applications" (
+    "Uid" uuid PRIMARY KEY,
+    "Name" varchar(200) NOT NULL,
+    "IconUrl" text,
+    "ActionUrl" text,
+    "SignupUrl" text,
+    "Help" text,
+    "Description" text,
+    "IsStorage" boolean NOT NULL
+);
+INSERT INTO dbo."xaf_Applications" ("Uid", "Name", "ActionUrl", "Description", "IsStorage") VALUES
+    ('41ED6C26-D5F8-424F-A311-BB4FF88140E5', 'Tallanor Storage', 'http://localhost:8080/localstor/n.svc/', 'Home storage', true),
+    ('AEEF8314-F40A-4115-8393-9A04DDB125A0', 'Namespace', 'http://localhost/namespace/n.svc/', 'File namespace', false);

@@ -291,6 +291,34 @@ namespace user
             return Execute(@"INSERT INTO dbo.""xaf_NamedValues"" (""NvGuid"", ""UserGuid"", ""Name"", ""Value"", ""Tag"", ""LastAccessTime"")
                 VALUES (@p5, @p0, @p1, @p2, @p3, @p4)", UserGuid, Name, Value, Tag, now, Guid.NewGuid());
         }
+
+        /// <summary>Deletes the user's values under Tag; "*" (or null) as Name or Value matches any.</summary>
+        public static int xaf_delete_named_value(Guid UserGuid, string Name, string Tag, string Value)
+        {
+            string sql = @"DELETE FROM dbo.""xaf_NamedValues"" WHERE ""UserGuid"" = @p0 AND ""Tag"" = @p1";
+            if (Name != null && Name != "*") sql += @" AND ""Name"" = @p2";
+            if (Value != null && Value != "*") sql += @" AND ""Value"" = @p3";
+            return Execute(sql, UserGuid, Tag, Name, Value);
+        }
+        #endregion
+
+        #region Catalogue
+        /// <summary>The applications, or the storage services, the install offers.</summary>
+        public static List<AppNode> xaf_enum_apps(bool Storage)
+        {
+            return Map(Query(@"SELECT * FROM dbo.""xaf_Applications"" WHERE ""IsStorage"" = @p0 ORDER BY ""Name""", Storage), row =>
+            {
+                AppNode node = new AppNode();
+                node.Uid = (Guid)row["Uid"];
+                node.Name = row["Name"] as string;
+                node.IconUrl = row["IconUrl"] as string;
+                node.ActionUrl = row["ActionUrl"] as string;
+                node.SignupUrl = row["SignupUrl"] as string;
+                node.Help = row["Help"] as string;
+                node.Description = row["Description"] as string;
+                return node;
+            });
+        }
         #endregion
 
         #region Domain shares

@@ -373,13 +373,13 @@ namespace VelteZo
                 {
                     writer.WriteElementString("Name", Name);
                 }
-                if (String.IsNullOrEmpty(Value) == false)
-                {
-                    writer.WriteElementString("Value", Value);
-                }
                 if (String.IsNullOrEmpty(Tag) == false)
                 {
                     writer.WriteElementString("Tag", Tag);
+                }
+                if (String.IsNullOrEmpty(Value) == false)
+                {
+                    writer.WriteElementString("Value", Value);
                 }
                 writer.WriteEndElement();
                 writer.WriteEndDocument();

@@ -338,7 +338,7 @@ public class Service1 : IUserMgmt
 			Int64 total_size=0;
 			do {
 				DirResult dr = wc.Storage_Dir(path, marker, 0, false);
-				if (!rr.Success)
+				if (!dr.Success)
 				{
 					return;
 				}
@@ -449,7 +449,7 @@ public class Service1 : IUserMgmt
 		}
 		Guid MemberOf=Gr.Guid;
 		Guid DomainId = DBUserCache.GetDomainId(Gr.Guid);
-		DateTime Expire = new DateTime(8888, 8, 8, 8, 8, (int)Minutes);
+		DateTime Expire = new DateTime(8888, 8, 8, 8, 8, 0).AddMinutes(Minutes);
 
 		try
 		{
@@ -1589,7 +1589,7 @@ public class Service1 : IUserMgmt
 
 				int result2=DB.xaf_put_named_value2(childUserId, gsdUser.Guid.ToString(), gsdUser.toXml(), "service_storage");
 				
-				if (!(result2 > 1))
+				if (!(result2 > 0))
 				{
 					r.Success = false;
 					r.Reason = FAILED_REASON.FAILED_ADDHOMEACLFAILED.ToString("f");
@@ -1762,7 +1762,7 @@ public class Service1 : IUserMgmt
 
 				int result2=DB.xaf_put_named_value2(childUserId, gsdUser.Guid.ToString(), gsdUser.toXml(), "service_storage");
 				
-				if (!(result2 > 1))
+				if (!(result2 > 0))
 				{
 					r.Success = false;
 					r.Reason = FAILED_REASON.FAILED_ADDHOMEACLFAILED.ToString("f");
