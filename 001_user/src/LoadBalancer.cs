@@ -17,7 +17,7 @@ namespace user
 
     /// <summary>
     /// Picks the node that serves a domain. The node's addresses come from the settings
-    /// UserManagementRoot, NameSpaceServer, LocalStorageEndPoint and PortalServerRootUri; an
+    /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint and PortalServer; an
     /// address that is not set stays null and callers fall back to their local defaults.
     /// </summary>
     public static class LoadBalancer
@@ -26,9 +26,9 @@ namespace user
         {
             LoadbalanceInfo info = new LoadbalanceInfo();
             info.m_UserManagementRoot = Utils.GetTallanorSetting("UserManagementRoot");
-            info.m_NameSpaceServer = Utils.GetTallanorSetting("NameSpaceServer");
+            info.m_NameSpaceServer = Utils.GetTallanorSetting("NamespaceServer");
             info.m_LocalStorageEndPoint = Utils.GetTallanorSetting("LocalStorageEndPoint");
-            info.m_PortalServerRootUri = Utils.GetTallanorSetting("PortalServerRootUri");
+            info.m_PortalServerRootUri = Utils.GetTallanorSetting("PortalServer");
             return info;
         }
 

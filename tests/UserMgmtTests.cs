@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Xml.Linq;
+using user;
+using VelteZo;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The user-management service (022) over HTTP at :8080/rest/, through 009's UserMgmtLib, against
+    /// the host and database that scripts/start.sh brings up.
+    /// </summary>
+    public class UserMgmtTests
+    {
+        public const string Rest = "http://localhost:8080/rest/";
+        static readonly XNamespace T = "http://tempuri.org/";
+
+        internal static string NewEmail(string who) { return who + Guid.NewGuid().ToString("N").Substring(0, 10) + "@test.example"; }
+
+        static List<NamedValue> Info(params string[] pairs)
+        {
+            var list = new List<NamedValue>();
+            for (int i = 0; i < pairs.Length; i += 2) list.Add(new NamedValue { Name = pairs[i], Value = pairs[i + 1] });
+            return list;
+        }
+
+        /// <summary>Registers a new tenant (system token) and signs its root admin in.</summary>
+        internal static UserMgmtLib NewTenant(out string email, int userPlan = 3)
+        {
+            email = NewEmail("root");
+            var sys = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("user_registeradmin") };
+            Result r = sys.User_RegisterAdminUser("Ada", "Root", email, "pw1", "Org", Info("UserPlan", userPlan.ToString(), "StoragePlan", "1000"));
+            Assert.True(r.Success, r.Reason);
+            var lib = new UserMgmtLib(Rest);
+            LoginResult lr = lib.User_UserLogin(email, "pw1");
+            Assert.True(lr.Success, lr.Reason);
+            return lib;
+        }
+
+        /// <summary>A raw call for operations UserMgmtLib has no method for; returns the reply XML.</summary>
+        static XElement Call(string op, string token, params string[] fields)
+        {
+            var body = new XElement(T + op);
+            for (int i = 0; i < fields.Length; i += 2) body.Add(new XElement(T + fields[i], fields[i + 1]));
+            var req = (HttpWebRequest)WebRequest.Create(Rest + op);
+            req.Method = fields.Length == 0 && op != "weblogout" ? "GET" : "POST";
+            if (token != null) req.Headers["x-glad-token"] = token;
+            if (req.Method == "POST")
+            {
+                req.ContentType = "application/xml; charset=utf-8";
+                byte[] b = Encoding.UTF8.GetBytes(body.ToString());
+                using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
+            }
+            using (var resp = req.GetResponse())
+            using (var reader = new StreamReader(resp.GetResponseStream()))
+                return XElement.Parse(reader.ReadToEnd());
+        }
+
+        static string Get(string path)
+        {
+            using (var wc = new WebClient()) return wc.DownloadString(Rest + path);
+        }
+
+        [Fact]
+        public void B1_SignInOutAndUserById()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            LoginResult lr = lib.User_UserLogin(email, "pw1");
+            Assert.Equal(email, lr.User.Email);
+            Assert.True(lr.User.IsRootAdmin);
+            Assert.Equal(lr.User.Email, lib.User_GetUserById(lr.User.UserGuid.ToString()).User.Email);
+            XElement json = Call("jsonlogin", null, "username", email, "password", "pw1");
+            Assert.Contains("\"Success\":true", json.Value.Length > 0 ? json.ToString() : json.ToString());
+            Assert.True(lib.User_UserLogout().Success);
+
+            // A wrong password or a forged token is refused.
+            Assert.False(new UserMgmtLib(Rest).User_UserLogin(email, "nope").Success);
+            var forged = new UserMgmtLib(Rest) { x_glad_token = "00" + lib.x_glad_token.Substring(2) };
+            Assert.False(forged.User_GetMeta(null, null, "acct_info").Success);
+        }
+
+        [Fact]
+        public void B2_UsersWithSeatLimit()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email, 2);
+            string sub = NewEmail("sub");
+            Result r = lib.User_CreateUserEx("Bo", "Sub", sub, "pw2", false, false, null, null);
+            Assert.True(r.Success, r.Reason);
+            // Root and one user fill a plan of two seats.
+            r = lib.User_CreateUserEx("Cy", "Sub", NewEmail("sub"), "pw3", false, false, null, null);
+            Assert.False(r.Success);
+            Assert.Equal(FAILED_REASON.FAILED_USERQUOTAEXCEEDED.ToString(), r.Reason);
+
+            EnumUserResult users = lib.User_EnumUser(false, null);
+            Assert.Equal(2, users.UserList.Count);
+            Guid subId = users.UserList.Find(u => u.Email == sub).UserGuid;
+            Assert.Equal("Bo", lib.User_QueryUserInformation(subId).FirstName);
+            Assert.True(new UserMgmtLib(Rest).User_UserLogin(sub, "pw2").Success);
+
+            var sys = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("test") };
+            Assert.Contains(sys.User_SysEnumUser(sub).UserList, u => u.Email == sub);
+
+            Assert.True(lib.User_DeleteUser(sub, true).Success);
+            Assert.False(new UserMgmtLib(Rest).User_UserLogin(sub, "pw2").Success);
+
+            // createuser, and the fields registeruser requires.
+            Assert.True(lib.User_CreateUser("Di", "Sub", NewEmail("sub"), "pw4", false, false, null).Success);
+            var reg = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("user_registeradmin") };
+            Assert.Equal(FAILED_REASON.FAILED_NOFIRSTNAME.ToString(), reg.User_RegisterAdminUser(null, "L", NewEmail("x"), "p", null, null).Reason);
+            Assert.Equal(FAILED_REASON.FAILED_SYSINVALID.ToString(),
+                new UserMgmtLib(Rest).User_RegisterAdminUser("F", "L", NewEmail("x"), "p", null, null).Reason);
+        }
+
+        [Fact]
+        public void B3_PasswordsEmailAndName()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            Assert.True(lib.UserChangePassword("pw1", "pw5").Success);
+            Assert.True(new UserMgmtLib(Rest).User_UserLogin(email, "pw5").Success);
+
+            var sys = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("test") };
+            Result tok = sys.UserGetChangePasswordToken(email);
+            Assert.True(tok.Success, tok.Reason);
+            Assert.True(sys.User_UserResetPassword(email, "pw6").Success);
+            Assert.True(new UserMgmtLib(Rest).User_UserLogin(email, "pw6").Success);
+
+            LoginResult lr = lib.User_UserLogin(email, "pw6");
+            string moved = NewEmail("moved");
+            Assert.True(lib.UserChangeEmail(lr.User.UserGuid, moved).Success);
+            Assert.True(lib.UserChangeName(lr.User.UserGuid.ToString(), "Eve", "New").Success);
+            LoginResult after = new UserMgmtLib(Rest).User_UserLogin(moved, "pw6");
+            Assert.True(after.Success, after.Reason);
+            Assert.Equal("Eve", after.User.FirstName);
+        }
+
+        [Fact]
+        public void B4_MetaAndAccountInfo()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            Assert.True(lib.User_PutMeta(null, "color", "blue", "prefs").Success);
+            MetaResult mr = lib.User_GetMeta(null, "color", "prefs");
+            Assert.Equal("blue", mr.MetaList[0].Value);
+            Assert.True(lib.User_DeleteMeta(null, "color", "prefs", "blue").Success);
+            Assert.Empty(lib.User_GetMeta(null, "color", "prefs").MetaList);
+
+            Assert.True(lib.User_SetAccountInfo(Info("Company", "Acme")).Success);
+            Assert.Equal("Acme", lib.User_GetAcctInfoMeta("Company"));
+            MetaResult info = lib.User_GetAccountInfo(null);
+            Assert.Contains(info.MetaList, nv => nv.Name == "StoragePlan" && nv.Value == "1000");
+        }
+
+        [Fact]
+        public void B5_Licences()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            string token = lib.x_glad_token;
+            Assert.Equal("true", Call("addlicense", null, "Token", token, "License", "LIC-1").Element(T + "AddLicenseResult").Element("Success").Value);
+            Assert.Contains("LIC-1", Call("enumlicense", null, "Token", token).ToString());
+            Call("deletelicense", null, "Token", token, "License", "LIC-1");
+            Assert.DoesNotContain("LIC-1", Call("enumlicense", null, "Token", token).ToString());
+            Assert.Contains("DisableLicenseResult", Call("disablelicense", null, "Token", token, "License", "LIC-1").ToString());
+        }
+
+        [Fact]
+        public void B6_Quota()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            Assert.True(lib.User_SetStorageQuota(null, 5000).Success);
+            QuotaResult q = lib.User_GetStorageQuota(null);
+            Assert.True(q.Success, q.Reason);
+            Assert.Equal(5000, q.Quota);
+            QuotaResult changed = lib.User_ReportChange(true, "Documents/a.txt", 0, 300);
+            Assert.True(changed.Success, changed.Reason);
+            Assert.Equal(q.Used + 300, lib.User_GetStorageQuota(null).Used);
+            lib.User_ReportDirChange("Documents");
+        }
+
+        [Fact]
+        public void B7_StorageAndApps()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            var gsd = new VelteZoDescriptor { Name = "mine", Guid = Guid.NewGuid().ToString(), Endpoint = "http://localhost:8080/gladstor/g.svc/" };
+            Assert.True(lib.User_AddStorage(gsd.Guid, gsd.toXml()).Success);
+            Assert.Equal(FAILED_REASON.FAILED_STORAGENAMEEXISTS.ToString(), lib.User_AddStorage(gsd.Guid, gsd.toXml()).Reason);
+            var noEndpoint = new VelteZoDescriptor { Guid = Guid.NewGuid().ToString() };
+            Assert.Equal(FAILED_REASON.FAILED_ENDPOINTEMPTY.ToString(), lib.User_AddStorage(noEndpoint.Guid, noEndpoint.toXml()).Reason);
+            Assert.Contains(gsd.Guid, Call("getssbyuser", null, "Token", lib.x_glad_token).ToString());
+            Assert.True(lib.User_RemoveStorage(gsd.Guid).Success);
+
+            List<AppNode> storages = lib.App_EnumStorage();
+            Assert.NotEmpty(storages);
+            Assert.Equal(storages[0].Name, lib.App_GetStorage(storages[0].Uid).Name);
+            Assert.Contains("Namespace", Get("enumapps"));
+            Guid app = Guid.NewGuid();
+            Call("setappbyuser", null, "Token", lib.x_glad_token, "AppGuid", app.ToString(), "AppName", "Notes", "AddOrDelete", "true");
+            Assert.Contains("Notes", Call("getappbyuser", null, "Token", lib.x_glad_token).ToString());
+        }
+
+        [Fact]
+        public void B8_DomainSharesAndAclMerge()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            string sub = NewEmail("sub");
+            Guid subId = new Guid(lib.User_CreateUser("Fi", "Sub", sub, "pw", false, false, null).Context);
+            Assert.True(lib.User_AddShare("Team", "Documents/Team", false).Success);
+            Share share = lib.User_EnumPublishedShare().ShareList.Find(s => s.ShareName == "Team");
+            Assert.Equal(FAILED_REASON.FAILED_EXISTSHARENAME.ToString(), lib.User_AddShare("Team", "x", false).Reason);
+
+            // Read granted to the user and write to the whole domain merge into one share.
+            Assert.True(lib.User_AddShareACL(subId, share.ShareUid, true, true, false).Success);
+            Guid domain = lib.User_UserLogin(email, "pw1").User.DomainId;
+            Assert.True(lib.User_AddShareACL(domain, share.ShareUid, true, false, true).Success);
+            Assert.Equal(2, lib.User_EnumShareACL(share.ShareUid, true, false).ACLList.Count);
+            var sys = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("test") };
+            ShareForSysResult forSub = sys.SysEnumShareForUser(subId);
+            ShareForSys merged = Assert.Single(forSub.ShareList, s => s.ShareUid == share.ShareUid);
+            Assert.True(merged.CanRead && merged.CanWrite);
+            var subLib = new UserMgmtLib(Rest);
+            subLib.User_UserLogin(sub, "pw");
+            Assert.Contains("Team", Call("usrenumshare", subLib.x_glad_token).ToString());
+
+            Assert.True(lib.User_RemoveShareACL(subId, share.ShareUid).Success);
+            Assert.True(lib.User_RemoveShare(share.ShareUid).Success);
+            Assert.Empty(lib.User_EnumPublishedShare().ShareList);
+        }
+
+        [Fact]
+        public void B9_PeerShares()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            Assert.Equal("Hello World Peer Share", XElement.Parse(Get("peerhelloworld")).Value);
+            GuidResult added = lib.User_PeerAddShare("Report", "Documents/report.pdf", false, "memo", null, false);
+            Assert.True(added.Success, added.Reason);
+            Assert.Single(lib.User_PeerEnumPublishedShare().ShareList);
+            string friend = NewEmail("friend");
+            Assert.True(lib.User_PeerAddShareACL(friend, added.Guid, true, false, false, null).Success);
+
+            PeerACLResult acls = lib.User_PeerEnumShareACL("Documents/report.pdf");
+            PeerShareACL acl = Assert.Single(acls.ACLList);
+            Assert.Contains("ShareFile.aspx?t=", acl.PublicLink);
+            Assert.Single(lib.User_PeerEnumShareReceived(friend).ACLList);
+
+            string ticket = Uri.UnescapeDataString(acl.PublicLink.Split(new[] { "t=" }, StringSplitOptions.None)[1].Split('&')[0]);
+            LoginResult peer = new UserMgmtLib(Rest).User_PeerGetToken(ticket, friend);
+            Assert.True(peer.Success, peer.Reason);
+            Assert.False(new UserMgmtLib(Rest).User_PeerGetToken("AB" + ticket.Substring(2), friend).Success);
+
+            Assert.True(lib.User_PeerRemoveShareACL(added.Guid, friend).Success);
+            Assert.True(lib.User_PeerRemoveShare("Documents/report.pdf").Success);
+            Assert.Empty(lib.User_PeerEnumPublishedShare().ShareList);
+        }
+
+        [Fact]
+        public void B10_Liveness()
+        {
+            Assert.Contains("Hello World", Get("helloworld"));
+            Assert.Contains("a/b", Get("echo/a/b"));
+        }
+    }
+}
