@@ -1,5 +1,6 @@
 // Stands in for the AWS SDK for .NET v1 helper Amazon.Util.AWSSDKUtils (only the Amazon.S3 build):
-// the two members 013 uses to sign S3 multipart requests itself.
+// the two members 013 uses to sign S3 multipart requests itself; and keeps the namespace
+// Amazon.S3.Util, which 013 imports without using any of its members.
 #if AMAZON
 extern alias aws;
 using System;
@@ -21,6 +22,13 @@ namespace Amazon.Util
             algorithm.Key = Encoding.UTF8.GetBytes(key);
             return Convert.ToBase64String(algorithm.ComputeHash(Encoding.UTF8.GetBytes(data)));
         }
+    }
+}
+
+namespace Amazon.S3.Util
+{
+    static class NamespaceKeeper
+    {
     }
 }
 #endif
