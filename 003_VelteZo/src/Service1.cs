@@ -149,9 +149,9 @@ namespace VelteZo
             GartaZo.Folder folder = null;
 
             if(String.IsNullOrEmpty(realPath))
-                folder = session.GetRootFolder(1, 500 , FolderSortCode.FileName, false);
+                folder = session.GetRootFolder(1, 500 , FolderSortCode.Name, false);
             else
-                folder = session.GetFolder(realPath, 1, 500 , FolderSortCode.FileName, false);
+                folder = session.GetFolder(realPath, 1, 500 , FolderSortCode.Name, false);
 
             result.IsTruncated = false;
             result.Marker = null;
@@ -274,9 +274,9 @@ namespace VelteZo
 
                 GartaZo.Folder folder = null;
                 if (String.IsNullOrEmpty(parentFolder))
-                    folder = session.GetRootFolder(1, 1, FolderSortCode.FileName, false);
+                    folder = session.GetRootFolder(1, 1, FolderSortCode.Name, false);
                 else
-                    folder = session.GetFolder(parentFolder, 1, 1, FolderSortCode.FileName, false);
+                    folder = session.GetFolder(parentFolder, 1, 1, FolderSortCode.Name, false);
 
                 folder.CreateFolders(new String[] { pathToCreate });
 
@@ -326,7 +326,7 @@ namespace VelteZo
             {
                 Session session = GetBrasavexSession(StorageInfo);
               
-                GartaZo.Folder folder = session.GetFolder(path, 1, 1, FolderSortCode.FileName, false);
+                GartaZo.Folder folder = session.GetFolder(path, 1, 1, FolderSortCode.Name, false);
                 session.DeleteFolders(new String[] { folder.Path });
                 result.Success = true;
             }
@@ -433,7 +433,7 @@ namespace VelteZo
                 GartaZo.Folder testForFolder = null;
                 try
                 {
-                    testForFolder = session.GetFolder(path, 1, 1, FolderSortCode.FileName, false);
+                    testForFolder = session.GetFolder(path, 1, 1, FolderSortCode.Name, false);
                     treatAsFolder = true;
                 }
                 catch (Exception exp)            
@@ -945,9 +945,9 @@ namespace VelteZo
            
 
                 if(String.IsNullOrEmpty(Folder))
-                    folder = session.GetRootFolder(1, 500 , FolderSortCode.FileName, false);
+                    folder = session.GetRootFolder(1, 500 , FolderSortCode.Name, false);
                 else
-                    folder = session.GetFolder(Folder, 1, 500 , FolderSortCode.FileName, false);
+                    folder = session.GetFolder(Folder, 1, 500 , FolderSortCode.Name, false);
 
 
                 foreach (var file in folder.Files)

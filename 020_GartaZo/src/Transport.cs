@@ -73,10 +73,10 @@ namespace GartaZo
 				if (apiCommand.IsSecure)
 				{
 					requestUri.Scheme = "HTTPS";
+					// Port -1 drops any explicit port so the scheme's default port is used after
+					// switching to HTTPS.
+					requestUri.Port = -1;
 				}
-				// Port -1 drops any explicit port so the scheme's default port is used after
-				// switching to HTTPS.
-				requestUri.Port = -1;
 
 				// Rebuilt on every pass so the session token refreshed by Login is sent on the
 				// retry.

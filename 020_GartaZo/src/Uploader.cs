@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using System.IO;
 using GartaZo.WSTransfer;
-using GartaZo.AccountingWS;
-using GartaZo.SharingWS;
 using System.Net;
 using System.Xml;
 using System.Text;
