@@ -1,0 +1,87 @@
+#!/usr/bin/env bash
+# Host start (IIS replacement, see README "Start"): builds Enterprise.sln, then starts the database
+# (own PostgreSQL cluster in .pg/), fastcgi-mono-server4 + nginx serving every app under root/ on
+# ports 80, 8080 and 8081, and the monitor service. Running it again leaves running parts alone.
+# scripts/stop.sh stops everything. DB_PORT (5433) and FASTCGI_PORT (9000) may be set.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+REPO=$(pwd)
+RUN=$REPO/run
+PG=$REPO/.pg
+DB_PORT=${DB_PORT:-5433}
+FASTCGI_PORT=${FASTCGI_PORT:-9000}
+export MONO_IOMAP=all
+
+# Schema files applied, in order, when database "user" is new.
+SCHEMA="001_user/user.sql stubs/SqlServerCe/sqlserver-compat.sql"
+# Applications as 015 lays them out (SetupAspNet.cs): folder under root/, port, virtual path.
+APPS="portal:80:/portal namespace:80:/namespace UploadDownloadProxy:80:/storage
+rest:8080:/rest localstor:8080:/localstor gladstor:8080:/gladstor googlestor:8080:/googlestor
+glads3clone:8080:/glads3clone gladazure:8080:/gladazure gladhp:8080:/gladhp gladopens:8080:/gladopens
+gladatmos2:8080:/gladatmos2 gladbrasavex:8080:/gladbrasavex gladfilesvr:8080:/gladfilesvr quota:8081:/quota"
+
+alive() { [ -s "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
+wait_for() {
+    local what=$1; shift
+    for _ in $(seq 240); do "$@" >/dev/null 2>&1 && return 0; sleep 0.5; done
+    echo "start.sh: $what did not come up" >&2
+    return 1
+}
+
+dotnet build Enterprise.sln
+mkdir -p "$RUN"
+
+# PostgreSQL, run as user postgres, which must be able to reach .pg/.
+PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+mkdir -p "$PG"
+chown postgres "$PG"
+d=$PG
+while [ "$d" != / ]; do chmod o+x "$d"; d=$(dirname "$d"); done
+[ -f "$PG/data/PG_VERSION" ] || runuser -u postgres -- "$PGBIN/initdb" -D "$PG/data" -A trust -U postgres >"$PG/initdb.log"
+runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PG/data" status >/dev/null ||
+    runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PG/data" -l "$PG/server.log" -w \
+        -o "-h 127.0.0.1 -p $DB_PORT -k $PG" start >/dev/null
+wait_for PostgreSQL pg_isready -h 127.0.0.1 -p "$DB_PORT"
+psql_user() { psql -h 127.0.0.1 -p "$DB_PORT" -U postgres -v ON_ERROR_STOP=1 -q "$@"; }
+if [ -z "$(psql_user -tAc "SELECT 1 FROM pg_database WHERE datname = 'user'")" ]; then
+    psql_user -c 'CREATE DATABASE "user"'
+    for f in $SCHEMA; do
+        if [ -f "$f" ]; then psql_user -d user -f "$f"; fi
+    done
+fi
+
+# fastcgi-mono-server4: one process for every app that has a web.config.
+applications=""
+declare -A vpaths=([80]="" [8080]="" [8081]="")
+for app in $APPS; do
+    IFS=: read -r folder port vpath <<<"$app"
+    [ -f "root/$folder/web.config" ] || continue
+    applications+="${applications:+,}*:$port:$vpath:$REPO/root/$folder"
+    vpaths[$port]+="${vpaths[$port]:+|}${vpath#/}"
+done
+if ! alive "$RUN/fastcgi.pid"; then
+    nohup fastcgi-mono-server4 "/applications=$applications" "/socket=tcp:127.0.0.1:$FASTCGI_PORT" \
+        "/logfile=$RUN/fastcgi.log" /loglevels=Standard </dev/null >>"$RUN/fastcgi.out" 2>&1 &
+    echo $! >"$RUN/fastcgi.pid"
+fi
+wait_for fastcgi-mono-server4 bash -c "echo >/dev/tcp/127.0.0.1/$FASTCGI_PORT"
+
+# nginx, from host/nginx.conf with this checkout's paths.
+sed -e "s#@RUN@#$RUN#g" -e "s#@ROOT@#$REPO/root#g" -e "s#@HOST@#$REPO/host#g" \
+    -e "s#@FASTCGI_PORT@#$FASTCGI_PORT#g" -e "s#@APPS80@#${vpaths[80]:-none}#" \
+    -e "s#@APPS8080@#${vpaths[8080]:-none}#" -e "s#@APPS8081@#${vpaths[8081]:-none}#" \
+    host/nginx.conf >"$RUN/nginx.conf"
+if alive "$RUN/nginx.pid"; then
+    nginx -e "$RUN/nginx-error.log" -c "$RUN/nginx.conf" -s reload
+else
+    nginx -e "$RUN/nginx-error.log" -c "$RUN/nginx.conf"
+fi
+for port in 80 8080 8081; do wait_for "nginx on $port" curl -s -o /dev/null "http://127.0.0.1:$port/"; done
+
+# The monitor service (012); a lock left by a killed run would make mono-service exit silently.
+LOCK=$RUN/torletor.lock
+alive "$LOCK" || rm -f "$LOCK"
+MONITOR=$REPO/012_TorleTor/bin/Debug
+[ -f "$LOCK" ] || mono-service "-l:$LOCK" "-d:$MONITOR" "$MONITOR/TorleTor.exe" </dev/null >>"$RUN/torletor.out" 2>&1
+wait_for "monitor service" alive "$LOCK"
+echo "started: database 127.0.0.1:$DB_PORT, apps ${applications:-none}, monitor"

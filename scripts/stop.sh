@@ -1,0 +1,28 @@
+#!/usr/bin/env bash
+# Stops what scripts/start.sh started: the monitor service, nginx, fastcgi-mono-server4, PostgreSQL.
+# Running it again, or with nothing started, does no harm.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+REPO=$(pwd)
+RUN=$REPO/run
+PG=$REPO/.pg
+
+# Sends TERM to the process named in a pid file and waits for it to end.
+stop_pid() {
+    local pid
+    [ -s "$1" ] && pid=$(cat "$1") && kill "$pid" 2>/dev/null || { rm -f "$1"; return 0; }
+    for _ in $(seq 60); do kill -0 "$pid" 2>/dev/null || break; sleep 0.5; done
+    kill -9 "$pid" 2>/dev/null || true
+    rm -f "$1"
+}
+
+stop_pid "$RUN/torletor.lock"   # mono-service calls OnStop on TERM
+stop_pid "$RUN/nginx.pid"
+stop_pid "$RUN/fastcgi.pid"
+if [ -f "$PG/data/PG_VERSION" ]; then
+    PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+    if runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PG/data" status >/dev/null; then
+        runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PG/data" -m fast -w stop >/dev/null
+    fi
+fi
+echo "stopped"

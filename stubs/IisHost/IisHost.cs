@@ -1,0 +1,217 @@
+// Part of the IIS replacement (nginx + fastcgi-mono-server4, see README "Host"): a WCF service behaviour
+// that lets Mono's WCF serve the REST services as IIS did. Each app's web.config registers it:
+//   <extensions><behaviorExtensions><add name="iisHost" type="IisHost.IisHostElement, IisHost" /></behaviorExtensions></extensions>
+// and lists <iisHost /> in the service's behaviour.
+using System;
+using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Configuration;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.ServiceModel.Web;
+using System.Web;
+using System.Xml;
+
+namespace IisHost
+{
+    public class IisHostElement : BehaviorExtensionElement
+    {
+        public override Type BehaviorType => typeof(IisHostBehavior);
+        protected override object CreateBehavior() => new IisHostBehavior();
+    }
+
+    public class IisHostBehavior : IServiceBehavior, IOperationBehavior
+    {
+        // Service behaviours run before webHttp: point each operation at the class method that carries
+        // WebGet/WebInvoke (Mono's REST formatter reads them from SyncMethod only), and add this behaviour
+        // to each operation, which runs after webHttp has set the formatter and invoker.
+        public void ApplyDispatchBehavior(ServiceDescription service, ServiceHostBase host)
+        {
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+                dispatcher.ErrorHandlers.Add(new BadRequestHandler());
+            foreach (ServiceEndpoint endpoint in service.Endpoints)
+            {
+                InterfaceMapping map = service.ServiceType.GetInterfaceMap(endpoint.Contract.ContractType);
+                foreach (OperationDescription operation in endpoint.Contract.Operations)
+                {
+                    int i = Array.IndexOf(map.InterfaceMethods, operation.SyncMethod);
+                    if (i >= 0 && (map.TargetMethods[i].IsDefined(typeof(WebGetAttribute), false) || map.TargetMethods[i].IsDefined(typeof(WebInvokeAttribute), false)))
+                        operation.SyncMethod = map.TargetMethods[i];
+                    if (!operation.Behaviors.Contains(typeof(IisHostBehavior)))
+                        operation.Behaviors.Add(this);
+                }
+            }
+        }
+
+        public void ApplyDispatchBehavior(OperationDescription operation, DispatchOperation dispatch)
+        {
+            dispatch.Formatter = new Formatter(dispatch.Formatter, operation);
+            dispatch.Invoker = new Invoker(dispatch.Invoker, operation.SyncMethod);
+        }
+
+        public void AddBindingParameters(ServiceDescription service, ServiceHostBase host, System.Collections.ObjectModel.Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters) { }
+        public void Validate(ServiceDescription service, ServiceHostBase host) { }
+        public void AddBindingParameters(OperationDescription operation, BindingParameterCollection parameters) { }
+        public void ApplyClientBehavior(OperationDescription operation, ClientOperation client) { }
+        public void Validate(OperationDescription operation) { }
+    }
+
+    // A request body that fails to deserialize answers 400; Mono lets any other exception end the process.
+    // Mono reads a wrapped XML request of more than one part wrongly (each part re-reads the wrapper with
+    // the first part's serializer), so this reads those parts itself, in order, as WCF does.
+    class Formatter : IDispatchMessageFormatter
+    {
+        readonly IDispatchMessageFormatter inner;
+        readonly MessageDescription request;
+        readonly UriTemplate template;
+
+        public Formatter(IDispatchMessageFormatter inner, OperationDescription operation)
+        {
+            this.inner = inner;
+            request = operation.Messages[0];
+            WebInvokeAttribute invoke = operation.SyncMethod.GetCustomAttribute<WebInvokeAttribute>();
+            if (invoke?.UriTemplate != null && request.Body.Parts.Count > 1 &&
+                (invoke.BodyStyle == WebMessageBodyStyle.Wrapped || invoke.BodyStyle == WebMessageBodyStyle.WrappedRequest))
+                template = new UriTemplate(invoke.UriTemplate);
+        }
+
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+            try
+            {
+                if (template != null && message.Properties.TryGetValue(WebBodyFormatMessageProperty.Name, out object format) &&
+                    ((WebBodyFormatMessageProperty)format).Format == WebContentFormat.Xml)
+                    ReadWrapped(message, parameters);
+                else
+                    inner.DeserializeRequest(message, parameters);
+            }
+            catch (Exception e) when (!(e is TargetInvocationException))
+            {
+                throw new TargetInvocationException(new BadRequestException(e.Message));
+            }
+        }
+
+        void ReadWrapped(Message message, object[] parameters)
+        {
+            OperationContext context = OperationContext.Current;
+            context.Extensions.Add(new WebOperationContext(context));
+            UriTemplateMatch match = template.Match(context.EndpointDispatcher.EndpointAddress.Uri, message.Headers.To);
+            WebOperationContext.Current.IncomingRequest.UriTemplateMatch = match;
+            XmlDictionaryReader body = message.GetReaderAtBodyContents();
+            body.ReadStartElement(request.Body.WrapperName, request.Body.WrapperNamespace);
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                MessagePartDescription part = request.Body.Parts[i];
+                string value = match?.BoundVariables[part.Name];
+                if (value != null)
+                    parameters[i] = new QueryStringConverter().ConvertStringToValue(value, part.Type);
+                else if (body.IsStartElement(part.Name, part.Namespace))
+                    parameters[i] = new DataContractSerializer(part.Type, part.Name, part.Namespace).ReadObject(body);
+            }
+        }
+
+        public Message SerializeReply(MessageVersion version, object[] parameters, object result) => inner.SerializeReply(version, parameters, result);
+    }
+
+    class BadRequestException : Exception
+    {
+        public BadRequestException(string message) : base(message) { }
+    }
+
+    // Answers a request that failed to deserialize with a bare 400.
+    class BadRequestHandler : IErrorHandler
+    {
+        public bool HandleError(Exception error) => false;
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            if (!(error is BadRequestException))
+                return;
+            fault = Message.CreateMessage(version, (string)null, (object)error.Message);
+            fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty { StatusCode = HttpStatusCode.BadRequest });
+        }
+    }
+
+    // Runs each call with HttpContext.Current set to the request's context, as under IIS.
+    class Invoker : IOperationInvoker
+    {
+        readonly IOperationInvoker inner;
+        readonly string wildcard, prefix;
+        readonly int wildcardInput = -1;
+
+        public Invoker(IOperationInvoker inner, MethodInfo method)
+        {
+            this.inner = inner;
+            string template = method.GetCustomAttribute<WebGetAttribute>()?.UriTemplate ?? method.GetCustomAttribute<WebInvokeAttribute>()?.UriTemplate;
+            int star = template == null ? -1 : template.IndexOf("{*");
+            if (star < 0)
+                return;
+            prefix = template.Substring(0, star);
+            wildcard = template.Substring(star + 2, template.IndexOf('}', star) - star - 2);
+            int input = 0;
+            foreach (ParameterInfo parameter in method.GetParameters())
+            {
+                if (parameter.IsOut)
+                    continue;
+                if (string.Equals(parameter.Name, wildcard, StringComparison.OrdinalIgnoreCase))
+                    wildcardInput = input;
+                input++;
+            }
+        }
+
+        public object[] AllocateInputs() => inner.AllocateInputs();
+        public bool IsSynchronous => inner.IsSynchronous;
+        public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state) => inner.InvokeBegin(instance, inputs, callback, state);
+        public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result) => inner.InvokeEnd(instance, out outputs, result);
+
+        public object Invoke(object instance, object[] inputs, out object[] outputs)
+        {
+            HttpContext saved = HttpContext.Current;
+            HttpContext context = RequestHttpContext();
+            string contentType = null;
+            if (context != null)
+            {
+                HttpContext.Current = context;
+                if (context.Request.InputStream.CanSeek)
+                    context.Request.InputStream.Position = 0;
+                contentType = context.Response.ContentType;
+            }
+            if (wildcard != null)
+                StripPrefix(inputs);
+            try
+            {
+                return inner.Invoke(instance, inputs, out outputs);
+            }
+            finally
+            {
+                if (context != null && context.Response.ContentType != contentType)
+                    WebOperationContext.Current.OutgoingResponse.ContentType = context.Response.ContentType;
+                HttpContext.Current = saved;
+            }
+        }
+
+        // Mono's RequestContext under ASP.NET has a Context property (AspNetHttpContextInfo) whose Source is the HttpContext.
+        static HttpContext RequestHttpContext()
+        {
+            object request = OperationContext.Current?.RequestContext;
+            object info = request?.GetType().GetProperty("Context")?.GetValue(request);
+            return info?.GetType().GetProperty("Source")?.GetValue(info) as HttpContext;
+        }
+
+        // Mono hands a {*name} value on with the template's literal text before it ("dir/a/b" for "dir/{*path}").
+        void StripPrefix(object[] inputs)
+        {
+            UriTemplateMatch match = WebOperationContext.Current.IncomingRequest.UriTemplateMatch;
+            string value = match?.BoundVariables[wildcard];
+            if (value == null || prefix.Length == 0 || !value.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                return;
+            value = value.Substring(prefix.Length);
+            match.BoundVariables[wildcard] = value;
+            if (wildcardInput >= 0 && inputs[wildcardInput] is string)
+                inputs[wildcardInput] = value;
+        }
+    }
+}
