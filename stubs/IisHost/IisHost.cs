@@ -61,7 +61,8 @@ namespace IisHost
 
     // A request body that fails to deserialize answers 400; Mono lets any other exception end the process.
     // Mono reads a wrapped XML request of more than one part wrongly (each part re-reads the wrapper with
-    // the first part's serializer), so this reads those parts itself, in order, as WCF does.
+    // the first part's serializer) and refuses one that leaves a part out, so this reads the parts itself,
+    // in order, as WCF does: a part the body leaves out keeps its default.
     class Formatter : IDispatchMessageFormatter
     {
         readonly IDispatchMessageFormatter inner;
@@ -73,7 +74,7 @@ namespace IisHost
             this.inner = inner;
             request = operation.Messages[0];
             WebInvokeAttribute invoke = operation.SyncMethod.GetCustomAttribute<WebInvokeAttribute>();
-            if (invoke?.UriTemplate != null && request.Body.Parts.Count > 1 &&
+            if (invoke?.UriTemplate != null && request.Body.Parts.Count > 0 &&
                 (invoke.BodyStyle == WebMessageBodyStyle.Wrapped || invoke.BodyStyle == WebMessageBodyStyle.WrappedRequest))
                 template = new UriTemplate(invoke.UriTemplate);
         }
@@ -96,10 +97,10 @@ namespace IisHost
 
         void ReadWrapped(Message message, object[] parameters)
         {
-            OperationContext context = OperationContext.Current;
-            context.Extensions.Add(new WebOperationContext(context));
-            UriTemplateMatch match = template.Match(context.EndpointDispatcher.EndpointAddress.Uri, message.Headers.To);
-            WebOperationContext.Current.IncomingRequest.UriTemplateMatch = match;
+            // OperationContext.Current is not yet this request's here (Mono can still hold an earlier one),
+            // so the match comes from the message, as the operation selector left it.
+            message.Properties.TryGetValue("UriTemplateMatchResults", out object found);
+            UriTemplateMatch match = found as UriTemplateMatch;
             XmlDictionaryReader body = message.GetReaderAtBodyContents();
             body.ReadStartElement(request.Body.WrapperName, request.Body.WrapperNamespace);
             for (int i = 0; i < parameters.Length; i++)
