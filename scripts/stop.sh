@@ -11,12 +11,13 @@ PG=$REPO/.pg
 stop_pid() {
     local pid
     [ -s "$1" ] && pid=$(cat "$1") && kill "$pid" 2>/dev/null || { rm -f "$1"; return 0; }
-    for _ in $(seq 60); do kill -0 "$pid" 2>/dev/null || break; sleep 0.5; done
+    for _ in $(seq 20); do kill -0 "$pid" 2>/dev/null || break; sleep 0.5; done
     kill -9 "$pid" 2>/dev/null || true
     rm -f "$1"
 }
 
-stop_pid "$RUN/torletor.lock"   # mono-service calls OnStop on TERM
+# mono-service calls OnStop on TERM; the monitor thread then keeps the process up, so it is killed after.
+stop_pid "$RUN/torletor.lock"
 stop_pid "$RUN/nginx.pid"
 stop_pid "$RUN/fastcgi.pid"
 if [ -f "$PG/data/PG_VERSION" ]; then
