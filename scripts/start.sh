@@ -59,7 +59,12 @@ for app in $APPS; do
     applications+="${applications:+,}*:$port:$vpath:$REPO/root/$folder"
     vpaths[$port]+="${vpaths[$port]:+|}${vpath#/}"
 done
+if alive "$RUN/fastcgi.pid" && [ "$(cat "$RUN/fastcgi.apps" 2>/dev/null)" != "$applications" ]; then
+    kill "$(cat "$RUN/fastcgi.pid")"   # the app list changed: start it anew
+    while kill -0 "$(cat "$RUN/fastcgi.pid")" 2>/dev/null; do sleep 0.5; done
+fi
 if ! alive "$RUN/fastcgi.pid"; then
+    echo "$applications" >"$RUN/fastcgi.apps"
     nohup fastcgi-mono-server4 "/applications=$applications" "/socket=tcp:127.0.0.1:$FASTCGI_PORT" \
         "/logfile=$RUN/fastcgi.log" /loglevels=Standard </dev/null >>"$RUN/fastcgi.out" 2>&1 &
     echo $! >"$RUN/fastcgi.pid"

@@ -1,4 +1,4 @@
-// Part of the IIS replacement (nginx + fastcgi-mono-server4, see README "Host"): a WCF service behaviour
+// Part of the IIS replacement (nginx + fastcgi-mono-server4, see README "Start"): a WCF service behaviour
 // that lets Mono's WCF serve the REST services as IIS did. Each app's web.config registers it:
 //   <extensions><behaviorExtensions><add name="iisHost" type="IisHost.IisHostElement, IisHost" /></behaviorExtensions></extensions>
 // and lists <iisHost /> in the service's behaviour.
