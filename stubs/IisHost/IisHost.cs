@@ -111,6 +111,8 @@ namespace IisHost
                     parameters[i] = new QueryStringConverter().ConvertStringToValue(value, part.Type);
                 else if (body.IsStartElement(part.Name, part.Namespace))
                     parameters[i] = new DataContractSerializer(part.Type, part.Name, part.Namespace).ReadObject(body);
+                else
+                    parameters[i] = part.Type.IsValueType ? Activator.CreateInstance(part.Type) : null;
             }
         }
 
