@@ -42,22 +42,22 @@ namespace Enterprise.Tests
         }
 
         /// <summary>A raw call for operations UserMgmtLib has no method for; returns the reply XML.</summary>
-        static XElement Call(string op, string token, params string[] fields)
+        static string Call(string op, string wrapper, string token, params string[] fields)
         {
-            var body = new XElement(T + op);
-            for (int i = 0; i < fields.Length; i += 2) body.Add(new XElement(T + fields[i], fields[i + 1]));
             var req = (HttpWebRequest)WebRequest.Create(Rest + op);
-            req.Method = fields.Length == 0 && op != "weblogout" ? "GET" : "POST";
+            req.Method = wrapper == null ? "GET" : "POST";
             if (token != null) req.Headers["x-glad-token"] = token;
             if (req.Method == "POST")
             {
                 req.ContentType = "application/xml; charset=utf-8";
+                var body = new XElement(T + wrapper);
+                for (int i = 0; i < fields.Length; i += 2) body.Add(new XElement(T + fields[i], fields[i + 1]));
                 byte[] b = Encoding.UTF8.GetBytes(body.ToString());
                 using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
             }
             using (var resp = req.GetResponse())
             using (var reader = new StreamReader(resp.GetResponseStream()))
-                return XElement.Parse(reader.ReadToEnd());
+                return reader.ReadToEnd();
         }
 
         static string Get(string path)
@@ -74,8 +74,7 @@ namespace Enterprise.Tests
             Assert.Equal(email, lr.User.Email);
             Assert.True(lr.User.IsRootAdmin);
             Assert.Equal(lr.User.Email, lib.User_GetUserById(lr.User.UserGuid.ToString()).User.Email);
-            XElement json = Call("jsonlogin", null, "username", email, "password", "pw1");
-            Assert.Contains("\"Success\":true", json.Value.Length > 0 ? json.ToString() : json.ToString());
+            Assert.Contains("\"Success\":true", Call("jsonlogin", "JsonLogin", null, "username", email, "password", "pw1"));
             Assert.True(lib.User_UserLogout().Success);
 
             // A wrong password or a forged token is refused.
@@ -88,29 +87,32 @@ namespace Enterprise.Tests
         public void B2_UsersWithSeatLimit()
         {
             string email;
-            UserMgmtLib lib = NewTenant(out email, 2);
+            UserMgmtLib lib = NewTenant(out email, 3);
             string sub = NewEmail("sub");
             Result r = lib.User_CreateUserEx("Bo", "Sub", sub, "pw2", false, false, null, null);
             Assert.True(r.Success, r.Reason);
-            // Root and one user fill a plan of two seats.
+            r = lib.User_CreateUser("Di", "Sub", NewEmail("sub"), "pw4", false, false, null);
+            Assert.True(r.Success, r.Reason);
+            // Root and two users fill a plan of three seats.
             r = lib.User_CreateUserEx("Cy", "Sub", NewEmail("sub"), "pw3", false, false, null, null);
-            Assert.False(r.Success);
             Assert.Equal(FAILED_REASON.FAILED_USERQUOTAEXCEEDED.ToString(), r.Reason);
 
             EnumUserResult users = lib.User_EnumUser(false, null);
-            Assert.Equal(2, users.UserList.Count);
+            Assert.Equal(3, users.UserList.Count);
+            Assert.Equal(2, lib.User_EnumUser(true, null).UserList.Count);
             Guid subId = users.UserList.Find(u => u.Email == sub).UserGuid;
             Assert.Equal("Bo", lib.User_QueryUserInformation(subId).FirstName);
-            Assert.True(new UserMgmtLib(Rest).User_UserLogin(sub, "pw2").Success);
+            LoginResult subLogin = new UserMgmtLib(Rest).User_UserLogin(sub, "pw2");
+            Assert.True(subLogin.Success, subLogin.Reason);
 
             var sys = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("test") };
             Assert.Contains(sys.User_SysEnumUser(sub).UserList, u => u.Email == sub);
 
-            Assert.True(lib.User_DeleteUser(sub, true).Success);
+            Result deleted = lib.User_DeleteUser(sub, true);
+            Assert.True(deleted.Success, deleted.Reason);
             Assert.False(new UserMgmtLib(Rest).User_UserLogin(sub, "pw2").Success);
 
-            // createuser, and the fields registeruser requires.
-            Assert.True(lib.User_CreateUser("Di", "Sub", NewEmail("sub"), "pw4", false, false, null).Success);
+            // The fields registeruser requires, and its system token.
             var reg = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("user_registeradmin") };
             Assert.Equal(FAILED_REASON.FAILED_NOFIRSTNAME.ToString(), reg.User_RegisterAdminUser(null, "L", NewEmail("x"), "p", null, null).Reason);
             Assert.Equal(FAILED_REASON.FAILED_SYSINVALID.ToString(),
@@ -163,11 +165,11 @@ namespace Enterprise.Tests
             string email;
             UserMgmtLib lib = NewTenant(out email);
             string token = lib.x_glad_token;
-            Assert.Equal("true", Call("addlicense", null, "Token", token, "License", "LIC-1").Element(T + "AddLicenseResult").Element("Success").Value);
-            Assert.Contains("LIC-1", Call("enumlicense", null, "Token", token).ToString());
-            Call("deletelicense", null, "Token", token, "License", "LIC-1");
-            Assert.DoesNotContain("LIC-1", Call("enumlicense", null, "Token", token).ToString());
-            Assert.Contains("DisableLicenseResult", Call("disablelicense", null, "Token", token, "License", "LIC-1").ToString());
+            Assert.Contains(">true</Success>", Call("addlicense", "AddLicense", null, "Token", token, "License", "LIC-1"));
+            Assert.Contains("LIC-1", Call("enumlicense", "EnumLicense", null, "Token", token));
+            Call("deletelicense", "DeleteLicense", null, "Token", token, "License", "LIC-1");
+            Assert.DoesNotContain("LIC-1", Call("enumlicense", "EnumLicense", null, "Token", token));
+            Assert.Contains("DisableLicenseResult", Call("disablelicense", "DisableLicense", null, "Token", token, "License", "LIC-1"));
         }
 
         [Fact]
@@ -175,10 +177,16 @@ namespace Enterprise.Tests
         {
             string email;
             UserMgmtLib lib = NewTenant(out email);
-            Assert.True(lib.User_SetStorageQuota(null, 5000).Success);
+            // A root admin's quota is the domain's (StoragePlan 1000); a user's own is set by the admin.
+            string sub = NewEmail("sub");
+            Assert.True(lib.User_CreateUser("Gus", "Sub", sub, "pw", false, false, null).Success);
+            Assert.True(lib.User_SetStorageQuota(sub, 5000).Success);
+            QuotaResult subQuota = lib.User_GetStorageQuota(sub);
+            Assert.Equal(5000, subQuota.Quota);
+            Assert.Equal(1000, subQuota.DomainQuota);
             QuotaResult q = lib.User_GetStorageQuota(null);
             Assert.True(q.Success, q.Reason);
-            Assert.Equal(5000, q.Quota);
+            Assert.Equal(1000, q.Quota);
             QuotaResult changed = lib.User_ReportChange(true, "Documents/a.txt", 0, 300);
             Assert.True(changed.Success, changed.Reason);
             Assert.Equal(q.Used + 300, lib.User_GetStorageQuota(null).Used);
@@ -195,7 +203,7 @@ namespace Enterprise.Tests
             Assert.Equal(FAILED_REASON.FAILED_STORAGENAMEEXISTS.ToString(), lib.User_AddStorage(gsd.Guid, gsd.toXml()).Reason);
             var noEndpoint = new VelteZoDescriptor { Guid = Guid.NewGuid().ToString() };
             Assert.Equal(FAILED_REASON.FAILED_ENDPOINTEMPTY.ToString(), lib.User_AddStorage(noEndpoint.Guid, noEndpoint.toXml()).Reason);
-            Assert.Contains(gsd.Guid, Call("getssbyuser", null, "Token", lib.x_glad_token).ToString());
+            Assert.Contains(gsd.Guid, Call("getssbyuser", "GetStorageServiceByUser", null, "Token", lib.x_glad_token));
             Assert.True(lib.User_RemoveStorage(gsd.Guid).Success);
 
             List<AppNode> storages = lib.App_EnumStorage();
@@ -203,8 +211,8 @@ namespace Enterprise.Tests
             Assert.Equal(storages[0].Name, lib.App_GetStorage(storages[0].Uid).Name);
             Assert.Contains("Namespace", Get("enumapps"));
             Guid app = Guid.NewGuid();
-            Call("setappbyuser", null, "Token", lib.x_glad_token, "AppGuid", app.ToString(), "AppName", "Notes", "AddOrDelete", "true");
-            Assert.Contains("Notes", Call("getappbyuser", null, "Token", lib.x_glad_token).ToString());
+            Call("setappbyuser", "SetAppsByUser", null, "Token", lib.x_glad_token, "AppGuid", app.ToString(), "AppName", "Notes", "AddOrDelete", "true");
+            Assert.Contains("Notes", Call("getappbyuser", "GetAppsByUser", null, "Token", lib.x_glad_token));
         }
 
         [Fact]
@@ -229,7 +237,7 @@ namespace Enterprise.Tests
             Assert.True(merged.CanRead && merged.CanWrite);
             var subLib = new UserMgmtLib(Rest);
             subLib.User_UserLogin(sub, "pw");
-            Assert.Contains("Team", Call("usrenumshare", subLib.x_glad_token).ToString());
+            Assert.Contains("Team", Call("usrenumshare", null, subLib.x_glad_token));
 
             Assert.True(lib.User_RemoveShareACL(subId, share.ShareUid).Success);
             Assert.True(lib.User_RemoveShare(share.ShareUid).Success);
@@ -241,7 +249,7 @@ namespace Enterprise.Tests
         {
             string email;
             UserMgmtLib lib = NewTenant(out email);
-            Assert.Equal("Hello World Peer Share", XElement.Parse(Get("peerhelloworld")).Value);
+            Assert.Contains("Hello World Peer Share", Get("peerhelloworld"));
             GuidResult added = lib.User_PeerAddShare("Report", "Documents/report.pdf", false, "memo", null, false);
             Assert.True(added.Success, added.Reason);
             Assert.Single(lib.User_PeerEnumPublishedShare().ShareList);

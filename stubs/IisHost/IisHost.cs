@@ -12,6 +12,7 @@ using System.ServiceModel.Configuration;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
+using System.Transactions;
 using System.Web;
 using System.Xml;
 
@@ -186,7 +187,10 @@ namespace IisHost
                 StripPrefix(inputs);
             try
             {
-                return inner.Invoke(instance, inputs, out outputs);
+                // A pool thread can carry an ambient transaction left over from earlier work under Mono;
+                // each call starts without one, as on IIS.
+                using (new TransactionScope(TransactionScopeOption.Suppress))
+                    return inner.Invoke(instance, inputs, out outputs);
             }
             finally
             {
