@@ -83,6 +83,18 @@ else
 fi
 for port in 80 8080 8081; do wait_for "nginx on $port" curl -s -o /dev/null "http://127.0.0.1:$port/"; done
 
+# Brasavex stand-in (stubs/Brasavex) for 003 gladbrasavex: serves the shared account that
+# root/gladbrasavex/web.config names (Brasavex* keys) at its BrasavexAccessPoint, files in run/brasavex.
+brasavex_setting() { sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" root/gladbrasavex/web.config; }
+BRASAVEX_PORT=$(brasavex_setting BrasavexAccessPoint | sed 's#.*:##')
+if ! alive "$RUN/brasavex.pid"; then
+    nohup mono stubs/Brasavex/bin/Debug/Brasavex.exe "$RUN/brasavex" "$BRASAVEX_PORT" \
+        "$(brasavex_setting BrasavexAppKey):$(brasavex_setting BrasavexAppName):$(brasavex_setting BrasavexUserName):$(brasavex_setting BrasavexSecret)" \
+        </dev/null >>"$RUN/brasavex.out" 2>&1 &
+    echo $! >"$RUN/brasavex.pid"
+fi
+wait_for "Brasavex stand-in" curl -s -o /dev/null "http://127.0.0.1:$BRASAVEX_PORT/ws/"
+
 # The monitor service (012); a lock left by a killed run would make mono-service exit silently.
 LOCK=$RUN/torletor.lock
 alive "$LOCK" || rm -f "$LOCK"

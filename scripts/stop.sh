@@ -19,6 +19,8 @@ stop_pid() {
 # mono-service calls OnStop on TERM; the monitor thread then keeps the process up, so it is killed after.
 stop_pid "$RUN/torletor.lock"
 stop_pid "$RUN/nginx.pid"
+# Brasavex stand-in (started by scripts/start.sh from stubs/Brasavex)
+stop_pid "$RUN/brasavex.pid"
 stop_pid "$RUN/fastcgi.pid"
 if [ -f "$PG/data/PG_VERSION" ]; then
     PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)

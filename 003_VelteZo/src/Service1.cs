@@ -98,6 +98,7 @@ namespace VelteZo
                 String AppName = Utils.GetTallanorSetting("BrasavexAppName");
 
                 GSD.UserName = UserName ;
+                GSD.AccessPoint = Utils.GetTallanorSetting("BrasavexAccessPoint");
 
                 GSD.StorageRegion = AppKey;
                 GSD.SecretKey = Secret;
@@ -1087,6 +1088,7 @@ namespace VelteZo
                 VelteZoDescriptor ServerGSD = new VelteZoDescriptor();
 
                 ServerGSD.UserName = UserName;
+                ServerGSD.AccessPoint = Utils.GetTallanorSetting("BrasavexAccessPoint");
 
                 ServerGSD.StorageRegion = AppKey;
                 ServerGSD.SecretKey = Secret;

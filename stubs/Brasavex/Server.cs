@@ -162,6 +162,10 @@ namespace Brasavex
                     {
                         var item = Existing(local, ofFolders ? 'D' : 'F');
                         string target = Path.Combine(dest, item.Name);
+                        // A move into the folder that holds the item leaves it there (003 then renames
+                        // it); a copy onto itself is refused.
+                        if (target == local && name.StartsWith("Move"))
+                            continue;
                         if (target == local || (ofFolders && target.StartsWith(local + "/")))
                             throw new Fault(70004, "Folder/File already exists.");
                         if (name.StartsWith("Copy")) Copy(item, target); else Move(item, target);
