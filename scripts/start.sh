@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Host start (IIS replacement, see README "Start"): builds Enterprise.sln, then starts the database
-# (own PostgreSQL cluster in .pg/), fastcgi-mono-server4 + nginx serving every app under root/ on
+# (own PostgreSQL cluster in .pg/), s3rver, fastcgi-mono-server4 + nginx serving every app under root/ on
 # ports 80, 8080 and 8081, and the monitor service. Running it again leaves running parts alone.
 # scripts/stop.sh stops everything. DB_PORT (5433) and FASTCGI_PORT (9000) may be set.
 set -euo pipefail
@@ -50,6 +50,19 @@ if [ -z "$(psql_user -tAc "SELECT 1 FROM pg_database WHERE datname = 'user'")" ]
     done
 fi
 
+# s3rver (stand-in for Amazon S3 and S3-compatible storage): 127.0.0.1:4568, key and secret S3RVER,
+# data in run/s3rver; --configure-bucket makes each bucket the apps' default accounts use (gladstor;
+# googlestor's GCSBucket and GCSBucket2; glads3clone).
+[ -d stubs/s3rver/node_modules ] || npm ci --prefix stubs/s3rver
+if ! alive "$RUN/s3rver.pid"; then
+    mkdir -p "$RUN/s3rver"
+    NODE_OPTIONS=--openssl-legacy-provider nohup stubs/s3rver/node_modules/.bin/s3rver -d "$RUN/s3rver" -a 127.0.0.1 -p 4568 \
+        --allow-mismatched-signatures --no-vhost-buckets --configure-bucket gladstor \
+        --configure-bucket googlestor --configure-bucket googlestor2 --configure-bucket glads3clone </dev/null >>"$RUN/s3rver.out" 2>&1 &
+    echo $! >"$RUN/s3rver.pid"
+fi
+wait_for s3rver curl -s -o /dev/null http://127.0.0.1:4568/
+
 # fastcgi-mono-server4: one process for every app that has a web.config.
 applications=""
 declare -A vpaths=([80]="" [8080]="" [8081]="")
@@ -89,4 +102,4 @@ alive "$LOCK" || rm -f "$LOCK"
 MONITOR=$REPO/012_TorleTor/bin/Debug
 [ -f "$LOCK" ] || mono-service "-l:$LOCK" "-d:$MONITOR" "$MONITOR/TorleTor.exe" </dev/null >>"$RUN/torletor.out" 2>&1
 wait_for "monitor service" alive "$LOCK"
-echo "started: database 127.0.0.1:$DB_PORT, apps ${applications:-none}, monitor"
+echo "started: database 127.0.0.1:$DB_PORT, s3rver 127.0.0.1:4568, apps ${applications:-none}, monitor"

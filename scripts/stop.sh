@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Stops what scripts/start.sh started: the monitor service, nginx, fastcgi-mono-server4, PostgreSQL.
+# Stops what scripts/start.sh started: the monitor service, nginx, fastcgi-mono-server4, s3rver, PostgreSQL.
 # Running it again, or with nothing started, does no harm.
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -20,6 +20,8 @@ stop_pid() {
 stop_pid "$RUN/torletor.lock"
 stop_pid "$RUN/nginx.pid"
 stop_pid "$RUN/fastcgi.pid"
+# s3rver (stand-in for Amazon S3 and S3-compatible storage)
+stop_pid "$RUN/s3rver.pid"
 if [ -f "$PG/data/PG_VERSION" ]; then
     PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
     if runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PG/data" status >/dev/null; then

@@ -13,7 +13,6 @@ using System.Diagnostics;
 using VelteZo;
 
 using user;
-using userlib;
 
 namespace VelteZo
 {
@@ -114,7 +113,7 @@ namespace VelteZo
                 VelteZoDescriptor ugsd = new VelteZoDescriptor();
                 ugsd.AccessKeyId = AccessKey;
                 ugsd.SecretKey = Secret;
-                ugsd.Bucket = Bucket;
+                ugsd.Bucket = Bucket2;
 
                 StorageInfo sinfo = new StorageInfo();
                 sinfo.GSD = ugsd;
@@ -377,7 +376,7 @@ namespace VelteZo
                         bool Already = false;
                         foreach (string s in response.CommonPrefixes)
                         {
-                            if (node.Key == s)
+                            if (node.Key == new FileNode(s).Key)
                             {
                                 Already = true;
                                 break;
@@ -936,7 +935,7 @@ namespace VelteZo
                         response.NextStep = "formupload";
                         NamedValue action = new NamedValue();
                         action.Name = "action";
-                        action.Value = "http://commondatastorage.googleapis.com/" + StorageInfo.bucket;
+                        action.Value = (Utils.GetTallanorSetting("GoogleS3ServiceURL") ?? "http://commondatastorage.googleapis.com") + "/" + StorageInfo.bucket;
                         response.Para.Add(action);
 
                         NamedValue bukcet = new NamedValue();

@@ -22,7 +22,7 @@ namespace VelteZo
 {
     [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, ConcurrencyMode = ConcurrencyMode.Multiple)]
-    public class Service1 : IVelteZo, user.IStorageService
+    public class Service1 : IVelteZo, IStorageService
     {
         #region IVelteZo Members
        [WebGet(UriTemplate = "helloworld2")]
@@ -115,6 +115,7 @@ namespace VelteZo
                 desc1.AccessKeyId = AccessKeyId;
                 desc1.SecretKey = SecretKey;
                 desc1.Bucket = Bucket;
+                desc1.AccessPoint = Utils.GetTallanorSetting("AccessPoint");
 
                 StorageInfo sInfo = new StorageInfo();
                 sInfo.GSD = desc1;
@@ -240,6 +241,7 @@ namespace VelteZo
                 gsdInfo.AccessKeyId = AccessKeyId;
                 gsdInfo.SecretKey = SecretKey;
                 gsdInfo.Bucket = Bucket;
+                gsdInfo.AccessPoint = Utils.GetTallanorSetting("AccessPoint");
             }
 
             fromHeaders.GSD = gsdInfo;
@@ -409,7 +411,7 @@ namespace VelteZo
                         bool containsSprite = false;
                         foreach (String key in resp.CommonPrefixes)
                         {
-                            if (node.Key == key)
+                            if (node.Key == new FileNode(key).Key)
                             {
                                 containsSprite = true;
                                 break;

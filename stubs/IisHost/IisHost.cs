@@ -35,9 +35,10 @@ namespace IisHost
                 dispatcher.ErrorHandlers.Add(new BadRequestHandler());
             foreach (ServiceEndpoint endpoint in service.Endpoints)
             {
-                InterfaceMapping map = service.ServiceType.GetInterfaceMap(endpoint.Contract.ContractType);
                 foreach (OperationDescription operation in endpoint.Contract.Operations)
                 {
+                    // The interface that declares it: a contract's operations include those of the interfaces it extends.
+                    InterfaceMapping map = service.ServiceType.GetInterfaceMap(operation.SyncMethod.DeclaringType);
                     int i = Array.IndexOf(map.InterfaceMethods, operation.SyncMethod);
                     if (i >= 0 && (map.TargetMethods[i].IsDefined(typeof(WebGetAttribute), false) || map.TargetMethods[i].IsDefined(typeof(WebInvokeAttribute), false)))
                         operation.SyncMethod = map.TargetMethods[i];
@@ -182,6 +183,10 @@ namespace IisHost
                 if (context.Request.InputStream.CanSeek)
                     context.Request.InputStream.Position = 0;
                 contentType = context.Response.ContentType;
+                // Mono's ASP.NET channel leaves out the caller's address, which IIS's hands on.
+                MessageProperties properties = OperationContext.Current.IncomingMessageProperties;
+                if (!properties.ContainsKey(RemoteEndpointMessageProperty.Name))
+                    properties.Add(RemoteEndpointMessageProperty.Name, new RemoteEndpointMessageProperty(context.Request.UserHostAddress, 0));
             }
             if (wildcard != null)
                 StripPrefix(inputs);
