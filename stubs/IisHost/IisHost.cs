@@ -3,6 +3,7 @@
 //   <extensions><behaviorExtensions><add name="iisHost" type="IisHost.IisHostElement, IisHost" /></behaviorExtensions></extensions>
 // and lists <iisHost /> in the service's behaviour.
 using System;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -50,7 +51,7 @@ namespace IisHost
 
         public void ApplyDispatchBehavior(OperationDescription operation, DispatchOperation dispatch)
         {
-            dispatch.Formatter = new Formatter(dispatch.Formatter, operation);
+            dispatch.Formatter = new Formatter(dispatch.Formatter, operation, dispatch.Parent.EndpointDispatcher.EndpointAddress.Uri);
             dispatch.Invoker = new Invoker(dispatch.Invoker, operation.SyncMethod);
         }
 
@@ -64,21 +65,32 @@ namespace IisHost
     // A request body that fails to deserialize answers 400; Mono lets any other exception end the process.
     // Mono reads a wrapped XML request of more than one part wrongly (each part re-reads the wrapper with
     // the first part's serializer) and refuses one that leaves a part out, so this reads the parts itself,
-    // in order, as WCF does: a part the body leaves out keeps its default.
+    // in order, as WCF does: a part the body leaves out keeps its default. Mono also looks in the body for
+    // a query variable the request leaves out, which fails; as in WCF, it keeps its default.
     class Formatter : IDispatchMessageFormatter
     {
         readonly IDispatchMessageFormatter inner;
         readonly MessageDescription request;
         readonly UriTemplate template;
+        readonly UriTemplate fromUri;
+        readonly Uri baseAddress;
 
-        public Formatter(IDispatchMessageFormatter inner, OperationDescription operation)
+        public Formatter(IDispatchMessageFormatter inner, OperationDescription operation, Uri baseAddress)
         {
+            this.baseAddress = baseAddress;
             this.inner = inner;
             request = operation.Messages[0];
             WebInvokeAttribute invoke = operation.SyncMethod.GetCustomAttribute<WebInvokeAttribute>();
             if (invoke?.UriTemplate != null && request.Body.Parts.Count > 0 &&
                 (invoke.BodyStyle == WebMessageBodyStyle.Wrapped || invoke.BodyStyle == WebMessageBodyStyle.WrappedRequest))
                 template = new UriTemplate(invoke.UriTemplate);
+            string uri = invoke?.UriTemplate ?? operation.SyncMethod.GetCustomAttribute<WebGetAttribute>()?.UriTemplate;
+            if (uri != null)
+            {
+                UriTemplate all = new UriTemplate(uri);
+                if (request.Body.Parts.All(p => all.PathSegmentVariableNames.Concat(all.QueryValueVariableNames).Contains(p.Name, StringComparer.OrdinalIgnoreCase)))
+                    fromUri = all;
+            }
         }
 
         public void DeserializeRequest(Message message, object[] parameters)
@@ -87,7 +99,13 @@ namespace IisHost
             {
                 if (template != null && message.Properties.TryGetValue(WebBodyFormatMessageProperty.Name, out object format) &&
                     ((WebBodyFormatMessageProperty)format).Format == WebContentFormat.Xml)
-                    ReadWrapped(message, parameters);
+                    ReadWrapped(message, parameters, true);
+                else if (fromUri?.Match(baseAddress, message.Headers.To) is UriTemplateMatch match &&
+                    request.Body.Parts.Any(p => match.BoundVariables[p.Name] == null))
+                {
+                    WebOperationContext.Current.IncomingRequest.UriTemplateMatch = match;
+                    ReadWrapped(message, parameters, false);
+                }
                 else
                     inner.DeserializeRequest(message, parameters);
             }
@@ -97,21 +115,21 @@ namespace IisHost
             }
         }
 
-        void ReadWrapped(Message message, object[] parameters)
+        void ReadWrapped(Message message, object[] parameters, bool wrapped)
         {
             // OperationContext.Current is not yet this request's here (Mono can still hold an earlier one),
             // so the match comes from the message, as the operation selector left it.
             message.Properties.TryGetValue("UriTemplateMatchResults", out object found);
-            UriTemplateMatch match = found as UriTemplateMatch;
-            XmlDictionaryReader body = message.GetReaderAtBodyContents();
-            body.ReadStartElement(request.Body.WrapperName, request.Body.WrapperNamespace);
+            UriTemplateMatch match = found as UriTemplateMatch ?? fromUri?.Match(baseAddress, message.Headers.To);
+            XmlDictionaryReader body = wrapped ? message.GetReaderAtBodyContents() : null;
+            body?.ReadStartElement(request.Body.WrapperName, request.Body.WrapperNamespace);
             for (int i = 0; i < parameters.Length; i++)
             {
                 MessagePartDescription part = request.Body.Parts[i];
                 string value = match?.BoundVariables[part.Name];
                 if (value != null)
                     parameters[i] = new QueryStringConverter().ConvertStringToValue(value, part.Type);
-                else if (body.IsStartElement(part.Name, part.Namespace))
+                else if (wrapped && body.IsStartElement(part.Name, part.Namespace))
                     parameters[i] = new DataContractSerializer(part.Type, part.Name, part.Namespace).ReadObject(body);
                 else
                     parameters[i] = part.Type.IsValueType ? Activator.CreateInstance(part.Type) : null;
