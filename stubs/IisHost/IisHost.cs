@@ -99,12 +99,12 @@ namespace IisHost
             {
                 if (template != null && message.Properties.TryGetValue(WebBodyFormatMessageProperty.Name, out object format) &&
                     ((WebBodyFormatMessageProperty)format).Format == WebContentFormat.Xml)
-                    ReadWrapped(message, parameters, true);
+                    ReadWrapped(message, parameters);
                 else if (fromUri?.Match(baseAddress, message.Headers.To) is UriTemplateMatch match &&
                     request.Body.Parts.Any(p => match.BoundVariables[p.Name] == null))
                 {
                     WebOperationContext.Current.IncomingRequest.UriTemplateMatch = match;
-                    ReadWrapped(message, parameters, false);
+                    ReadWrapped(message, parameters, match);
                 }
                 else
                     inner.DeserializeRequest(message, parameters);
@@ -115,13 +115,13 @@ namespace IisHost
             }
         }
 
-        void ReadWrapped(Message message, object[] parameters, bool wrapped)
+        void ReadWrapped(Message message, object[] parameters, UriTemplateMatch uriOnly = null)
         {
             // OperationContext.Current is not yet this request's here (Mono can still hold an earlier one),
             // so the match comes from the message, as the operation selector left it.
             message.Properties.TryGetValue("UriTemplateMatchResults", out object found);
-            UriTemplateMatch match = found as UriTemplateMatch ?? fromUri?.Match(baseAddress, message.Headers.To);
-            XmlDictionaryReader body = wrapped ? message.GetReaderAtBodyContents() : null;
+            UriTemplateMatch match = uriOnly ?? found as UriTemplateMatch;
+            XmlDictionaryReader body = uriOnly == null ? message.GetReaderAtBodyContents() : null;
             body?.ReadStartElement(request.Body.WrapperName, request.Body.WrapperNamespace);
             for (int i = 0; i < parameters.Length; i++)
             {
@@ -129,7 +129,7 @@ namespace IisHost
                 string value = match?.BoundVariables[part.Name];
                 if (value != null)
                     parameters[i] = new QueryStringConverter().ConvertStringToValue(value, part.Type);
-                else if (wrapped && body.IsStartElement(part.Name, part.Namespace))
+                else if (body != null && body.IsStartElement(part.Name, part.Namespace))
                     parameters[i] = new DataContractSerializer(part.Type, part.Name, part.Namespace).ReadObject(body);
                 else
                     parameters[i] = part.Type.IsValueType ? Activator.CreateInstance(part.Type) : null;
