@@ -118,9 +118,8 @@ namespace IisHost
         void ReadWrapped(Message message, object[] parameters, UriTemplateMatch uriOnly = null)
         {
             // OperationContext.Current is not yet this request's here (Mono can still hold an earlier one),
-            // so the match comes from the message, as the operation selector left it.
-            message.Properties.TryGetValue("UriTemplateMatchResults", out object found);
-            UriTemplateMatch match = uriOnly ?? found as UriTemplateMatch;
+            // so the match comes from the message itself.
+            UriTemplateMatch match = uriOnly ?? template.Match(baseAddress, message.Headers.To);
             XmlDictionaryReader body = uriOnly == null ? message.GetReaderAtBodyContents() : null;
             body?.ReadStartElement(request.Body.WrapperName, request.Body.WrapperNamespace);
             for (int i = 0; i < parameters.Length; i++)
