@@ -842,7 +842,7 @@ namespace VelteZo
 
                     foreach (S3Object o in response2.S3Objects)
                     {
-                        if (o.Key == Folder)
+                        if (o.Key == Folder + "/")
                             continue;
 
                         int slashIndex = o.Key.LastIndexOf('/');
@@ -1412,7 +1412,7 @@ namespace VelteZo
             result.Meta.Add(meta);
 
 
-            result.Url = "https://" + StorageInfo.bucket + ".s3.amazonaws.com/" + fullpathEncode + "?uploadId=" + arg;
+            result.Url = BucketUrl(StorageInfo.bucket, false) + fullpathEncode + "?uploadId=" + arg;
 
             result.Success = true;
             return result;
@@ -1463,7 +1463,7 @@ namespace VelteZo
             result.Meta.Add(meta);
 
 
-            result.Url = "https://" + StorageInfo.bucket + ".s3.amazonaws.com/" + fullpathEncode + "?partNumber=" + varrgs[0] + "&uploadId=" + varrgs[2];
+            result.Url = BucketUrl(StorageInfo.bucket, false) + fullpathEncode + "?partNumber=" + varrgs[0] + "&uploadId=" + varrgs[2];
 
             result.Success = true;
             return result;
@@ -1519,7 +1519,7 @@ namespace VelteZo
             meta.Value = "AWS " + StorageInfo.accesskey + ":" + encodedCanonical;
             result.Meta.Add(meta);
 
-            result.Url = "https://" + StorageInfo.bucket + ".s3.amazonaws.com/" + fullpathEncode + "?uploads";
+            result.Url = BucketUrl(StorageInfo.bucket, false) + fullpathEncode + "?uploads";
             result.Success = true;
 
             return result;
@@ -1796,24 +1796,24 @@ namespace VelteZo
                         {
                             if (StorageInfo.bucket == Utils.GetTallanorSetting("Bucket"))
                             {
-                                action.Value = "https://s3.amazonaws.com/" + StorageInfo.bucket;
+                                action.Value = BucketUrl(StorageInfo.bucket, true);
                             }
                             else
                             {
                                 Uri presignedUri = new Uri(responseString);
                                 if (presignedUri.Host == "s3.amazonaws.com")
                                 {
-                                    action.Value = "https://s3.amazonaws.com/" + StorageInfo.bucket;
+                                    action.Value = BucketUrl(StorageInfo.bucket, true);
                                 }
                                 else
                                 {
-                                    action.Value = "https://" + StorageInfo.bucket + ".s3.amazonaws.com/";
+                                    action.Value = BucketUrl(StorageInfo.bucket, false);
                                 }
                             }
                         }
                         catch (Exception)
                         {
-                            action.Value = "https://s3.amazonaws.com/" + StorageInfo.bucket;
+                            action.Value = BucketUrl(StorageInfo.bucket, true);
                         }
 
 
@@ -2091,6 +2091,18 @@ namespace VelteZo
             }
         }
 
+
+        /// <summary>
+        /// The address of a bucket handed to clients: Amazon's, or path style at the S3 service
+        /// that the setting AmazonS3ServiceURL names.
+        /// </summary>
+        static string BucketUrl(string bucket, bool pathStyle)
+        {
+            string service = Utils.GetTallanorSetting("AmazonS3ServiceURL");
+            if (string.IsNullOrEmpty(service))
+                return pathStyle ? "https://s3.amazonaws.com/" + bucket : "https://" + bucket + ".s3.amazonaws.com/";
+            return service.TrimEnd('/') + "/" + bucket + (pathStyle ? "" : "/");
+        }
 
         static long HeadFileSize(string path, user.StorageInfo StorageInfo, AmazonS3Client client)
         {
