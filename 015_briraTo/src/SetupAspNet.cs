@@ -232,7 +232,7 @@ namespace briraTo
 
             if (!File.Exists(exec))
             {
-                log(String.Format("didn't find MelbevexCloudMonitor.exe {0}", exec));
+                log(String.Format("didn't find TorleTor.exe {0}", exec));
                 return;
             }
 
