@@ -87,7 +87,7 @@ namespace Microsoft.Web.Administration
 
         public string Name => a.Name.LocalName;
 
-        public object Value { get { return a.Value; } set { a.Value = Convert.ToString(value); } }
+        public object Value => a.Value;
     }
 
     /// <summary>The &lt;add&gt; entries of a section such as system.webServer/modules.</summary>
@@ -249,7 +249,7 @@ namespace Microsoft.Web.Administration
 
         public string ApplicationPoolName { get { return Get("applicationPool", "DefaultAppPool"); } set { Set("applicationPool", value); } }
 
-        public string EnabledProtocols { get { return Get("enabledProtocols", "http"); } set { Set("enabledProtocols", value); } }
+        public string EnabledProtocols => Get("enabledProtocols", "http");
 
         public VirtualDirectoryCollection VirtualDirectories => new VirtualDirectoryCollection(X);
     }
