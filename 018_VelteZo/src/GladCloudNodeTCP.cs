@@ -502,7 +502,7 @@ namespace VelteZo
 			
 			char[] sep = {'\r','\n','\0'};
 			
-			string[] cmds = allcmdcontent.Split(sep);
+			string[] cmds = allcmdcontent.Split(sep, StringSplitOptions.RemoveEmptyEntries);
 			
 			Trace.WriteLine("[LocalStor][" + m_NodeName + "]HandleNodeConnect");
 			
