@@ -25,8 +25,6 @@ namespace VelteZo
 
 		long CallCount { get; set; }
 
-		string Notes { get; set; }
-
 		GladCloudResponse SendRequestAndGetResponse(CloudCommand Cmd, CloudRetCode StatusCode, byte[] Content, GladResponseCallBack Callback);
 
 		GladCloudResponse SendRequestAndGetResponse(CloudCommand Cmd, CloudRetCode StatusCode, string Content, GladResponseCallBack Callback);
@@ -36,8 +34,6 @@ namespace VelteZo
 		CloudRetCode ContinueRequest(PendingRequest Req, byte[] Content);
 
 		GladCloudResponse EndRequestAndGetResponse(PendingRequest Req);
-
-		void ReleasePendingRequest(PendingRequest p);
 
 		void Ping();
 	}
