@@ -177,3 +177,12 @@ CREATE TABLE dbo."xaf_Applications" (
 INSERT INTO dbo."xaf_Applications" ("Uid", "Name", "ActionUrl", "Description", "IsStorage") VALUES
     ('41ED6C26-D5F8-424F-A311-BB4FF88140E5', 'Tallanor Storage', 'http://localhost:8080/localstor/n.svc/', 'Home storage', true),
     ('AEEF8314-F40A-4115-8393-9A04DDB125A0', 'Namespace', 'http://localhost/namespace/n.svc/', 'File namespace', false);
+
+-- The quota service (quota/): one stored file per ETag and size, its key in FullPath
+-- (quota.svc fullpath records it, delete drops it).
+CREATE TABLE dbo."xaf_FileEtags" (
+    "ETag" varchar(200) NOT NULL,
+    "Size" bigint NOT NULL,
+    "FullPath" text NOT NULL,
+    PRIMARY KEY ("ETag", "Size")
+);

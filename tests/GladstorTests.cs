@@ -20,12 +20,12 @@ namespace Enterprise.Tests
     /// </summary>
     public class GladstorTests
     {
-        const string G = "http://localhost:8080/gladstor/g.svc/";
+        internal const string G = "http://localhost:8080/gladstor/g.svc/";
 
         readonly string store = new VelteZoDescriptor { AccessKeyId = "S3RVER", SecretKey = "S3RVER", Bucket = "gladstor", Folder = "t" + Guid.NewGuid().ToString("N"), Endpoint = G }.toXml();
 
         /// <summary>A raw call with the descriptor and the given headers; returns the status and body.</summary>
-        static (HttpStatusCode status, string body, WebHeaderCollection headers) Raw(string method, string url, string storeConfig, string body = null, params string[] headers)
+        internal static (HttpStatusCode status, string body, WebHeaderCollection headers) Raw(string method, string url, string storeConfig, string body = null, params string[] headers)
         {
             var req = (HttpWebRequest)WebRequest.Create(url);
             req.Method = method;
@@ -53,9 +53,9 @@ namespace Enterprise.Tests
             return body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
         }
 
-        static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
+        internal static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
 
-        static string Para(XElement x, string name) =>
+        internal static string Para(XElement x, string name) =>
             x.Descendants().First(e => e.Elements().Any(c => c.Name.LocalName == "Name" && c.Value == name)).Elements().First(e => e.Name.LocalName == "Value").Value;
 
         /// <summary>Asks for an upload session and PUTs the bytes to the URL it hands back.</summary>

@@ -35,7 +35,7 @@ namespace Enterprise.Tests
                 Assert.StartsWith("[GLMON]", first);
                 Assert.Contains("8080", first + lines.Seen.Take());
                 while (lines.Seen.TryTake(out last, TimeSpan.FromSeconds(60)) && !last.Contains("quota")) { }
-                Assert.Contains("quota", last);
+                Assert.Contains("polling result quota", last);
             }
             finally
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml.Linq;
@@ -190,6 +191,11 @@ namespace Enterprise.Tests
             QuotaResult changed = lib.User_ReportChange(true, "Documents/a.txt", 0, 300);
             Assert.True(changed.Success, changed.Reason);
             Assert.Equal(q.Used + 300, lib.User_GetStorageQuota(null).Used);
+            // Sign-in answers the user's own figures, as getuserbyid does.
+            SingleUser signedIn = lib.User_UserLogin(email, "pw1").User;
+            SingleUser byId = lib.User_GetUserById(signedIn.UserGuid.ToString()).User;
+            Assert.Equal(q.Used + 300, signedIn.QuotaUsed);
+            Assert.Equal(new[] { byId.Quota, byId.QuotaUsed }, new[] { signedIn.Quota, signedIn.QuotaUsed });
             lib.User_ReportDirChange("Documents");
         }
 
@@ -242,6 +248,15 @@ namespace Enterprise.Tests
             Assert.True(lib.User_RemoveShareACL(subId, share.ShareUid).Success);
             Assert.True(lib.User_RemoveShare(share.ShareUid).Success);
             Assert.Empty(lib.User_EnumPublishedShare().ShareList);
+
+            // Expired shares drop out of the user's list; every live one stays, wherever they sort.
+            // (addshare counts Minutes from 8888-08-08 08:08.)
+            long past = -(long)(new DateTime(8888, 8, 8, 8, 8, 0) - DateTime.Now).TotalMinutes - 5;
+            foreach (string name in new[] { "L0", "L1", "L2", "L3", "X0", "X1" })
+                Assert.True(lib.User_AddShare(name, "Documents/" + name, name[0] == 'X', name[0] == 'X' ? past : 60).Success);
+            foreach (Share s in lib.User_EnumPublishedShare().ShareList)
+                Assert.True(lib.User_AddShareACL(domain, s.ShareUid, true, true, false).Success);
+            Assert.Equal(new[] { "L0", "L1", "L2", "L3" }, sys.SysEnumShareForUser(subId).ShareList.Select(s => s.ShareName).OrderBy(n => n));
         }
 
         [Fact]

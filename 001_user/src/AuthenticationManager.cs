@@ -39,6 +39,9 @@ namespace user
                 su.Created = u.Created;
                 su.LastVisit = u.LastVisit ?? u.Created;
                 su.AssignedServer = u.AssignedServer;
+                DBUser figures = user.DB.xaf_get_user_by_guid(u.UserGuid);
+                su.Quota = figures.Quota;
+                su.QuotaUsed = figures.QuotaUsed;
                 lr.User = su;
                 lr.Cookie = AccessTicket.GetIdentityTicket(0, u.UserGuid);
                 lr.NSEndPoint = node.m_NameSpaceServer;

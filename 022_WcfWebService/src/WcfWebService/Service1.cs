@@ -739,6 +739,7 @@ public class Service1 : IUserMgmt
 			
 			for(int i=left;i<shares.Count;i++) {
 				if(shares[i].Expiration.Subtract(DateTime.Now).Ticks<=0) {// Expired
+					shares[i].ShareUid = Guid.Empty;
 					continue;
 				}
 				
