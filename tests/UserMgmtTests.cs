@@ -192,9 +192,12 @@ namespace Enterprise.Tests
             Assert.True(changed.Success, changed.Reason);
             Assert.Equal(q.Used + 300, lib.User_GetStorageQuota(null).Used);
             // Sign-in answers the user's own figures, as getuserbyid does.
-            SingleUser signedIn = lib.User_UserLogin(email, "pw1").User;
+            var subLib = new UserMgmtLib(Rest);
+            subLib.User_UserLogin(sub, "pw");
+            Assert.True(subLib.User_ReportChange(true, "Documents/b.txt", 0, 200).Success);
+            SingleUser signedIn = new UserMgmtLib(Rest).User_UserLogin(sub, "pw").User;
+            Assert.Equal(new[] { 5000L, 200L }, new[] { signedIn.Quota, signedIn.QuotaUsed });
             SingleUser byId = lib.User_GetUserById(signedIn.UserGuid.ToString()).User;
-            Assert.Equal(q.Used + 300, signedIn.QuotaUsed);
             Assert.Equal(new[] { byId.Quota, byId.QuotaUsed }, new[] { signedIn.Quota, signedIn.QuotaUsed });
             lib.User_ReportDirChange("Documents");
         }
