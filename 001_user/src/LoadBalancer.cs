@@ -13,11 +13,15 @@ namespace user
         public string m_NameSpaceServer;
         public string m_LocalStorageEndPoint;
         public string m_PortalServerRootUri;
+        /// <summary>
+        /// The node's external address, "http://" and the host name (setting SvrAddr), no trailing slash.
+        /// </summary>
+        public string m_ExtDNS;
     }
 
     /// <summary>
     /// Picks the node that serves a domain. The node's addresses come from the settings
-    /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint and PortalServer; an
+    /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint, PortalServer and SvrAddr; an
     /// address that is not set stays null and callers fall back to their local defaults.
     /// </summary>
     public static class LoadBalancer
@@ -29,6 +33,8 @@ namespace user
             info.m_NameSpaceServer = Utils.GetTallanorSetting("NamespaceServer");
             info.m_LocalStorageEndPoint = Utils.GetTallanorSetting("LocalStorageEndPoint");
             info.m_PortalServerRootUri = Utils.GetTallanorSetting("PortalServer");
+            string svrAddr = Utils.GetTallanorSetting("SvrAddr");
+            info.m_ExtDNS = svrAddr == null ? null : "http://" + svrAddr;
             return info;
         }
 

@@ -92,8 +92,8 @@ namespace VelteZo
             if (info == null || String.IsNullOrEmpty(info.folder))
             {
                 if (String.IsNullOrEmpty(path))
-                    path = info.accesspoint;
-                else
+                    path = info == null ? "" : info.accesspoint;
+                else if (info != null)
                     path = info.accesspoint + "\\" + path;
 
                 path = path.Replace('/', '\\');
@@ -363,7 +363,6 @@ namespace VelteZo
                     }
            
                     ret.Success = FileSys.MoveFile(path, name);
-                    ret.Success = true;
                 }
             }
             catch (Exception exception)
@@ -627,7 +626,7 @@ namespace VelteZo
                 GSD.SecretKey = info.SecretKey;
                 GSD.Bucket = info.Bucket;
 
-                int F = info.Bucket.IndexOf(":::");
+                int F = info.Bucket == null ? -1 : info.Bucket.IndexOf(":::");
                 if (F > 0)
                 {
                     String auth = info.Bucket.Substring(0,F);

@@ -157,7 +157,7 @@ namespace VelteZo
                     if (indexOfT != -1)
                     {
                         string sTicket = meta_ur.Url.Substring(indexOfT + 2);
-                        if (FAILED_REASON.NO_REASON != FileSys.UploadFilebyTicket(sTicket, file.InputStream, file.ContentLength))
+                        if (FAILED_REASON.SUCCESS != FileSys.UploadFilebyTicket(sTicket, file.InputStream, file.ContentLength))
                         {
                             context.Response.StatusCode = 500;
                         }

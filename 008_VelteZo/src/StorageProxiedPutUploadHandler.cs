@@ -101,7 +101,7 @@ namespace VelteZo
                     if (indexOfT != -1)
                     {
                         string sTicket = meta_ur.Url.Substring(indexOfT + 2);
-                        if (FAILED_REASON.NO_REASON != FileSys.UploadFilebyTicket(sTicket, inputStream, contentLength))
+                        if (FAILED_REASON.SUCCESS != FileSys.UploadFilebyTicket(sTicket, inputStream, contentLength))
                         {
                             context.Response.StatusCode = 500;
                         }

@@ -58,5 +58,50 @@ namespace VelteZo
             object o = GetObjectFromResponse(typeof(Result), "MkDirResult", webRequest);
             return o as Result ?? new Result { Success = false, Reason = o as string };
         }
+
+        // Members the /storage upload handlers (008) call on the namespace service (UserEndPoint).
+
+        public WcfClientLibStorage()
+        {
+        }
+
+        /// <summary>
+        /// The upload step for Path: where and how to send the file (session template of
+        /// IStorageService).
+        /// </summary>
+        public UploadResult Storage_CreateUploadSession(string Path, string UserAgent)
+        {
+            WebRequest webRequest = WebRequest.Create(UserEndPoint + "session/" + Path + "?u=" + HttpUtility.UrlEncode(UserAgent));
+            webRequest.Method = "PUT";
+            webRequest.ContentLength = 0;
+            AddHeaders(webRequest);
+            object o = GetObjectFromResponse(typeof(UploadResult), "UploadResult", webRequest);
+            return o as UploadResult ?? new UploadResult { Success = false, Reason = o as string };
+        }
+
+        public QuotaResult ReportChange(bool AddOrDelete, string path, long OldSize, long NewSize)
+        {
+            object o = HttpPost(UserEndPoint + "reportchange", WrappedBody("ReportChange", "AddOrDelete", AddOrDelete ? "true" : "false",
+                "path", path, "OldSize", OldSize.ToString(), "NewSize", NewSize.ToString()), typeof(QuotaResult), "ReportChangeResult");
+            return o as QuotaResult ?? new QuotaResult { Success = false, Reason = o as string };
+        }
+
+        public Result FireChangeNotification(string OpType, string Target, string Desc)
+        {
+            object o = HttpPost(UserEndPoint + "firechangenotification", WrappedBody("FireChangeNotification", "OpType", OpType,
+                "Target", Target, "Desc", Desc), typeof(Result), "FireChangeNotificationResult");
+            return o as Result ?? new Result { Success = false, Reason = o as string };
+        }
+
+        /// <summary>
+        /// A wrapped WCF request body: the operation element holding one element per name and value.
+        /// </summary>
+        static string WrappedBody(string Operation, params string[] NamesAndValues)
+        {
+            string body = "<" + Operation + " xmlns=\"" + defaultns + "\">";
+            for (int i = 0; i < NamesAndValues.Length; i += 2)
+                body += "<" + NamesAndValues[i] + ">" + System.Security.SecurityElement.Escape(NamesAndValues[i + 1] ?? "") + "</" + NamesAndValues[i] + ">";
+            return body + "</" + Operation + ">";
+        }
     }
 }
