@@ -75,8 +75,17 @@ namespace VelteZo
             webRequest.Method = "PUT";
             webRequest.ContentLength = 0;
             AddHeaders(webRequest);
-            object o = GetObjectFromResponse(typeof(UploadResult), "UploadResult", webRequest);
-            return o as UploadResult ?? new UploadResult { Success = false, Reason = o as string };
+            // The reply is the bare result, in the data contract's own (empty) namespace.
+            try
+            {
+                using (WebResponse resp = webRequest.GetResponse())
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(resp.GetResponseStream()))
+                    return (UploadResult)new System.Runtime.Serialization.DataContractSerializer(typeof(UploadResult)).ReadObject(reader);
+            }
+            catch (WebException we)
+            {
+                return new UploadResult { Success = false, Reason = we.Message };
+            }
         }
 
         public QuotaResult ReportChange(bool AddOrDelete, string path, long OldSize, long NewSize)
