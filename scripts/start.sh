@@ -108,6 +108,21 @@ if ! alive "$RUN/brasavex.pid"; then
 fi
 wait_for "Brasavex stand-in" curl -s -o /dev/null "http://127.0.0.1:$BRASAVEX_PORT/ws/"
 
+# azurite (stand-in for Azure Blob storage, blob service only) for 010 gladazure: 127.0.0.1:10000 with
+# the well-known devstoreaccount1 account, data in run/azurite; makes the container of the default
+# account that root/gladazure/web.config names (Azure* keys).
+azure_setting() { sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" root/gladazure/web.config; }
+[ -d stubs/azurite/node_modules ] || npm ci --prefix stubs/azurite
+if ! alive "$RUN/azurite.pid"; then
+    mkdir -p "$RUN/azurite"
+    nohup stubs/azurite/node_modules/.bin/azurite-blob --disableTelemetry --blobHost 127.0.0.1 --blobPort 10000 \
+        -l "$RUN/azurite" </dev/null >>"$RUN/azurite.out" 2>&1 &
+    echo $! >"$RUN/azurite.pid"
+fi
+wait_for azurite curl -s -o /dev/null http://127.0.0.1:10000/
+node stubs/azurite/container.js "$(azure_setting AzureBlobServiceURL)" "$(azure_setting AzureAccessKey)" \
+    "$(azure_setting AzureSecret)" "$(azure_setting AzureBucket)"
+
 # The monitor service (012); a lock left by a killed run would make mono-service exit silently.
 LOCK=$RUN/torletor.lock
 alive "$LOCK" || rm -f "$LOCK"

@@ -22,6 +22,8 @@ stop_pid "$RUN/nginx.pid"
 # Brasavex stand-in (started by scripts/start.sh from stubs/Brasavex)
 stop_pid "$RUN/brasavex.pid"
 stop_pid "$RUN/fastcgi.pid"
+# azurite (stand-in for Azure Blob storage)
+stop_pid "$RUN/azurite.pid"
 # s3rver (stand-in for Amazon S3 and S3-compatible storage)
 stop_pid "$RUN/s3rver.pid"
 if [ -f "$PG/data/PG_VERSION" ]; then

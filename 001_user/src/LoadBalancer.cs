@@ -13,6 +13,7 @@ namespace user
         public string m_NameSpaceServer;
         public string m_LocalStorageEndPoint;
         public string m_PortalServerRootUri;
+        public string m_LocalStorFileProxy;
     }
 
     /// <summary>
@@ -29,6 +30,7 @@ namespace user
             info.m_NameSpaceServer = Utils.GetTallanorSetting("NamespaceServer");
             info.m_LocalStorageEndPoint = Utils.GetTallanorSetting("LocalStorageEndPoint");
             info.m_PortalServerRootUri = Utils.GetTallanorSetting("PortalServer");
+            info.m_LocalStorFileProxy = Utils.GetTallanorSetting("FileProxyEndPoint");
             return info;
         }
 

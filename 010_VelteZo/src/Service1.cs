@@ -14,7 +14,6 @@ using Microsoft.WindowsAzure.StorageClient;
 using VelteZo;
 using System.Web;
 using System.Net;
-using wcfclient;
 
 namespace VelteZo
 {
@@ -63,7 +62,7 @@ namespace VelteZo
             if (user.AccessTicket.CheckSystemToken(SysToken) == false)
             {
                 result.Success = false;
-                result.Reason = user.FAILED_REASON.CURRENT_HOME_FOLDER_REMOVE.ToString();
+                result.Reason = user.FAILED_REASON.SYSTEMTOKEN_INVALID.ToString();
 
                 return result;
             }
@@ -221,7 +220,7 @@ namespace VelteZo
             return Dir(path, folderonly);
         }
 
-        private static string GetRealPath(string path, user.StorageInfo info)
+        internal static string GetRealPath(string path, user.StorageInfo info)
         {
             if ((info != null) && (string.IsNullOrEmpty(info.folder) == false))
             {
@@ -1293,6 +1292,7 @@ namespace VelteZo
             {
                 CloudBlobContainer container = GetAzureContainer(StorageInfo);
 
+                path = GetRealPath(path, StorageInfo);
                 CloudBlob blob = container.GetBlobReference(path);
                 blob.FetchAttributes();
 
