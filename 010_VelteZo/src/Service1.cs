@@ -705,9 +705,10 @@ namespace VelteZo
                     string s = HttpUtility.UrlDecode(bd.Uri.AbsolutePath);
 
 
-                    if (s.Length > StorageInfo.bucket.Length + 2)
+                    // The container's own path: "/bucket" at Azure, "/account/bucket" at a path-style endpoint.
+                    if (s.Length > container.Uri.AbsolutePath.Length + 1)
                     {
-                        s = s.Substring(StorageInfo.bucket.Length+2);
+                        s = s.Substring(container.Uri.AbsolutePath.Length + 1);
                     }
 
                     if ((s == path ) || (s == Path2) || (s == (path + "/")))
