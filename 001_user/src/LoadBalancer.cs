@@ -17,6 +17,7 @@ namespace user
         /// The node's external address, "http://" and the host name (setting SvrAddr), no trailing slash.
         /// </summary>
         public string m_ExtDNS;
+        public string m_LocalStorFileProxy;
     }
 
     /// <summary>
@@ -35,6 +36,7 @@ namespace user
             info.m_PortalServerRootUri = Utils.GetTallanorSetting("PortalServer");
             string svrAddr = Utils.GetTallanorSetting("SvrAddr");
             info.m_ExtDNS = svrAddr == null ? null : "http://" + svrAddr;
+            info.m_LocalStorFileProxy = Utils.GetTallanorSetting("FileProxyEndPoint");
             return info;
         }
 

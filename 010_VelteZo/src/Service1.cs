@@ -14,7 +14,6 @@ using Microsoft.WindowsAzure.StorageClient;
 using VelteZo;
 using System.Web;
 using System.Net;
-using wcfclient;
 
 namespace VelteZo
 {
@@ -63,7 +62,7 @@ namespace VelteZo
             if (user.AccessTicket.CheckSystemToken(SysToken) == false)
             {
                 result.Success = false;
-                result.Reason = user.FAILED_REASON.CURRENT_HOME_FOLDER_REMOVE.ToString();
+                result.Reason = user.FAILED_REASON.SYSTEMTOKEN_INVALID.ToString();
 
                 return result;
             }
@@ -221,7 +220,7 @@ namespace VelteZo
             return Dir(path, folderonly);
         }
 
-        private static string GetRealPath(string path, user.StorageInfo info)
+        internal static string GetRealPath(string path, user.StorageInfo info)
         {
             if ((info != null) && (string.IsNullOrEmpty(info.folder) == false))
             {
@@ -706,9 +705,10 @@ namespace VelteZo
                     string s = HttpUtility.UrlDecode(bd.Uri.AbsolutePath);
 
 
-                    if (s.Length > StorageInfo.bucket.Length + 2)
+                    // The container's own path: "/bucket" at Azure, "/account/bucket" at a path-style endpoint.
+                    if (s.Length > container.Uri.AbsolutePath.Length + 1)
                     {
-                        s = s.Substring(StorageInfo.bucket.Length+2);
+                        s = s.Substring(container.Uri.AbsolutePath.Length + 1);
                     }
 
                     if ((s == path ) || (s == Path2) || (s == (path + "/")))
@@ -1293,6 +1293,7 @@ namespace VelteZo
             {
                 CloudBlobContainer container = GetAzureContainer(StorageInfo);
 
+                path = GetRealPath(path, StorageInfo);
                 CloudBlob blob = container.GetBlobReference(path);
                 blob.FetchAttributes();
 
