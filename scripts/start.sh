@@ -108,6 +108,18 @@ if ! alive "$RUN/brasavex.pid"; then
 fi
 wait_for "Brasavex stand-in" curl -s -o /dev/null "http://127.0.0.1:$BRASAVEX_PORT/ws/"
 
+# Atmos stand-in (stubs/Atmos) for 006 gladatmos2: serves the shared subtenant/uid and secret that
+# root/gladatmos2/web.config names (Atmos2* keys) at its Atmos2AccessPoint, objects in run/atmos.
+atmos_setting() { sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" root/gladatmos2/web.config; }
+ATMOS_PORT=$(atmos_setting Atmos2AccessPoint | sed 's#.*:##')
+if ! alive "$RUN/atmos.pid"; then
+    nohup mono stubs/Atmos/bin/Debug/Atmos.exe "$RUN/atmos" "$ATMOS_PORT" \
+        "$(atmos_setting Atmos2Subtenant)/$(atmos_setting Atmos2UserID)" "$(atmos_setting Atmos2Secret)" \
+        </dev/null >>"$RUN/atmos.out" 2>&1 &
+    echo $! >"$RUN/atmos.pid"
+fi
+wait_for "Atmos stand-in" curl -s -o /dev/null "http://127.0.0.1:$ATMOS_PORT/rest/"
+
 # The monitor service (012); a lock left by a killed run would make mono-service exit silently.
 LOCK=$RUN/torletor.lock
 alive "$LOCK" || rm -f "$LOCK"

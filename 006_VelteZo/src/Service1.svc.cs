@@ -115,15 +115,12 @@ namespace VelteZo
          VelteZoDescriptor GSD = new  VelteZoDescriptor();
          GSD.fromXml(safeA);
 
-         if (GSD.AccessKeyId == "*gcs")
+         if (GSD.AccessKeyId == "*atmos2")
          {
-             string AccessKeyId = Utils.GetTallanorSetting("GCSAccessKey");
-             string SecretKey = Utils.GetTallanorSetting("GCSSecret");
-             string GCSBucket = Utils.GetTallanorSetting("GCSBucket");
-
-             GSD.AccessKeyId = AccessKeyId;
-             GSD.SecretKey = SecretKey;
-             GSD.Bucket = GCSBucket;
+             GSD.AccessKeyId = Utils.GetTallanorSetting("Atmos2Subtenant");
+             GSD.SecretKey = Utils.GetTallanorSetting("Atmos2Secret");
+             GSD.Bucket = Utils.GetTallanorSetting("Atmos2UserID");
+             GSD.AccessPoint = Utils.GetTallanorSetting("Atmos2AccessPoint");
          }
 
          info.GSD = GSD;
@@ -174,12 +171,12 @@ namespace VelteZo
             if(!realPath.EndsWith("/"))
                 realPath +="/";
 
+            ListOptions lo = new ListOptions();
             try
             {
                 // get a listing of the objects matching the path prefix
-                ObjectPath op = new ObjectPath(realPath);
+                ObjectPath op = new ObjectPath(DecoratePath(realPath));
 
-                ListOptions lo = new ListOptions();
                 lo.IncludeMetadata = true;
 
                 if (InMaxKeys != 0)
@@ -210,8 +207,8 @@ namespace VelteZo
                 return result;
             }
 
-            result.IsTruncated = false;
-            result.Marker = "";
+            result.IsTruncated = !String.IsNullOrEmpty(lo.Token);
+            result.Marker = lo.Token ?? "";
             result.Path = path;
             result.Contents = new List<FileNode>();
 
@@ -364,7 +361,7 @@ namespace VelteZo
                    EsuApi atmosApi = GetAtmosApi(storInfo);
                    int i = 100;
 
-                   string realPath = GetRealPath(path, storInfo) + "/";
+                   string realPath = DecoratePath(GetRealPath(path, storInfo) + "/");
                    
 
                     ObjectPath op = new ObjectPath(realPath );
@@ -445,7 +442,7 @@ namespace VelteZo
             try
             {
                EsuApi atmosApi = GetAtmosApi(storInfo);
-               ObjectPath op = new ObjectPath(GetRealPath(path, storInfo));
+               ObjectPath op = new ObjectPath(DecoratePath(GetRealPath(path, storInfo)));
                atmosApi.DeleteObject(op);
                result.Success = true;
 
@@ -492,13 +489,14 @@ namespace VelteZo
                 return result;
             }
 
-            path = GetRealPath(path, storInfo);
+            path = DecoratePath(GetRealPath(path, storInfo));
 
             string POSTString = path +"/";
 
 
             try
             {
+                name = DecoratePath(name);
                 int lastSep = path.LastIndexOf('/');
 
 
@@ -598,7 +596,7 @@ namespace VelteZo
                 if(!realPath.StartsWith("/"))
                     realPath ="/"+ realPath;
 
-                ObjectPath op = new ObjectPath(realPath );
+                ObjectPath op = new ObjectPath(DecoratePath(realPath));
                System.Net.HttpWebRequest request  = atmosApi.ReadObjectNoAction(op);
                 result.Success = true;
                 result.Url = request.RequestUri.AbsoluteUri;
@@ -827,7 +825,7 @@ namespace VelteZo
                 string realPath = GetRealPath(path, storInfo);
 
                 EsuApi atmosApi = GetAtmosApi(storInfo);
-                ObjectPath op = new ObjectPath(realPath);
+                ObjectPath op = new ObjectPath(DecoratePath(realPath));
 
 
                 MetadataList mdList = atmosApi.GetSystemMetadata(op, null);
@@ -1021,7 +1019,7 @@ namespace VelteZo
             GSD.Endpoint = estring;
 
             if (descSI.ServiceGuid == Guid.Empty)
-                descSI.ServiceGuid = user.Common.GooglePlugin;
+                descSI.ServiceGuid = user.Common.Atmos1ServiceGuid;
            
             GSD.Guid = descSI.ServiceGuid.ToString();
 
