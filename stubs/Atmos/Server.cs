@@ -218,20 +218,20 @@ namespace Atmos
         }
 
         // A directory's entries in name order, from the entry the token names, at most x-emc-limit of them;
-        // x-emc-token then names the next entry.
+        // x-emc-token then names the next entry (its UTF-8 bytes in hex).
         void List(HttpListenerRequest request, HttpListenerResponse response, string rel, string local)
         {
             var names = Directory.EnumerateFileSystemEntries(local).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToList();
             string token = request.Headers["x-emc-token"];
             if (token != null)
             {
-                string from = Encoding.UTF8.GetString(Convert.FromBase64String(token));
+                string from = Encoding.UTF8.GetString(Enumerable.Range(0, token.Length / 2).Select(i => Convert.ToByte(token.Substring(2 * i, 2), 16)).ToArray());
                 names = names.SkipWhile(n => string.CompareOrdinal(n, from) < 0).ToList();
             }
             int limit;
             if (int.TryParse(request.Headers["x-emc-limit"], out limit) && limit > 0 && names.Count > limit)
             {
-                response.Headers["x-emc-token"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(names[limit]));
+                response.Headers["x-emc-token"] = string.Concat(Encoding.UTF8.GetBytes(names[limit]).Select(c => c.ToString("x2")));
                 names = names.Take(limit).ToList();
             }
             bool meta = request.Headers["x-emc-include-meta"] == "1";
