@@ -21,6 +21,8 @@ stop_pid "$RUN/torletor.lock"
 stop_pid "$RUN/nginx.pid"
 # Brasavex stand-in (started by scripts/start.sh from stubs/Brasavex)
 stop_pid "$RUN/brasavex.pid"
+# Atmos stand-in (started by scripts/start.sh from stubs/Atmos)
+stop_pid "$RUN/atmos.pid"
 stop_pid "$RUN/fastcgi.pid"
 # azurite (stand-in for Azure Blob storage)
 stop_pid "$RUN/azurite.pid"
