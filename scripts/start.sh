@@ -122,6 +122,7 @@ fi
 wait_for azurite curl -s -o /dev/null http://127.0.0.1:10000/
 node stubs/azurite/container.js "$(azure_setting AzureBlobServiceURL)" "$(azure_setting AzureAccessKey)" \
     "$(azure_setting AzureSecret)" "$(azure_setting AzureBucket)"
+
 # Atmos stand-in (stubs/Atmos) for 006 gladatmos2: serves the shared subtenant/uid and secret that
 # root/gladatmos2/web.config names (Atmos2* keys) at its Atmos2AccessPoint, objects in run/atmos.
 atmos_setting() { sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" root/gladatmos2/web.config; }
@@ -131,6 +132,7 @@ if ! alive "$RUN/atmos.pid"; then
         "$(atmos_setting Atmos2Subtenant)/$(atmos_setting Atmos2UserID)" "$(atmos_setting Atmos2Secret)" \
         </dev/null >>"$RUN/atmos.out" 2>&1 &
     echo $! >"$RUN/atmos.pid"
+fi
 wait_for "Atmos stand-in" curl -s -o /dev/null "http://127.0.0.1:$ATMOS_PORT/rest/"
 
 # The monitor service (012); a lock left by a killed run would make mono-service exit silently.
