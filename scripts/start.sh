@@ -108,6 +108,21 @@ if ! alive "$RUN/brasavex.pid"; then
 fi
 wait_for "Brasavex stand-in" curl -s -o /dev/null "http://127.0.0.1:$BRASAVEX_PORT/ws/"
 
+# Swift stand-in (stubs/Swift) for 007 gladopens (v1 auth) and 011 gladhp (Keystone v2 auth): serves the
+# shared accounts of root/gladopens/web.config (AccessKey, Secret, Bucket) and root/gladhp/web.config
+# (HPCAccessKey tenant, HPCUsername, HPCSecret, HPCBucket, region HPCRegion) on 127.0.0.1 at the port of
+# HPCloud_AuthUrl, files in run/swift.
+swift_setting() { sed -n "s/.*key=\"$2\" value=\"\([^\"]*\)\".*/\1/p" "root/$1/web.config"; }
+SWIFT_PORT=$(swift_setting gladhp HPCloud_AuthUrl | sed 's#.*:\([0-9]*\)/.*#\1#')
+if ! alive "$RUN/swift.pid"; then
+    nohup mono stubs/Swift/bin/Debug/Swift.exe "$RUN/swift" "$SWIFT_PORT" "$(swift_setting gladhp HPCRegion)" \
+        "$(swift_setting gladopens AccessKey):$(swift_setting gladopens AccessKey):$(swift_setting gladopens Secret):$(swift_setting gladopens Bucket)" \
+        "$(swift_setting gladhp HPCAccessKey):$(swift_setting gladhp HPCUsername):$(swift_setting gladhp HPCSecret):$(swift_setting gladhp HPCBucket)" \
+        </dev/null >>"$RUN/swift.out" 2>&1 &
+    echo $! >"$RUN/swift.pid"
+fi
+wait_for "Swift stand-in" curl -s -o /dev/null "http://127.0.0.1:$SWIFT_PORT/auth/v1.0"
+
 # The monitor service (012); a lock left by a killed run would make mono-service exit silently.
 LOCK=$RUN/torletor.lock
 alive "$LOCK" || rm -f "$LOCK"

@@ -21,6 +21,8 @@ stop_pid "$RUN/torletor.lock"
 stop_pid "$RUN/nginx.pid"
 # Brasavex stand-in (started by scripts/start.sh from stubs/Brasavex)
 stop_pid "$RUN/brasavex.pid"
+# Swift stand-in (started by scripts/start.sh from stubs/Swift)
+stop_pid "$RUN/swift.pid"
 stop_pid "$RUN/fastcgi.pid"
 # s3rver (stand-in for Amazon S3 and S3-compatible storage)
 stop_pid "$RUN/s3rver.pid"

@@ -258,7 +258,6 @@ namespace VelteZo
                 return dirRes;
             }
             dirRes.Path = path;
-            dirRes.Success = true;
             return dirRes;
 
 
@@ -357,7 +356,7 @@ namespace VelteZo
                 OpenStackDirResult dirlist = conn.GetContainerItemListXml(StorageInfo.bucket, ParameterSet);
 
 
-                if (dirlist.files != null && dirlist.files.Count != 0)
+                if (dirlist != null && dirlist.files != null && dirlist.files.Count != 0)
                 {
                     res.Success = false;
                     res.Reason = FAILED_REASON.DirAlreadyExist.ToString("f");
@@ -610,10 +609,10 @@ namespace VelteZo
                     ParameterSet[GetListParameters.Delimiter] = "/";
                     dirlist = conn.GetContainerItemListXml(info.bucket, ParameterSet);
 
-                    bool haveSubDir = true;
+                    bool haveSubDir = false;
                     if (dirlist.files != null && dirlist.files.Count > 0)
                     {
-                        haveSubDir = false;
+                        haveSubDir = true;
                     }
 
                     if (haveSubDir)

@@ -1,4 +1,3 @@
-using datacontract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +10,7 @@ using System.ServiceModel.Configuration;
 
 using System.Diagnostics;
 
-using userlib;
+using userlib = VelteZo;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Channels;
 
@@ -178,7 +177,7 @@ namespace VelteZo
 
 
 
-            store.ServiceType = user.SERVICE_TYPE.OPENSTACK_SWIFT;
+            store.ServiceType = (int)user.STORAGESERVICETYPE.OpenStack;
             store.Endpoint = Url;
 
       if (SInfo.ServiceGuid == Guid.Empty)
@@ -740,6 +739,7 @@ namespace VelteZo
 
 
                                         NeedMoreLoop = !String.IsNullOrEmpty(dirlist.marker);
+                                        parameters[Rackspace.CloudFiles.GetListParameters.StartMarker] = dirlist.marker;
                                     } while (NeedMoreLoop == true);
                                 }
 
