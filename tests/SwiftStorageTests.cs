@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
+using user;
+using VelteZo;
+using Xunit;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The Swift storage services over HTTP against the Swift stand-in: OpenStack (007) at
+    /// :8080/gladopens/g.svc/ with v1 auth and HP Cloud (011) at :8080/gladhp/g.svc/ with Keystone v2 auth,
+    /// each test in its own folder of the shared containers, named by the descriptor in x-glad-storeconfig.
+    /// </summary>
+    public class SwiftStorageTests
+    {
+        const string Host = "http://localhost:8080/", V1 = "http://127.0.0.1:8093/auth/v1.0", Keystone = "http://127.0.0.1:8093/v2.0/";
+
+        readonly string folder = "t" + Guid.NewGuid().ToString("N");
+
+        /// <summary>A descriptor of the app's shared account (or another key, user or access point) in the test's folder.</summary>
+        string Store(string app, string key = null, string user = null, string accessPoint = null)
+        {
+            var d = app == "gladopens"
+                ? new VelteZoDescriptor { AccessKeyId = user ?? "opens", SecretKey = key ?? "opens-key", Bucket = "gladopens", AccessPoint = accessPoint ?? V1 }
+                : new VelteZoDescriptor { AccessKeyId = user ?? "gladhp", UserName = user ?? "hp", SecretKey = key ?? "hp-secret", Bucket = "gladhp", AccessPoint = Keystone, StorageRegion = "region-a" };
+            d.Folder = folder;
+            d.Endpoint = Host + app + "/g.svc/";
+            return d.toXml();
+        }
+
+        static (HttpStatusCode status, string body) Raw(string method, string url, string store, string body = null, params string[] headers)
+        {
+            var req = (HttpWebRequest)WebRequest.Create(url);
+            req.Method = method;
+            if (store != null) req.Headers["x-glad-storeconfig"] = store;
+            for (int i = 0; i < headers.Length; i += 2) req.Headers[headers[i]] = headers[i + 1];
+            if (method == "PUT" || method == "POST")
+            {
+                if (body != null) req.ContentType = "application/xml; charset=utf-8";
+                byte[] b = Encoding.UTF8.GetBytes(body ?? "");
+                req.ContentLength = b.Length;
+                using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
+            }
+            HttpWebResponse resp;
+            try { resp = (HttpWebResponse)req.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
+            using (resp)
+            using (var reader = new StreamReader(resp.GetResponseStream()))
+                return (resp.StatusCode, reader.ReadToEnd());
+        }
+
+        /// <summary>A call with the descriptor; a JSON reply is read as XML of the same names.</summary>
+        XElement Call(string app, string method, string op, params string[] headers) => Parse(Raw(method, Host + app + "/g.svc/" + op, Store(app), null, headers).body);
+
+        static XElement Parse(string body) => body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
+
+        static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
+
+        static string[] Keys(XElement dir) => dir.Descendants().Where(e => e.Name.LocalName == "Key").Select(e => e.Value).ToArray();
+
+        /// <summary>Sends the request a session hands back: its URL, method and the X-Auth-Token it names.</summary>
+        static string Send(XElement session, string method, string body = null, string manifest = null)
+        {
+            var req = new HttpRequestMessage(new HttpMethod(method), Field(session, "Url"));
+            req.Headers.Add("X-Auth-Token", session.Descendants().First(e => e.Value == "X-Auth-Token").ElementsAfterSelf().First().Value);
+            if (manifest != null) req.Headers.Add("X-Object-Manifest", manifest);
+            if (body != null) req.Content = new StringContent(body);
+            using (var http = new HttpClient())
+            {
+                HttpResponseMessage resp = http.SendAsync(req).Result;
+                Assert.True(resp.IsSuccessStatusCode, resp.ReasonPhrase);
+                return resp.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        void Upload(string app, string path, string text)
+        {
+            XElement session = Call(app, "PUT", "session/" + path);
+            Assert.Equal("buildrequest", Field(session, "NextStep"));
+            Send(session, "PUT", text);
+        }
+
+        [Theory, InlineData("gladopens", "openstack"), InlineData("gladhp", "hpcloud")]
+        public void Swift_Hello(string app, string name)
+        {
+            Assert.Contains("IVelteZo(" + name + " stor) @ 127.0.0.1", Raw("GET", Host + app + "/g.svc/helloworld", null).body);
+            Assert.Contains("Hello World2", Raw("GET", Host + app + "/g.svc/helloworld2", null).body);
+        }
+
+        [Theory, InlineData("gladopens", "DirAlreadyExist", "DirHaveSubDirs"), InlineData("gladhp", "OBJECT_ALREADY_EXIST", "RMDIR_NOT_EMPTY")]
+        public void Swift_DirMkdirRmdirWithPaging(string app, string exists, string hasSubDirs)
+        {
+            Assert.Equal("true", Field(Call(app, "PUT", "dir/A"), "Success"));
+            Assert.Equal("true", Field(Call(app, "PUT", "jsondir/A/Sub"), "Success"));
+            Assert.Equal(exists, Field(Call(app, "PUT", "dir/A"), "Reason"));
+            foreach (string name in new[] { "1.txt", "2.txt", "3.txt" }) Upload(app, "A/" + name, name);
+
+            // Pages of three names (the folder's own marker is the first); a page's last object name is the next one's marker.
+            Assert.Equal(new[] { "1.txt", "2.txt" }, Keys(Call(app, "GET", "dir/A", "max-keys", "3")));
+            XElement rest = Call(app, "GET", "dir/A", "max-keys", "3", "key-marker", folder + "/A/2.txt");
+            Assert.Equal(new[] { "3.txt", "Sub" }, Keys(rest));
+            Assert.Equal("5", rest.Descendants().First(e => e.Name.LocalName == "Size").Value);
+            Assert.Contains("Sub", Keys(Call(app, "GET", "jsondir/A")));
+
+            // A folder with sub-folders stays; an empty one and one of files go.
+            Assert.Equal(hasSubDirs, Field(Call(app, "DELETE", "dir/A"), "Reason"));
+            Assert.Equal("true", Field(Call(app, "DELETE", "jsondir/A/Sub"), "Success"));
+            Assert.Equal("true", Field(Call(app, "DELETE", "dir/A"), "Success"));
+            Assert.Empty(Keys(Call(app, "GET", "dir/")));
+        }
+    }
+}
