@@ -25,11 +25,12 @@ namespace Enterprise.Tests
         readonly string folder = "t" + Guid.NewGuid().ToString("N");
 
         /// <summary>A descriptor of the app's shared account (or another key, user or access point) in the test's folder.</summary>
-        string Store(string app, string key = null, string user = null, string accessPoint = null)
+        string Store(string app, string key = null, string user = null, string accessPoint = null, string bucket = null)
         {
             var d = app == "gladopens"
                 ? new VelteZoDescriptor { AccessKeyId = user ?? "opens", SecretKey = key ?? "opens-key", Bucket = "gladopens", AccessPoint = accessPoint ?? V1 }
                 : new VelteZoDescriptor { AccessKeyId = user ?? "gladhp", UserName = user ?? "hp", SecretKey = key ?? "hp-secret", Bucket = "gladhp", AccessPoint = Keystone, StorageRegion = "region-a" };
+            d.Bucket = bucket ?? d.Bucket;
             d.Folder = folder;
             d.Endpoint = Host + app + "/g.svc/";
             return d.toXml();
@@ -66,9 +67,9 @@ namespace Enterprise.Tests
         static string[] Keys(XElement dir) => dir.Descendants().Where(e => e.Name.LocalName == "Key").Select(e => e.Value).ToArray();
 
         /// <summary>Sends the request a session hands back: its URL, method and the X-Auth-Token it names.</summary>
-        static string Send(XElement session, string method, string body = null, string manifest = null)
+        static string Send(XElement session, string method, string body = null, string manifest = null, string suffix = "")
         {
-            var req = new HttpRequestMessage(new HttpMethod(method), Field(session, "Url"));
+            var req = new HttpRequestMessage(new HttpMethod(method), Field(session, "Url") + suffix);
             req.Headers.Add("X-Auth-Token", session.Descendants().First(e => e.Value == "X-Auth-Token").ElementsAfterSelf().First().Value);
             if (manifest != null) req.Headers.Add("X-Object-Manifest", manifest);
             if (body != null) req.Content = new StringContent(body);
@@ -94,8 +95,8 @@ namespace Enterprise.Tests
             Assert.Contains("Hello World2", Raw("GET", Host + app + "/g.svc/helloworld2", null).body);
         }
 
-        [Theory, InlineData("gladopens", "DirAlreadyExist", "DirHaveSubDirs"), InlineData("gladhp", "OBJECT_ALREADY_EXIST", "RMDIR_NOT_EMPTY")]
-        public void Swift_DirMkdirRmdirWithPaging(string app, string exists, string hasSubDirs)
+        [Theory, InlineData("gladopens", "DirAlreadyExist", "DirHaveSubDirs", "DirNotExist"), InlineData("gladhp", "OBJECT_ALREADY_EXIST", "RMDIR_NOT_EMPTY", "CONNECT_TO_BUCKET_FAILED")]
+        public void Swift_DirMkdirRmdirWithPaging(string app, string exists, string hasSubDirs, string noContainer)
         {
             Assert.Equal("true", Field(Call(app, "PUT", "dir/A"), "Success"));
             Assert.Equal("true", Field(Call(app, "PUT", "jsondir/A/Sub"), "Success"));
@@ -114,6 +115,108 @@ namespace Enterprise.Tests
             Assert.Equal("true", Field(Call(app, "DELETE", "jsondir/A/Sub"), "Success"));
             Assert.Equal("true", Field(Call(app, "DELETE", "dir/A"), "Success"));
             Assert.Empty(Keys(Call(app, "GET", "dir/")));
+
+            // A missing container fails the listing.
+            XElement missing = Parse(Raw("GET", Host + app + "/g.svc/dir/", Store(app, bucket: "nosuch")).body);
+            Assert.Equal("false", Field(missing, "Success"));
+            Assert.Equal(noContainer, Field(missing, "Reason"));
+        }
+
+        [Theory, InlineData("gladopens"), InlineData("gladhp")]
+        public void Swift_SessionsAndFileInfo(string app)
+        {
+            // Upload (each entry point) and download sessions hand out the object's request, sent here.
+            Upload(app, "d.txt", "some bytes");
+            Assert.Equal("some bytes", Send(Call(app, "GET", "session/d.txt"), "GET"));
+            Assert.Equal("some bytes", Send(Call(app, "GET", "jsonsession/d.txt"), "GET"));
+            foreach (string op in new[] { "jsonsession/e.txt", "file/e.txt" })
+                Assert.EndsWith("/" + folder + "/e.txt", Field(Call(app, "PUT", op), "Url"));
+            Assert.Equal("true", Field(Call(app, "GET", "fileinfo/d.txt"), "FileExist"));
+        }
+
+        [Fact]
+        public void Swift_HpLargeObject()
+        {
+            // Swift multipart: the segments under <name>/largefile/, then the manifest; reading joins them and deleting drops them.
+            XElement session = Call("gladhp", "PUT", "session/big.bin", "x-glad-uploadcap", "swiftmultipart");
+            Assert.Equal("swiftmultipart", Field(session, "NextStep"));
+            foreach (string part in new[] { "1", "2" })
+                Send(session, "PUT", "part" + part, null, "/largefile/" + part);
+            Send(session, "PUT", "", "gladhp/" + folder + "/big.bin/largefile/");
+            Assert.Equal("part1part2", Send(Call("gladhp", "GET", "session/big.bin"), "GET"));
+            Assert.Equal("true", Field(Call("gladhp", "DELETE", "file/big.bin"), "Success"));
+            Assert.Empty(Keys(Call("gladhp", "GET", "dir/")));
+        }
+
+        [Theory, InlineData("gladopens", "RenameNameAlreadyExist", "DirHaveSubDirs"), InlineData("gladhp", "OBJECT_ALREADY_EXIST", "RENAME_FOLDER_FAILED_NOT_EMPTY")]
+        public void Swift_DeleteRename(string app, string exists, string notEmpty)
+        {
+            Assert.Equal("true", Field(Call(app, "PUT", "dir/F"), "Success"));
+            Upload(app, "F/a.txt", "a");
+            Upload(app, "F/b.txt", "b");
+
+            // A file is renamed, not onto a name that exists; a folder only while empty.
+            Assert.Equal(exists, Field(Call(app, "PUT", "rename/F/a.txt?name=b.txt"), "Reason"));
+            Assert.Equal("true", Field(Call(app, "PUT", "rename/F/a.txt?name=c.txt"), "Success"));
+            Assert.Equal(notEmpty, Field(Call(app, "PUT", "jsonrename/F", "x-glad-newname", "G"), "Reason"));
+            Assert.Equal("true", Field(Call(app, "PUT", "dir/E"), "Success"));
+            Assert.Equal("true", Field(Call(app, "PUT", "rename/E?name=E2"), "Success"));
+            Assert.Equal(new[] { "E2", "F" }, Keys(Call(app, "GET", "dir/")));
+            Assert.Equal(new[] { "b.txt", "c.txt" }, Keys(Call(app, "GET", "dir/F")));
+
+            Assert.Equal("true", Field(Call(app, "DELETE", "file/F/c.txt"), "Success"));
+            Assert.Equal("true", Field(Call(app, "DELETE", "jsonfile/F/b.txt"), "Success"));
+            Assert.Empty(Keys(Call(app, "GET", "dir/F")));
+        }
+
+        [Fact]
+        public void Swift_HpMoveCopyAndPluginInfo()
+        {
+            Upload("gladhp", "F/a.txt", "a");
+            Upload("gladhp", "F/b.txt", "b");
+            Assert.Equal("true", Field(Call("gladhp", "PUT", "movefile/F/a.txt", "x-glad-newname", "H/a.txt", "x-glad-copyonly", "true"), "Success"));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Keys(Call("gladhp", "GET", "dir/F")));
+            Assert.Equal("true", Field(Call("gladhp", "PUT", "movefolderfiles/F", "x-glad-newname", "G"), "Success"));
+            Assert.Empty(Keys(Call("gladhp", "GET", "dir/F")));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Keys(Call("gladhp", "GET", "dir/G")));
+            Assert.Equal("a", Send(Call("gladhp", "GET", "session/H/a.txt"), "GET"));
+            Assert.Equal("true", Field(Call("gladhp", "GET", "storageplugininfo"), "FileMove"));
+        }
+
+        [Theory, InlineData("gladopens", "*"), InlineData("gladhp", "*hpcloud")]
+        public void Swift_Signup(string app, string shared)
+        {
+            string email;
+            UserMgmtLib user = UserMgmtTests.NewTenant(out email);
+            string g = Host + app + "/g.svc/", body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
+                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), new SignupInfo().toXml()),
+                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
+
+            // Without the system token nothing is made.
+            Assert.Equal("false", Field(XElement.Parse(Raw("POST", g + "signupservice", null, body, "x-glad-token", user.x_glad_token).body), "Success"));
+
+            XElement result = XElement.Parse(Raw("POST", g + "signupservice", null, body,
+                "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
+            Assert.Equal("true", Field(result, "Success"));
+            var descriptor = new VelteZoDescriptor();
+            descriptor.fromXml(Field(result, "Context"));
+            Assert.Equal(g, descriptor.Endpoint);
+            Assert.Equal(shared, descriptor.AccessKeyId);
+            Assert.Equal(Common.ServiceType_Main, descriptor.ServiceType);
+            Assert.Equal(new[] { "Documents", "Pictures" }, Keys(Parse(Raw("GET", g + "dir/", descriptor.toXml()).body)));
+        }
+
+        [Fact]
+        public void Swift_AuthKindsAndWrongKey()
+        {
+            // v1 auth at a named cloud (the address its setting gives) and Keystone v2 tokens both reach the store.
+            Assert.Equal("true", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/N", Store("gladopens", accessPoint: "RACK_US")).body), "Success"));
+            Assert.Equal(new[] { "N" }, Keys(Call("gladopens", "GET", "dir/")));
+            Assert.Equal("true", Field(Call("gladhp", "PUT", "dir/K"), "Success"));
+
+            // A wrong key is refused by either kind.
+            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/W", Store("gladopens", "wrong", accessPoint: "Internal")).body), "Reason"));
+            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladhp/g.svc/dir/W", Store("gladhp", "wrong", "opens")).body), "Reason"));
         }
     }
 }

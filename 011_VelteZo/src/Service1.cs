@@ -479,8 +479,6 @@ namespace VelteZo
 
           Res.Path = path;
 
-            Res.Success = true;
-
             return Res;
         }
 
