@@ -36,7 +36,7 @@ namespace Enterprise.Tests
             return d.toXml();
         }
 
-        static (HttpStatusCode status, string body) Raw(string method, string url, string store, string body = null, params string[] headers)
+        static string Raw(string method, string url, string store, string body = null, params string[] headers)
         {
             var req = (HttpWebRequest)WebRequest.Create(url);
             req.Method = method;
@@ -54,11 +54,11 @@ namespace Enterprise.Tests
             catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
             using (resp)
             using (var reader = new StreamReader(resp.GetResponseStream()))
-                return (resp.StatusCode, reader.ReadToEnd());
+                return reader.ReadToEnd();
         }
 
         /// <summary>A call with the descriptor; a JSON reply is read as XML of the same names.</summary>
-        XElement Call(string app, string method, string op, params string[] headers) => Parse(Raw(method, Host + app + "/g.svc/" + op, Store(app), null, headers).body);
+        XElement Call(string app, string method, string op, params string[] headers) => Parse(Raw(method, Host + app + "/g.svc/" + op, Store(app), null, headers));
 
         static XElement Parse(string body) => body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
 
@@ -91,8 +91,8 @@ namespace Enterprise.Tests
         [Theory, InlineData("gladopens", "openstack"), InlineData("gladhp", "hpcloud")]
         public void Swift_Hello(string app, string name)
         {
-            Assert.Contains("IVelteZo(" + name + " stor) @ 127.0.0.1", Raw("GET", Host + app + "/g.svc/helloworld", null).body);
-            Assert.Contains("Hello World2", Raw("GET", Host + app + "/g.svc/helloworld2", null).body);
+            Assert.Contains("IVelteZo(" + name + " stor) @ 127.0.0.1", Raw("GET", Host + app + "/g.svc/helloworld", null));
+            Assert.Contains("Hello World2", Raw("GET", Host + app + "/g.svc/helloworld2", null));
         }
 
         [Theory, InlineData("gladopens", "DirAlreadyExist", "DirHaveSubDirs", "DirNotExist"), InlineData("gladhp", "OBJECT_ALREADY_EXIST", "RMDIR_NOT_EMPTY", "CONNECT_TO_BUCKET_FAILED")]
@@ -117,7 +117,7 @@ namespace Enterprise.Tests
             Assert.Empty(Keys(Call(app, "GET", "dir/")));
 
             // A missing container fails the listing.
-            XElement missing = Parse(Raw("GET", Host + app + "/g.svc/dir/", Store(app, bucket: "nosuch")).body);
+            XElement missing = Parse(Raw("GET", Host + app + "/g.svc/dir/", Store(app, bucket: "nosuch")));
             Assert.Equal("false", Field(missing, "Success"));
             Assert.Equal(noContainer, Field(missing, "Reason"));
         }
@@ -193,30 +193,30 @@ namespace Enterprise.Tests
                 new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
 
             // Without the system token nothing is made.
-            Assert.Equal("false", Field(XElement.Parse(Raw("POST", g + "signupservice", null, body, "x-glad-token", user.x_glad_token).body), "Success"));
+            Assert.Equal("false", Field(XElement.Parse(Raw("POST", g + "signupservice", null, body, "x-glad-token", user.x_glad_token)), "Success"));
 
             XElement result = XElement.Parse(Raw("POST", g + "signupservice", null, body,
-                "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
+                "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")));
             Assert.Equal("true", Field(result, "Success"));
             var descriptor = new VelteZoDescriptor();
             descriptor.fromXml(Field(result, "Context"));
             Assert.Equal(g, descriptor.Endpoint);
             Assert.Equal(shared, descriptor.AccessKeyId);
             Assert.Equal(Common.ServiceType_Main, descriptor.ServiceType);
-            Assert.Equal(new[] { "Documents", "Pictures" }, Keys(Parse(Raw("GET", g + "dir/", descriptor.toXml()).body)));
+            Assert.Equal(new[] { "Documents", "Pictures" }, Keys(Parse(Raw("GET", g + "dir/", descriptor.toXml()))));
         }
 
         [Fact]
         public void Swift_AuthKindsAndWrongKey()
         {
             // v1 auth at a named cloud (the address its setting gives) and Keystone v2 tokens both reach the store.
-            Assert.Equal("true", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/N", Store("gladopens", accessPoint: "RACK_US")).body), "Success"));
+            Assert.Equal("true", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/N", Store("gladopens", accessPoint: "RACK_US"))), "Success"));
             Assert.Equal(new[] { "N" }, Keys(Call("gladopens", "GET", "dir/")));
             Assert.Equal("true", Field(Call("gladhp", "PUT", "dir/K"), "Success"));
 
             // A wrong key is refused by either kind.
-            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/W", Store("gladopens", "wrong", accessPoint: "Internal")).body), "Reason"));
-            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladhp/g.svc/dir/W", Store("gladhp", "wrong", "opens")).body), "Reason"));
+            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/W", Store("gladopens", "wrong", accessPoint: "Internal"))), "Reason"));
+            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladhp/g.svc/dir/W", Store("gladhp", "wrong", "opens"))), "Reason"));
         }
     }
 }
