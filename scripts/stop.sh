@@ -23,6 +23,8 @@ stop_pid "$RUN/nginx.pid"
 stop_pid "$RUN/brasavex.pid"
 # Atmos stand-in (started by scripts/start.sh from stubs/Atmos)
 stop_pid "$RUN/atmos.pid"
+# Swift stand-in (started by scripts/start.sh from stubs/Swift)
+stop_pid "$RUN/swift.pid"
 stop_pid "$RUN/fastcgi.pid"
 # azurite (stand-in for Azure Blob storage)
 stop_pid "$RUN/azurite.pid"
