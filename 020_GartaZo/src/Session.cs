@@ -34,6 +34,17 @@ namespace GartaZo
             this.accountLogin.Login();
         }
 
+        /// <summary>
+        /// Logs in at once as a master account, which manages its child accounts and can act on
+        /// their files (ImpersonateUser).
+        /// </summary>
+        public static MasterAccountSession LoginMasterAccount(string appKey, string userName, string password, string appName, string endpoint)
+        {
+            AccountLogin login = new AccountLogin(appKey, userName, appName, password, endpoint);
+            login.Login();
+            return new MasterAccountSession(login);
+        }
+
         public string MakeAbsolutePath(string path)
         {
             return Utilities.MakeAbsolutePath(this.accountLogin.AppName, this.username, path);

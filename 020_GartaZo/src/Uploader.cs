@@ -184,8 +184,8 @@ namespace GartaZo
                     }
                     totalUploadFileSize += fInfo.Length;
                 }
-                // The common root is worked out from backslash-separated segments, so relative
-                // destination paths depend on Windows-style input paths.
+                // The folders the paths share make the common root; what follows it is kept under
+                // the destination.
                 PerformUpload(localPaths, GetCommonPathRoot(localPaths));
             }
             catch (System.Exception)
@@ -211,30 +211,29 @@ namespace GartaZo
                 {
                     throw new System.Exception("The following path is invalid: " + path);
                 }
+                string dPath = destinationPath;
+                // The relative path is the part of the file path after the common root, so the
+                // root must be strictly shorter than the file path.
+                if (commonPathRoot.Length >= fInfo.FullName.Length)
+                {
+                    throw new SDKException("There is a bug in the SDK.");
+                }
+                string relPath = path.Substring(commonPathRoot.Length);
+                // Ensures exactly one slash between the destination folder and the relative
+                // path, which is then converted to forward slashes.
+                if (dPath[dPath.Length - 1] != '/')
+                {
+                    dPath = dPath + '/';
+                }
+                dPath = dPath + relPath.Replace("\\", "/");
                 if (ShouldPerformSOAPUpload(fInfo))
                 {
-                    string dPath = destinationPath;
-                    // The relative path is the part of the file path after the common root, so the
-                    // root must be strictly shorter than the file path.
-                    if (commonPathRoot.Length >= fInfo.FullName.Length)
-                    {
-                        throw new SDKException("There is a bug in the SDK.");
-                    }
-                    string relPath = path.Substring(commonPathRoot.Length);
-                    // Ensures exactly one slash between the destination folder and the relative
-                    // path, which is then converted to forward slashes.
-                    if (dPath[dPath.Length - 1] != '/')
-                    {
-                        dPath = dPath + '/';
-                    }
-                    dPath = dPath + relPath.Replace("\\", "/");
                     PerformSOAPUpload(fInfo, dPath);
                 }
                 else
                 {
-                    // The form post sends destinationPath as the target folder, and the relative
-                    // path is not passed on.
-                    PerformHTTPUpload(fInfo);
+                    // The form post names the file's folder, which keeps the relative path.
+                    PerformHTTPUpload(fInfo, dPath.Substring(0, dPath.LastIndexOf('/') + 1));
                 }
             }
             isUploadDone = true;
@@ -339,7 +338,7 @@ namespace GartaZo
         /// URL-encoded destination folder in the query string, then reads a Response XML whose
         /// ResponseCode of 0 means success.
         /// </summary>
-        private void PerformHTTPUpload(FileInfo fInfo)
+        private void PerformHTTPUpload(FileInfo fInfo, string destinationPath)
         {
             UploadNode uploadNode = Utilities.GetUploadNode(accountLogin, fInfo.Length);
             string uploadURL = "https://" + uploadNode.Host + "/Upload.ashx?uploadToken=" + uploadNode.AccessToken + "&destFolderPath=" + HttpUtility.UrlEncode(destinationPath);
@@ -404,14 +403,9 @@ namespace GartaZo
             XmlNode responseCodeNode = responseNode.SelectSingleNode("ResponseCode");
 
             // Parses the service's status. Any non-zero code marks the upload as done and raises
-            // BrasavexException with the service's error message.
+            // BrasavexException with the service's error message. The bytes were counted as sent.
             int responseCode = int.Parse(responseCodeNode.InnerText);
-            if (responseCode == 0)
-            {
-                // Update uploaded bytes
-                totalBytesUploaded += fInfo.Length;
-            }
-            else
+            if (responseCode != 0)
             {
                 hasUploadBegun = false;
                 isUploadDone = true;
@@ -421,7 +415,7 @@ namespace GartaZo
         }
 
         /// <summary>
-        /// Returns the leading backslash-separated folder segments shared by all paths, joined with
+        /// Returns the leading folder segments (separated by backslash or slash) shared by all paths, joined with
         /// '/' and ending in '/'. The first path's final segment, the file name, is dropped. For
         /// C:\a\b\x.txt and C:\a\c\y.txt the result is "C:/a/".
         /// </summary>
@@ -434,7 +428,7 @@ namespace GartaZo
                 string localPath = paths[i];
                 string[] path = localPath.Split(new char[]
 				{
-					'\\'
+					'\\', '/'
 				});
                 if (pathSplit == null)
                 {

@@ -3,6 +3,10 @@
 // with <Response><ResponseCode>..</ResponseCode>..</Response> as the SDK parses it, takes uploads at
 // upload.ashx and serves download links, keeping the files under ROOT/<appName>/<userName>/.
 // Paths starting with "//" are //appName/userName/...; others are relative to the session's user.
+// An account given on the command line is a master account: it makes child accounts (kept with
+// their limits and notes while the stand-in runs) and acts on their files, as the SDK's
+// impersonation does. The SDK's own uploader posts over https to the upload node: a second
+// listener on a free port, with a certificate made at start (written to ROOT/upload.cer).
 // Usage: mono Brasavex.exe ROOT PORT appKey:appName:userName:password ...   (binds 127.0.0.1 only)
 using System;
 using System.Collections.Generic;
@@ -11,12 +15,16 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Xml.Linq;
+using Mono.Security.Interface;
+using Mono.Security.X509;
 
 namespace Brasavex
 {
@@ -28,15 +36,30 @@ namespace Brasavex
             public Fault(int code, string message) : base(message) { Code = code; }
         }
 
+        class Account
+        {
+            public string AppKey, AppName, User, Password, Parent, Notes = "";
+            public readonly Dictionary<string, long> Limits = new Dictionary<string, long>();
+            public string Id { get { return AppName + "/" + User; } }
+        }
+
         // A session ('S', Target = "app/user"), upload ('U', same) or download ('D', Target = local file).
         class Grant { public char Kind; public string Target; public DateTime Expires; }
+
+        // The limits SetAccountLimits takes; StorageAmount (bytes, 0 for no limit) is held to at upload.
+        static readonly string[] LimitFeatures = { "StorageAmount", "DownloadBandwidthAmount", "FileSizeDownloadLimit", "UploadBandwidthAmount" };
 
         // A session ends 20 minutes after its last command, or at Logout.
         static readonly TimeSpan SessionLifetime = TimeSpan.FromMinutes(20);
 
         readonly string root, host;
-        readonly string[][] accounts;
+        readonly List<Account> accounts;
+        readonly HashSet<string> hosted = new HashSet<string>();
         readonly HttpListener listener = new HttpListener();
+        HttpListener tls;
+        string tlsHost;
+
+        public X509Certificate2 Certificate { get; private set; }
         readonly Dictionary<string, Grant> grants = new Dictionary<string, Grant>();
         readonly Dictionary<string, Dictionary<string, string>> metadata = new Dictionary<string, Dictionary<string, string>>();
 
@@ -44,7 +67,8 @@ namespace Brasavex
         {
             this.root = Path.GetFullPath(root).TrimEnd('/');
             this.host = "127.0.0.1:" + port;
-            this.accounts = accounts.Select(a => a.Split(new[] { ':' }, 4)).ToArray();
+            this.accounts = accounts.Select(a => a.Split(new[] { ':' }, 4))
+                .Select(a => new Account { AppKey = a[0], AppName = a[1], User = a[2], Password = a[3] }).ToList();
             listener.Prefixes.Add("http://" + host + "/");
         }
 
@@ -57,20 +81,38 @@ namespace Brasavex
         public Server Start()
         {
             Directory.CreateDirectory(root);
-            listener.Start();
-            new Thread(() =>
+            var rsa = new RSACryptoServiceProvider(2048);
+            var builder = new X509CertificateBuilder(3) { SerialNumber = Guid.NewGuid().ToByteArray(), IssuerName = "CN=127.0.0.1",
+                SubjectName = "CN=127.0.0.1", NotBefore = DateTime.UtcNow.AddDays(-1), NotAfter = DateTime.UtcNow.AddYears(1), SubjectPublicKey = rsa, Hash = "SHA256" };
+            var pkcs12 = new PKCS12 { Password = "upload" };
+            pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(rsa)));
+            pkcs12.AddPkcs8ShroudedKeyBag(rsa);
+            Certificate = new X509Certificate2(pkcs12.GetBytes(), "upload");
+            System.IO.File.WriteAllBytes(Path.Combine(root, "upload.cer"), Certificate.RawData);
+            tls = MonoTlsProviderFactory.CreateHttpListener(Certificate);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            tlsHost = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            tls.Prefixes.Add("https://" + tlsHost + "/");
+            foreach (var each in new[] { listener, tls })
             {
-                while (listener.IsListening)
+                var serving = each;
+                serving.Start();
+                new Thread(() =>
                 {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            }) { IsBackground = true }.Start();
+                    while (serving.IsListening)
+                    {
+                        HttpListenerContext context;
+                        try { context = serving.GetContext(); } catch (Exception) { return; }
+                        ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                    }
+                }) { IsBackground = true }.Start();
+            }
             return this;
         }
 
-        public void Dispose() { listener.Close(); }
+        public void Dispose() { listener.Close(); tls.Close(); }
 
         void Handle(HttpListenerContext context)
         {
@@ -109,21 +151,26 @@ namespace Brasavex
             var reply = new XElement("Response", new XElement("ResponseCode", 0));
             if (name == "Login")
             {
-                var account = accounts.FirstOrDefault(a => a[0] == form["appKey"]);
-                if (account == null)
-                    throw new Fault(65004, "Application key is invalid.");
-                account = accounts.FirstOrDefault(a => a[0] == form["appKey"] && a[2] == form["userName"] && a[3] == form["password"]);
+                Account account;
+                lock (accounts)
+                {
+                    if (!accounts.Any(a => a.AppKey == form["appKey"]))
+                        throw new Fault(65004, "Application key is invalid.");
+                    account = accounts.FirstOrDefault(a => a.AppKey == form["appKey"] && a.User == form["userName"] && a.Password == form["password"]);
+                }
                 if (account == null)
                     throw new Fault(65012, "Invalid User Name / Password.");
-                Directory.CreateDirectory(Path.Combine(root, account[1], account[2]));
-                reply.Add(new XElement("SessionToken", NewGrant('S', account[1] + "/" + account[2], SessionLifetime)));
+                Directory.CreateDirectory(Path.Combine(root, account.Id));
+                reply.Add(new XElement("SessionToken", NewGrant('S', account.Id, SessionLifetime)));
                 return reply;
             }
             Grant session = Find(form["sessionToken"], 'S');
             if (session == null)
                 throw new Fault(80006, "Invalid session token.");
             session.Expires = DateTime.UtcNow + SessionLifetime;
-            string userRoot = Path.Combine(root, session.Target);
+            Account me, child;
+            lock (accounts)
+                me = accounts.Single(a => a.Id == session.Target);
             switch (name)
             {
                 case "Logout":
@@ -146,7 +193,7 @@ namespace Brasavex
                     foreach (string local in Locals(session, form, folders ? "folderPath" : "filePath"))
                     {
                         Existing(local, folders ? 'D' : 'F');
-                        if (local == userRoot)
+                        if (IsAccountRoot(local))
                             throw new Fault(80003, "Access denied.");
                         if (folders) Directory.Delete(local, true); else System.IO.File.Delete(local);
                         SetMetadata(local, null);
@@ -178,7 +225,7 @@ namespace Brasavex
                     string newName = form[folder ? "newFolderName" : "newFileName"] ?? "";
                     if (newName.Length == 0 || newName.IndexOfAny(new[] { '/', '\\' }) >= 0 || newName == "..")
                         throw new Fault(70114, "The file/folder name has invalid characters.");
-                    if (renamed.FullName == userRoot)
+                    if (IsAccountRoot(renamed.FullName))
                         throw new Fault(80003, "Access denied.");
                     Move(renamed, Path.Combine(Path.GetDirectoryName(renamed.FullName), newName));
                     break;
@@ -205,6 +252,10 @@ namespace Brasavex
                             "http://" + host + "/dl/" + token + "/" + Uri.EscapeDataString(Path.GetFileName(local)))));
                     }
                     break;
+                case "GetUploadNode":
+                    reply.Add(new XElement("GetUploadNode", new XElement("IPAddress", tlsHost),
+                        new XElement("AccessToken", NewGrant('U', session.Target, SessionLifetime))));
+                    break;
                 case "GetStorageNode":
                 case "GetStorageNodeExtended":
                     reply.Add(new XElement("GetStorageNode", new XElement("UploadHost", host),
@@ -219,6 +270,99 @@ namespace Brasavex
                             throw new Fault(70107, "The length of key or value is 0 or exceeds limit of 512.");
                         SetMetadata(stamped, Metadata(stamped).Concat(new[] { new KeyValuePair<string, string>(pair.Substring(0, colon), pair.Substring(colon + 1)) }));
                     }
+                    break;
+                case "Sideload":
+                    string into = Local(session, form["destFilePath"]);
+                    Fault failed = null;
+                    try
+                    {
+                        byte[] fetched = new WebClient().DownloadData(form["targetURL"]);
+                        Directory.CreateDirectory(Path.GetDirectoryName(into));
+                        System.IO.File.WriteAllBytes(into, fetched);
+                    }
+                    catch (Exception e)
+                    {
+                        failed = new Fault(70120, "There was an error during sideload: " + e.Message);
+                    }
+                    if (!string.IsNullOrEmpty(form["callbackURL"]))
+                        try
+                        {
+                            new WebClient().UploadValues(form["callbackURL"], new NameValueCollection {
+                                { "destFilePath", form["destFilePath"] }, { "ResponseCode", (failed == null ? 0 : failed.Code).ToString() } });
+                        }
+                        catch (WebException) { }
+                    if (failed != null)
+                        throw failed;
+                    break;
+                case "CreateHostedItem":
+                case "RemoveHostedItem":
+                    string shared = Existing(Local(session, form["sharePath"]), ' ').FullName;
+                    lock (hosted)
+                    {
+                        if (name == "CreateHostedItem" && !hosted.Add(shared))
+                            throw new Fault(70012, "This item is already shared.");
+                        if (name == "RemoveHostedItem" && !hosted.Remove(shared))
+                            throw new Fault(70013, "Specified path is not shared.");
+                    }
+                    break;
+                case "ListHostedItems":
+                    string mine = Path.Combine(root, me.Id);
+                    lock (hosted)
+                        reply.Add(Page(hosted.Where(h => h.StartsWith(mine + "/") && (System.IO.File.Exists(h) || Directory.Exists(h))).OrderBy(h => h, StringComparer.Ordinal), form)
+                            .Select(h => new XElement("HostedItem", new XElement("IsFile", System.IO.File.Exists(h)), new XElement("SharePath", h.Substring(mine.Length)))));
+                    break;
+                case "CreateChildAccount":
+                    string userName = form["userName"];
+                    if (string.IsNullOrEmpty(userName) || string.IsNullOrEmpty(form["password"]))
+                        throw new Fault(100, "A required parameter is missing in the request.");
+                    if (userName.IndexOfAny("#%?+/\\".ToCharArray()) >= 0 || userName.Trim('.').Length == 0)
+                        throw new Fault(65105, "User name cannot contain invalid characters: #%?+");
+                    lock (accounts)
+                    {
+                        if (accounts.Any(a => a.AppName == me.AppName && a.User == userName))
+                            throw new Fault(65006, "User Name is not unique under specified AppID.");
+                        accounts.Add(new Account { AppKey = me.AppKey, AppName = me.AppName, User = userName, Password = form["password"], Parent = me.Id });
+                    }
+                    Directory.CreateDirectory(Path.Combine(root, me.AppName, userName));
+                    break;
+                case "DeleteChildAccount":
+                    child = Child(me, form["userName"]);
+                    lock (accounts)
+                        accounts.Remove(child);
+                    lock (grants)
+                        foreach (var token in grants.Where(g => g.Value.Target == child.Id).Select(g => g.Key).ToList())
+                            grants.Remove(token);
+                    Directory.Delete(Path.Combine(root, child.Id), true);
+                    break;
+                case "ListChildAccounts":
+                    lock (accounts)
+                        reply.Add(Page(accounts.Where(a => a.Parent == me.Id).Select(a => a.User).OrderBy(u => u, StringComparer.Ordinal), form)
+                            .Select(u => new XElement("Account", u)));
+                    break;
+                case "SetAccountLimits":
+                    child = Child(me, form["userName"]);
+                    foreach (string feature in LimitFeatures.Where(f => form[f] != null))
+                    {
+                        long amount;
+                        if (!long.TryParse(form[feature], out amount))
+                            throw new Fault(101, "Invalid parameter: " + feature);
+                        lock (child.Limits)
+                            child.Limits[feature] = amount;
+                    }
+                    break;
+                case "GetAccountLimits":
+                    child = Child(me, form["userName"]);
+                    lock (child.Limits)
+                        reply.Add(child.Limits.Select(l => new XElement("Limit", new XElement("Type", l.Key), new XElement("Value", l.Value))));
+                    break;
+                case "SetAccountNotes":
+                    child = Child(me, form["userName"]);
+                    try { XElement.Parse(form["xmlNotes"] ?? ""); }
+                    catch (System.Xml.XmlException) { throw new Fault(101, "Invalid parameter: xmlNotes"); }
+                    child.Notes = form["xmlNotes"];
+                    break;
+                case "GetAccountNotes":
+                    reply.Add(new XElement("GetAccountNotes", HttpUtility.UrlEncode(Child(me, form["userName"]).Notes)));
                     break;
                 default:
                     throw new Fault(160, "Invalid Request or operation not supported.");
@@ -297,6 +441,12 @@ namespace Brasavex
             if (uploads.Count == 0 || uploads.Any(u => u.Key.Length == 0 || u.Key == ".."))
                 throw new Fault(100, "A required parameter is missing in the request.");
             string dest = Local(grant, fields["destFolderPath"] ?? "/");
+            string owner = string.Join("/", dest.Substring(root.Length + 1).Split('/').Take(2));
+            long limit, used = new DirectoryInfo(Path.Combine(root, owner)).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
+            lock (accounts)
+                accounts.Single(a => a.Id == owner).Limits.TryGetValue("StorageAmount", out limit);
+            if (limit > 0 && used + uploads.Sum(u => (long)u.Value.Length) > limit)
+                throw new Fault(80021, "You have exceeded your storage space.");
             Directory.CreateDirectory(dest);
             foreach (var upload in uploads)
                 System.IO.File.WriteAllBytes(Path.Combine(dest, upload.Key), latin1.GetBytes(upload.Value));
@@ -323,17 +473,41 @@ namespace Brasavex
         {
             if (string.IsNullOrEmpty(path))
                 throw new Fault(70101, "Path not given.");
+            // A master account reaches its child accounts' files by their absolute paths.
+            string target = grant.Target;
             if (path.StartsWith("//"))
             {
-                string prefix = "//" + grant.Target + "/";
-                if (!(path + "/").StartsWith(prefix))
-                    throw new Fault(80003, "Access denied.");
-                path = path.Length > prefix.Length ? path.Substring(prefix.Length) : "";
+                var parts = path.Substring(2).Split(new[] { '/' }, 3);
+                target = parts.Length < 2 ? "" : parts[0] + "/" + parts[1];
+                lock (accounts)
+                    if (target != grant.Target && !accounts.Any(a => a.Id == target && a.Parent == grant.Target))
+                        throw new Fault(80003, "Access denied.");
+                path = parts.Length > 2 ? parts[2] : "";
             }
             var segments = path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             if (segments.Any(s => s == "." || s == ".." || s.Contains('\\')))
                 throw new Fault(70102, "Path contains one or more invalid characters.");
-            return Path.Combine(new[] { root, grant.Target }.Concat(segments).ToArray());
+            return Path.Combine(new[] { root, target }.Concat(segments).ToArray());
+        }
+
+        bool IsAccountRoot(string local) { return Path.GetDirectoryName(Path.GetDirectoryName(local)) == root; }
+
+        // The child account of the master account me by that user name.
+        Account Child(Account me, string userName)
+        {
+            lock (accounts)
+                return accounts.FirstOrDefault(a => a.Parent == me.Id && a.User == userName)
+                    ?? throw new Fault(65103, "User Name not found under specified AppID.");
+        }
+
+        static IEnumerable<T> Page<T>(IEnumerable<T> items, NameValueCollection form)
+        {
+            int pageNumber, pageSize;
+            if (!int.TryParse(form["pageNumber"], out pageNumber) || pageNumber < 1)
+                pageNumber = 1;
+            if (!int.TryParse(form["pageSize"], out pageSize) || pageSize < 1)
+                pageSize = 100;
+            return items.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToList();
         }
 
         IEnumerable<string> Locals(Grant grant, NameValueCollection form, string key)
