@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Xml;
 using GartaZo;
 using Xunit;
 
@@ -24,11 +26,31 @@ namespace Enterprise.Tests
                 probe.Start();
                 int port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
-                server = new Brasavex.Server(Path.Combine(Root, "store"), port, new[] { "key1:app1:bob:secret" }).Start();
+                server = new Brasavex.Server(Path.Combine(Root, "store"), port, new[] { "key1:app1:bob:secret", "key1:app1:zed:secret" }).Start();
                 Endpoint = "http://127.0.0.1:" + port;
+                // The SDK's uploader posts over https to the upload node; trust the stand-in's certificate.
+                string pinned = server.Certificate.GetCertHashString();
+                ServicePointManager.ServerCertificateValidationCallback = (s, c, chain, e) => e == SslPolicyErrors.None || c.GetCertHashString() == pinned;
             }
 
             public Session Login() { return new Session("key1", "bob", "secret", "app1", Endpoint); }
+
+            public MasterAccountSession Master() { return Session.LoginMasterAccount("key1", "bob", "secret", "app1", Endpoint); }
+
+            public void Child(MasterAccountSession master, string name)
+            {
+                master.CreateChildAccount(name, "pw-" + name, "First", "Last", null, null, null, EmailFormat.Text, null, null, null, null, Countries.Germany, null);
+            }
+
+            // A local folder: a.txt ("alpha") and sub/b.txt ("beta").
+            public string LocalFolder(string name)
+            {
+                string local = Path.Combine(Root, name);
+                Directory.CreateDirectory(Path.Combine(local, "sub"));
+                System.IO.File.WriteAllText(Path.Combine(local, "a.txt"), "alpha");
+                System.IO.File.WriteAllText(Path.Combine(local, "sub", "b.txt"), "beta");
+                return local;
+            }
 
             public void Dispose()
             {
@@ -98,6 +120,110 @@ namespace Enterprise.Tests
 
             Assert.NotNull(session.GetRootFolder(1, 10, FolderSortCode.Name, false).Folders);
             Assert.NotEqual(first, session.AccountLogin.SessionToken);
+        }
+
+        // The README's 020 example: a master account's calls, each answer kept by the stand-in.
+        [Fact]
+        public void MasterAccountExample()
+        {
+            var master = standIn.Master();
+            standIn.Child(master, "ann");
+            standIn.Child(master, "cid");
+            Assert.Equal(new[] { "ann", "cid" }, master.ListChildAccounts(1, 10));
+
+            master.ImpersonateUser("ann");
+            var uploader = master.GetFileUploader("ann", "/");
+            uploader.UploadFolder(standIn.LocalFolder("photos"), true);
+            Assert.Equal(100, uploader.GetPercentageUploaded());
+            var photos = master.GetFolder("photos", 1, 10, FolderSortCode.Name, false);
+            Assert.Equal(new[] { "sub" }, photos.Folders.Select(f => f.Name));
+            Assert.Equal(new[] { "a.txt" }, photos.Files.Select(f => f.Name));
+            photos.Files[0].HostItem();
+
+            // Sideload both ways from a link the stand-in serves on this machine.
+            string link = master.GetFileDownloader().GetDownloadLink4SeveralHrs("//app1/ann/photos/a.txt");
+            photos.Folders[0].SideloadUrl(link);
+            photos.SideloadUrl(link, "copy.txt", null);
+            var copy = new MemoryStream();
+            master.GetFileDownloader().DownloadToStream("//app1/ann/photos/sub/a.txt", copy);
+            Assert.Equal("alpha", System.Text.Encoding.UTF8.GetString(copy.ToArray()));
+            Assert.Equal(new[] { "a.txt", "copy.txt" }, master.GetFolder("photos", 1, 10, FolderSortCode.Name, false).Files.Select(f => f.Name));
+            master.StopUserImpersonation();
+
+            var ann = new Session("key1", "ann", "pw-ann", "app1", standIn.Endpoint);
+            Assert.Equal(new[] { "File : /photos/a.txt" }, ann.ListHostedItems(1, 10).Select(h => h.ToString()));
+            Assert.Empty(master.ListHostedItems(1, 10));
+
+            var notes = new XmlDocument();
+            notes.LoadXml("<notes><plan>gold + extra</plan></notes>");
+            master.SetAccountNotes("ann", notes);
+            Assert.Equal("gold + extra", master.GetAccountNotes("ann").SelectSingleNode("notes/plan").InnerText);
+            Assert.Null(master.GetAccountNotes("cid"));
+
+            // ann holds 19 bytes (5 + 4 + 5 + 5): under a limit of 20 a 4-byte upload is refused.
+            master.SetAccountLimits("ann", new[] { new AccountLimitData { Type = LimitFeature.StorageAmount, Value = 20 } });
+            var limits = Transport.ExecuteCommand(APICommands.GET_ACCOUNT_LIMITS, new[] { new APIParam("userName", "ann") }, master.AccountLogin);
+            Assert.Equal("StorageAmount=20", limits.SelectSingleNode("Response/Limit/Type").InnerText + "=" + limits.SelectSingleNode("Response/Limit/Value").InnerText);
+            var over = master.GetFileUploader("ann", "more");
+            Assert.Equal(80021, Assert.Throws<BrasavexException>(() => over.UploadFiles(new[] { Path.Combine(standIn.Root, "photos", "sub", "b.txt") })).ResponseCode);
+
+            master.DeleteChildAccount("ann");
+            master.DeleteChildAccount("cid");
+            Assert.Empty(master.ListChildAccounts(1, 10));
+            Assert.Equal(65012, Assert.Throws<BrasavexException>(() => new Session("key1", "ann", "pw-ann", "app1", standIn.Endpoint)).ResponseCode);
+        }
+
+        // Impersonating, the master's commands name the child's account: what it makes there the child
+        // sees in its own session; stopping goes back to the master's files.
+        [Fact]
+        public void ImpersonationActsOnTheChildAccount()
+        {
+            var master = standIn.Master();
+            standIn.Child(master, "dan");
+            master.ImpersonateUser("dan");
+            master.GetRootFolder(1, 10, FolderSortCode.Name, false).CreateFolders(new[] { "from-master" });
+            Assert.Throws<SDKException>(() => master.ListHostedItems(1, 10));
+            master.StopUserImpersonation();
+
+            var dan = new Session("key1", "dan", "pw-dan", "app1", standIn.Endpoint);
+            Assert.Equal(new[] { "from-master" }, dan.GetRootFolder(1, 10, FolderSortCode.Name, false).Folders.Select(f => f.Name));
+            Assert.DoesNotContain("from-master", master.GetRootFolder(1, 100, FolderSortCode.Name, false).Folders.Select(f => f.Name));
+            // A child reaches neither its master's files nor other accounts'.
+            Assert.Equal(80003, Assert.Throws<BrasavexException>(() => dan.GetFolder("//app1/bob/", 1, 1, FolderSortCode.Name, false)).ResponseCode);
+            master.DeleteChildAccount("dan");
+        }
+
+        [Fact]
+        public void UnknownOrDuplicateChildRefused()
+        {
+            var master = standIn.Master();
+            int unknown = (int)ResponseCode.UserNameNotFoundUnderAppKey;
+            Assert.Equal(unknown, Assert.Throws<BrasavexException>(() => master.DeleteChildAccount("nobody")).ResponseCode);
+            Assert.Equal(unknown, Assert.Throws<BrasavexException>(() => master.GetAccountNotes("nobody")).ResponseCode);
+            Assert.Equal(unknown, Assert.Throws<BrasavexException>(() => master.SetAccountLimits("nobody", new AccountLimitData[0])).ResponseCode);
+            standIn.Child(master, "eve");
+            Assert.Equal((int)ResponseCode.DuplicateUserNameUnderAppKey, Assert.Throws<BrasavexException>(() => standIn.Child(master, "eve")).ResponseCode);
+            // Only its own master manages a child.
+            var other = Session.LoginMasterAccount("key1", "zed", "secret", "app1", standIn.Endpoint);
+            Assert.Equal(unknown, Assert.Throws<BrasavexException>(() => other.DeleteChildAccount("eve")).ResponseCode);
+            master.DeleteChildAccount("eve");
+        }
+
+        // UploadFiles keeps the files' folders below the one they share; progress ends at 100, and an
+        // uploader runs once.
+        [Fact]
+        public void UploadFilesReachesHundredPercent()
+        {
+            var session = standIn.Login();
+            string local = standIn.LocalFolder("batch");
+            System.IO.File.WriteAllBytes(Path.Combine(local, "sub", "big.bin"), new byte[10000]);
+            var uploader = session.GetFileUploader("batch");
+            Assert.Equal(0, uploader.GetPercentageUploaded());
+            uploader.UploadFiles(new[] { Path.Combine(local, "a.txt"), Path.Combine(local, "sub", "b.txt"), Path.Combine(local, "sub", "big.bin") });
+            Assert.Equal(100, uploader.GetPercentageUploaded());
+            Assert.True(uploader.IsUploadDone);
+            Assert.Equal(new[] { "b.txt", "big.bin" }, session.GetFolder("batch/sub", 1, 10, FolderSortCode.Name, false).Files.Select(f => f.Name));
+            Assert.Throws<SDKException>(() => uploader.UploadFiles(new[] { Path.Combine(local, "a.txt") }));
         }
 
         [Fact]
