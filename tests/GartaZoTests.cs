@@ -22,15 +22,21 @@ namespace Enterprise.Tests
 
             public StandIn()
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
+                int port = FreePort();
                 server = new Brasavex.Server(Path.Combine(Root, "store"), port, new[] { "key1:app1:bob:secret", "key1:app1:zed:secret" }).Start();
                 Endpoint = "http://127.0.0.1:" + port;
                 // The SDK's uploader posts over https to the upload node; trust the stand-in's certificate.
                 string pinned = server.Certificate.GetCertHashString();
                 ServicePointManager.ServerCertificateValidationCallback = (s, c, chain, e) => e == SslPolicyErrors.None || c.GetCertHashString() == pinned;
+            }
+
+            public static int FreePort()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                return port;
             }
 
             public Session Login() { return new Session("key1", "bob", "secret", "app1", Endpoint); }
@@ -224,6 +230,26 @@ namespace Enterprise.Tests
             Assert.True(uploader.IsUploadDone);
             Assert.Equal(new[] { "b.txt", "big.bin" }, session.GetFolder("batch/sub", 1, 10, FolderSortCode.Name, false).Files.Select(f => f.Name));
             Assert.Throws<SDKException>(() => uploader.UploadFiles(new[] { Path.Combine(local, "a.txt") }));
+        }
+
+        // A sideload whose URL cannot be fetched fails with SideloadError and says so to the callback URL.
+        [Fact]
+        public void FailedSideloadReportsToCallback()
+        {
+            var callback = new HttpListener();
+            string address = "http://127.0.0.1:" + StandIn.FreePort() + "/done/";
+            callback.Prefixes.Add(address);
+            callback.Start();
+            var told = callback.GetContextAsync().ContinueWith(t =>
+            {
+                string body = new StreamReader(t.Result.Request.InputStream).ReadToEnd();
+                t.Result.Response.Close();
+                return body;
+            });
+            var root = standIn.Login().GetRootFolder(1, 1, FolderSortCode.Name, false);
+            Assert.Equal((int)ResponseCode.SideloadError, Assert.Throws<BrasavexException>(() => root.SideloadUrl(standIn.Endpoint + "/dl/none/x.txt", "x.txt", address)).ResponseCode);
+            Assert.Contains("ResponseCode=70120", told.Result);
+            callback.Close();
         }
 
         [Fact]
