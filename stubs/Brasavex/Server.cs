@@ -58,10 +58,11 @@ namespace Brasavex
         readonly HttpListener listener = new HttpListener();
         HttpListener tls;
         string tlsHost;
-
-        public X509Certificate2 Certificate { get; private set; }
         readonly Dictionary<string, Grant> grants = new Dictionary<string, Grant>();
         readonly Dictionary<string, Dictionary<string, string>> metadata = new Dictionary<string, Dictionary<string, string>>();
+
+        // The https upload node's certificate, made at Start.
+        public X509Certificate2 Certificate { get; private set; }
 
         public Server(string root, int port, IEnumerable<string> accounts)
         {
