@@ -63,6 +63,30 @@ if ! alive "$RUN/s3rver.pid"; then
 fi
 wait_for s3rver curl -s -o /dev/null http://127.0.0.1:4568/
 
+# maildev (stand-in for the SMTP server that SMTPServer in root/branding.config names): SMTP on
+# 127.0.0.1:25, HTTP API on 127.0.0.1:1080, mail kept in run/maildev/mail. 009's Utils sends with
+# STARTTLS, so it presents a certificate for localhost made here and trusted by this machine (system
+# store, and Mono's through cert-sync). Mono 6.8's SmtpClient asks for TLS 1.0 only: node allows it.
+[ -d stubs/maildev/node_modules ] || npm ci --prefix stubs/maildev
+TLS=$RUN/maildev/tls
+mkdir -p "$TLS" "$RUN/maildev/mail"
+[ -s "$TLS/localhost.crt" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+    -addext subjectAltName=DNS:localhost -keyout "$TLS/localhost.key" -out "$TLS/localhost.crt" 2>/dev/null
+TRUSTED=/usr/local/share/ca-certificates/enterprise-smtp-localhost.crt
+if ! cmp -s "$TLS/localhost.crt" "$TRUSTED"; then
+    cp "$TLS/localhost.crt" "$TRUSTED"
+    update-ca-certificates >/dev/null 2>&1
+    cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null
+fi
+if ! alive "$RUN/maildev.pid"; then
+    nohup node --tls-min-v1.0 --tls-cipher-list=DEFAULT@SECLEVEL=0 stubs/maildev/node_modules/maildev/dist/bin/maildev.js \
+        --ip 127.0.0.1 -s 25 --web-ip 127.0.0.1 -w 1080 \
+        --incoming-cert "$TLS/localhost.crt" --incoming-key "$TLS/localhost.key" \
+        --mail-directory "$RUN/maildev/mail" </dev/null >>"$RUN/maildev.out" 2>&1 &
+    echo $! >"$RUN/maildev.pid"
+fi
+wait_for maildev curl -sf -o /dev/null http://127.0.0.1:1080/api/healthz
+
 # fastcgi-mono-server4: one process for every app that has a web.config.
 applications=""
 declare -A vpaths=([80]="" [8080]="" [8081]="")
@@ -114,4 +138,4 @@ alive "$LOCK" || rm -f "$LOCK"
 MONITOR=$REPO/012_TorleTor/bin/Debug
 [ -f "$LOCK" ] || mono-service "-l:$LOCK" "-d:$MONITOR" "$MONITOR/TorleTor.exe" </dev/null >>"$RUN/torletor.out" 2>&1
 wait_for "monitor service" alive "$LOCK"
-echo "started: database 127.0.0.1:$DB_PORT, s3rver 127.0.0.1:4568, apps ${applications:-none}, monitor"
+echo "started: database 127.0.0.1:$DB_PORT, s3rver 127.0.0.1:4568, maildev 127.0.0.1:25/1080, apps ${applications:-none}, monitor"

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Stops what scripts/start.sh started: the monitor service, nginx, fastcgi-mono-server4, s3rver, PostgreSQL.
+# Stops what scripts/start.sh started: the monitor service, nginx, fastcgi-mono-server4, s3rver, maildev, PostgreSQL.
 # Running it again, or with nothing started, does no harm.
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -24,6 +24,8 @@ stop_pid "$RUN/brasavex.pid"
 stop_pid "$RUN/fastcgi.pid"
 # s3rver (stand-in for Amazon S3 and S3-compatible storage)
 stop_pid "$RUN/s3rver.pid"
+# maildev (stand-in for the SMTP server)
+stop_pid "$RUN/maildev.pid"
 if [ -f "$PG/data/PG_VERSION" ]; then
     PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
     if runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PG/data" status >/dev/null; then
