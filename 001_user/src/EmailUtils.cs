@@ -1,4 +1,7 @@
 using System;
+using System.Net;
+using System.Net.Mail;
+using System.Text;
 using System.Web;
 using VelteZo;
 
@@ -24,6 +27,45 @@ namespace user
             string body = sender + " (" + FromEmail + ") shared \"" + ShareName + "\" with you:\r\n\r\n" + link
                 + (String.IsNullOrEmpty(Memo) ? "" : "\r\n\r\n" + Memo);
             return Utils.SendCustomerEmail(ToEmail, subject, body, Request);
+        }
+
+        /// <summary>
+        /// Mails a customer (019's change notices) as Utils.SendCustomerEmail does, through the same
+        /// settings and STARTTLS, the body sent as HTML when IsHtml is set. Returns 0 when sent, else
+        /// Utils' SendEmailFail_Email (no EmailPwd) or SendEmailFail_Send.
+        /// </summary>
+        public static int SendCustomerEmail(string SendTo, string Subject, string Body, bool IsHtml)
+        {
+            if (!IsHtml)
+                return Utils.SendCustomerEmail(SendTo, Subject, Body, null);
+            string pwd = Utils.GetTallanorSetting("EmailPwd");
+            if (pwd == null)
+                return Utils.SendEmailFail_Email;
+            string from = Utils.GetTallanorSetting("EmailCustUser");
+            if (String.IsNullOrEmpty(from))
+                from = "custservice@mail.example";
+            string server = Utils.GetTallanorSetting("SMTPServer");
+            using (MailMessage mail = new MailMessage(new MailAddress(from), new MailAddress(SendTo)))
+            {
+                mail.Subject = Subject;
+                mail.Body = Body;
+                mail.BodyEncoding = Encoding.UTF8;
+                mail.IsBodyHtml = true;
+                mail.CC.Add(new MailAddress("cc@mail.example"));
+                SmtpClient smtp = new SmtpClient(String.IsNullOrEmpty(server) ? "smtp.gmail.com" : server);
+                smtp.EnableSsl = true;
+                smtp.UseDefaultCredentials = false;
+                smtp.Credentials = new NetworkCredential(from, Des.Decrypt(pwd));
+                try
+                {
+                    smtp.Send(mail);
+                }
+                catch (Exception)
+                {
+                    return Utils.SendEmailFail_Send;
+                }
+            }
+            return 0;
         }
     }
 }
