@@ -290,6 +290,24 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void B9_PeerShareLinkMailed()
+        {
+            string email;
+            UserMgmtLib lib = NewTenant(out email);
+            GuidResult added = lib.User_PeerAddShare("Plan", "Documents/plan.txt", false, "memo", null, false);
+            string friend = NewEmail("friend");
+            Assert.True(lib.User_PeerAddShareACL(friend, added.Guid, true, false, false, null).Success);
+
+            // The SMTP stand-in (maildev, started by scripts/start.sh) answers what it received for friend.
+            string mail;
+            using (var wc = new WebClient()) mail = wc.DownloadString("http://127.0.0.1:1080/api/email?to.address=" + Uri.EscapeDataString(friend));
+            var link = System.Text.RegularExpressions.Regex.Match(mail, "ShareFile\\.aspx\\?t=([^&\"]+)&e=([^&\"]+)&d=");
+            Assert.True(link.Success, mail);
+            Assert.Equal(friend, Uri.UnescapeDataString(link.Groups[2].Value));
+            Assert.True(new UserMgmtLib(Rest).User_PeerGetToken(Uri.UnescapeDataString(link.Groups[1].Value), friend).Success);
+        }
+
+        [Fact]
         public void B10_Liveness()
         {
             Assert.Contains("Hello World", Get("helloworld"));
