@@ -131,5 +131,14 @@ namespace user
             Issued = new DateTime(long.Parse(parts[2]));
             return new Guid(parts[1]);
         }
+
+        /// <summary>
+        /// The user an identity token names, or null.
+        /// </summary>
+        public static SingleUser GetUserFromTicker(string Ticket)
+        {
+            Guid uid = GetUserGuidByIdentityTicket(Ticket);
+            return uid == Guid.Empty ? null : GladUserMgr.GetUserObject(uid);
+        }
     }
 }

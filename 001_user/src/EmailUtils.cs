@@ -25,5 +25,13 @@ namespace user
                 + (String.IsNullOrEmpty(Memo) ? "" : "\r\n\r\n" + Memo);
             return Utils.SendCustomerEmail(ToEmail, subject, body, Request);
         }
+
+        /// <summary>
+        /// Mails a customer through Utils.SendCustomerEmail; returns its code (0 when sent).
+        /// </summary>
+        public static int SendCustomerEmail(string SendTo, string Subject, string Body, bool IsHtml)
+        {
+            return Utils.SendCustomerEmail(SendTo, Subject, Body, null);
+        }
     }
 }

@@ -1,4 +1,9 @@
+using System;
+using System.IO;
 using System.Net;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Xml;
 using System.Web;
 
 using user;
@@ -57,6 +62,122 @@ namespace VelteZo
             AddHeaders(webRequest);
             object o = GetObjectFromResponse(typeof(Result), "MkDirResult", webRequest);
             return o as Result ?? new Result { Success = false, Reason = o as string };
+        }
+            /// <summary>
+        /// A client of the namespace service: the caller sets UserEndPoint and the token.
+        /// </summary>
+        public WcfClientLibStorage()
+        {
+        }
+
+        /// <summary>
+        /// A client of a storage service for a domain's storage; the domain travels in
+        /// x-glad-domainid.
+        /// </summary>
+        public WcfClientLibStorage(string Token, string StoreConfigXml, Guid DomainId) : this(Token, StoreConfigXml)
+        {
+            _DomainId = DomainId;
+        }
+
+        Guid _DomainId = Guid.Empty;
+
+        /// <summary>
+        /// Reads the result element named ObjectTag whatever its namespace: the storage services
+        /// answer wrapped results in tempuri.org and bare ones in none.
+        /// </summary>
+        object Send(WebRequest webRequest, Type ObjectType, string ObjectTag)
+        {
+            AddHeaders(webRequest);
+            if (_DomainId != Guid.Empty) webRequest.Headers["x-glad-domainid"] = _DomainId.ToString();
+            try
+            {
+                using (WebResponse resp = webRequest.GetResponse())
+                using (XmlReader reader = XmlReader.Create(resp.GetResponseStream()))
+                {
+                    while (reader.Read())
+                    {
+                        if (reader.NodeType == XmlNodeType.Element && reader.LocalName == ObjectTag)
+                            return new DataContractSerializer(ObjectType, ObjectTag, reader.NamespaceURI).ReadObject(reader);
+                    }
+                    return null;
+                }
+            }
+            catch (WebException we)
+            {
+                return we.Message;
+            }
+        }
+
+        T Call<T>(string Method, string Uri, string ObjectTag, string Body = null) where T : Result, new()
+        {
+            WebRequest webRequest = WebRequest.Create(UserEndPoint + Uri);
+            webRequest.Method = Method;
+            if (Body != null)
+            {
+                byte[] b = Encoding.UTF8.GetBytes(Body);
+                webRequest.ContentType = "application/xml; charset=utf-8";
+                webRequest.ContentLength = b.Length;
+                using (Stream s = webRequest.GetRequestStream()) s.Write(b, 0, b.Length);
+            }
+            else if (Method != "GET")
+                webRequest.ContentLength = 0;
+            object o = Send(webRequest, typeof(T), ObjectTag);
+            return o as T ?? new T { Success = false, Reason = o as string };
+        }
+
+        static string Wrap(string Op, params string[] Fields)
+        {
+            StringBuilder sb = new StringBuilder("<" + Op + " xmlns=\"" + defaultns + "\">");
+            for (int i = 0; i < Fields.Length; i += 2)
+                if (Fields[i + 1] != null)
+                    sb.Append("<" + Fields[i] + ">" + System.Security.SecurityElement.Escape(Fields[i + 1]) + "</" + Fields[i] + ">");
+            return sb.Append("</" + Op + ">").ToString();
+        }
+
+        static string Enc(string Path)
+        {
+            return Path ?? "";
+        }
+
+        public UploadResult Storage_CreateUploadSession(string Path, string UserAgent)
+        {
+            return Call<UploadResult>("PUT", "session/" + Enc(Path) + (UserAgent == null ? "" : "?u=" + HttpUtility.UrlEncode(UserAgent)), "UploadResult");
+        }
+
+        public DownloadResult Storage_CreateDownloadSession(string Path)
+        {
+            return Call<DownloadResult>("GET", "session/" + Enc(Path), "DownloadResult");
+        }
+
+        public Result Storage_RmDir(string Path)
+        {
+            return Call<Result>("DELETE", "dir/" + Enc(Path), "RmDirResult");
+        }
+
+        public Result Storage_DeleteFile(string Path)
+        {
+            return Call<Result>("DELETE", "file/" + Enc(Path), "DeleteFileResult");
+        }
+
+        public Result Storage_Rename(string Path, string Name)
+        {
+            return Call<Result>("PUT", "rename/" + Enc(Path) + "?name=" + HttpUtility.UrlEncode(Name), "RenameResult");
+        }
+
+        public BasicFileInfo Storage_GetBasicFileInfo(string Path)
+        {
+            return Call<BasicFileInfo>("GET", "fileinfo/" + Enc(Path), "GetBasicFileInfoResult");
+        }
+
+        public QuotaResult ReportChange(bool AddOrDelete, string Path, long OldSize, long NewSize)
+        {
+            return Call<QuotaResult>("POST", "reportchange", "ReportChangeResult", Wrap("ReportChange", "AddOrDelete", AddOrDelete ? "true" : "false",
+                "path", Path, "OldSize", OldSize.ToString(), "NewSize", NewSize.ToString()));
+        }
+
+        public Result FireChangeNotification(string OpType, string Target, string Desc)
+        {
+            return Call<Result>("POST", "firechangenotification", "FireChangeNotificationResult", Wrap("FireChangeNotification", "OpType", OpType, "Target", Target, "Desc", Desc));
         }
     }
 }

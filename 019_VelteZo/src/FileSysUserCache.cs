@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Web;
 
 
-using DataFormat = user.DataFormat;
 using Result = user.Result;
 using GladUserMgr = user.GladUserMgr;
 
@@ -257,5 +257,349 @@ namespace VelteZo
     {
         public string m_Path;
         public string m_UserId;
+    }
+    /// <summary>
+    /// The namespace server's users: each user (and each domain, as its domain entry) is loaded
+    /// once with its home storage, quota and managers, and a path is resolved through it to the
+    /// storage that holds it (home, team folder or a share received from another domain).
+    /// </summary>
+    public static class FileSysUserCache
+    {
+        static readonly Dictionary<Guid, FileSysUser> m_Users = new Dictionary<Guid, FileSysUser>();
+
+        static readonly object CACHE_LOCK = new object();
+
+        static List<FileSysUser> AllUsers()
+        {
+            lock (CACHE_LOCK)
+                return new List<FileSysUser>(m_Users.Values);
+        }
+
+        /// <summary>
+        /// The cached user, else the user (or domain entry) loaded from the user store; null for
+        /// an id neither knows.
+        /// </summary>
+        public static FileSysUser GetFileSysUserObject(Guid UserId)
+        {
+            if (UserId == Guid.Empty)
+                return null;
+            FileSysUser u;
+            lock (CACHE_LOCK)
+            {
+                if (m_Users.TryGetValue(UserId, out u))
+                {
+                    u.m_LastAccessTime = DateTime.Now;
+                    return u;
+                }
+            }
+            u = new FileSysUser();
+            u.UserId = UserId;
+            user.SingleUser su = GladUserMgr.GetUserObject(UserId);
+            if (su != null)
+            {
+                u.DomainId = su.DomainId;
+                u.IsAdmin = su.IsAdmin;
+                u.IsDeleted = su.IsDeleted;
+                u.UserFullName = su.FirstName + " " + su.LastName;
+                u.UserEmail = su.Email;
+                u.StorageQuota = su.Quota;
+                u.StorageUsedDB = u.StorageUsed = su.QuotaUsed;
+                u.HomeStorageGsd = LoadHomeStorage(su.IsRootAdmin ? su.DomainId : UserId, su.DomainId);
+            }
+            else if (user.DB.xaf_get_users_by_domain(UserId).Rows.Count > 0)
+            {
+                u.IsDomainEntry = true;
+                u.DomainId = UserId;
+                u.HomeStorageGsd = LoadHomeStorage(UserId, UserId);
+            }
+            else
+                return null;
+            u.Initialize();
+            u.Initialized = true;
+            lock (CACHE_LOCK)
+            {
+                FileSysUser old;
+                if (m_Users.TryGetValue(UserId, out old))
+                    return old;
+                m_Users[UserId] = u;
+            }
+            return u;
+        }
+
+        /// <summary>
+        /// The home storage registered for Owner. A registration without an endpoint (a sub-user's
+        /// home folder) points into the domain's home storage.
+        /// </summary>
+        static user.VelteZoDescriptor LoadHomeStorage(Guid Owner, Guid DomainId)
+        {
+            string xml = user.ClusterSettings.GetSingleUserSetting(Owner, user.Common.HomeStorageServiceString, user.Common.StorageDescriptorTag);
+            if (xml == null)
+                xml = user.GladCloudDomain.GetSubUserStorageConfig(DomainId);
+            if (xml == null)
+                return null;
+            user.VelteZoDescriptor gsd = new user.VelteZoDescriptor();
+            gsd.fromXml(xml);
+            if (string.IsNullOrEmpty(gsd.Endpoint) && Owner != DomainId)
+            {
+                string domainXml = user.GladCloudDomain.GetSubUserStorageConfig(DomainId);
+                if (domainXml == null)
+                    return null;
+                user.VelteZoDescriptor home = new user.VelteZoDescriptor();
+                home.fromXml(domainXml);
+                home.Folder = string.IsNullOrEmpty(home.Folder) ? gsd.Folder : home.Folder + "/" + gsd.Folder;
+                gsd = new user.VelteZoDescriptor();
+                gsd.fromXml(home.toXml());
+            }
+            return gsd;
+        }
+
+        /// <summary>
+        /// The user's root items that live in other storage: the team folders of the user's domain
+        /// that the user may reach (RootItemList) and the shares received from other domains
+        /// (RecvItemList), each keyed by its name.
+        /// </summary>
+        static void LoadRootItems(FileSysUser u)
+        {
+            if (!u.RootItemDirty)
+                return;
+            Dictionary<string, FileSysObjectDescriptor> team = new Dictionary<string, FileSysObjectDescriptor>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, FileSysObjectDescriptor> recv = new Dictionary<string, FileSysObjectDescriptor>(StringComparer.OrdinalIgnoreCase);
+            FileSysUser domain = GetFileSysUserObject(u.DomainId);
+            List<user.ShareForSys> folders = domain == null || domain.m_TeamManager == null ? null : domain.m_TeamManager.GetPublishedFolderForUser(u.UserId);
+            foreach (user.ShareForSys s in folders ?? new List<user.ShareForSys>())
+                AddRootItem(team, s, FileSysObjectType.FSOT_TEAM_FOLDER);
+            foreach (user.ShareForSys s in user.DB.xaf_enum_share_by_user(u.UserId))
+                if (s.DomainId != u.DomainId && s.AllowDeny)
+                    AddRootItem(recv, s, FileSysObjectType.FSOT_SHARE_FOLDER);
+            u.RootItemList = team;
+            u.RecvItemList = recv;
+            u.RootItemDirty = false;
+        }
+
+        static void AddRootItem(Dictionary<string, FileSysObjectDescriptor> list, user.ShareForSys s, FileSysObjectType type)
+        {
+            FileSysUser publisher = GetFileSysUserObject(s.PublisherId);
+            if (publisher == null || publisher.HomeStorageGsd == null || list.ContainsKey(s.ShareName))
+                return;
+            FileSysObjectDescriptor item = new FileSysObjectDescriptor();
+            item.Gsd = publisher.HomeStorageGsd;
+            item.FSOTType = type;
+            item.UserId = s.PublisherId;
+            item.Name = s.ShareName;
+            item.Key = (s.Dir ?? "").Trim('/');
+            item.CanRead = s.CanRead;
+            item.CanWrite = s.CanWrite;
+            item.CanShare = s.CanShare;
+            list[s.ShareName] = item;
+        }
+
+        /// <summary>
+        /// Resolves Path for the user the ticket names. The first path part names a team folder or
+        /// a received share when one has that name; otherwise the path is in the user's home
+        /// storage. Null when the ticket names no user or the path's storage is not set up.
+        /// </summary>
+        public static FileSysObjectDescriptor GetStorageDescriptor(string Path, string Ticket, bool ForWrite)
+        {
+            FileSysUser u = GetFileSysUserObject(user.AccessTicket.GetUserGuidByIdentityTicket(Ticket));
+            if (u == null || u.IsDeleted)
+                return null;
+            string path = (Path ?? "").Trim('/');
+            int slash = path.IndexOf('/');
+            string first = slash < 0 ? path : path.Substring(0, slash);
+            string rest = slash < 0 ? "" : path.Substring(slash + 1);
+
+            FileSysObjectDescriptor fsd = new FileSysObjectDescriptor();
+            fsd.UserId = fsd.ResolvedUserId = u.UserId;
+            fsd.ResolvedDomainId = u.DomainId;
+            fsd.ResolvedGsdHome = u.HomeStorageGsd;
+            fsd.Name = path;
+
+            FileSysObjectDescriptor item = null;
+            if (first.Length > 0)
+            {
+                u.Lock();
+                try
+                {
+                    LoadRootItems(u);
+                    if (!u.RootItemList.TryGetValue(first, out item))
+                        u.RecvItemList.TryGetValue(first, out item);
+                }
+                finally
+                {
+                    u.Unlock();
+                }
+            }
+            if (item != null)
+            {
+                fsd.ResolvedGsd = item.Gsd;
+                fsd.ResolvedUserId = item.UserId;
+                fsd.ResolvedPath = rest.Length == 0 ? item.Key : (item.Key.Length == 0 ? rest : item.Key + "/" + rest);
+                fsd.ResolvedFSOTType = item.FSOTType;
+                fsd.CanRead = item.CanRead;
+                fsd.CanWrite = item.CanWrite;
+                fsd.CanShare = item.CanShare;
+            }
+            else
+            {
+                if (u.HomeStorageGsd == null)
+                    return null;
+                fsd.ResolvedGsd = u.HomeStorageGsd;
+                fsd.ResolvedPath = path;
+                fsd.ResolvedFSOTType = path.Length == 0 ? FileSysObjectType.FSOT_HOME_ROOT : FileSysObjectType.FSOT_HOME_FOLDER;
+            }
+            if (fsd.ResolvedGsdHome == null)
+                fsd.ResolvedGsdHome = fsd.ResolvedGsd;
+            return fsd;
+        }
+
+        /// <summary>
+        /// Opens the upload session for Path in the storage it resolves to and builds the request
+        /// that carries the file there (and the change-log request, when the session signs one).
+        /// Null when the session failed, or asks for another step (ur tells which).
+        /// </summary>
+        public static WebRequest CreateStorageUploadRequest(HttpContext Context, string Token, string Path, long TotalSize,
+            out WebRequest ChangeLogRequest, out byte[] ChangeLogBytes, out user.UploadResult ur, out FileSysObjectDescriptor fsd)
+        {
+            ChangeLogRequest = null;
+            ChangeLogBytes = null;
+            ur = new user.UploadResult();
+            fsd = GetStorageDescriptor(Path, Token, true);
+            if (fsd == null)
+            {
+                ur.Reason = user.FAILED_REASON.STORAGE_CONFIG_NOT_COMPLETED.ToString("f");
+                return null;
+            }
+            WcfClientLibStorage client = new WcfClientLibStorage(Token, fsd.ResolvedGsd.RawXml, fsd.ResolvedDomainId);
+            client.x_glad_homeconfig = fsd.ResolvedGsdHome.RawXml;
+            client.x_glad_size = Context.Request.Headers["x-glad-size"] ?? TotalSize.ToString();
+            client.x_glad_original_size = Context.Request.Headers["x-glad-original-size"];
+            ur = client.Storage_CreateUploadSession(fsd.ResolvedPath, "namespace");
+            if (!ur.Success || string.IsNullOrEmpty(ur.Url) && ur.Para == null)
+                return null;
+
+            string uri = ur.Url, changeLogUri = null, changeLog = null;
+            foreach (user.NamedValue nv in ur.Para ?? new List<user.NamedValue>())
+            {
+                if (string.Compare(nv.Name, "url", true) == 0) uri = nv.Value;
+                else if (string.Compare(nv.Name, "SignedChangeLogUri", true) == 0) changeLogUri = nv.Value;
+                else if (string.Compare(nv.Name, "ChangeLog", true) == 0) changeLog = nv.Value;
+            }
+            if (string.IsNullOrEmpty(uri) || ur.NextStep == user.NEXT_STEP.MULTIPART.ToString("f") || ur.NextStep == user.NEXT_STEP.POST_TO_URL.ToString("f"))
+                return null;
+
+            WebRequest req = WebRequest.Create(uri);
+            req.ContentType = "";
+            req.Method = ur.Method == "POST" ? "POST" : "PUT";
+            req.ContentLength = TotalSize;
+            SetHeaders(req, ur.Meta);
+            if (!string.IsNullOrEmpty(changeLogUri))
+            {
+                ChangeLogBytes = System.Text.Encoding.UTF8.GetBytes("Web\tweb\t" + changeLog);
+                ChangeLogRequest = WebRequest.Create(changeLogUri);
+                ChangeLogRequest.ContentType = "";
+                ChangeLogRequest.Method = "PUT";
+                ChangeLogRequest.ContentLength = ChangeLogBytes.Length;
+                SetHeaders(ChangeLogRequest, ur.SignedMeta);
+            }
+            return req;
+        }
+
+        /// <summary>
+        /// Sets the headers a session names; an empty or "null" value removes the header.
+        /// </summary>
+        static void SetHeaders(WebRequest req, List<user.NamedValue> Meta)
+        {
+            foreach (user.NamedValue nv in Meta ?? new List<user.NamedValue>())
+            {
+                bool remove = string.IsNullOrEmpty(nv.Value) || string.Compare(nv.Value, "null", true) == 0;
+                if (string.Compare(nv.Name, "Content-Type", true) == 0)
+                    req.ContentType = remove ? "" : nv.Value;
+                else if (remove)
+                {
+                    try { req.Headers.Remove(nv.Name); }
+                    catch (Exception) { }
+                }
+                else
+                    req.Headers[nv.Name] = nv.Value;
+            }
+        }
+
+        /// <summary>
+        /// A change made by UserId: the user's change version moves on, and the user's domain
+        /// tells the folder's subscribers and logs it.
+        /// </summary>
+        public static void FireDomainNotification(Guid UserId, user.FileSysOperationType OpType, FileSysObjectDescriptor fsd, string Desc)
+        {
+            FileSysUser u = GetFileSysUserObject(UserId);
+            if (u == null)
+                return;
+            System.Threading.Interlocked.Increment(ref u.OverallChangeVer);
+            System.Threading.Interlocked.Increment(ref u.m_SelfChangeScore);
+            string target = fsd == null ? "" : (fsd.Name ?? fsd.ResolvedPath ?? "");
+            FileSysUser domain = u.IsDomainEntry ? u : GetFileSysUserObject(u.DomainId);
+            if (domain == null)
+                return;
+            System.Threading.Interlocked.Increment(ref domain.m_ChangeScore);
+            if (domain.m_SubscriptionMgr != null)
+                domain.m_SubscriptionMgr.FireNotification(UserId, OpType, target, Desc);
+            if (domain.m_ChangeManager != null)
+                domain.m_ChangeManager.AddChangeLogEntry(UserId, OpType, target, Desc);
+        }
+
+        /// <summary>
+        /// Reads each cached user's quota and usage again from the user store.
+        /// </summary>
+        public static void RefreshUserQuota()
+        {
+            foreach (FileSysUser u in AllUsers())
+            {
+                if (u.IsDomainEntry)
+                    continue;
+                user.QuotaResult q = user.DB.xaf_get_quota_by_user(u.UserId);
+                if (q == null || !q.Success)
+                    continue;
+                u.StorageQuota = q.Quota;
+                u.StorageUsedDB = u.StorageUsed = q.Used;
+            }
+        }
+
+        /// <summary>
+        /// Drops the expired changes each domain keeps for polling and mails the pending
+        /// notifications.
+        /// </summary>
+        public static void RefreshChanges()
+        {
+            foreach (FileSysUser u in AllUsers())
+            {
+                if (u.m_SubscriptionMgr != null)
+                    u.m_SubscriptionMgr.PurgeExpiredChanges();
+                if (u.m_ChangeManager != null)
+                    u.m_ChangeManager.SendNotification();
+            }
+        }
+
+        /// <summary>
+        /// Writes each cached user's pending change-log lines to its storage.
+        /// </summary>
+        public static void RefreshChangeLog()
+        {
+            foreach (FileSysUser u in AllUsers())
+                if (u.m_ChangeManager != null)
+                    u.m_ChangeManager.WriteChangeLog();
+        }
+
+        /// <summary>
+        /// Forgets the cached user (all users when Guid.Empty), so the next call loads it anew.
+        /// </summary>
+        public static void Invalidate(Guid UserId)
+        {
+            lock (CACHE_LOCK)
+            {
+                if (UserId == Guid.Empty)
+                    m_Users.Clear();
+                else
+                    m_Users.Remove(UserId);
+            }
+        }
     }
 }
