@@ -89,6 +89,8 @@ namespace VelteZo
         {
             AddHeaders(webRequest);
             if (_DomainId != Guid.Empty) webRequest.Headers["x-glad-domainid"] = _DomainId.ToString();
+            if (_NewName != null) webRequest.Headers["x-glad-newname"] = _NewName;
+            if (_CopyOnly) webRequest.Headers["x-glad-copyonly"] = "true";
             try
             {
                 using (WebResponse resp = webRequest.GetResponse())
@@ -178,6 +180,37 @@ namespace VelteZo
         public Result FireChangeNotification(string OpType, string Target, string Desc)
         {
             return Call<Result>("POST", "firechangenotification", "FireChangeNotificationResult", Wrap("FireChangeNotification", "OpType", OpType, "Target", Target, "Desc", Desc));
+        }
+
+        string _NewName = null;
+        bool _CopyOnly = false;
+
+        /// <summary>
+        /// Moves (or copies) a file to NewName in the same storage.
+        /// </summary>
+        public Result Storage_MoveFile(string Path, string NewName, bool CopyOnly)
+        {
+            _NewName = NewName;
+            _CopyOnly = CopyOnly;
+            Result r = Call<Result>("PUT", "movefile/" + Enc(Path), "MoveFileResult");
+            _NewName = null;
+            _CopyOnly = false;
+            return r;
+        }
+
+        public Result Storage_MoveFolderFiles(string Folder, string NewFolder, bool CopyOnly)
+        {
+            _NewName = NewFolder;
+            _CopyOnly = CopyOnly;
+            Result r = Call<Result>("PUT", "movefolderfiles/" + Enc(Folder), "MoveFolderFilesResult");
+            _NewName = null;
+            _CopyOnly = false;
+            return r;
+        }
+
+        public StoragePluginInfo Storage_GetStoragePluginInfo()
+        {
+            return Call<StoragePluginInfo>("GET", "storageplugininfo", "GetStoragePluginInfoResult");
         }
     }
 }
