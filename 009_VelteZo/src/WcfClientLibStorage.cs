@@ -85,12 +85,8 @@ namespace VelteZo
         /// Reads the result element named ObjectTag whatever its namespace: the storage services
         /// answer wrapped results in tempuri.org and bare ones in none.
         /// </summary>
-        object Send(WebRequest webRequest, Type ObjectType, string ObjectTag)
+        static object Send(WebRequest webRequest, Type ObjectType, string ObjectTag)
         {
-            AddHeaders(webRequest);
-            if (_DomainId != Guid.Empty) webRequest.Headers["x-glad-domainid"] = _DomainId.ToString();
-            if (_NewName != null) webRequest.Headers["x-glad-newname"] = _NewName;
-            if (_CopyOnly) webRequest.Headers["x-glad-copyonly"] = "true";
             try
             {
                 using (WebResponse resp = webRequest.GetResponse())
@@ -114,6 +110,10 @@ namespace VelteZo
         {
             WebRequest webRequest = WebRequest.Create(UserEndPoint + Uri);
             webRequest.Method = Method;
+            AddHeaders(webRequest);
+            if (_DomainId != Guid.Empty) webRequest.Headers["x-glad-domainid"] = _DomainId.ToString();
+            if (_NewName != null) webRequest.Headers["x-glad-newname"] = _NewName;
+            if (_CopyOnly) webRequest.Headers["x-glad-copyonly"] = "true";
             if (Body != null)
             {
                 byte[] b = Encoding.UTF8.GetBytes(Body);

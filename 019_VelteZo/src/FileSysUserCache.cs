@@ -415,19 +415,16 @@ namespace VelteZo
             fsd.Name = path;
 
             FileSysObjectDescriptor item = null;
-            if (first.Length > 0)
+            u.Lock();
+            try
             {
-                u.Lock();
-                try
-                {
-                    LoadRootItems(u);
-                    if (!u.RootItemList.TryGetValue(first, out item))
-                        u.RecvItemList.TryGetValue(first, out item);
-                }
-                finally
-                {
-                    u.Unlock();
-                }
+                LoadRootItems(u);
+                if (first.Length > 0 && !u.RootItemList.TryGetValue(first, out item))
+                    u.RecvItemList.TryGetValue(first, out item);
+            }
+            finally
+            {
+                u.Unlock();
             }
             if (item != null)
             {

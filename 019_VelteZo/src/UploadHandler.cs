@@ -69,7 +69,8 @@ namespace VelteZo
                 // The ContentLength must equal the number of bytes written to the stream below,
                 // otherwise GetRequestStream writes fail.
                 webRequest.ContentLength = uploadFile.ContentLength;
-                foreach (NamedValue nv in ur.Meta)
+                // A session may hand out no headers (Meta null).
+                foreach (NamedValue nv in ur.Meta ?? new System.Collections.Generic.List<NamedValue>())
                 {
                     if (string.IsNullOrEmpty(nv.Value))
                         continue;
@@ -95,6 +96,11 @@ namespace VelteZo
                         postStream.Close();
                     }
                     uploadFile.InputStream.Close();
+                }
+                // The storage's answer is read (a failed write throws) and released, or its
+                // connection stays taken and later uploads wait for it.
+                using (webRequest.GetResponse())
+                {
                 }
                 // A 302 response with RedirectLocation sends the browser to the success page after
                 // the forwarded write has finished.
