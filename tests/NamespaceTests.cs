@@ -199,5 +199,32 @@ namespace Enterprise.Tests
             Ok(ns.Storage_CreateUploadSession("small.bin", null));
             Ok(ns.Storage_CreateUploadSession("small.bin", null));
         }
+
+        [Fact]
+        public void D13_ProxiedPutAndPostUploads()
+        {
+            UserMgmtLib admin;
+            string email;
+            WcfClientLibStorage ns = Client(NewHomeUser(out admin, out email));
+            using (var http = new HttpClient())
+            {
+                var put = new HttpRequestMessage(HttpMethod.Put, "http://localhost/namespace/proxiedputupload.up") { Content = new StringContent("put body") };
+                put.Headers.Add("x-glad-altpath", "Documents/p.txt");
+                Assert.Equal(HttpStatusCode.Unauthorized, http.SendAsync(put).Result.StatusCode);
+                put = new HttpRequestMessage(HttpMethod.Put, put.RequestUri) { Content = new StringContent("put body") };
+                put.Headers.Add("x-glad-altpath", "Documents/p.txt");
+                put.Headers.Add("x-glad-token", ns.x_glad_token);
+                Assert.Equal(HttpStatusCode.OK, http.SendAsync(put).Result.StatusCode);
+                Assert.Equal("put body", Download(ns, "Documents/p.txt"));
+
+                var form = new MultipartFormDataContent();
+                form.Add(new StringContent(ns.x_glad_token), "x_glad_token");
+                form.Add(new StringContent("Documents/q.txt"), "x_glad_altpath");
+                form.Add(new StringContent("post body"), "file", "q.txt");
+                HttpResponseMessage post = http.PostAsync("http://localhost/namespace/proxiedpostupload.up", form).Result;
+                Assert.True(post.IsSuccessStatusCode, post.ReasonPhrase);
+                Assert.Equal("post body", Download(ns, "Documents/q.txt"));
+            }
+        }
     }
 }

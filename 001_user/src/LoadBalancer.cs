@@ -13,11 +13,14 @@ namespace user
         public string m_NameSpaceServer;
         public string m_LocalStorageEndPoint;
         public string m_PortalServerRootUri;
+        public string m_LocalStorFileProxy;
+        public string m_ExtDNS;
     }
 
     /// <summary>
     /// Picks the node that serves a domain. The node's addresses come from the settings
-    /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint and PortalServer; an
+    /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint, PortalServer, FileProxyEndPoint
+    /// and SvrAddr (the node's external name, as http://name); an
     /// address that is not set stays null and callers fall back to their local defaults.
     /// </summary>
     public static class LoadBalancer
@@ -29,6 +32,9 @@ namespace user
             info.m_NameSpaceServer = Utils.GetTallanorSetting("NamespaceServer");
             info.m_LocalStorageEndPoint = Utils.GetTallanorSetting("LocalStorageEndPoint");
             info.m_PortalServerRootUri = Utils.GetTallanorSetting("PortalServer");
+            info.m_LocalStorFileProxy = Utils.GetTallanorSetting("FileProxyEndPoint");
+            string svr = Utils.GetTallanorSetting("SvrAddr");
+            info.m_ExtDNS = string.IsNullOrEmpty(svr) ? null : "http://" + svr;
             return info;
         }
 

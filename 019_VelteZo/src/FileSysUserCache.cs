@@ -468,8 +468,16 @@ namespace VelteZo
             }
             WcfClientLibStorage client = new WcfClientLibStorage(Token, fsd.ResolvedGsd.RawXml, fsd.ResolvedDomainId);
             client.x_glad_homeconfig = fsd.ResolvedGsdHome.RawXml;
-            client.x_glad_size = Context.Request.Headers["x-glad-size"] ?? TotalSize.ToString();
-            client.x_glad_original_size = Context.Request.Headers["x-glad-original-size"];
+            client.x_glad_size = (Context.Items["x-glad-size"] as string) ?? Context.Request.Headers["x-glad-size"] ?? TotalSize.ToString();
+            client.x_glad_original_size = (Context.Items["x-glad-original-size"] as string) ?? Context.Request.Headers["x-glad-original-size"];
+            long newSize = 0, oldSize = 0;
+            long.TryParse(client.x_glad_size, out newSize);
+            long.TryParse(client.x_glad_original_size, out oldSize);
+            if (GetFileSysUserObject(fsd.UserId).isDupUploadFile(fsd.Name, newSize, oldSize, false))
+            {
+                ur.Reason = user.FAILED_REASON.OPERATION_NOT_ALLOWED.ToString("f");
+                return null;
+            }
             ur = client.Storage_CreateUploadSession(fsd.ResolvedPath, "namespace");
             if (!ur.Success || string.IsNullOrEmpty(ur.Url) && ur.Para == null)
                 return null;

@@ -34,7 +34,7 @@ namespace VelteZo
                 {
                     context.Response.Write("No file uploaded");
                     context.Response.AddHeader("Content-Type", "text/plain");
-                    context.Response.Status = "Bad Request";
+                    context.Response.Status = "400 Bad Request";
                     context.Response.StatusCode = 400;                    
                     return;
                 }
@@ -44,14 +44,14 @@ namespace VelteZo
                 {
                     context.Response.AddHeader("Content-Type", "text/plain");
                     context.Response.Write("Please Set Cookie");
-                    context.Response.Status = "Unauthorized";
+                    context.Response.Status = "401 Unauthorized";
                     context.Response.StatusCode = 401;
                     return;
                 }
 
-                // Form values are copied into request headers because CreateStorageUploadRequest
-                // receives the context and these names match the header style it uses.
-                context.Request.Headers["x-glad-token"] = x_glad_token;
+                // Form values are handed on in the context's items under the header names
+                // CreateStorageUploadRequest reads (request headers cannot be written here).
+                context.Items["x-glad-token"] = x_glad_token;
 
                 //There Is A Basic Upload Option
                 bool basic_upload = false;
@@ -101,8 +101,8 @@ namespace VelteZo
                 // them with the real length and an original size of 0.
                 if (!string.IsNullOrEmpty(size) && !string.IsNullOrEmpty(original_size))
                 {
-                    context.Request.Headers["x-glad-size"] = size;
-                    context.Request.Headers["x-glad-original-size"] = original_size;
+                    context.Items["x-glad-size"] = size;
+                    context.Items["x-glad-original-size"] = original_size;
                 }
 
                 HttpPostedFile uploadFile = context.Request.Files[0];
@@ -112,8 +112,8 @@ namespace VelteZo
                 // basic upload
                 if (basic_upload)
                 {                    
-                    context.Request.Headers["x-glad-size"] = uploadFile.ContentLength + "";                   
-                    context.Request.Headers["x-glad-original-size"] = "0";
+                    context.Items["x-glad-size"] = uploadFile.ContentLength + "";                   
+                    context.Items["x-glad-original-size"] = "0";
                 }
                
                 System.Net.WebRequest postRequest = null;

@@ -51,7 +51,7 @@ namespace VelteZo
                     {
                         context.Response.AddHeader("Content-Type", "text/plain");
                         context.Response.Write("Please Set Cookie");
-                        context.Response.Status = "Unauthorized";
+                        context.Response.Status = "401 Unauthorized";
                         context.Response.StatusCode = 401;
                         return;
                     }
@@ -65,6 +65,7 @@ namespace VelteZo
                 {
                     context.Response.StatusCode = 400;
                     context.Response.StatusDescription = "destination path";
+                    return;
                 }
 
                 Stream stream = context.Request.InputStream;
