@@ -226,5 +226,34 @@ namespace Enterprise.Tests
                 Assert.Equal("post body", Download(ns, "Documents/q.txt"));
             }
         }
+
+        /// <summary>A call with the token and the given headers, redirects not followed.</summary>
+        static HttpResponseMessage Send(string method, string url, string token, params string[] headers)
+        {
+            var msg = new HttpRequestMessage(new HttpMethod(method), url);
+            if (method == "PUT") msg.Content = new ByteArrayContent(new byte[0]);
+            msg.Headers.Add("x-glad-token", token);
+            for (int i = 0; i < headers.Length; i += 2) msg.Headers.Add(headers[i], headers[i + 1]);
+            using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
+                return http.SendAsync(msg).Result;
+        }
+
+        [Fact]
+        public void D1_MovePluginInfoEchoPathAndRedirect()
+        {
+            UserMgmtLib admin;
+            string email;
+            WcfClientLibStorage ns = Client(NewHomeUser(out admin, out email));
+            Assert.Equal(HttpStatusCode.Found, FormUpload(ns.x_glad_token, "Documents/m.txt", "move me").StatusCode);
+            Assert.Contains("\"Success\":true", Send("PUT", NS + "jsonmovefile/Documents/m.txt", ns.x_glad_token, "x-glad-newname", "Pictures/m.txt").Content.ReadAsStringAsync().Result);
+            Assert.Empty(ns.Storage_Dir("Documents", null, 0, false).Contents);
+            Assert.Equal("true", Field(XElement.Parse(Send("GET", NS + "storageplugininfo/Pictures", ns.x_glad_token).Content.ReadAsStringAsync().Result), "FileMove"));
+            Assert.Contains("/echopath/a/b", Send("GET", NS + "echopath/a/b?folder=x", null).Content.ReadAsStringAsync().Result);
+
+            // The token in the address: a redirect to the file's URL.
+            HttpResponseMessage redirect = Send("GET", NS + "redirectdownload/Pictures/m.txt?t=" + ns.x_glad_token, null);
+            Assert.Equal(HttpStatusCode.Redirect, redirect.StatusCode);
+            using (var http = new HttpClient()) Assert.Equal("move me", http.GetStringAsync(redirect.Headers.Location).Result);
+        }
     }
 }
