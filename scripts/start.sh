@@ -179,4 +179,6 @@ alive "$LOCK" || rm -f "$LOCK"
 MONITOR=$REPO/012_TorleTor/bin/Debug
 [ -f "$LOCK" ] || mono-service "-l:$LOCK" "-d:$MONITOR" "$MONITOR/TorleTor.exe" </dev/null >>"$RUN/torletor.out" 2>&1
 wait_for "monitor service" alive "$LOCK"
+# The localstor app opens the relay port for Cloud Proxy hosts (018, RelayServer) when it starts: start it.
+wait_for "localstor app" curl -sf -o /dev/null http://127.0.0.1:8080/localstor/n.svc/helloworld
 echo "started: database 127.0.0.1:$DB_PORT, s3rver 127.0.0.1:4568, maildev 127.0.0.1:25/1080, apps ${applications:-none}, monitor"

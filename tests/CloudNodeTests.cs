@@ -54,6 +54,14 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void H4_TheLocalstorAppsRelayAcceptsAnAgent()
+        {
+            // scripts/start.sh starts the localstor app, whose start opens the RelayServer port (8888).
+            using (var agent = new CloudAgent("127.0.0.1", 8888, root))
+                Assert.Equal("200 Ok", agent.Connect(id, "token-1", "proxy-a", "user-1", "0", "1"));
+        }
+
+        [Fact]
         public void H4_RequestsAnsweredThroughTheAgentAndAbort()
         {
             File.WriteAllText(Path.Combine(root, "a.txt"), "on premise");

@@ -22,7 +22,8 @@ namespace user
 
     /// <summary>
     /// Picks the node that serves a domain. The node's addresses come from the settings
-    /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint, PortalServer and SvrAddr; an
+    /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint, PortalServer, FileProxyEndPoint
+    /// and SvrAddr (the node's external name, as http://name); an
     /// address that is not set stays null and callers fall back to their local defaults.
     /// </summary>
     public static class LoadBalancer

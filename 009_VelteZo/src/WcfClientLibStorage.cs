@@ -1,4 +1,9 @@
+using System;
+using System.IO;
 using System.Net;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Xml;
 using System.Web;
 
 using user;
@@ -59,58 +64,154 @@ namespace VelteZo
             return o as Result ?? new Result { Success = false, Reason = o as string };
         }
 
-        // Members the /storage upload handlers (008) call on the namespace service (UserEndPoint).
-
+        /// <summary>
+        /// A client of the namespace service: the caller sets UserEndPoint and the token.
+        /// </summary>
         public WcfClientLibStorage()
         {
         }
 
         /// <summary>
-        /// The upload step for Path: where and how to send the file (session template of
-        /// IStorageService).
+        /// A client of a storage service for a domain's storage; the domain travels in
+        /// x-glad-domainid.
         /// </summary>
-        public UploadResult Storage_CreateUploadSession(string Path, string UserAgent)
+        public WcfClientLibStorage(string Token, string StoreConfigXml, Guid DomainId) : this(Token, StoreConfigXml)
         {
-            WebRequest webRequest = WebRequest.Create(UserEndPoint + "session/" + Path + "?u=" + HttpUtility.UrlEncode(UserAgent));
-            webRequest.Method = "PUT";
-            webRequest.ContentLength = 0;
-            AddHeaders(webRequest);
-            // The reply is the bare result, in the data contract's own (empty) namespace.
+            _DomainId = DomainId;
+        }
+
+        Guid _DomainId = Guid.Empty;
+
+        /// <summary>
+        /// Reads the result element named ObjectTag whatever its namespace: the storage services
+        /// answer wrapped results in tempuri.org and bare ones in none.
+        /// </summary>
+        static object Send(WebRequest webRequest, Type ObjectType, string ObjectTag)
+        {
             try
             {
                 using (WebResponse resp = webRequest.GetResponse())
-                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(resp.GetResponseStream()))
-                    return (UploadResult)new System.Runtime.Serialization.DataContractSerializer(typeof(UploadResult)).ReadObject(reader);
+                using (XmlReader reader = XmlReader.Create(resp.GetResponseStream()))
+                {
+                    while (reader.Read())
+                    {
+                        if (reader.NodeType == XmlNodeType.Element && reader.LocalName == ObjectTag)
+                            return new DataContractSerializer(ObjectType, ObjectTag, reader.NamespaceURI).ReadObject(reader);
+                    }
+                    return null;
+                }
             }
             catch (WebException we)
             {
-                return new UploadResult { Success = false, Reason = we.Message };
+                return we.Message;
             }
         }
 
-        public QuotaResult ReportChange(bool AddOrDelete, string path, long OldSize, long NewSize)
+        T Call<T>(string Method, string Uri, string ObjectTag, string Body = null) where T : Result, new()
         {
-            object o = HttpPost(UserEndPoint + "reportchange", WrappedBody("ReportChange", "AddOrDelete", AddOrDelete ? "true" : "false",
-                "path", path, "OldSize", OldSize.ToString(), "NewSize", NewSize.ToString()), typeof(QuotaResult), "ReportChangeResult");
-            return o as QuotaResult ?? new QuotaResult { Success = false, Reason = o as string };
+            WebRequest webRequest = WebRequest.Create(UserEndPoint + Uri);
+            webRequest.Method = Method;
+            AddHeaders(webRequest);
+            if (_DomainId != Guid.Empty) webRequest.Headers["x-glad-domainid"] = _DomainId.ToString();
+            if (_NewName != null) webRequest.Headers["x-glad-newname"] = _NewName;
+            if (_CopyOnly) webRequest.Headers["x-glad-copyonly"] = "true";
+            if (Body != null)
+            {
+                byte[] b = Encoding.UTF8.GetBytes(Body);
+                webRequest.ContentType = "application/xml; charset=utf-8";
+                webRequest.ContentLength = b.Length;
+                using (Stream s = webRequest.GetRequestStream()) s.Write(b, 0, b.Length);
+            }
+            else if (Method != "GET")
+                webRequest.ContentLength = 0;
+            object o = Send(webRequest, typeof(T), ObjectTag);
+            return o as T ?? new T { Success = false, Reason = o as string };
+        }
+
+        static string Wrap(string Op, params string[] Fields)
+        {
+            StringBuilder sb = new StringBuilder("<" + Op + " xmlns=\"" + defaultns + "\">");
+            for (int i = 0; i < Fields.Length; i += 2)
+                if (Fields[i + 1] != null)
+                    sb.Append("<" + Fields[i] + ">" + System.Security.SecurityElement.Escape(Fields[i + 1]) + "</" + Fields[i] + ">");
+            return sb.Append("</" + Op + ">").ToString();
+        }
+
+        static string Enc(string Path)
+        {
+            return Path ?? "";
+        }
+
+        public UploadResult Storage_CreateUploadSession(string Path, string UserAgent)
+        {
+            return Call<UploadResult>("PUT", "session/" + Enc(Path) + (UserAgent == null ? "" : "?u=" + HttpUtility.UrlEncode(UserAgent)), "UploadResult");
+        }
+
+        public DownloadResult Storage_CreateDownloadSession(string Path)
+        {
+            return Call<DownloadResult>("GET", "session/" + Enc(Path), "DownloadResult");
+        }
+
+        public Result Storage_RmDir(string Path)
+        {
+            return Call<Result>("DELETE", "dir/" + Enc(Path), "RmDirResult");
+        }
+
+        public Result Storage_DeleteFile(string Path)
+        {
+            return Call<Result>("DELETE", "file/" + Enc(Path), "DeleteFileResult");
+        }
+
+        public Result Storage_Rename(string Path, string Name)
+        {
+            return Call<Result>("PUT", "rename/" + Enc(Path) + "?name=" + HttpUtility.UrlEncode(Name), "RenameResult");
+        }
+
+        public BasicFileInfo Storage_GetBasicFileInfo(string Path)
+        {
+            return Call<BasicFileInfo>("GET", "fileinfo/" + Enc(Path), "GetBasicFileInfoResult");
+        }
+
+        public QuotaResult ReportChange(bool AddOrDelete, string Path, long OldSize, long NewSize)
+        {
+            return Call<QuotaResult>("POST", "reportchange", "ReportChangeResult", Wrap("ReportChange", "AddOrDelete", AddOrDelete ? "true" : "false",
+                "path", Path, "OldSize", OldSize.ToString(), "NewSize", NewSize.ToString()));
         }
 
         public Result FireChangeNotification(string OpType, string Target, string Desc)
         {
-            object o = HttpPost(UserEndPoint + "firechangenotification", WrappedBody("FireChangeNotification", "OpType", OpType,
-                "Target", Target, "Desc", Desc), typeof(Result), "FireChangeNotificationResult");
-            return o as Result ?? new Result { Success = false, Reason = o as string };
+            return Call<Result>("POST", "firechangenotification", "FireChangeNotificationResult", Wrap("FireChangeNotification", "OpType", OpType, "Target", Target, "Desc", Desc));
         }
 
+        string _NewName = null;
+        bool _CopyOnly = false;
+
         /// <summary>
-        /// A wrapped WCF request body: the operation element holding one element per name and value.
+        /// Moves (or copies) a file to NewName in the same storage.
         /// </summary>
-        static string WrappedBody(string Operation, params string[] NamesAndValues)
+        public Result Storage_MoveFile(string Path, string NewName, bool CopyOnly)
         {
-            string body = "<" + Operation + " xmlns=\"" + defaultns + "\">";
-            for (int i = 0; i < NamesAndValues.Length; i += 2)
-                body += "<" + NamesAndValues[i] + ">" + System.Security.SecurityElement.Escape(NamesAndValues[i + 1] ?? "") + "</" + NamesAndValues[i] + ">";
-            return body + "</" + Operation + ">";
+            _NewName = NewName;
+            _CopyOnly = CopyOnly;
+            Result r = Call<Result>("PUT", "movefile/" + Enc(Path), "MoveFileResult");
+            _NewName = null;
+            _CopyOnly = false;
+            return r;
+        }
+
+        public Result Storage_MoveFolderFiles(string Folder, string NewFolder, bool CopyOnly)
+        {
+            _NewName = NewFolder;
+            _CopyOnly = CopyOnly;
+            Result r = Call<Result>("PUT", "movefolderfiles/" + Enc(Folder), "MoveFolderFilesResult");
+            _NewName = null;
+            _CopyOnly = false;
+            return r;
+        }
+
+        public StoragePluginInfo Storage_GetStoragePluginInfo()
+        {
+            return Call<StoragePluginInfo>("GET", "storageplugininfo", "GetStoragePluginInfoResult");
         }
     }
 }
