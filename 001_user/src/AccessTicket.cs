@@ -17,6 +17,7 @@ namespace user
         const string SystemPrefix = "SYS";
         const string PeerSharePrefix = "PSH";
         const string IdentityPrefix = "UID";
+        const string PartnerPrefix = "PTN";
 
         static byte[] Key()
         {
@@ -98,15 +99,19 @@ namespace user
         }
 
         /// <summary>
-        /// The user an identity token names; Guid.Empty for any other text.
+        /// The user an identity token names; no Success (Guid.Empty) for any other text.
         /// </summary>
-        public static Guid GetUserGuidByIdentityTicket(string Ticket)
+        public static GuidResult GetUserGuidByIdentityTicket(string Ticket)
         {
+            GuidResult r = new GuidResult();
             string plain = string.IsNullOrEmpty(Ticket) ? null : Decrypt(Ticket, 1);
             string[] parts = plain == null ? null : plain.Split('\n');
-            if (parts == null || parts.Length != 4 || parts[0] != IdentityPrefix)
-                return Guid.Empty;
-            return new Guid(parts[2]);
+            r.Success = parts != null && parts.Length == 4 && parts[0] == IdentityPrefix;
+            if (r.Success)
+                r.Guid = new Guid(parts[2]);
+            else
+                r.Reason = FAILED_REASON.INVALID_TOKEN.ToString("f");
+            return r;
         }
 
         /// <summary>
@@ -130,6 +135,14 @@ namespace user
                 return Guid.Empty;
             Issued = new DateTime(long.Parse(parts[2]));
             return new Guid(parts[1]);
+        }
+
+        /// <summary>
+        /// The token a signed-in reseller presents (y-glad-rtoken): the reseller's company.
+        /// </summary>
+        public static string GetPartnerToken(Guid CompanyId)
+        {
+            return Encrypt(PartnerPrefix + "\n" + CompanyId + "\n" + DateTime.UtcNow.Ticks, 1);
         }
     }
 }

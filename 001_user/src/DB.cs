@@ -125,6 +125,13 @@ namespace user
             return o == null ? Guid.Empty : (Guid)o;
         }
 
+        /// <summary>An MD5 of the user's stored password hash (hex), or null for no user.</summary>
+        public static string xaf_get_password_hash_hash(Guid UserGuid)
+        {
+            string hash = Scalar(@"SELECT ""Password"" FROM dbo.""xaf_Users"" WHERE ""UserGuid"" = @p0", UserGuid) as string;
+            return hash == null ? null : System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(hash, "MD5");
+        }
+
         /// <summary>The user's lower-case e-mail (the login name), or null.</summary>
         public static string xaf_get_username(Guid UserGuid)
         {

@@ -16,5 +16,14 @@ namespace user
                 return null;
             return list[0].Value;
         }
+
+        /// <summary>
+        /// Marks the domain's team configuration (storage, policy) as changed now: the stamp
+        /// TeamConfigChanged (tag "sys") tells caches of it to reload.
+        /// </summary>
+        public static void OnTeamConfigureChanged(Guid DomainId)
+        {
+            ClusterSettings.AddOrUpdateUserSetting(DomainId, "TeamConfigChanged", DateTime.UtcNow.Ticks.ToString(), "sys");
+        }
     }
 }

@@ -13,6 +13,9 @@ namespace user
         public string m_NameSpaceServer;
         public string m_LocalStorageEndPoint;
         public string m_PortalServerRootUri;
+        public string m_NodeName;
+        public string m_NameSpaceServerRootUri;
+        public string m_RelayServer;
     }
 
     /// <summary>
@@ -46,6 +49,24 @@ namespace user
         public static LoadbalanceInfo LoadBalance(Guid DomainId, string UserId)
         {
             return GetDefaultLBNode();
+        }
+
+        /// <summary>
+        /// Sets a cookie every application of the host reads (path "/"); on a host name of three or
+        /// more labels it is set for the parent domain, so the cluster's nodes share it. An empty
+        /// value removes the cookie.
+        /// </summary>
+        public static void SetDomainCookie(string Name, string Value, System.Web.HttpRequest Request, System.Web.HttpResponse Response)
+        {
+            System.Web.HttpCookie cookie = new System.Web.HttpCookie(Name, Value);
+            cookie.Path = "/";
+            string host = Request.Url.Host;
+            System.Net.IPAddress ip;
+            if (host.Split('.').Length >= 3 && !System.Net.IPAddress.TryParse(host, out ip))
+                cookie.Domain = host.Substring(host.IndexOf('.'));
+            if (string.IsNullOrEmpty(Value))
+                cookie.Expires = DateTime.Now.AddDays(-1);
+            Response.Cookies.Set(cookie);
         }
     }
 }

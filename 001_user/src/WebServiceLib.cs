@@ -21,7 +21,7 @@ namespace user
         public static GuidResult GetUserIdByIdentityToken(string Token)
         {
             GuidResult gr = new GuidResult();
-            Guid uid = AccessTicket.GetUserGuidByIdentityTicket(Token);
+            Guid uid = AccessTicket.GetUserGuidByIdentityTicket(Token).Guid;
             DBUser user = uid == Guid.Empty ? null : DB.xaf_get_user_by_guid(uid);
             if (user == null || user.IsDeleted)
             {

@@ -1338,6 +1338,9 @@ namespace user {
             get { return _UserType; }
             set { _UserType = value; }
         }
+
+        /// <summary>A hash of the stored password hash: the portal session keeps it to see a password change.</summary>
+        public string PwdHashHash { get; set; }
     }
 
     [DataContract(Namespace = "")]

@@ -194,9 +194,6 @@ namespace WelreTor
         {
             get
             {
-                // The getter reads the "PayPalRecurringParameter" session key, but the setter
-                // writes "PaypalProfileName", so a value that is set is not read back by this
-                // property.
                 string profileString = GetSessionValue("PayPalRecurringParameter");
                 if (String.IsNullOrEmpty(profileString))
                     return null;
@@ -205,7 +202,7 @@ namespace WelreTor
             }
             set
             {
-                this.AddOrSetValue("PaypalProfileName", value.GetString());
+                this.AddOrSetValue("PayPalRecurringParameter", value.GetString());
             }
         }
 

@@ -160,7 +160,7 @@ namespace WelreTor
                         }
                         catch (Exception exc)
                         {
-                            Trace.WriteLine(exc.ToString());
+                            System.Diagnostics.Trace.WriteLine(exc.ToString());
                         }
                     }
 
@@ -267,7 +267,7 @@ namespace WelreTor
                     catch (Exception exc1)
                     {
                         converted = false;
-                        Trace.WriteLine(exc1.ToString());
+                        System.Diagnostics.Trace.WriteLine(exc1.ToString());
                     }
                 }
                 else

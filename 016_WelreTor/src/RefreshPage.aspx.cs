@@ -105,12 +105,11 @@ namespace WelreTor
 
 
                     SingleUser T1 = null;
-                    // Stops at the first null result; otherwise the last of up to three fetches is
-                    // kept.
+                    // Up to three fetches; stops at the first that finds the user.
                     for (int idx = 0; idx < 3; ++idx)
                     {
                         T1 = GladUserMgr.GetUserObject(ret.Guid);
-                        if (T1 == null)
+                        if (T1 != null)
                             break;
                     }
 

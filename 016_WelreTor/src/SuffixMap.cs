@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 
-using wcfclient;
-using userlib;
 
 namespace WelreTor
 {

@@ -7,10 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using VelteZo;
-using storage.StorageConfig;
-using Rackspace.CloudFiles.Utils;
-using Rackspace.CloudFiles;
-using EsuApi;
 using user;
 using System.Collections.Generic;
 
@@ -82,6 +78,7 @@ namespace WelreTor
         protected System.Web.UI.HtmlControls.HtmlForm Form1;
         protected System.Web.UI.WebControls.Button Button1;
         protected System.Web.UI.WebControls.ContentPlaceHolder MainContent;
+        public string style = "";
 
         protected void Page_Load(object sender, EventArgs e)
         {
