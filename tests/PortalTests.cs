@@ -179,6 +179,7 @@ namespace Enterprise.Tests
         [Fact]
         public void G5_MacStringsFollowTheBrandsLanguage()
         {
+            Assert.Contains("signIn: \"Sign in\"", Get("Strings.mac.aspx").Body);   // needs no session
             Guid domain;
             CookieContainer jar = SignedIn(out domain);
             Reply en = Get("Strings.mac.aspx", jar);
