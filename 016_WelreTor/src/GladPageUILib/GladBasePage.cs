@@ -174,8 +174,7 @@ namespace GladPageUILib
         {
             SetDomainCookie("y-glad-token", "");
             SetDomainCookie("y-glad-state", "");
-            Response.Redirect("LoginPage.aspx", false);
-            Context.ApplicationInstance.CompleteRequest();
+            Response.Redirect("LoginPage.aspx");
         }
         #endregion
 
