@@ -1,11 +1,12 @@
 using System;
+using Microsoft.Win32;
 using VelteZo;
 
 namespace user
 {
     /// <summary>
     /// Sign-in and the install's edition and package checks, read from the application settings
-    /// InstalledApp, ServiceProviderPackage, HPPackage and PolicyEnabled ("true" in any case).
+    /// InstalledApp, HPPackage and PolicyEnabled ("true" in any case) and the registry.
     /// </summary>
     public static class TallanorCloud
     {
@@ -19,14 +20,29 @@ namespace user
             return AuthenticationManager.Login(Email, Password);
         }
 
+        /// <summary>The licence installed in the database (TallanorLicense.FromDatabase); with none, an empty one.</summary>
+        public static TallanorLicense GetInstalledLic()
+        {
+            TallanorLicense lic = new TallanorLicense();
+            lic.FromDatabase();
+            return lic;
+        }
+
         public static bool IsInstalledApp()
         {
             return Setting("InstalledApp");
         }
 
+        /// <summary>As the portal's SiteMaster reads it: HKLM\SOFTWARE\Tallanor\Enterprise, value
+        /// ServiceProviderPackage "true" (32-bit view); no key means not.</summary>
         public static bool IsServiceProviderPackage()
         {
-            return Setting("ServiceProviderPackage");
+            using (RegistryKey localkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+            using (RegistryKey key = localkey.OpenSubKey(@"SOFTWARE\Tallanor\Enterprise"))
+            {
+                string value = key == null ? null : key.GetValue("ServiceProviderPackage") as string;
+                return string.Compare(value, "true", true) == 0;
+            }
         }
 
         public static bool IsHPPackage()
@@ -34,10 +50,9 @@ namespace user
             return Setting("HPPackage");
         }
 
-        /// <summary>The policy engine runs for installs (and where PolicyEnabled is set).</summary>
         public static bool IsPolicyEnabled()
         {
-            return IsInstalledApp() || Setting("PolicyEnabled");
+            return Setting("PolicyEnabled");
         }
     }
 }
