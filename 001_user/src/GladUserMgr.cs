@@ -31,6 +31,7 @@ namespace user
             su.AssignedServer = u.AssignedServer;
             su.Quota = u.Quota;
             su.QuotaUsed = u.QuotaUsed;
+            su.PwdHashHash = DB.xaf_get_password_hash_hash(u.UserGuid);
             return su;
         }
     }

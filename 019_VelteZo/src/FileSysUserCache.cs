@@ -400,7 +400,7 @@ namespace VelteZo
         /// </summary>
         public static FileSysObjectDescriptor GetStorageDescriptor(string Path, string Ticket, bool ForWrite)
         {
-            FileSysUser u = GetFileSysUserObject(user.AccessTicket.GetUserGuidByIdentityTicket(Ticket));
+            FileSysUser u = GetFileSysUserObject(user.AccessTicket.GetUserGuidByIdentityTicket(Ticket).Guid);
             if (u == null || u.IsDeleted)
                 return null;
             string path = (Path ?? "").Trim('/');
