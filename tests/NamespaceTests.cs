@@ -42,7 +42,7 @@ namespace Enterprise.Tests
         static string Login(string email, string password) => Field(Post("xmllogin", "XMLLogin", null, "username", email, "password", password), "Cookie");
 
         /// <summary>A new tenant whose home storage is signed up at gladstor, as the portal's registration does; its namespace token.</summary>
-        static string NewHomeUser(out UserMgmtLib admin, out string email)
+        internal static string NewHomeUser(out UserMgmtLib admin, out string email)
         {
             admin = UserMgmtTests.NewTenant(out email);
             var req = (HttpWebRequest)WebRequest.Create(G + "signupservice");

@@ -34,7 +34,7 @@ namespace VelteZo
                 {
                     context.Response.Write("No file uploaded");
                     context.Response.AddHeader("Content-Type", "text/plain");
-                    context.Response.Status = "Bad Request";
+                    context.Response.Status = "400 Bad Request";
                     context.Response.StatusCode = 400;
                     return;
                 }
@@ -44,12 +44,14 @@ namespace VelteZo
                 {
                     context.Response.AddHeader("Content-Type", "text/plain");
                     context.Response.Write("Please Set Cookie");
-                    context.Response.Status = "Unauthorized";
+                    context.Response.Status = "401 Unauthorized";
                     context.Response.StatusCode = 401;
                     return;
                 }
 
-                context.Request.Headers["x-glad-token"] = sessionId;
+                // Form values are handed on in the context's items under the header names
+                // StorageUploadHelper reads (request headers cannot be written here).
+                context.Items["x-glad-token"] = sessionId;
                 String strBasicUpload = context.Request.Form["basic_upload"];
                 if (!String.IsNullOrEmpty(strBasicUpload))
                 {
@@ -90,8 +92,8 @@ namespace VelteZo
 
                 if (!String.IsNullOrEmpty(strSize) && !String.IsNullOrEmpty(strOriginalSize))
                 {
-                    context.Request.Headers["x-glad-size"] = strSize;
-                    context.Request.Headers["x-glad-original-size"] = strOriginalSize;
+                    context.Items["x-glad-size"] = strSize;
+                    context.Items["x-glad-original-size"] = strOriginalSize;
                 }
 
                 //get inputstream
@@ -103,8 +105,8 @@ namespace VelteZo
 
                 if (basic_upload)
                 {
-                    context.Request.Headers["x-glad-size"] = "" + contentLength;
-                    context.Request.Headers["x-glad-original-size"] = "0";
+                    context.Items["x-glad-size"] = "" + contentLength;
+                    context.Items["x-glad-original-size"] = "0";
                 }
 
                 WebRequest meta = null;

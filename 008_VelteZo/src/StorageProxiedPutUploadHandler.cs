@@ -36,7 +36,7 @@ namespace VelteZo
                     {
                         context.Response.AddHeader("Content-Type", "text/plain");
                         context.Response.Write("Please Set Cookie");
-                        context.Response.Status = "Unauthorized";
+                        context.Response.Status = "401 Unauthorized";
                         context.Response.StatusCode = 401;
                         return;
                     }
@@ -63,7 +63,7 @@ namespace VelteZo
                 WebRequest meta = null;
                 byte[] metaCloudData = null;
                 UploadResult meta_ur = null;
-                context.Request.Headers["x-glad-size"] = "" + contentLength;
+                context.Items["x-glad-size"] = "" + contentLength;
 
                 //generate outputwebrequest
                 WebRequest req = StorageUploadHelper.CreateStorageUploadRequest(context, cookie.Value, alternatePath, contentLength, out meta, out metaCloudData, out meta_ur);

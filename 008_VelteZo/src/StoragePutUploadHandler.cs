@@ -29,6 +29,7 @@ namespace VelteZo
                 {
                     context.Response.StatusCode = 400;
                     context.Response.StatusDescription = "Missing form-action";
+                    return;
                 }
 
                 String fileNewName = context.Request.Headers["x-glad-form-filename"];
@@ -36,6 +37,7 @@ namespace VelteZo
                 {
                     context.Response.StatusCode = 400;
                     context.Response.StatusDescription = "Missing form-filename";
+                    return;
                 }
 
                 String fileField = context.Request.Headers["x-glad-form-filefield"];

@@ -78,7 +78,8 @@ namespace VelteZo
                 req.Method = resultUploadResult.Method;
                 req.ContentLength = file.ContentLength;
 
-                foreach (NamedValue item in resultUploadResult.Meta)
+                // A session may hand out no headers (Meta null).
+                foreach (NamedValue item in resultUploadResult.Meta ?? new System.Collections.Generic.List<NamedValue>())
                 {
                     if (String.IsNullOrEmpty(item.Value))
                         continue;
@@ -105,6 +106,11 @@ namespace VelteZo
                         outputStream.Close();
                     }
                     file.InputStream.Close();
+                }
+                // The storage's answer is read (a failed write throws) and released, or its
+                // connection stays taken and later uploads wait for it.
+                using (req.GetResponse())
+                {
                 }
 
                 context.Response.StatusCode = 302;

@@ -18,8 +18,8 @@ namespace VelteZo
     {
 
         /// <summary>
-        /// oldSize and newSize are not used; the sizes sent come from the x-glad-size and
-        /// x-glad-original-size request headers.
+        /// oldSize and newSize are not used; the sizes sent come from x-glad-size and
+        /// x-glad-original-size in the context's items (set by the handlers) or request headers.
         /// </summary>
         public static UploadResult CreateDirectUploadSession(HttpContext Context ,string path, string token, long oldSize, long newSize)
         {
@@ -29,8 +29,8 @@ namespace VelteZo
             clientWcf.UserEndPoint = LoadBalancer.GetCurrentNode().m_NameSpaceServer;
             clientWcf.x_glad_token = token;
 
-            clientWcf.x_glad_size = Context.Request.Headers["x-glad-size"];
-            clientWcf.x_glad_original_size = Context.Request.Headers["x-glad-original-size"];
+            clientWcf.x_glad_size = (Context.Items["x-glad-size"] as string) ?? Context.Request.Headers["x-glad-size"];
+            clientWcf.x_glad_original_size = (Context.Items["x-glad-original-size"] as string) ?? Context.Request.Headers["x-glad-original-size"];
 
             UploadResult outUp = clientWcf.Storage_CreateUploadSession(path, "namespace");
             // A license-exceeded reply is reported to callers as a file quota failure, with
@@ -58,8 +58,8 @@ namespace VelteZo
         /// </summary>
         public static void OnFileUploaded(HttpContext  Context, string token , string path, bool reportSize, bool reportchange)
         {
-            string s_OriginalSize = Context.Request.Headers["x-glad-original-size"];
-            string s_NewSize = Context.Request.Headers["x-glad-size"];
+            string s_OriginalSize = (Context.Items["x-glad-original-size"] as string) ?? Context.Request.Headers["x-glad-original-size"];
+            string s_NewSize = (Context.Items["x-glad-size"] as string) ?? Context.Request.Headers["x-glad-size"];
 
             long newSize = 0;
             long originalSize = 0;

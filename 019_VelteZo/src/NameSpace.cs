@@ -280,6 +280,9 @@ namespace VelteZo
                         ur.Url = nv.Value;
             if (ur.Success && string.IsNullOrEmpty(ur.Method))
                 ur.Method = "PUT";
+            // The storage does not account the upload: its uploader (the /storage proxy) reports
+            // the size and the change here when it is done.
+            ur.NeedsReport = ur.ReportSizeChange = ur.Success;
             return ur;
         }
 
