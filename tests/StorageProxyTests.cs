@@ -67,6 +67,8 @@ namespace Enterprise.Tests
             var form = new MultipartFormDataContent();
             form.Add(new StringContent(ns.x_glad_token), "x_glad_token");
             form.Add(new StringContent("Documents/q.txt"), "x_glad_altpath");
+            form.Add(new StringContent("9"), "x_glad_size");
+            form.Add(new StringContent("0"), "x_glad_original_size");
             form.Add(new StringContent("post body"), "file", "q.txt");
             Assert.Equal(HttpStatusCode.OK, Send(new HttpRequestMessage(HttpMethod.Post, S + "storageproxiedpostupload.up") { Content = form }, null).StatusCode);
             Assert.Equal(new[] { "q.txt" }, List("Documents"));
