@@ -17,12 +17,12 @@ namespace Enterprise.Tests
     /// </summary>
     public class NamespaceTests
     {
-        const string NS = "http://localhost/namespace/n.svc/";
+        internal const string NS = "http://localhost/namespace/n.svc/";
         const string G = "http://localhost:8080/gladstor/g.svc/";
         static readonly XNamespace T = "http://tempuri.org/";
 
         /// <summary>A wrapped POST to the namespace; returns the reply.</summary>
-        static XElement Post(string op, string wrapper, string token, params string[] fields)
+        internal static XElement Post(string op, string wrapper, string token, params string[] fields)
         {
             var body = new XElement(T + wrapper);
             for (int i = 0; i < fields.Length; i += 2) body.Add(new XElement(T + fields[i], fields[i + 1]));
@@ -37,12 +37,12 @@ namespace Enterprise.Tests
                 return XElement.Parse(reader.ReadToEnd());
         }
 
-        static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
+        internal static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
 
-        static string Login(string email, string password) => Field(Post("xmllogin", "XMLLogin", null, "username", email, "password", password), "Cookie");
+        internal static string Login(string email, string password) => Field(Post("xmllogin", "XMLLogin", null, "username", email, "password", password), "Cookie");
 
         /// <summary>A new tenant whose home storage is signed up at gladstor, as the portal's registration does; its namespace token.</summary>
-        static string NewHomeUser(out UserMgmtLib admin, out string email)
+        internal static string NewHomeUser(out UserMgmtLib admin, out string email)
         {
             admin = UserMgmtTests.NewTenant(out email);
             var req = (HttpWebRequest)WebRequest.Create(G + "signupservice");
@@ -59,10 +59,10 @@ namespace Enterprise.Tests
             return Login(email, "pw1");
         }
 
-        static WcfClientLibStorage Client(string token) => new WcfClientLibStorage { UserEndPoint = NS, x_glad_token = token };
+        internal static WcfClientLibStorage Client(string token) => new WcfClientLibStorage { UserEndPoint = NS, x_glad_token = token };
 
         /// <summary>Uploads through 019's upload.up form handler (cookie y-glad-token, field key).</summary>
-        static HttpResponseMessage FormUpload(string token, string key, string text)
+        internal static HttpResponseMessage FormUpload(string token, string key, string text)
         {
             var form = new MultipartFormDataContent();
             form.Add(new StringContent(key), "key");
@@ -73,9 +73,9 @@ namespace Enterprise.Tests
                 return http.SendAsync(msg).Result;
         }
 
-        static void Ok(Result r) => Assert.True(r.Success, r.Reason);
+        internal static void Ok(Result r) => Assert.True(r.Success, r.Reason);
 
-        static string Download(WcfClientLibStorage ns, string path)
+        internal static string Download(WcfClientLibStorage ns, string path)
         {
             DownloadResult dr = ns.Storage_CreateDownloadSession(path);
             Assert.True(dr.Success, dr.Reason);

@@ -7,7 +7,10 @@ namespace user
 {
     public enum ProductEdition { star,prof,prem,team, Basic, Business, Commercial, ENTERPRISE_COMPACT, FREE, Free, GCLOUD, Personal, Premium, Pro, Standard };
     public enum FileSysOperationType { updatedescription, addcomment, createdir, updatefile, deletefile, deletefolder, renamefile, renamefolder,deleteuser,
-        ACCESSFILE, ADD_COMMENT, COPY_FILE_FOLDER, CREATE_FOLDER, ChangeDescription, Comment, DELETE_FILE, DELETE_FOLDER, DeleteDirectory, DeleteFile, EVENT_DEVICE_WIPE, FSOP_READ, FSOP_REMOVE, MOVE_FILE, MOVE_FILE_FOLDER, MkDir, PURGED_DELETED_FILE, PURGE_DELETED_FOLDER, PURGE_DETECTED_FOLDER, PURGE_PREVIOUS_FILE_VERSION, RENAME, RenameDirectory, RenameFile, SET_PERM, UPLOAD, UPLOAD_DESCRIPTION, UPLOAD_FILE, Update };
+        ACCESSFILE, ADD_COMMENT, COPY_FILE_FOLDER, CREATE_FOLDER, DELETE_FILE, DELETE_FOLDER, EVENT_DEVICE_WIPE, FSOP_READ, MOVE_FILE, MOVE_FILE_FOLDER, PURGED_DELETED_FILE, PURGE_DELETED_FOLDER, PURGE_DETECTED_FOLDER, PURGE_PREVIOUS_FILE_VERSION, RENAME, SET_PERM, UPLOAD_DESCRIPTION, UPLOAD_FILE,
+        // The namespace service's (019) names for the values above.
+        ChangeDescription = updatedescription, Comment = addcomment, MkDir = createdir, Update = updatefile, UPLOAD = updatefile, DeleteFile = deletefile,
+        DeleteDirectory = deletefolder, RenameFile = renamefile, RenameDirectory = renamefolder, FSOP_REMOVE = deleteuser };
 
     /// <summary>
     /// Callers may store or send these as integers, so new codes go after SUCCESS and existing
