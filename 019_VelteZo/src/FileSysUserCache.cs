@@ -446,7 +446,39 @@ namespace VelteZo
             }
             if (fsd.ResolvedGsdHome == null)
                 fsd.ResolvedGsdHome = fsd.ResolvedGsd;
+            // A folder permission of the user's domain narrows what a user who is not an
+            // administrator may do under that folder.
+            user.FolderACL acl = u.IsAdmin || u.IsDomainEntry ? null : GetFolderRights(GetFileSysUserObject(u.DomainId), u.UserId, path);
+            if (acl != null)
+            {
+                fsd.CanRead &= acl.CanRead;
+                fsd.CanWrite &= acl.CanWrite;
+            }
             return fsd;
+        }
+
+        /// <summary>
+        /// The rights that the domain's folder permission covering Path (its longest stored
+        /// location) gives UserId, through entries naming the user or a group the user is in;
+        /// null when no permission covers the path.
+        /// </summary>
+        public static user.FolderACL GetFolderRights(FileSysUser Domain, Guid UserId, string Path)
+        {
+            user.FolderAcls fa = Domain == null || Domain.m_PermissionMgr == null ? null : Domain.m_PermissionMgr.GetFolderPermission(Path ?? "");
+            if (fa == null)
+                return null;
+            user.FolderACL rights = new user.FolderACL { UserId = UserId.ToString() };
+            List<FileSysGroup> groups = Domain.GetRawGroupsUserBelongsTo(UserId) ?? new List<FileSysGroup>();
+            foreach (user.FolderACL a in fa.m_Acls ?? new List<user.FolderACL>())
+            {
+                if (string.Compare(a.UserId, rights.UserId, true) != 0 && !groups.Exists(g => string.Compare(g.GroupId, a.UserId, true) == 0))
+                    continue;
+                rights.CanList |= a.CanList;
+                rights.CanRead |= a.CanRead;
+                rights.CanWrite |= a.CanWrite;
+                rights.CanDelete |= a.CanDelete;
+            }
+            return rights;
         }
 
         /// <summary>
@@ -545,6 +577,8 @@ namespace VelteZo
             if (domain == null)
                 return;
             System.Threading.Interlocked.Increment(ref domain.m_ChangeScore);
+            if (domain != u)
+                System.Threading.Interlocked.Increment(ref domain.OverallChangeVer);
             if (domain.m_SubscriptionMgr != null)
                 domain.m_SubscriptionMgr.FireNotification(UserId, OpType, target, Desc);
             if (domain.m_ChangeManager != null)

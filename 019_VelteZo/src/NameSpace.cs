@@ -23,6 +23,9 @@ namespace VelteZo
     {
         const string RawTicketPrefix = "RTK";
 
+        /// <summary>Where ChangeManager writes the hourly change logs (yyyy_MM_dd_HH).</summary>
+        const string ChangeLogFolder = "224C2C35-44DC-4E23-8F5E-E948AC746C6D/";
+
         static string Header(string Name)
         {
             return WebOperationContext.Current.IncomingRequest.Headers[Name];
@@ -868,13 +871,30 @@ namespace VelteZo
         [WebInvoke(UriTemplate = "getfolderacl", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public FolderAclResult GetFolderAcl(string Path)
         {
-            return Fail<FolderAclResult>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            Guid uid;
+            FileSysUser domain = CallerDomain(out uid);
+            if (domain == null || domain.m_PermissionMgr == null)
+                return Fail<FolderAclResult>(FAILED_REASON.INVALID_TOKEN);
+            FolderACL acl = FileSysUserCache.GetFolderRights(domain, uid, Path);
+            return new FolderAclResult { Success = true, MetaList = acl ?? new FolderACL { UserId = uid.ToString(), CanList = true, CanRead = true, CanWrite = true, CanDelete = true } };
         }
 
         [WebInvoke(UriTemplate = "getfolderpermflag", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public PermResult GetFolderPermFlag(string Path)
         {
-            return Fail<PermResult>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (Storage(Path, false, out fsd, out reason) == null && fsd == null)
+                return Fail<PermResult>(reason);
+            FileSysUser u = FileSysUserCache.GetFileSysUserObject(fsd.UserId);
+            FileSysUser domain = FileSysUserCache.GetFileSysUserObject(u.DomainId);
+            uint perm = FileItemPermFlag.GLAD_PERM_NONE;
+            if (fsd.CanRead) perm |= FileItemPermFlag.GLAD_PERM_READ | FileItemPermFlag.GLAD_PERM_LIST;
+            if (fsd.CanWrite) perm |= FileItemPermFlag.GLAD_PERM_WRITE | FileItemPermFlag.GLAD_PERM_DELETE;
+            if (fsd.CanShare) perm |= FileItemPermFlag.GLAD_PERM_SHARE;
+            if (fsd.ResolvedFSOTType == FileSysObjectType.FSOT_HOME_ROOT) perm |= FileItemPermFlag.GLAD_PERM_ROOT;
+            if (fsd.ResolvedFSOTType == FileSysObjectType.FSOT_TEAM_FOLDER) perm |= FileItemPermFlag.GLAD_PERM_TEAMFOLDER;
+            return new PermResult { Success = true, Perm = perm, ChangeVer = u.OverallChangeVer, DChangeVer = domain == null ? 0 : domain.OverallChangeVer };
         }
 
         [WebInvoke(UriTemplate = "subscribetofolderchange", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
@@ -938,7 +958,20 @@ namespace VelteZo
         [WebInvoke(UriTemplate = "loadchangelog", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result LoadChangeLog(string LogName)
         {
-            return Fail<Result>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            Guid uid;
+            FileSysUser domain = CallerDomain(out uid);
+            if (domain == null || domain.m_ChangeManager == null)
+                return Fail<Result>(FAILED_REASON.INVALID_TOKEN);
+            // The pending lines go to this hour's log first, so a log read now holds them.
+            domain.m_ChangeManager.WriteChangeLog();
+            string ticket = AccessTicket.GetIdentityTicket(0, domain.UserId);
+            FileSysObjectDescriptor fsd = FileSysUserCache.GetStorageDescriptor(ChangeLogFolder + LogName, ticket, false);
+            if (fsd == null)
+                return Fail<Result>(FAILED_REASON.STORAGE_CONFIG_NOT_COMPLETED);
+            WcfClientLibStorage client = new WcfClientLibStorage(ticket, fsd.ResolvedGsd.RawXml, fsd.ResolvedDomainId);
+            client.x_glad_homeconfig = fsd.ResolvedGsdHome.RawXml;
+            string log = domain.m_ChangeManager.LoadFile(fsd, client);
+            return new Result { Success = log != null, Context = log };
         }
 
         /// <summary>
@@ -959,46 +992,119 @@ namespace VelteZo
                 r.DChangeVer = domain.OverallChangeVer;
                 if (domain.m_SubscriptionMgr != null)
                     r.Changes = domain.m_SubscriptionMgr.GetChanges(uid, 0);
+                if (domain.m_PermissionMgr != null)
+                    r.Permissions = domain.m_PermissionMgr.ExpandedFolderPermissions;
             }
             return r;
         }
         #endregion
 
         #region File metadata (not kept by the storage services here)
+        /// <summary>
+        /// A file's description, comments and lock are kept as settings of the storage's owner,
+        /// named by the file's path in that storage.
+        /// </summary>
+        static WcfClientLibStorage MetaTarget(string Path, bool ForWrite, out FileSysObjectDescriptor fsd, out FAILED_REASON Reason)
+        {
+            return Storage((Path ?? "").TrimStart('/'), ForWrite, out fsd, out Reason);
+        }
+
         [WebInvoke(UriTemplate = "updatedescription", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result UpdateDescription(string Path, string Desc)
         {
-            return Fail<Result>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, true, out fsd, out reason) == null)
+                return Fail<Result>(reason);
+            if (!ClusterSettings.AddOrUpdateUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, Desc ?? "", "file_description"))
+                return Fail<Result>(FAILED_REASON.UNKNOWN_REASON);
+            Changed(fsd, FileSysOperationType.ChangeDescription, Desc);
+            return new Result { Success = true };
         }
 
+        /// <summary>
+        /// Each comment is a line "time\tuser\tcomment" appended to the file's comments.
+        /// </summary>
         [WebInvoke(UriTemplate = "addcomment", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result AddComment(string Path, string User, string Comment)
         {
-            return Fail<Result>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, false, out fsd, out reason) == null)
+                return Fail<Result>(reason);
+            string comments = ClusterSettings.GetSingleUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, "file_comment") ?? "";
+            comments += DateTime.Now.ToString("s") + "\t" + User + "\t" + (Comment ?? "").Replace("\n", " ") + "\n";
+            if (!ClusterSettings.AddOrUpdateUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, comments, "file_comment"))
+                return Fail<Result>(FAILED_REASON.UNKNOWN_REASON);
+            Changed(fsd, FileSysOperationType.Comment, Comment);
+            return new Result { Success = true };
         }
 
+        /// <summary>
+        /// The lock is "FullName (Email)\tUserId"; a file locked by another user is refused.
+        /// </summary>
         [WebInvoke(UriTemplate = "lockfile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result LockFile(string Path, string FullName, string Email, string UserId)
         {
-            return Fail<Result>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, true, out fsd, out reason) == null)
+                return Fail<Result>(reason);
+            string holder = ClusterSettings.GetSingleUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, "file_lock");
+            if (holder != null && !holder.EndsWith("\t" + UserId, StringComparison.OrdinalIgnoreCase))
+                return new Result { Success = false, Reason = FAILED_REASON.FILE_PERMISION_DENIED.ToString("f"), Context = holder };
+            if (!ClusterSettings.AddOrUpdateUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, FullName + " (" + Email + ")\t" + UserId, "file_lock"))
+                return Fail<Result>(FAILED_REASON.UNKNOWN_REASON);
+            return new Result { Success = true };
         }
 
+        /// <summary>
+        /// Reason holds the lock ("FullName (Email)\tUserId"), null when the file is not locked.
+        /// </summary>
         [WebInvoke(UriTemplate = "whohaslockfile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result WhoHasLockFile(string Path)
         {
-            return Fail<Result>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, false, out fsd, out reason) == null)
+                return Fail<Result>(reason);
+            return new Result { Success = true, Reason = ClusterSettings.GetSingleUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, "file_lock") };
         }
 
+        /// <summary>
+        /// The lock's holder, or an administrator, unlocks.
+        /// </summary>
         [WebInvoke(UriTemplate = "unlockfile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result UnLockFile(string Path, string UserId)
         {
-            return Fail<Result>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, false, out fsd, out reason) == null)
+                return Fail<Result>(reason);
+            string holder = ClusterSettings.GetSingleUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, "file_lock");
+            if (holder == null)
+                return new Result { Success = true };
+            if (!holder.EndsWith("\t" + UserId, StringComparison.OrdinalIgnoreCase) && !FileSysUserCache.GetFileSysUserObject(fsd.UserId).IsAdmin)
+                return new Result { Success = false, Reason = FAILED_REASON.FILE_PERMISION_DENIED.ToString("f"), Context = holder };
+            return new Result { Success = ClusterSettings.DeleteUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, "file_lock", null) };
         }
 
+        /// <summary>
+        /// The file's meta: Context holds the description, Reason the comments' lines.
+        /// </summary>
         [WebInvoke(UriTemplate = "loadmetafile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result LoadMetaFile(string Path)
         {
-            return Fail<Result>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, false, out fsd, out reason) == null)
+                return Fail<Result>(reason);
+            return new Result
+            {
+                Success = true,
+                Context = ClusterSettings.GetSingleUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, "file_description"),
+                Reason = ClusterSettings.GetSingleUserSetting(fsd.ResolvedUserId, fsd.ResolvedPath, "file_comment")
+            };
         }
 
         /// <summary>
@@ -1061,7 +1167,8 @@ namespace VelteZo
         [WebInvoke(UriTemplate = "getgceprice", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public GCEPlanResult GetGCEPrice(string Ver)
         {
-            return Fail<GCEPlanResult>(FAILED_REASON.REQUEST_STEP_NOT_SUPPORTED);
+            // No price plan is had without the billing service.
+            return Fail<GCEPlanResult>(FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE);
         }
         #endregion
     }

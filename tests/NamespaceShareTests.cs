@@ -1,0 +1,170 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Xml.Linq;
+using user;
+using VelteZo;
+using Xunit;
+using static Enterprise.Tests.NamespaceTests;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The namespace service's (019) shares, team folders, folder permissions, subscriptions,
+    /// change log, file meta, e-mail and payment, at /namespace/n.svc/.
+    /// </summary>
+    public class NamespaceShareTests
+    {
+        /// <summary>A tenant with home storage, and a sub-user reaching its Documents as team folder "Team".</summary>
+        static string TenantWithTeam(out string subToken, out Guid subId, out Guid domain)
+        {
+            string subEmail;
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            subEmail = UserMgmtTests.NewEmail("sub");
+            Result sub = admin.User_CreateUserEx("Bo", "Sub", subEmail, "pw2", false, true, null, null);
+            Assert.True(sub.Success, sub.Reason);
+            subId = new Guid(sub.Context);
+            Guid team = new Guid(Field(Post("addshare", "AddShare", token, "Name", "Team", "PathLocation", "Documents"), "Guid"));
+            Assert.Equal("true", Field(Post("addshareacl", "AddShareACL", token, "UserGuid", subId.ToString(), "ShareGuid", team.ToString(), "CanRead", "true", "CanWrite", "true"), "Success"));
+            subToken = Login(subEmail, "pw2");
+            domain = admin.User_UserLogin(email, "pw1").User.DomainId;
+            return token;
+        }
+
+        [Fact]
+        public void D6_PeerShareAndItsAcl()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            string share = Field(Post("peeraddshare", "PeerAddShare", token, "Name", "Plan", "PathLocation", "Documents/plan.txt", "IsDir", "false",
+                "Memo", "m", "Password", "", "WillExpire", "false", "Minutes", "0", "FileSize", "10"), "Guid");
+            var wc = new WebClient { Headers = { ["x-glad-token"] = token } };
+            Assert.Contains("Documents/plan.txt", wc.DownloadString(NS + "peerenumpublishedshare"));
+            string friend = UserMgmtTests.NewEmail("friend");
+            Assert.Equal("true", Field(Post("peeraddshareacl", "PeerAddShareACL", token, "UserEmail", friend, "ShareGuid", share,
+                "CanRead", "true", "CanWrite", "false", "CanDelete", "false", "Password", "", "ExpireMinutes", "0"), "Success"));
+            Assert.Contains(friend, Post("peerenumshareacl", "PeerEnumShareACL", token, "PathLocation", "Documents/plan.txt").ToString());
+        }
+
+        [Fact]
+        public void D7_TeamFolderPublishedToMember()
+        {
+            string subToken;
+            Guid subId, domain;
+            string token = TenantWithTeam(out subToken, out subId, out domain);
+            XElement folders = Post("getpublishedfolders", "GetPublishedFolders", subToken, "UserId", subId.ToString());
+            Assert.Contains("Team", folders.Descendants().Where(e => e.Name.LocalName == "ShareName").Select(e => e.Value));
+            Assert.Contains(subId.ToString(), Post("enumshareacl", "EnumShareACL", token, "ShareUid",
+                Field(XElement.Parse(new WebClient { Headers = { ["x-glad-token"] = token } }.DownloadString(NS + "enumpublishedshare")), "ShareGuid")).ToString());
+        }
+
+        [Fact]
+        public void D8_FolderPermissionRefusesWrite()
+        {
+            string subToken;
+            Guid subId, domain;
+            string token = TenantWithTeam(out subToken, out subId, out domain);
+            Assert.True(Client(subToken).Storage_MkDir("Team/ro").Success);
+            string perm = subId + ",true,true,false,false";
+            Assert.Equal("true", Field(Post("setfolderpermission", "SetFolderPermission", token, "Path", "/Team/ro", "Permission", perm), "Success"));
+            Assert.Equal(perm, Field(Post("getfolderpermission", "GetFolderPermission", token, "Path", "Team/ro/deeper"), "Context"));
+            Assert.Equal(FAILED_REASON.ACCESS_DENIED_WRITE.ToString(), Client(subToken).Storage_MkDir("Team/ro/x").Reason);
+            Assert.Equal("false", Field(Post("getfolderacl", "GetFolderAcl", subToken, "Path", "Team/ro/x"), "CanWrite"));
+            uint flag = uint.Parse(Field(Post("getfolderpermflag", "GetFolderPermFlag", subToken, "Path", "Team/ro"), "Perm"));
+            Assert.Equal(FileItemPermFlag.GLAD_PERM_READ, flag & (FileItemPermFlag.GLAD_PERM_READ | FileItemPermFlag.GLAD_PERM_WRITE));
+            // Outside the folder ("Team/rox" is not under "Team/ro") the team folder's rights stand.
+            Assert.True(Client(subToken).Storage_MkDir("Team/rox").Success);
+            Assert.Contains("Team/ro", new WebClient { Headers = { ["x-glad-token"] = subToken } }.DownloadString(NS + "pollsysstatus"));
+        }
+
+        [Fact]
+        public void D8_LongestPrefixAndGroupRights()
+        {
+            string subToken;
+            Guid subId, domain;
+            string token = TenantWithTeam(out subToken, out subId, out domain);
+            // A group of the domain (settings tag "group": name, then member lines) holding the sub-user.
+            Assert.True(ClusterSettings.AddOrUpdateUserSetting(domain, "grp1", "Writers\n" + subId + ",Bo", "group"));
+            Post("onreceivedomainchange", "OnReceiveDomainChange", token, "DomainIds", domain.ToString());
+            Assert.Equal("Writers", Field(Post("getgroupsforuser", "GetGroupsForUser", subToken, "UserId", subId.ToString()), "Name"));
+
+            Assert.Equal("true", Field(Post("setfolderpermission", "SetFolderPermission", token, "Path", "Team", "Permission", subId + ",true,true,false,false"), "Success"));
+            Assert.Equal("true", Field(Post("setfolderpermission", "SetFolderPermission", token, "Path", "Team/w", "Permission", "grp1,true,true,true,true"), "Success"));
+            Assert.Equal(FAILED_REASON.ACCESS_DENIED_WRITE.ToString(), Client(subToken).Storage_MkDir("Team/a").Reason);
+            // The longer location wins, and its group entry gives the member write.
+            Assert.True(Client(subToken).Storage_MkDir("Team/w").Success);
+            Assert.True(Client(subToken).Storage_MkDir("Team/w/b").Success);
+        }
+
+        [Fact]
+        public void D9_SubscriptionAndPollSysStatus()
+        {
+            string subToken;
+            Guid subId, domain;
+            string token = TenantWithTeam(out subToken, out subId, out domain);
+            Assert.Equal("true", Field(Post("subscribetofolderchange", "SubscribeToFolderChange", subToken, "Path", "/Team"), "Success"));
+            Assert.Equal("true", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", subToken, "Path", "Team"), "Success"));
+            var poll = new WebClient { Headers = { ["x-glad-token"] = subToken } };
+            long before = long.Parse(Field(XElement.Parse(poll.DownloadString(NS + "pollsysstatus")), "DChangeVer"));
+            Assert.Equal(System.Net.HttpStatusCode.Found, FormUpload(token, "Documents/n.txt", "news").StatusCode);
+            Assert.True(long.Parse(Field(XElement.Parse(poll.DownloadString(NS + "pollsysstatus")), "DChangeVer")) > before);
+            Assert.Equal("true", Field(Post("unsubscribetofolderchange", "UnSubscribeToFolderChange", subToken, "Path", "Team"), "Success"));
+            Assert.Equal("false", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", subToken, "Path", "Team"), "Success"));
+        }
+
+        [Fact]
+        public void D9_ChangeLogWrittenForUpload()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            Assert.Equal(System.Net.HttpStatusCode.Found, FormUpload(token, "Documents/log.txt", "logged").StatusCode);
+            string log = Field(Post("loadchangelog", "LoadChangeLog", token, "LogName", DateTime.Now.ToString("yyyy_MM_dd_HH")), "Context");
+            Assert.Contains("\tupdate\tDocuments/log.txt", log);
+        }
+
+        [Fact]
+        public void D10_CommentDescriptionAndLock()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            Assert.Equal(System.Net.HttpStatusCode.Found, FormUpload(token, "Documents/c.txt", "text").StatusCode);
+            Assert.Equal("true", Field(Post("updatedescription", "UpdateDescription", token, "Path", "Documents/c.txt", "Desc", "the plan"), "Success"));
+            Assert.Equal("true", Field(Post("addcomment", "AddComment", token, "Path", "Documents/c.txt", "User", "Ada", "Comment", "looks good"), "Success"));
+            XElement meta = Post("loadmetafile", "LoadMetaFile", token, "Path", "Documents/c.txt");
+            Assert.Equal("the plan", Field(meta, "Context"));
+            Assert.Contains("\tAda\tlooks good", Field(meta, "Reason"));
+
+            Assert.Equal("true", Field(Post("lockfile", "LockFile", token, "Path", "Documents/c.txt", "FullName", "Ada", "Email", email, "UserId", "u1"), "Success"));
+            Assert.Equal("Ada (" + email + ")\tu1", Field(Post("whohaslockfile", "WhoHasLockFile", token, "Path", "Documents/c.txt"), "Reason"));
+            Assert.Equal("false", Field(Post("lockfile", "LockFile", token, "Path", "Documents/c.txt", "FullName", "Cy", "Email", "c@x", "UserId", "u2"), "Success"));
+            Assert.Equal("true", Field(Post("unlockfile", "UnLockFile", token, "Path", "Documents/c.txt", "UserId", "u1"), "Success"));
+            Assert.Equal("", Field(Post("whohaslockfile", "WhoHasLockFile", token, "Path", "Documents/c.txt"), "Reason"));
+            Assert.Equal("Documents/c.txt", Field(Post("getversionlistconfig", "GetVersionListConfig", token, "Path", "Documents/c.txt"), "Path"));
+        }
+
+        [Fact]
+        public void D11_CloudMailDelivered()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            string to = UserMgmtTests.NewEmail("mail");
+            Assert.Equal("true", Field(Post("sendcloudemailxml", "SendCloudEMailXML", token, "To", to, "Subject", "Hi", "Content", "<b>cloud note</b>", "IsHTML", "true"), "Success"));
+            using (var wc = new WebClient())
+                Assert.Contains("cloud note", wc.DownloadString("http://127.0.0.1:1080/api/email?to.address=" + Uri.EscapeDataString(to)));
+            Assert.Equal(FAILED_REASON.INVALID_TOKEN.ToString(), Field(Post("sendcloudemail", "SendCloudEMail", "00", "To", to, "Subject", "x", "Content", "x", "IsHTML", "false"), "Reason"));
+        }
+
+        [Fact]
+        public void D12_PaymentAnswersUnpaid()
+        {
+            Assert.Equal(FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE.ToString(), Field(Post("isprofileactive", "IsProfileActive", null, "Profile", "P-1"), "Reason"));
+            Assert.Equal("false", Field(Post("getgceprice", "GetGCEPrice", null, "Ver", "1"), "Success"));
+        }
+    }
+}
