@@ -33,6 +33,18 @@ namespace Enterprise.Tests
             return token;
         }
 
+        /// <summary>An upload through 019's proxied PUT handler, which tells the domain of the change.</summary>
+        static void PutUpload(string token, string path, string text)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                var put = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Put, "http://localhost/namespace/proxiedputupload.up") { Content = new System.Net.Http.StringContent(text) };
+                put.Headers.Add("x-glad-altpath", path);
+                put.Headers.Add("x-glad-token", token);
+                Assert.Equal(HttpStatusCode.OK, http.SendAsync(put).Result.StatusCode);
+            }
+        }
+
         [Fact]
         public void D6_PeerShareAndItsAcl()
         {
@@ -58,7 +70,7 @@ namespace Enterprise.Tests
             XElement folders = Post("getpublishedfolders", "GetPublishedFolders", subToken, "UserId", subId.ToString());
             Assert.Contains("Team", folders.Descendants().Where(e => e.Name.LocalName == "ShareName").Select(e => e.Value));
             Assert.Contains(subId.ToString(), Post("enumshareacl", "EnumShareACL", token, "ShareUid",
-                Field(XElement.Parse(new WebClient { Headers = { ["x-glad-token"] = token } }.DownloadString(NS + "enumpublishedshare")), "ShareGuid")).ToString());
+                Field(XElement.Parse(new WebClient { Headers = { ["x-glad-token"] = token } }.DownloadString(NS + "enumpublishedshare")), "ShareUid")).ToString());
         }
 
         [Fact]
@@ -109,7 +121,7 @@ namespace Enterprise.Tests
             Assert.Equal("true", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", subToken, "Path", "Team"), "Success"));
             var poll = new WebClient { Headers = { ["x-glad-token"] = subToken } };
             long before = long.Parse(Field(XElement.Parse(poll.DownloadString(NS + "pollsysstatus")), "DChangeVer"));
-            Assert.Equal(System.Net.HttpStatusCode.Found, FormUpload(token, "Documents/n.txt", "news").StatusCode);
+            PutUpload(token, "Documents/n.txt", "news");
             Assert.True(long.Parse(Field(XElement.Parse(poll.DownloadString(NS + "pollsysstatus")), "DChangeVer")) > before);
             Assert.Equal("true", Field(Post("unsubscribetofolderchange", "UnSubscribeToFolderChange", subToken, "Path", "Team"), "Success"));
             Assert.Equal("false", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", subToken, "Path", "Team"), "Success"));
@@ -121,7 +133,7 @@ namespace Enterprise.Tests
             UserMgmtLib admin;
             string email;
             string token = NewHomeUser(out admin, out email);
-            Assert.Equal(System.Net.HttpStatusCode.Found, FormUpload(token, "Documents/log.txt", "logged").StatusCode);
+            PutUpload(token, "Documents/log.txt", "logged");
             string log = Field(Post("loadchangelog", "LoadChangeLog", token, "LogName", DateTime.Now.ToString("yyyy_MM_dd_HH")), "Context");
             Assert.Contains("\tupdate\tDocuments/log.txt", log);
         }
