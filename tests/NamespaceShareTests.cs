@@ -18,9 +18,14 @@ namespace Enterprise.Tests
         /// <summary>A tenant with home storage, and a sub-user reaching its Documents as team folder "Team".</summary>
         static string TenantWithTeam(out string subToken, out Guid subId, out Guid domain)
         {
-            string subEmail;
             UserMgmtLib admin;
             string email;
+            return TenantWithTeam(out subToken, out subId, out domain, out admin, out email);
+        }
+
+        static string TenantWithTeam(out string subToken, out Guid subId, out Guid domain, out UserMgmtLib admin, out string email)
+        {
+            string subEmail;
             string token = NewHomeUser(out admin, out email);
             subEmail = UserMgmtTests.NewEmail("sub");
             Result sub = admin.User_CreateUserEx("Bo", "Sub", subEmail, "pw2", false, true, null, null);
@@ -112,19 +117,26 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void D9_SubscriptionAndPollSysStatus()
+        public void D9_SubscriptionNotifiesAndPollSysStatus()
         {
             string subToken;
             Guid subId, domain;
-            string token = TenantWithTeam(out subToken, out subId, out domain);
-            Assert.Equal("true", Field(Post("subscribetofolderchange", "SubscribeToFolderChange", subToken, "Path", "/Team"), "Success"));
-            Assert.Equal("true", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", subToken, "Path", "Team"), "Success"));
-            var poll = new WebClient { Headers = { ["x-glad-token"] = subToken } };
+            UserMgmtLib admin;
+            string email;
+            string token = TenantWithTeam(out subToken, out subId, out domain, out admin, out email);
+            Assert.Equal("true", Field(Post("subscribetofolderchange", "SubscribeToFolderChange", token, "Path", "/Team"), "Success"));
+            Assert.Equal("true", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", token, "Path", "Team"), "Success"));
+            var poll = new WebClient { Headers = { ["x-glad-token"] = token } };
             long before = long.Parse(Field(XElement.Parse(poll.DownloadString(NS + "pollsysstatus")), "DChangeVer"));
-            PutUpload(token, "Documents/n.txt", "news");
+            // The member's changes under Team queue notices for the subscriber; past 50 they go out as one digest.
+            WcfClientLibStorage sub = Client(subToken);
+            for (int i = 0; i < 52; i++)
+                Assert.True(sub.Storage_MkDir("Team/d" + i).Success);
             Assert.True(long.Parse(Field(XElement.Parse(poll.DownloadString(NS + "pollsysstatus")), "DChangeVer")) > before);
-            Assert.Equal("true", Field(Post("unsubscribetofolderchange", "UnSubscribeToFolderChange", subToken, "Path", "Team"), "Success"));
-            Assert.Equal("false", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", subToken, "Path", "Team"), "Success"));
+            using (var wc = new WebClient())
+                Assert.Contains("create new folder", wc.DownloadString("http://127.0.0.1:1080/api/email?to.address=" + Uri.EscapeDataString(email)));
+            Assert.Equal("true", Field(Post("unsubscribetofolderchange", "UnSubscribeToFolderChange", token, "Path", "Team"), "Success"));
+            Assert.Equal("false", Field(Post("getfoldersubscribeinfo", "GetFolderSubscribeInfo", token, "Path", "Team"), "Success"));
         }
 
         [Fact]

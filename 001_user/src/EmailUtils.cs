@@ -60,8 +60,9 @@ namespace user
                 {
                     smtp.Send(mail);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Console.Error.WriteLine("DBGX mail " + e);
                     return Utils.SendEmailFail_Send;
                 }
             }
