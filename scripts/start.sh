@@ -72,7 +72,8 @@ TLS=$RUN/maildev/tls
 mkdir -p "$TLS" "$RUN/maildev/mail"
 [ -s "$TLS/localhost.crt" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
     -addext subjectAltName=DNS:localhost -keyout "$TLS/localhost.key" -out "$TLS/localhost.crt" 2>/dev/null
-TRUSTED=/usr/local/share/ca-certificates/enterprise-smtp-localhost.crt
+# One trusted file per checkout, so that checkouts started side by side do not untrust each other's.
+TRUSTED=/usr/local/share/ca-certificates/enterprise-smtp-localhost-$(pwd | md5sum | cut -c1-8).crt
 if ! cmp -s "$TLS/localhost.crt" "$TRUSTED"; then
     cp "$TLS/localhost.crt" "$TRUSTED"
     update-ca-certificates >/dev/null 2>&1

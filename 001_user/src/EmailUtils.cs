@@ -60,9 +60,8 @@ namespace user
                 {
                     smtp.Send(mail);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    Console.Error.WriteLine("DBGX mail " + e);
                     return Utils.SendEmailFail_Send;
                 }
             }
