@@ -163,9 +163,8 @@ namespace VelteZo
                 //lets look if a subscriber
                 foreach (SubsciptionInfo s in this.Subscripts)
                 {
-                    // IndexOf matches the path anywhere in the target, not only at its start, and
-                    // the match is case-sensitive, unlike the checks in SetFolderSubscription.
-                    index = Target.IndexOf(s.m_Path);
+                    // The match is case-sensitive, unlike the checks in SetFolderSubscription.
+                    index = Target.StartsWith(s.m_Path) ? 0 : -1;
 
                     if (index == -1)
                         continue;
@@ -174,9 +173,8 @@ namespace VelteZo
                     if (string.Compare(OrigUserId.ToString(), s.m_UserId, true) == 0)
                         continue;
 
-                    // The remainder is taken from index path length, which assumes the match was
-                    // at position 0. With path "docs", the target "docs/a.txt" leaves "/a.txt" and
-                    // is forwarded, while "docsold/a.txt" leaves "old/a.txt" and is skipped.
+                    // With path "docs", the target "docs/a.txt" leaves "/a.txt" and is forwarded,
+                    // while "docsold/a.txt" leaves "old/a.txt" and is skipped.
                     string PathLeft = Target.Substring(s.m_Path.Length);
 
                     if ((!string.IsNullOrEmpty(PathLeft)) && (!PathLeft.StartsWith("/")))//if starts with "folderother", "NoStatring Slash is a Difference"
