@@ -70,10 +70,12 @@ wait_for s3rver curl -s -o /dev/null http://127.0.0.1:4568/
 [ -d stubs/maildev/node_modules ] || npm ci --prefix stubs/maildev
 TLS=$RUN/maildev/tls
 mkdir -p "$TLS" "$RUN/maildev/mail"
-[ -s "$TLS/localhost.crt" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+CHECKOUT=$(pwd | md5sum | cut -c1-8)
+[ -s "$TLS/localhost.crt" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/O=enterprise-$CHECKOUT/CN=localhost" \
     -addext subjectAltName=DNS:localhost -keyout "$TLS/localhost.key" -out "$TLS/localhost.crt" 2>/dev/null
-# One trusted file per checkout, so that checkouts started side by side do not untrust each other's.
-TRUSTED=/usr/local/share/ca-certificates/enterprise-smtp-localhost-$(pwd | md5sum | cut -c1-8).crt
+# One trusted file and subject per checkout, so that checkouts started side by side do not untrust each
+# other's (Mono's store names a certificate by its subject).
+TRUSTED=/usr/local/share/ca-certificates/enterprise-smtp-localhost-$CHECKOUT.crt
 if ! cmp -s "$TLS/localhost.crt" "$TRUSTED"; then
     cp "$TLS/localhost.crt" "$TRUSTED"
     update-ca-certificates >/dev/null 2>&1
