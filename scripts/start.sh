@@ -13,7 +13,7 @@ FASTCGI_PORT=${FASTCGI_PORT:-9000}
 export MONO_IOMAP=all
 
 # Schema files applied, in order, when database "user" is new.
-SCHEMA="001_user/user.sql stubs/SqlServerCe/sqlserver-compat.sql"
+SCHEMA="001_user/user.sql stubs/SqlServerCe/sqlserver-compat.sql 001_user/admin.sql"
 # Applications as 015 lays them out (SetupAspNet.cs): folder under root/, port, virtual path.
 APPS="portal:80:/portal namespace:80:/namespace UploadDownloadProxy:80:/storage
 rest:8080:/rest localstor:8080:/localstor gladstor:8080:/gladstor googlestor:8080:/googlestor

@@ -67,5 +67,30 @@ namespace user
             }
             return 0;
         }
-    }
+    
+
+        static string Welcome(string FullName, string Email, string Password, HttpRequest Request, string Product)
+        {
+            string portal = Request == null ? "" : Request.Url.GetLeftPart(UriPartial.Authority) + "/portal/";
+            return "Hello " + FullName + ",\r\n\r\nAn account on " + Product + " has been made for you.\r\n\r\nSign in as " + Email
+                + " with " + Password + " at " + portal + "\r\n";
+        }
+
+        /// <summary>Welcome mail to a user added to a team (the branding of BrandObjectId names the product).</summary>
+        public static int SendWelcomeUserEmail(Guid BrandObjectId, HttpRequest Request, string FullName, string Email, string Password, string Memo)
+        {
+            string product = GladBrandingMgr.GetProductName(BrandObjectId);
+            return Utils.SendCustomerEmail(Email, "Welcome to " + product, Welcome(FullName, Email, Password, Request, product) + Memo, Request);
+        }
+
+        public static int SendWelcomePersonalUserEmail(Guid BrandObjectId, HttpRequest Request, string FullName, string Email, string Password, string Memo)
+        {
+            return SendWelcomeUserEmail(BrandObjectId, Request, FullName, Email, Password, Memo);
+        }
+
+        public static int SendWelcomeProUserEmail(HttpRequest Request, string FullName, string Email, string Password, string Memo)
+        {
+            return SendWelcomeUserEmail(Guid.Empty, Request, FullName, Email, Password, Memo);
+        }
+}
 }

@@ -25,5 +25,48 @@ namespace user
         {
             ClusterSettings.AddOrUpdateUserSetting(DomainId, "TeamConfigChanged", DateTime.UtcNow.Ticks.ToString(), "sys");
         }
-    }
+    
+        /// <summary>The domain's users that are not deleted, the oldest first.</summary>
+        public static List<SingleUser> GetDomainUsers(Guid DomainId)
+        {
+            List<SingleUser> users = new List<SingleUser>();
+            foreach (System.Data.DataRow row in DB.xaf_get_users_by_domain(DomainId).Rows)
+            {
+                DBUser u = DB.GetUserFromDataRow(row);
+                if (u.IsDeleted)
+                    continue;
+                users.Add(new SingleUser { UserGuid = u.UserGuid, DomainId = u.DomainId, Email = u.EmailLowerCase, FirstName = u.FirstName,
+                    LastName = u.LastName, IsAdmin = u.IsAdmin, IsRootAdmin = u.IsRootAdmin, IsActivated = u.IsActivated, Created = u.Created });
+            }
+            return users;
+        }
+
+        /// <summary>The id of the domain's root admin, or null.</summary>
+        public static string GetDomainAdminId(string DomainId)
+        {
+            foreach (System.Data.DataRow row in DB.xaf_get_users_by_domain(new Guid(DomainId)).Rows)
+                if ((bool)row["IsRootAdmin"])
+                    return row["UserGuid"].ToString();
+            return null;
+        }
+
+        /// <summary>
+        /// Buys Extra more users on the domain's recurring profile (acct_info PaypalProfileId) and
+        /// stores the new UserPlan; -1 when the billing service refuses the change.
+        /// </summary>
+        public static int AutoUpgradeUserPlan(string DomainId, int Extra, bool ChargeNow)
+        {
+            Dictionary<string, string> acct = ClusterSettings.GetDictFromNameValueList(ClusterSettings.GetUserSettings(new Guid(DomainId), "acct_info"));
+            int plan;
+            string profile, period, planStr;
+            if (!acct.TryGetValue("PaypalProfileId", out profile) || !acct.TryGetValue("UserPlan", out planStr) || !int.TryParse(planStr, out plan))
+                return -1;
+            acct.TryGetValue("RecurringPeriod", out period);
+            int newPlan = plan + Extra;
+            if (!string.IsNullOrEmpty(GladPayProfileMgr.UpdateRecurringProfile(profile, 0, 0, null, period, "User plan " + newPlan)))
+                return -1;
+            ClusterSettings.AddOrUpdateUserSetting(new Guid(DomainId), "UserPlan", newPlan.ToString(), "acct_info");
+            return newPlan;
+        }
+}
 }

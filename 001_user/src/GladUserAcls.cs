@@ -61,3 +61,15 @@ namespace user
         }
     }
 }
+
+namespace user
+{
+    /// <summary>The admin objects a user may be granted GladAclFlags on (names kept in GladUserAcls).</summary>
+    public static class GladAclObjects
+    {
+        public const string GLAD_AUDIT = "GLAD_AUDIT";
+        public const string GLAD_CHANGE_LOG = "GLAD_CHANGE_LOG";
+        public const string GLAD_DEV_MGR = "GLAD_DEV_MGR";
+        public const string GLAD_STORAGE_MANAGER = "GLAD_STORAGE_MANAGER";
+    }
+}

@@ -213,5 +213,18 @@ namespace VelteZo
         {
             return Call<StoragePluginInfo>("GET", "storageplugininfo", "GetStoragePluginInfoResult");
         }
-    }
+    
+
+        /// <summary>A ticket (in Context) for the address, from the namespace service (getrawticket).</summary>
+        public Result Storage_GetTicket(string Url)
+        {
+            return Call<Result>("POST", "getrawticket", "GetRawTicketResult", Wrap("GetRawTicket", "Uri", Url));
+        }
+
+        /// <summary>Asks the namespace service (wipedevice) to wipe the device's files at its next report.</summary>
+        public Result User_WipeDevice(string DeviceId)
+        {
+            return Call<Result>("POST", "wipedevice", "WipeDeviceResult", Wrap("WipeDevice", "DeviceId", DeviceId));
+        }
+}
 }

@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using user;
-using gladnamespace;
 using System.Globalization;
 using System.Collections.Generic;
 using System.Text;

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+
+namespace user
+{
+    /// <summary>A tenant: its domain, its organisation (the root admin's description) and whether it is active.</summary>
+    public class GladTeam
+    {
+        public Guid DomainId;
+        public string Orgnization;
+        public bool IsActivated;
+    }
+
+    public static class GladTeamsManager
+    {
+        /// <summary>Every tenant of the cluster, one per root admin.</summary>
+        public static List<GladTeam> GetAllTeams()
+        {
+            return AdminDB.Query(@"SELECT ""DomainId"", ""Description"", ""IsActivated"" AND NOT ""IsDeleted"" AS ""Active""
+                FROM dbo.""xaf_Users"" WHERE ""IsRootAdmin"" ORDER BY ""Created""",
+                row => new GladTeam { DomainId = (Guid)row["DomainId"], Orgnization = AdminDB.Text(row, "Description") ?? "", IsActivated = (bool)row["Active"] });
+        }
+    }
+
+    /// <summary>Tenant options the admin pages read.</summary>
+    public static class GladTeamControl
+    {
+        /// <summary>The tenant's admin may change its directory settings unless the setting LockLDAPSetting (tag ldap) is true.</summary>
+        public static bool CanEditLDAPSettinge(Guid DomainId)
+        {
+            return !ClusterSettings.GetUserBooleabValue(DomainId, "LockLDAPSetting", false, "ldap");
+        }
+    }
+
+    /// <summary>The group-policy settings (tag group_policy) GroupPolicyPage stores.</summary>
+    public static class GladGroupPolicy
+    {
+        public static bool VisibleHomeDir(Guid DomainId)
+        {
+            return ClusterSettings.GetUserBooleabValue(DomainId, "VisibleHomeDir@4", false, "group_policy");
+        }
+
+        public static bool CreateDefaultDir(Guid DomainId)
+        {
+            return ClusterSettings.GetUserBooleabValue(DomainId, "CreateDefaultDir@4", false, "group_policy");
+        }
+    }
+}
