@@ -173,6 +173,18 @@ if ! alive "$RUN/swift.pid"; then
 fi
 wait_for "Swift stand-in" curl -s -o /dev/null "http://127.0.0.1:$SWIFT_PORT/auth/v1.0"
 
+# slapd (Debian, real LDAP; stand-in for Active Directory) for the portal's directory pages (GladLDAP,
+# LDAPCfgPage, LDAPUser): 127.0.0.1:3890, config stubs/ldap/slapd.conf, data in run/slapd, loaded from
+# stubs/ldap/tree.ldif when new (bind cn=admin,dc=example,dc=org / secret).
+SLAPD=$RUN/slapd
+if ! alive "$SLAPD/slapd.pid"; then
+    mkdir -p "$SLAPD/data"
+    sed -e "s#@RUN@#$SLAPD#g" -e "s#@STUBS@#$REPO/stubs/ldap#g" stubs/ldap/slapd.conf >"$SLAPD/slapd.conf"
+    [ -f "$SLAPD/data/data.mdb" ] || slapadd -f "$SLAPD/slapd.conf" -l stubs/ldap/tree.ldif
+    slapd -f "$SLAPD/slapd.conf" -h ldap://127.0.0.1:3890/
+fi
+wait_for slapd bash -c "echo >/dev/tcp/127.0.0.1/3890"
+
 # The monitor service (012); a lock left by a killed run would make mono-service exit silently.
 LOCK=$RUN/torletor.lock
 alive "$LOCK" || rm -f "$LOCK"

@@ -28,6 +28,8 @@ stop_pid "$RUN/swift.pid"
 stop_pid "$RUN/fastcgi.pid"
 # azurite (stand-in for Azure Blob storage)
 stop_pid "$RUN/azurite.pid"
+# slapd (stand-in for Active Directory)
+stop_pid "$RUN/slapd/slapd.pid"
 # s3rver (stand-in for Amazon S3 and S3-compatible storage)
 stop_pid "$RUN/s3rver.pid"
 # maildev (stand-in for the SMTP server)

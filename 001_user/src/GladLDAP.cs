@@ -39,6 +39,22 @@ namespace user
             }
         }
 
+        /// <summary>
+        /// The entry's Guid; where DirectoryEntry.Guid is not implemented (Mono), its objectGUID,
+        /// which Mono hands over as text (the directory stand-in keeps it in that form).
+        /// </summary>
+        public static Guid EntryGuid(DirectoryEntry Entry)
+        {
+            try
+            {
+                return Entry.Guid;
+            }
+            catch (NotImplementedException)
+            {
+                return new Guid(Entry.Properties["objectGUID"].Value as string);
+            }
+        }
+
         /// <summary>An empty OU keeps the stored scope.</summary>
         public void SetOU(string OU)
         {

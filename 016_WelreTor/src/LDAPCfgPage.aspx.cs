@@ -235,7 +235,7 @@ namespace WelreTor
                     // A non-empty "c" query value means the page runs in its own window, so it
                     // closes instead of returning to the user list.
                     if (string.IsNullOrEmpty(CancelMode.Value))
-                        Response.Redirect("LDAPUserPage.aspx");
+                        Response.Redirect("LDAPUser.aspx");
                     else
                         Response.Redirect("CloseWin.htm");
 				}
@@ -254,7 +254,7 @@ namespace WelreTor
 		protected void Button2_Click(object sender, EventArgs e)
 		{
             if (string.IsNullOrEmpty(CancelMode.Value))
-                Response.Redirect("LDAPUserPage.aspx");
+                Response.Redirect("LDAPUser.aspx");
             else
                 Response.Redirect("CloseWinCancel.htm");
 		}

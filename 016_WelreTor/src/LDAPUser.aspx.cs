@@ -121,7 +121,8 @@ namespace WelreTor
                             // has been added before
                             userAdded = EmailList.ContainsKey(lu.m_Email.ToLower());
 
-                            lu.m_KeyValue = "569E5E4B-A5A2-4305-BADC-2815ED469D2A;" + SessionDomainId + @";" + (entry.Properties["userPrincipalName"].Value as string) + @";" + SID + @";" + entry.Guid +@";"+ (entry.Properties["sAMAccountName"].Value as string) +@"^"+ entry.Guid + @"^" + part1 + @"^" + part2 + @"^" + lu.m_FullName;
+                            // Mono's DirectoryEntry.Guid is not implemented: GladLDAP.EntryGuid reads it.
+                            lu.m_KeyValue = "569E5E4B-A5A2-4305-BADC-2815ED469D2A;" + SessionDomainId + @";" + (entry.Properties["userPrincipalName"].Value as string) + @";" + SID + @";" + GladLDAP.EntryGuid(entry) +@";"+ (entry.Properties["sAMAccountName"].Value as string) +@"^"+ GladLDAP.EntryGuid(entry) + @"^" + part1 + @"^" + part2 + @"^" + lu.m_FullName;
 
 
 
@@ -222,7 +223,7 @@ namespace WelreTor
 
         protected void LinkButton1_Click(object sender, System.EventArgs e)
         {
-            CommitPage = "LDAPUserPage.aspx";
+            CommitPage = "LDAPUser.aspx";
             Response.Redirect("HostsPage.aspx");
         }
 
@@ -328,7 +329,7 @@ namespace WelreTor
                     if (!cancelUrl.EndsWith("/"))
                         cancelUrl += "/";
 
-                    cancelUrl += "LDAPUserPage.aspx";
+                    cancelUrl += "LDAPUser.aspx";
                     appendUrl += "&c=" + cancelUrl;
 
                     Response.Redirect(appendUrl);
@@ -370,7 +371,7 @@ namespace WelreTor
                     string[] parser = s.Split('^');
                     string[] newParser = val.Split('^');
 
-                    if (parser.Length < 3)
+                    if (parser.Length < 3 || newParser.Length < 4)
                         continue;
 
                     AddUserFunc(newParser[2], newParser[3], parser[2], 0, newParser[0], newParser[1]);

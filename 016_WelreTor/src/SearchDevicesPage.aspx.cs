@@ -412,7 +412,7 @@ namespace WelreTor
                 outstr = "%";
             }
 
-            if (DdlTenants.SelectedIndex == 0)
+            if (ShowDdlTenants && DdlTenants.SelectedIndex == 0)
             {
                 devicelist = user.GladDBDevices.SearchCluster(Field.SelectedItem.Value, outstr, 0, 100);
             }

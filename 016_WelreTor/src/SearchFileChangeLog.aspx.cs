@@ -362,10 +362,9 @@ public class SearchFileChangeLog : WebAppBasePage
                 m_ToDate = to;
                 m_FromDate = from;
 
-                // Unlike the on-screen search, this uses the current culture's date format, so the
-                // same picker text can parse differently or fail.
-                DateTime fromDate = DateTime.Parse(from);
-                DateTime toDate = DateTime.Parse(to);
+                // The same picker format as the on-screen search.
+                DateTime fromDate = DateTime.ParseExact(from, "MM/dd/yyyy", CultureInfo.InvariantCulture);
+                DateTime toDate = DateTime.ParseExact(to, "MM/dd/yyyy", CultureInfo.InvariantCulture);
                 toDate = toDate.AddHours(23); toDate = toDate.AddMinutes(59); toDate = toDate.AddSeconds(59);
 
                 if (UseDomain == false)
