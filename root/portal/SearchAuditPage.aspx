@@ -61,6 +61,6 @@
     <asp:Button ID="Button1" runat="server" Text="Search" OnClick="Button1_Click" />
     <asp:Label ID="ResultCount" runat="server" /> <asp:LinkButton ID="exportcsv" runat="server" Text="Export CSV" Visible="false" OnClick="exportcsv_Click" />
     <table id="results">
-    <asp:Repeater ID="PubsRepeater" runat="server"><ItemTemplate><tr><td><%# Eval("Action") %></td><td><%#: Eval("Trace") %></td><td><%# Eval("TraceLocalTime") %></td><td><%# Eval("UserEmail") %></td><td><%#: Eval("FullName") %></td></tr></ItemTemplate></asp:Repeater>
+    <asp:Repeater ID="PubsRepeater" runat="server"><ItemTemplate><tr><td><%# Eval("Action") %></td><td><%# Server.HtmlEncode((string)Eval("Trace")) %></td><td><%# Eval("TraceLocalTime") %></td><td><%# Eval("UserEmail") %></td><td><%# Server.HtmlEncode((string)Eval("FullName")) %></td></tr></ItemTemplate></asp:Repeater>
     </table>
 </asp:Content>

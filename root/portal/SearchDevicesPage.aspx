@@ -43,7 +43,7 @@
     <asp:Button ID="DeleteDevice" runat="server" Text="Delete" OnClick="DeleteDevice_Click" />
     </div><% } %>
     <table id="results">
-    <asp:Repeater ID="PubsRepeater" runat="server"><ItemTemplate><tr id='<%# Eval("InstanceId") %>' onclick="pick(this.id)"><td><%# Eval("UserEmail") %></td><td><%# Eval("DeviceType") %></td><td><%#: Eval("HostName") %></td><td><%# Eval("OsVer") %></td><td><%# Eval("ClientVer") %></td><td class="status"><%# Eval("Status") %></td><td><%# Eval("LastLogin") %></td><td><%# (bool)Eval("LiveDevice") ? "live" : "" %></td></tr></ItemTemplate></asp:Repeater>
+    <asp:Repeater ID="PubsRepeater" runat="server"><ItemTemplate><tr id='<%# Eval("InstanceId") %>' onclick="pick(this.id)"><td><%# Eval("UserEmail") %></td><td><%# Eval("DeviceType") %></td><td><%# Server.HtmlEncode((string)Eval("HostName")) %></td><td><%# Eval("OsVer") %></td><td><%# Eval("ClientVer") %></td><td class="status"><%# Eval("Status") %></td><td><%# Eval("LastLogin") %></td><td><%# (bool)Eval("LiveDevice") ? "live" : "" %></td></tr></ItemTemplate></asp:Repeater>
     </table>
     <script type="text/javascript">
         function pick(id) {

@@ -44,6 +44,6 @@
     <asp:Button ID="Button1" runat="server" Text="Search" OnClick="Button1_Click" />
     <asp:Label ID="ResultCount" runat="server" /> <asp:LinkButton ID="exportcsv" runat="server" Text="Export CSV" OnClick="exportcsv_Click" />
     <table id="results">
-    <asp:Repeater ID="PubsRepeater" runat="server"><ItemTemplate><tr><td><%# Eval("UserEmail") %></td><td><%# Eval("Action") %></td><td><%#: Eval("FileName") %></td><td><%#: Eval("ResolvedFileName") %></td><td><%#: Eval("Trace") %></td><td><%#: Eval("HostId") %></td><td><%# Eval("TraceLocalTime") %></td></tr></ItemTemplate></asp:Repeater>
+    <asp:Repeater ID="PubsRepeater" runat="server"><ItemTemplate><tr><td><%# Eval("UserEmail") %></td><td><%# Eval("Action") %></td><td><%# Server.HtmlEncode((string)Eval("FileName")) %></td><td><%# Server.HtmlEncode((string)Eval("ResolvedFileName")) %></td><td><%# Server.HtmlEncode((string)Eval("Trace")) %></td><td><%# Server.HtmlEncode((string)Eval("HostId")) %></td><td><%# Eval("TraceLocalTime") %></td></tr></ItemTemplate></asp:Repeater>
     </table>
 </asp:Content>
