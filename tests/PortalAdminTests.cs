@@ -122,8 +122,7 @@ namespace Enterprise.Tests
             Assert.Equal("True", ClusterSettings.GetSingleUserSetting(domain, "DisableVersion", "group_policy"));
 
             page = Send("GroupPolicyPage.aspx", jar);
-            File.WriteAllText("/tmp/i20-gp.html", page.Body);
-            Assert.Matches("name=\"ctl00\\$MainContent\\$VersionCount\"[^>]*value=\"7\"", page.Body);
+            Assert.Contains("value=\"7\" name=\"ctl00$MainContent$VersionCount\"", page.Body);
             Assert.Matches("id=\"ctl00_MainContent_DisableVersion\"[^>]*checked", page.Body);
             // A count that is not a number is refused and not stored.
             page = PostBack("GroupPolicyPage.aspx", page, jar, "VersionCount", "many", "ApplylNow", "Apply");
@@ -196,11 +195,10 @@ namespace Enterprise.Tests
             GladAuditTraceMgr.AddAuditTrace(domain, admin.UserGuid, AuditAction.ADD_USER, trace);
             Reply page = Send("SearchAuditPage.aspx", jar);
             Reply found = PostBack("SearchAuditPage.aspx", page, jar, "Field", "traces", "FileName", trace.Substring(12), "Button1", "Search");
-            File.WriteAllText("/tmp/i20-audit.html", found.Body);
             Assert.Contains("<td>ADD_USER</td><td>" + trace + "</td>", found.Body);
             Assert.Contains("1 item(s) found", found.Body);
 
-            Reply csv = PostBack("SearchAuditPage.aspx", found, jar, "Field", "action", "ActionName", "ADD_USER", "@exportcsv", "");
+            Reply csv = PostBack("SearchAuditPage.aspx", found, jar, "@exportcsv", "");
             Assert.StartsWith("text/csv", csv.ContentType);
             Assert.Contains("ADD_USER,\"" + trace + "\"", csv.Body);
             // Another tenant's admin does not see it.

@@ -284,7 +284,7 @@ namespace WelreTor
 
             ErrorMsg.Text = "";
 
-            foreach (string s in Request.Params.Keys)
+            foreach (string s in Request.Params.AllKeys) // a copy: Mono fills Params lazily while Get runs
             {
                 if (string.IsNullOrEmpty(s))
                     continue;
@@ -361,7 +361,7 @@ namespace WelreTor
 
         protected int CreateUsers()
         {
-            foreach (string s in Request.Params.Keys)
+            foreach (string s in Request.Params.AllKeys) // a copy: Mono fills Params lazily while Get runs
             {
                 if (string.IsNullOrEmpty(s))
                     continue;
