@@ -164,6 +164,7 @@ namespace Enterprise.Tests
             Assert.Equal("127.0.0.1:3890\ncn=admin,dc=example,dc=org\nsecret\nexample.org\nFalse\nou=Staff", AccessTicket.Decrypt(endpoint, 1));
             Assert.Contains("value=\"127.0.0.1:3890\"", Send("LDAPCfgPage.aspx", jar).Body);
 
+            Sql("DELETE FROM dbo.\"xaf_Users\" WHERE \"EmailLowerCase\" = 'alice@example.org'");   // an earlier run's import
             Reply done = Import(jar, "Alice");
             Assert.Contains("Added Successfully", done.Body);
             SingleUser alice = GladUserMgr.GetUserObject(new Guid("6f0c1e2a-0000-4000-8000-000000000001"));
