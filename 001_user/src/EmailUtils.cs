@@ -67,7 +67,6 @@ namespace user
             }
             return 0;
         }
-    
 
         static string Welcome(string FullName, string Email, string Password, HttpRequest Request, string Product)
         {
@@ -92,5 +91,5 @@ namespace user
         {
             return SendWelcomeUserEmail(Guid.Empty, Request, FullName, Email, Password, Memo);
         }
-}
+    }
 }

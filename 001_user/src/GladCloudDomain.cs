@@ -25,7 +25,7 @@ namespace user
         {
             ClusterSettings.AddOrUpdateUserSetting(DomainId, "TeamConfigChanged", DateTime.UtcNow.Ticks.ToString(), "sys");
         }
-    
+
         /// <summary>The domain's users that are not deleted, the oldest first.</summary>
         public static List<SingleUser> GetDomainUsers(Guid DomainId)
         {
@@ -68,5 +68,5 @@ namespace user
             ClusterSettings.AddOrUpdateUserSetting(new Guid(DomainId), "UserPlan", newPlan.ToString(), "acct_info");
             return newPlan;
         }
-}
+    }
 }

@@ -34,7 +34,6 @@ namespace user
             su.PwdHashHash = DB.xaf_get_password_hash_hash(u.UserGuid);
             return su;
         }
-    
 
         /// <summary>
         /// Adds a directory user to the domain under its directory Guid (no password here: it signs
@@ -57,5 +56,5 @@ namespace user
             ClusterSettings.AddOrUpdateUserSetting(UserGuid, "LDAPHomeDrive", LDAPHomeDrive.ToString(), "group_policy");
             return new Result { Success = true, Context = UserGuid.ToString() };
         }
-}
+    }
 }

@@ -77,12 +77,11 @@ namespace user
                 cookie.Expires = DateTime.Now.AddDays(-1);
             Response.Cookies.Set(cookie);
         }
-    
 
         /// <summary>The node for the domain, as seen from the portal at PortalRoot; the one node here.</summary>
         public static LoadbalanceInfo LoadBalance(Guid DomainId, string UserId, string PortalRoot)
         {
             return GetDefaultLBNode();
         }
-}
+    }
 }

@@ -213,7 +213,6 @@ namespace VelteZo
         {
             return Call<StoragePluginInfo>("GET", "storageplugininfo", "GetStoragePluginInfoResult");
         }
-    
 
         /// <summary>A ticket (in Context) for the address, from the namespace service (getrawticket).</summary>
         public Result Storage_GetTicket(string Url)
@@ -226,5 +225,5 @@ namespace VelteZo
         {
             return Call<Result>("POST", "wipedevice", "WipeDeviceResult", Wrap("WipeDevice", "DeviceId", DeviceId));
         }
-}
+    }
 }
