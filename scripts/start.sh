@@ -13,7 +13,7 @@ FASTCGI_PORT=${FASTCGI_PORT:-9000}
 export MONO_IOMAP=all
 
 # Schema files applied, in order, when database "user" is new.
-SCHEMA="001_user/user.sql stubs/SqlServerCe/sqlserver-compat.sql"
+SCHEMA="001_user/user.sql stubs/SqlServerCe/sqlserver-compat.sql 001_user/admin.sql"
 # Applications as 015 lays them out (SetupAspNet.cs): folder under root/, port, virtual path.
 APPS="portal:80:/portal namespace:80:/namespace UploadDownloadProxy:80:/storage
 rest:8080:/rest localstor:8080:/localstor gladstor:8080:/gladstor googlestor:8080:/googlestor
@@ -175,6 +175,18 @@ if ! alive "$RUN/swift.pid"; then
     echo $! >"$RUN/swift.pid"
 fi
 wait_for "Swift stand-in" curl -s -o /dev/null "http://127.0.0.1:$SWIFT_PORT/auth/v1.0"
+
+# slapd (Debian, real LDAP; stand-in for Active Directory) for the portal's directory pages (GladLDAP,
+# LDAPCfgPage, LDAPUser): 127.0.0.1:3890, config stubs/ldap/slapd.conf, data in run/slapd, loaded from
+# stubs/ldap/tree.ldif when new (bind cn=admin,dc=example,dc=org / secret).
+SLAPD=$RUN/slapd
+if ! alive "$SLAPD/slapd.pid"; then
+    mkdir -p "$SLAPD/data"
+    sed -e "s#@RUN@#$SLAPD#g" -e "s#@STUBS@#$REPO/stubs/ldap#g" stubs/ldap/slapd.conf >"$SLAPD/slapd.conf"
+    [ -f "$SLAPD/data/data.mdb" ] || slapadd -f "$SLAPD/slapd.conf" -l stubs/ldap/tree.ldif
+    slapd -f "$SLAPD/slapd.conf" -h ldap://127.0.0.1:3890/
+fi
+wait_for slapd bash -c "echo >/dev/tcp/127.0.0.1/3890"
 
 # The monitor service (012); a lock left by a killed run would make mono-service exit silently.
 LOCK=$RUN/torletor.lock
