@@ -1101,5 +1101,8 @@ namespace user
             StorageName = source.StorageName;
             StorageType = source.StorageType;
         }
+
+        /// <summary>The storage's files are encrypted at rest by this install (business accounts).</summary>
+        public bool DataAtRestEncryption { get; set; }
     }  
 }

@@ -67,5 +67,70 @@ namespace user
             }
             return 0;
         }
+
+        /// <summary>As SendCustomerEmail(SendTo, Subject, Body, IsHtml), on behalf of a tenant or brand (BrandingId).</summary>
+        public static int SendCustomerEmail(Guid BrandingId, string SendTo, string Subject, string Body, bool IsHtml, string Reserved1, string Reserved2)
+        {
+            return SendCustomerEmail(SendTo, Subject, Body, IsHtml);
+        }
+
+        /// <summary>
+        /// Mails a welcome made from the portal's template\Template (Utils.ReadTemplate) with {FullName},
+        /// {Email}, {AccountInfo}, {Memo} and {ProductName} filled in; SendEmailFail_Template when it
+        /// cannot be read.
+        /// </summary>
+        static int SendWelcome(Guid BrandingId, HttpRequest Request, string Template, string AccountInfo, string Email, string Memo, string FullName)
+        {
+            string template = Utils.ReadTemplate(Request, Template);
+            if (template == null)
+                return Utils.SendEmailFail_Template;
+            string product = GladBrandingMgr.GetProductName(BrandingId);
+            var values = new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "FullName", FullName }, { "Email", Email }, { "AccountInfo", AccountInfo ?? "" }, { "Memo", Memo ?? "" }, { "ProductName", product }
+            };
+            return SendCustomerEmail(Email, "Welcome to " + product, Utils.GetContentByTemplate(template, values), true);
+        }
+
+        public static int SendWelcomeAdminEmail(Guid BrandingId, HttpRequest Request, string AccountInfo, string Email, string FullName, string Memo)
+        {
+            return SendWelcome(BrandingId, Request, "welcome_admin.htm", AccountInfo, Email, Memo, FullName);
+        }
+
+        public static int SendWelcomePersonalAdminEmail(Guid BrandingId, HttpRequest Request, string AccountInfo, string Email, string FullName, string Memo)
+        {
+            return SendWelcome(BrandingId, Request, "welcome_personal_admin.htm", AccountInfo, Email, Memo, FullName);
+        }
+
+        public static int SendWelcomeBizAccountAdminEmail(Guid BrandingId, HttpRequest Request, string AccountInfo, string Email, string FullName, string Memo)
+        {
+            return SendWelcome(BrandingId, Request, "welcome_biz_admin.htm", AccountInfo, Email, Memo, FullName);
+        }
+
+        public static int SendWelcomeGCDPremiumEmail(HttpRequest Request, string AccountInfo, string Email, string FullName, string Memo)
+        {
+            return SendWelcome(Guid.Empty, Request, "welcome_gcd_premium.htm", AccountInfo, Email, Memo, FullName);
+        }
+
+        /// <summary>The Desktop Pro welcomes; Options tells the choices made (premium, upgrade, academic).</summary>
+        public static int SendWelcomeGCDProEmail(HttpRequest Request, string AccountInfo, string Email, string Options, string FullName, string Memo)
+        {
+            return SendWelcome(Guid.Empty, Request, "welcome_gcd_pro.htm", AccountInfo + Options, Email, Memo, FullName);
+        }
+
+        public static int SendWelcomeGCDProWithPremiumEmail(HttpRequest Request, string AccountInfo, string Email, string Options, string FullName, string Memo)
+        {
+            return SendWelcome(Guid.Empty, Request, "welcome_gcd_pro_premium.htm", AccountInfo + Options, Email, Memo, FullName);
+        }
+
+        public static int SendWelcomeGCDProAcademicEmail(HttpRequest Request, string AccountInfo, string Email, string Options, string FullName, string Memo)
+        {
+            return SendWelcome(Guid.Empty, Request, "welcome_gcd_pro_academic.htm", AccountInfo + Options, Email, Memo, FullName);
+        }
+
+        public static int SendWelcomeGCDProUpgradeEmail(HttpRequest Request, string AccountInfo, string Email, string Options, string FullName, string Memo)
+        {
+            return SendWelcome(Guid.Empty, Request, "welcome_gcd_pro_upgrade.htm", AccountInfo + Options, Email, Memo, FullName);
+        }
     }
 }

@@ -54,5 +54,26 @@ namespace user
         {
             return Setting("PolicyEnabled");
         }
+
+        public static LoginResult LoginToTallanorCloud(string Email, string Password)
+        {
+            return LoginToTallanorCloud(Email, Password, null, null);
+        }
+
+        /// <summary>
+        /// Users bought but not yet given to a tenant (setting left_over, tag group_policy, of the
+        /// install); 0 when none was recorded.
+        /// </summary>
+        public static int GetLeftOverUserPlan()
+        {
+            int left = 0;
+            int.TryParse(ClusterSettings.GetSingleSetting(Common.LeftoverUserPlan, Common.GroupPolicyTag), out left);
+            return left;
+        }
+
+        public static void SetLeftOverUserPlan(int Left)
+        {
+            ClusterSettings.AddOrUpdateSetting(Common.LeftoverUserPlan, Left.ToString(), Common.GroupPolicyTag);
+        }
     }
 }

@@ -11,6 +11,8 @@ namespace user
     public class TallanorLicense
     {
         public long ExpireTimeTick { get; set; }
+        /// <summary>Users the licence grants; 0 without one.</summary>
+        public int UserLine { get; set; }
 
         /// <summary>
         /// Loads the installed licence: the "license" value (tag "sys") kept for the install under
@@ -26,6 +28,7 @@ namespace user
             {
                 TallanorLicense lic = (TallanorLicense)new XmlSerializer(typeof(TallanorLicense)).Deserialize(stream);
                 ExpireTimeTick = lic.ExpireTimeTick;
+                UserLine = lic.UserLine;
             }
         }
     }

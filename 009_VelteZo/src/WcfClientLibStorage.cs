@@ -213,5 +213,21 @@ namespace VelteZo
         {
             return Call<StoragePluginInfo>("GET", "storageplugininfo", "GetStoragePluginInfoResult");
         }
+
+        /// <summary>
+        /// Signs a user up at a storage service (its signupservice, with the system token): the service
+        /// makes the user's storage from Info and answers its descriptor in Context. UserMgmtRoot is
+        /// the user management service the storage service asks.
+        /// </summary>
+        public Result Storage_SignupService(string DomainUser, SignupInfo Info, string UserMgmtRoot)
+        {
+            return Call<Result>("POST", "signupservice", "SignupServiceResult",
+                Wrap("SignupService", "DomainUser", DomainUser, "Descriptor", Info.toXml(), "WcfEndPoint", UserMgmtRoot));
+        }
+
+        public Result Storage_SignupServiceEx(string DomainUser, SignupInfo Info, string UserMgmtRoot)
+        {
+            return Storage_SignupService(DomainUser, Info, UserMgmtRoot);
+        }
     }
 }

@@ -9,8 +9,6 @@ using System.Xml.Linq;
 using System.ServiceModel;
 using System.Collections.Generic;
 
-using Newtonsoft.Json;
-
 using System.Drawing.Imaging;
 using VelteZo;
 

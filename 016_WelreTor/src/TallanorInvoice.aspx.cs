@@ -257,6 +257,7 @@ namespace WelreTor
                     m_paypalUser.Email = recurResp.Email;
                     m_paypalUser.Country = recurResp.Country;
                     m_paypalUser.State = recurResp.State;
+                    m_paypalUser.City = recurResp.City;
                  
 
 
@@ -273,7 +274,7 @@ namespace WelreTor
             else
             {
                 int i = 0;
-                while (i < recurResp.InquiryParams.Count / 3)
+                while (i < recurResp.InquiryParams.Count / 6)
                 {
                     i++;
                     if (TrxnResponse.Result == 0)
@@ -287,6 +288,8 @@ namespace WelreTor
                             continue;
 
                         trans.P_PNREF = recurResp.InquiryParams["P_PNREF" + i] as string;
+                        if (m_transList.Exists(t => t.P_PNREF == trans.P_PNREF))
+                            continue;
 
 
                         double y = 0;

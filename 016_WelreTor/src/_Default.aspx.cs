@@ -39,7 +39,7 @@ namespace WelreTor
             }
 
             string pfHost = VelteZo.Utils.GetTallanorSetting("PAYFLOW_HOST");
-            if (pfHost.Contains("pilot-payflowpro"))
+            if (pfHost != null && pfHost.Contains("pilot-payflowpro"))
             {
                 ErrorMsg.Text = LocPayTesIsOnPilDonForTo.Text;                    
             }
@@ -225,7 +225,7 @@ namespace WelreTor
         protected void LinkButton2_Click(object sender, EventArgs e)
         {
             //Cancel means go back
-            if (string.Compare(ProductType, "GCD") == 0)
+            if (string.Compare(ProductType, "GCD", true) == 0)
                 Response.Redirect("CreateAccountGCDPro.aspx");
             else
                 Response.Redirect("CreateAccount.aspx");

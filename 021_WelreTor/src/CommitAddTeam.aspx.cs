@@ -173,7 +173,7 @@ namespace WelreTor
                 }
             }
 
-            List<user.NamedValue> AccountInfo = PrepareAccountInfo(false);
+            List<user.NamedValue> AccountInfo = PrepareAccountInfo();
 
             VelteZo.UserMgmtLib Proxy = new VelteZo.UserMgmtLib(null);
 
@@ -238,7 +238,7 @@ namespace WelreTor
             {
                 Client.UserEndPoint = PageBYOCEndPoint;
 
-                VelteZo.Result Result22 = Client.Storage_SignupService(null, Info, user.LoadBalancer.GetCurrentNode().m_UserManagementRoot);
+                user.Result Result22 = Client.Storage_SignupService(null, Info, user.LoadBalancer.GetCurrentNode().m_UserManagementRoot);
 
                 if (Result22 == null || Result22.Success == false)
                 {
@@ -299,7 +299,7 @@ namespace WelreTor
                     }
 
 
-                    VelteZo.Result Result22 = Client.Storage_SignupService(null, Info, user.LoadBalancer.GetCurrentNode().m_UserManagementRoot);
+                    user.Result Result22 = Client.Storage_SignupService(null, Info, user.LoadBalancer.GetCurrentNode().m_UserManagementRoot);
 
                     if (Result22 == null || Result22.Success == false)
                     {
