@@ -78,6 +78,11 @@ namespace Enterprise.Tests
                 "AddrLine1", "1 Main St", "AddrCity", "Springfield", "AddrState", "IL", "ZipCode", "62701", "CountryList", "US", "PhoneNo", "555" };
         }
 
+        static string Error(Reply r)
+        {
+            return HttpUtility.HtmlDecode(Regex.Match(r.Body, "id=\"ctl00_MainContent_ErrorMsg\" class=\"error\">([^<]*)<").Groups[1].Value);
+        }
+
         static string Yy(DateTime d) { return (d.Year - 2000).ToString(); }
 
         [Fact]
@@ -88,7 +93,7 @@ namespace Enterprise.Tests
             string email = UserMgmtTests.NewEmail("signup");
             CookieContainer jar = Session("PageEmail", email, "PageFirstName", "Ann", "PageLastName", "Lee", "PagePassword", "pw1",
                 "PageOrgName", "Acme", "PageUserPlan", "5", "PageStoragePlan", "10", "RecurringAmount", "9.99", "RecurringPeriod", "MONT",
-                "ProductType", "GCLOUD");
+                "ProductType", "GCLOUD", "PageProductEdition", "Basic");
             Reply done = Send("CommitRegister.aspx", jar);
             Assert.True(done.Status == HttpStatusCode.Found, done.Body);
             Assert.EndsWith("/portal/WebAppPage.aspx", done.Location);
@@ -126,7 +131,7 @@ namespace Enterprise.Tests
             DateTime next = DateTime.Now.AddYears(1);
             Reply paid = PostBack("Default.aspx", jar, form, Card(next.Month.ToString("00"), Yy(next)).Concat(new[] { "__EVENTTARGET", M + "LinkButton1" }).ToArray());
             Assert.Equal(HttpStatusCode.OK, paid.Status);
-            Assert.Contains("Declined: the payment service is not available", paid.Body);
+            Assert.Equal("Declined: the payment service is not available", Error(paid));
             Assert.Null(Cookie(jar, "y-glad-token"));
 
             Assert.EndsWith("/portal/CreateAccount.aspx", PostBack("Default.aspx", jar, form, "__EVENTTARGET", M + "LinkButton2").Location);
@@ -140,10 +145,8 @@ namespace Enterprise.Tests
             Assert.Contains("Free for 30 days, then", form.Body);
 
             DateTime soon = DateTime.Now.AddMonths(1), enough = DateTime.Now.AddMonths(2);
-            Assert.Contains("The credit card will expire soon.", PostBack("Default.aspx", jar, form, Card(soon.Month.ToString("00"), Yy(soon)).Concat(new[] { "Button1", "Place order" }).ToArray()).Body);
-            Reply later = PostBack("Default.aspx", jar, form, Card(enough.Month.ToString("00"), Yy(enough)).Concat(new[] { "Button1", "Place order" }).ToArray());
-            Assert.DoesNotContain("expire soon", later.Body);
-            Assert.Contains("Declined", later.Body);
+            Assert.Equal("The credit card will expire soon.", Error(PostBack("Default.aspx", jar, form, Card(soon.Month.ToString("00"), Yy(soon)).Concat(new[] { "Button1", "Place order" }).ToArray())));
+            Assert.StartsWith("Declined", Error(PostBack("Default.aspx", jar, form, Card(enough.Month.ToString("00"), Yy(enough)).Concat(new[] { "Button1", "Place order" }).ToArray())));
         }
 
         [Fact]
@@ -168,7 +171,7 @@ namespace Enterprise.Tests
             Assert.Contains("US$60", form.Body);
             DateTime next = DateTime.Now.AddYears(1);
             Reply paid = PostBack("CompactCheckout.aspx", jar, form, Card(next.Month.ToString("00"), Yy(next)).Concat(new[] { "__EVENTTARGET", M + "LinkButton1" }).ToArray());
-            Assert.Contains("Failed to validate:Declined", paid.Body);
+            Assert.StartsWith("Failed to validate:Declined", Error(paid));
             Assert.True(string.IsNullOrEmpty(ClusterSettings.GetSingleSetting(Common.EntProfileId, Common.GroupPolicyTag)));
             Assert.EndsWith("/portal/GCEPlan.aspx", PostBack("CompactCheckout.aspx", jar, form, "__EVENTTARGET", M + "LinkButton3").Location);
             Assert.EndsWith("/portal/WebAppPage.aspx", PostBack("CompactCheckout.aspx", jar, form, "__EVENTTARGET", M + "LinkButton2").Location);
@@ -218,7 +221,7 @@ namespace Enterprise.Tests
             TallanorCloud.SetLeftOverUserPlan(2);
             string email;
             Reply refused = Send("CommitAddTeam.aspx", NewTeam(out email, "3"));
-            Assert.Contains("Failed to retrieve price info.", refused.Body);   // the shortfall goes to billing, which answers no
+            Assert.Equal("Failed to retrieve price info.", Error(refused));   // the shortfall goes to billing, which answers no
             Assert.Null(DB.xaf_get_user_by_name(email));
             Assert.Equal(2, TallanorCloud.GetLeftOverUserPlan());
 
@@ -252,7 +255,7 @@ namespace Enterprise.Tests
             Assert.Contains("Users: 3,", invoice.Body);
             Assert.Contains("profile: RP0000001", invoice.Body);
             Assert.Contains("<span id=\"total\">0</span>, payments: <span id=\"count\">0</span>", invoice.Body);
-            Assert.Contains("class=\"error\"></span>", invoice.Body);
+            Assert.Equal("", Error(invoice));
         }
 
         [Fact]
@@ -262,10 +265,10 @@ namespace Enterprise.Tests
             CookieContainer jar = SignedIn(out domain);
             Reply form = Send("CloseAccount.aspx", jar);
             Assert.Equal(HttpStatusCode.OK, form.Status);
-            Assert.Contains("Please fill in your comments.", PostBack("CloseAccount.aspx", jar, form, "Feedback", "", "AddUserAclNow", "Close my account").Body);
+            Assert.Equal("Please fill in your comments.", Error(PostBack("CloseAccount.aspx", jar, form, "Feedback", "", "AddUserAclNow", "Close my account")));
             Reply closing = PostBack("CloseAccount.aspx", jar, form, "Feedback", "too slow", "AddUserAclNow", "Close my account");
             Assert.Equal(HttpStatusCode.OK, closing.Status);                  // the billing stand-in ends no profile
-            Assert.Contains("Failed to close the account.", closing.Body);
+            Assert.Equal("Failed to close the account.", Error(closing));
             Assert.Equal(HttpStatusCode.Found, Send("CloseAccount.aspx", new CookieContainer()).Status);
         }
     }
