@@ -183,13 +183,14 @@ namespace Enterprise.Tests
             ClusterSettings.DeleteSetting(Common.StarTrialTime, Common.GroupPolicyTag);
         }
 
-        static CookieContainer NewTeam(out string email, string plan)
+        static CookieContainer NewTeam(out string email, string plan, Guid company = default(Guid))
         {
             email = UserMgmtTests.NewEmail("team");
             var info = new SignupInfo();
             return Session("PageEmail", email, "PageFirstName", "Tom", "PageLastName", "Tenant", "PagePassword", "pw1", "PageOrgName", "Team",
                 "PageUserPlan", plan, "PageStoragePlan", "100", "PageBYOC", "yes", "PageStorageReady", "yes",
-                "PageSignupInfo", info.toXml().Replace("\n", "").Replace("\r", "").Replace("\t", ""), "PageBYOCEndPoint", "http://localhost:8080/gladstor/g.svc/");
+                "PageSignupInfo", info.toXml().Replace("\n", "").Replace("\r", "").Replace("\t", ""), "PageBYOCEndPoint", "http://localhost:8080/gladstor/g.svc/",
+                "resellerid", company == Guid.Empty ? "" : company.ToString());
         }
 
         [Fact]
@@ -230,6 +231,29 @@ namespace Enterprise.Tests
             Assert.EndsWith("/portal/TeamsMgrPage.aspx", Send("CommitAddTeam.aspx", NewTeam(out email, "3")).Location);
             Assert.Equal(-1, TallanorCloud.GetLeftOverUserPlan());
             ClusterSettings.DeleteSetting(Common.StarTrialTime, Common.GroupPolicyTag);
+        }
+
+        [Fact]
+        public void G1_ResellersTenantsStayWithinItsUserCreditLine()
+        {
+            Guid company = Guid.NewGuid();
+            using (var conn = new Npgsql.NpgsqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["user"].ConnectionString))
+            using (var cmd = new Npgsql.NpgsqlCommand(@"INSERT INTO dbo.""xaf_Resellers"" (""CompanyId"", ""CompanyName"", ""CreateDate"", ""IsApproved"", ""ResellerLevel"", ""UserLine"", ""StorageLine"") VALUES (@p0, 'Resale Co', now(), true, 1, 5, 0)", conn))
+            {
+                cmd.Parameters.AddWithValue("p0", company);
+                conn.Open();
+                cmd.ExecuteNonQuery();
+            }
+            string email;
+            foreach (string[] run in new[] { new[] { "3", "" }, new[] { "3", "You don't have enough user credit line." } })
+            {
+                CookieContainer jar = NewTeam(out email, run[0], company);
+                jar.Add(new Uri(Portal), new Cookie("y-glad-rtoken", AccessTicket.GetPartnerToken(company), "/"));
+                Reply team = Send("CommitAddTeam.aspx", jar);
+                Assert.Equal(run[1], Error(team));
+                Assert.Equal(run[1] == "", DB.xaf_get_user_by_name(email) != null);
+            }
+            Assert.Equal("3", ClusterSettings.GetSingleUserSetting(company, "UserLineUsed", "reseller_credit"));
         }
 
         static CookieContainer SignedIn(out Guid domain)
