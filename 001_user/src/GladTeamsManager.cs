@@ -4,12 +4,16 @@ using System.Data;
 
 namespace user
 {
-    /// <summary>A tenant: its domain, its organisation (the root admin's description) and whether it is active.</summary>
+    /// <summary>
+    /// A tenant: its domain, its organisation (the root admin's description), whether it is active and
+    /// the user plan it bought (setting UserPlan, tag acct_info).
+    /// </summary>
     public class GladTeam
     {
-        public Guid DomainId;
-        public string Orgnization;
-        public bool IsActivated;
+        public Guid DomainId { get; set; }
+        public string Orgnization { get; set; }
+        public bool IsActivated { get; set; }
+        public string UserPlan { get; set; }
     }
 
     public static class GladTeamsManager
@@ -19,7 +23,8 @@ namespace user
         {
             return AdminDB.Query(@"SELECT ""DomainId"", ""Description"", ""IsActivated"" AND NOT ""IsDeleted"" AS ""Active""
                 FROM dbo.""xaf_Users"" WHERE ""IsRootAdmin"" ORDER BY ""Created""",
-                row => new GladTeam { DomainId = (Guid)row["DomainId"], Orgnization = AdminDB.Text(row, "Description") ?? "", IsActivated = (bool)row["Active"] });
+                row => new GladTeam { DomainId = (Guid)row["DomainId"], Orgnization = AdminDB.Text(row, "Description") ?? "", IsActivated = (bool)row["Active"],
+                    UserPlan = ClusterSettings.GetSingleUserSetting((Guid)row["DomainId"], "UserPlan", "acct_info") });
         }
     }
 
