@@ -26,7 +26,7 @@ namespace user
     /// <summary>
     /// Picks the node that serves a domain. The node's addresses come from the settings
     /// UserManagementRoot, NamespaceServer, LocalStorageEndPoint, PortalServer, FileProxyEndPoint
-    /// and SvrAddr (the node's external name, as http://name); an
+    /// and SvrAddr (the node's external name, as http://name), or this host's worker_nodes setting; an
     /// address that is not set stays null and callers fall back to their local defaults.
     /// </summary>
     public static class LoadBalancer
@@ -41,6 +41,20 @@ namespace user
             string svrAddr = Utils.GetTallanorSetting("SvrAddr");
             info.m_ExtDNS = svrAddr == null ? null : "http://" + svrAddr;
             info.m_LocalStorFileProxy = Utils.GetTallanorSetting("FileProxyEndPoint");
+            // The portal's WorkerNode page keeps this host's addresses as "extDNS;namespace;portal;relay;localstor".
+            // A process without the database (no connection string "user") keeps the settings alone.
+            string[] node = new string[0];
+            try { node = (ClusterSettings.GetSingleSetting(System.Net.Dns.GetHostName().ToLower(), "worker_nodes") ?? "").Split(';'); }
+            catch (Exception) { }
+            if (node.Length >= 5)
+            {
+                info.m_NodeName = System.Net.Dns.GetHostName().ToLower();
+                info.m_ExtDNS = node[0];
+                info.m_NameSpaceServer = info.m_NameSpaceServerRootUri = node[1];
+                info.m_PortalServerRootUri = node[2];
+                info.m_RelayServer = node[3];
+                info.m_LocalStorageEndPoint = node[4];
+            }
             return info;
         }
 

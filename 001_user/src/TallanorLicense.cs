@@ -11,6 +11,15 @@ namespace user
     public class TallanorLicense
     {
         public long ExpireTimeTick { get; set; }
+        public string CompanyName { get; set; }
+        public string Email { get; set; }
+        public int UserLine { get; set; }
+        public int StorageLine { get; set; }
+        public long CreateTimeTick { get; set; }
+        public long GrantTimeTick { get; set; }
+        public string pkid { get; set; }
+        public int Version { get; set; }
+        public string PackageId { get; set; }
 
         /// <summary>
         /// Loads the installed licence: the "license" value (tag "sys") kept for the install under
@@ -26,6 +35,37 @@ namespace user
             {
                 TallanorLicense lic = (TallanorLicense)new XmlSerializer(typeof(TallanorLicense)).Deserialize(stream);
                 ExpireTimeTick = lic.ExpireTimeTick;
+                CompanyName = lic.CompanyName;
+                Email = lic.Email;
+                UserLine = lic.UserLine;
+                StorageLine = lic.StorageLine;
+                CreateTimeTick = lic.CreateTimeTick;
+                GrantTimeTick = lic.GrantTimeTick;
+                pkid = lic.pkid;
+                Version = lic.Version;
+                PackageId = lic.PackageId;
+            }
+        }
+
+        /// <summary>This install's package id: made once and kept as "package_id" (tag "sys") under the empty Guid.</summary>
+        public static string GetPackageId()
+        {
+            string id = ClusterSettings.GetSingleSetting("package_id", "sys");
+            if (string.IsNullOrEmpty(id))
+            {
+                id = Guid.NewGuid().ToString("N");
+                ClusterSettings.AddOrUpdateSetting("package_id", id, "sys");
+            }
+            return id;
+        }
+
+        /// <summary>Base64 of this licence's XML, the form FromDatabase reads.</summary>
+        public string ToBase64String()
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new XmlSerializer(typeof(TallanorLicense)).Serialize(stream, this);
+                return Convert.ToBase64String(stream.ToArray());
             }
         }
     }

@@ -68,7 +68,7 @@ namespace WelreTor
                     LabelInformation.Text = "Please license this package by filling in the user count and send the license request to your vendor";
                     LabelInformation.Font.Bold = true;
 
-                    Company.Text = OrgName;
+                    Company.Text = PageOrgName;
                     TextBoxEmail.Text = PageEmail;
 
                     ButtonGenerate.Text = "Request License File";
@@ -118,7 +118,7 @@ namespace WelreTor
 
         protected void ButtonGenerate_Click(object sender, EventArgs e)
         {
-            user.TallanorLicense GL = new  WelreTor.user.TallanorLicense ();
+            user.TallanorLicense GL = new user.TallanorLicense();
 
             GL.CompanyName = Company.Text;
             GL.Email = TextBoxEmail.Text;
@@ -167,7 +167,7 @@ namespace WelreTor
 
         protected string GenerateFile()
         {
-            user.TallanorLicense GL = new WelreTor.user.TallanorLicense();
+            user.TallanorLicense GL = new user.TallanorLicense();
 
             GL.CompanyName = Company.Text;
             GL.Email = TextBoxEmail.Text;  

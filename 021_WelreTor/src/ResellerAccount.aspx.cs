@@ -7,9 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
-using reseller;
-using wcfclient;
-using soapwcf;
 using user;
 
 namespace WelreTor
@@ -114,6 +111,7 @@ namespace WelreTor
                     resellerObj.Fax = Fax.Text.Trim();
                     resellerObj.Url = Url.Text.Trim();
                     resellerObj.Email = Email.Text.Trim();
+                    resellerObj.EmailLowerCase = resellerObj.Email.ToLower();
 
                     String passwordEnc = FormsAuthentication.HashPasswordForStoringInConfigFile(Password.Text.Trim(), "MD5");
                     resellerObj.Password = passwordEnc;
