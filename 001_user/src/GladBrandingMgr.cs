@@ -5,7 +5,7 @@ namespace user
 {
     /// <summary>
     /// White-label settings (Brand_*): the organisation's own (tag "branding" under its id), else the
-    /// cluster's (under the empty Guid, then Common.ClusterSettingId, where the portal's BrandingMgrPage keeps it), else the application setting of that name.
+    /// cluster's (under the empty Guid), else the application setting of that name.
     /// </summary>
     public static class GladBrandingMgr
     {
@@ -19,8 +19,6 @@ namespace user
                 value = ClusterSettings.GetSingleUserSetting(BrandingId, Name, BrandingTag);
             if (string.IsNullOrEmpty(value))
                 value = ClusterSettings.GetSingleUserSetting(Guid.Empty, Name, BrandingTag);
-            if (string.IsNullOrEmpty(value))
-                value = ClusterSettings.GetSingleUserSetting(Common.ClusterSettingId, Name, BrandingTag);
             if (string.IsNullOrEmpty(value))
                 value = Utils.GetTallanorSetting(Name);
             return value;

@@ -92,7 +92,8 @@ namespace WelreTor
 
                     if (reseller == null) return;
 
-                    reseller.CompanyId = new Guid(this.HiddenFieldCompanyId.Value);
+                    if (isUpdate == false)
+                        reseller.CompanyId = Guid.NewGuid();
 
                     reseller.CompanyName = this.Company.Text.Trim();
                     reseller.ContactName = this.ContactName.Text.Trim();
