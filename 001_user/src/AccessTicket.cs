@@ -153,5 +153,14 @@ namespace user
         {
             return Encrypt(PartnerPrefix + "\n" + CompanyId + "\n" + DateTime.UtcNow.Ticks, 1);
         }
+
+        /// <summary>The company a partner token (GetPartnerToken) names, else Guid.Empty.</summary>
+        public static Guid GetCompanyIdByPartnerToken(string Token)
+        {
+            string plain = string.IsNullOrEmpty(Token) ? null : Decrypt(Token, 1);
+            string[] parts = plain == null ? new string[0] : plain.Split('\n');
+            Guid id;
+            return parts.Length == 3 && parts[0] == PartnerPrefix && Guid.TryParse(parts[1], out id) ? id : Guid.Empty;
+        }
     }
 }

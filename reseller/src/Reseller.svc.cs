@@ -6,7 +6,6 @@ using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Text;
-using System.Web.Security;
 using Npgsql;
 using user;
 
@@ -26,15 +25,10 @@ namespace Reseller
         public PartnerLoginResult Login(string username, string password)
         {
             PartnerLoginResult r = new PartnerLoginResult();
-            string hash = FormsAuthentication.HashPasswordForStoringInConfigFile((password ?? "").Trim(), "MD5");
-            object id = Scalar(@"SELECT ""CompanyId"" FROM dbo.""xaf_Resellers"" WHERE ""EmailLowerCase"" = @p0 AND ""Password"" = @p1",
-                (username ?? "").Trim().ToLower(), hash);
-            if (id == null)
-            {
-                r.Reason = FAILED_REASON.AUTH_FAILED.ToString("f");
-                return r;
-            }
-            r.Token = AccessTicket.GetPartnerToken((Guid)id);
+            Guid id = GladResellerMgr.GetResellerIdByLogin(username, password);
+            if (id == Guid.Empty)
+                return Fail(r, FAILED_REASON.AUTH_FAILED);
+            r.Token = AccessTicket.GetPartnerToken(id);
             r.NSEndPoint = LoadBalancer.GetCurrentNode().m_NameSpaceServer;
             r.Success = true;
             return r;
@@ -222,11 +216,7 @@ namespace Reseller
         /// <summary>The company of the partner token (AccessTicket.GetPartnerToken) in x-glad-rtoken, else Guid.Empty.</summary>
         static Guid CompanyFromToken()
         {
-            string token = WebOperationContext.Current.IncomingRequest.Headers["x-glad-rtoken"];
-            string plain = string.IsNullOrEmpty(token) ? null : AccessTicket.Decrypt(token, 1);
-            string[] parts = plain == null ? new string[0] : plain.Split('\n');
-            Guid id;
-            return parts.Length == 3 && parts[0] == "PTN" && Guid.TryParse(parts[1], out id) ? id : Guid.Empty;
+            return AccessTicket.GetCompanyIdByPartnerToken(WebOperationContext.Current.IncomingRequest.Headers["x-glad-rtoken"]);
         }
 
         static T Fail<T>(T r, FAILED_REASON Reason) where T : Result
