@@ -18,8 +18,9 @@ SCHEMA="001_user/user.sql stubs/SqlServerCe/sqlserver-compat.sql"
 APPS="portal:80:/portal namespace:80:/namespace UploadDownloadProxy:80:/storage
 rest:8080:/rest localstor:8080:/localstor gladstor:8080:/gladstor googlestor:8080:/googlestor
 glads3clone:8080:/glads3clone gladazure:8080:/gladazure gladhp:8080:/gladhp gladopens:8080:/gladopens
-gladatmos2:8080:/gladatmos2 gladbrasavex:8080:/gladbrasavex gladfilesvr:8080:/gladfilesvr quota:8081:/quota
-reseller:8080:/reseller"
+gladatmos2:8080:/gladatmos2 gladbrasavex:8080:/gladbrasavex gladfilesvr:8080:/gladfilesvr quota:8081:/quota"
+# The reseller service (reseller/, the project's own code): served here, not laid out by 015's setup.
+APPS="$APPS reseller:8080:/reseller"
 
 alive() { [ -s "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
 wait_for() {
