@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Web.Security;
 using Npgsql;
 
 namespace user
@@ -14,7 +15,7 @@ namespace user
         public int StorageLineUsed { get; set; }
     }
 
-    public static partial class GladResellerMgr
+    public static class GladResellerMgr
     {
         /// <summary>
         /// The reseller (dbo.xaf_Resellers) with the lines it has used (settings UserLineUsed and
@@ -47,6 +48,24 @@ namespace user
         {
             ClusterSettings.AddOrUpdateUserSetting(CompanyId, "UserLineUsed", UserLineUsed.ToString(), "reseller_credit");
             ClusterSettings.AddOrUpdateUserSetting(CompanyId, "StorageLineUsed", StorageLineUsed.ToString(), "reseller_credit");
+        }
+
+        /// <summary>
+        /// The company whose e-mail (any case) and password match, else Guid.Empty; the password is kept as
+        /// its upper-case MD5 hex, as the portal's reseller pages write it.
+        /// </summary>
+        public static Guid GetResellerIdByLogin(string Email, string Password)
+        {
+            string hash = FormsAuthentication.HashPasswordForStoringInConfigFile((Password ?? "").Trim(), "MD5");
+            using (NpgsqlConnection conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["user"].ConnectionString))
+            using (NpgsqlCommand cmd = new NpgsqlCommand(@"SELECT ""CompanyId"" FROM dbo.""xaf_Resellers"" WHERE ""EmailLowerCase"" = @p0 AND ""Password"" = @p1", conn))
+            {
+                conn.Open();
+                cmd.Parameters.AddWithValue("p0", (Email ?? "").Trim().ToLower());
+                cmd.Parameters.AddWithValue("p1", hash);
+                object id = cmd.ExecuteScalar();
+                return id == null || id == DBNull.Value ? Guid.Empty : (Guid)id;
+            }
         }
     }
 }

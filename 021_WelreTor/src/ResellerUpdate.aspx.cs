@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
+using user;
 
 namespace WelreTor
 {
@@ -91,7 +92,8 @@ namespace WelreTor
 
                     if (reseller == null) return;
 
-                    reseller.CompanyId = new Guid(this.HiddenFieldCompanyId.Value);
+                    if (isUpdate == false)
+                        reseller.CompanyId = Guid.NewGuid();
 
                     reseller.CompanyName = this.Company.Text.Trim();
                     reseller.ContactName = this.ContactName.Text.Trim();
