@@ -143,17 +143,19 @@ namespace IisHost
         public BadRequestException(string message) : base(message) { }
     }
 
-    // Answers a request that failed to deserialize with a bare 400.
+    // Answers a request that failed to deserialize with a bare 400, and an operation that threw with a
+    // bare 500: Mono's writer of some faults throws outside the operation, which ends the whole server.
     class BadRequestHandler : IErrorHandler
     {
         public bool HandleError(Exception error) => false;
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
-            if (!(error is BadRequestException))
-                return;
             fault = Message.CreateMessage(version, (string)null, (object)error.Message);
-            fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty { StatusCode = HttpStatusCode.BadRequest });
+            fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty
+            {
+                StatusCode = error is BadRequestException ? HttpStatusCode.BadRequest : HttpStatusCode.InternalServerError
+            });
         }
     }
 
