@@ -12,6 +12,15 @@ namespace user
         public const UInt32 GLAD_ACL_SETPERMISSION = 16;
     }
 
+    /// <summary>The admin objects a user's ACLs name (user setting names under tag "user_acl").</summary>
+    public static class GladAclObjects
+    {
+        public const string GLAD_STORAGE_MANAGER = "GLAD_STORAGE_MANAGER";
+        public const string GLAD_AUDIT = "GLAD_AUDIT";
+        public const string GLAD_DEV_MGR = "GLAD_DEV_MGR";
+        public const string GLAD_CHANGE_LOG = "GLAD_CHANGE_LOG";
+    }
+
     /// <summary>
     /// A user's rights on the admin objects (GLAD_AUDIT, GLAD_DEV_MGR …): per object the GladAclFlags
     /// it is granted, kept as user settings under tag "user_acl" (name = object, value = flags), or

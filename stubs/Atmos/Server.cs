@@ -3,7 +3,8 @@
 // subtenant/uid it is started with, refusing any request whose x-emc-signature does not match that
 // secret (EsuRestApi.Signature). Namespace objects and directories are real files and folders under ROOT:
 // create (POST), read (GET), update (PUT, whole or a byte range), delete, list (x-emc-limit, x-emc-token),
-// rename (?rename), object info (?info) and system metadata (?metadata/system).
+// rename (?rename), object info (?info) and system metadata (?metadata/system); the service information
+// (/rest/service) and the listable tags (/rest/objects?listabletags, none).
 // Usage: mono Atmos.exe ROOT PORT SUBTENANT/UID SECRET   (binds 127.0.0.1 only)
 using System;
 using System.Collections.Generic;
@@ -86,6 +87,17 @@ namespace Atmos
                 throw new Fault(1032, 403, "There was a mismatch between the signature in the request and the signature computed by the server.");
 
             string query = request.Url.Query.TrimStart('?');
+            if (request.HttpMethod == "GET" && request.RawUrl == "/rest/service")
+            {
+                Write(response, new XElement("Service", new XElement("Atmos", "2.0.0")));
+                return;
+            }
+            if (request.HttpMethod == "GET" && request.RawUrl == "/rest/objects?listabletags")
+            {
+                // No object carries listable metadata here: no tag is listed under any tag.
+                response.Headers["x-emc-listable-tags"] = "";
+                return;
+            }
             string rel = Resolve(request.RawUrl.Split('?')[0]);
             string local = Path.Combine(root, rel.TrimEnd('/'));
             bool isDir = Directory.Exists(local), isFile = !isDir && File.Exists(local);

@@ -58,6 +58,11 @@ namespace Microsoft.WindowsAzure.StorageClient
             return new CloudBlobContainer(real.GetContainerReference(containerAddress), this);
         }
 
+        public IEnumerable<CloudBlobContainer> ListContainers()
+        {
+            return real.ListContainers().Select(c => new CloudBlobContainer(c, this));
+        }
+
         /// <summary>The items one level under the prefix, which starts with the container's name.</summary>
         public IEnumerable<IListBlobItem> ListBlobsWithPrefix(string prefix)
         {
@@ -99,6 +104,11 @@ namespace Microsoft.WindowsAzure.StorageClient
         public Uri Uri
         {
             get { return real.Uri; }
+        }
+
+        public void Create()
+        {
+            real.Create();
         }
 
         public CloudBlob GetBlobReference(string blobAddressUri)

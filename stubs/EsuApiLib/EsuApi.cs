@@ -20,6 +20,14 @@ namespace EsuApiLib
         HttpWebRequest ReadObjectNoAction(Identifier id);
         HttpWebRequest CreateObjectOnPathNoAction(ObjectPath path, string mimeType);
         HttpWebRequest UpdateObjectNoAction(Identifier id, Acl acl, MetadataList metadata, MetadataList listableMetadata, Extent extent, string mimeType);
+        MetadataTags GetListableTags(MetadataTag tag);
+        ServiceInformation GetServiceInformation();
+    }
+
+    /// <summary>What /rest/service tells of the Atmos service.</summary>
+    public class ServiceInformation
+    {
+        public string AtmosVersion { get; set; }
     }
 
     /// <summary>An object named by its namespace path or by its object id.</summary>

@@ -119,6 +119,26 @@ namespace EsuApiLib.Rest
             });
         }
 
+        /// <summary>The listable tags under the tag (its name empty: the top-level ones).</summary>
+        public MetadataTags GetListableTags(MetadataTag tag)
+        {
+            var request = Build("GET", "objects?listabletags", null, r =>
+            {
+                if (!String.IsNullOrEmpty(tag.Name)) r.Headers["x-emc-tags"] = tag.Name;
+            });
+            var tags = new MetadataTags();
+            using (var response = Send(request, null))
+                tags.AddRange((response.Headers["x-emc-listable-tags"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(t => new MetadataTag(t.Trim(), true)));
+            return tags;
+        }
+
+        public ServiceInformation GetServiceInformation()
+        {
+            using (var response = Send(Build("GET", "service", null, null), null))
+                return new ServiceInformation { AtmosVersion = (string)XDocument.Load(response.GetResponseStream()).Descendants("Atmos").First() };
+        }
+
         static MetadataList ToList(IEnumerable<Metadata> items)
         {
             var list = new MetadataList();

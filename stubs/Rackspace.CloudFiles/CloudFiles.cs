@@ -33,28 +33,6 @@ namespace Rackspace.CloudFiles.Domain
         public WebHeaderCollection headers;
         public string ContentLength { get { return headers["Content-Length"]; } }
     }
-}
-
-namespace Rackspace.CloudFiles
-{
-    using Utils;
-    using Domain;
-
-    /// <summary>Listing options; StartMarker and MaxKeys are the fork's other names for Marker and Limit.</summary>
-    public enum GetListParameters { Limit, Marker, Prefix, Delimiter, StartMarker = Marker, MaxKeys = Limit }
-
-    /// <summary>
-    /// A container listing under a prefix: files holds the objects and sub-folders below the prefix's last
-    /// "/" (Key relative to it, RawKey the object name), null when the container is missing; containSelf
-    /// says the folder marker object named as the prefix exists; marker is the last name when the listing
-    /// stopped at its limit (more follow), else null.
-    /// </summary>
-    public class OpenStackDirResult
-    {
-        public List<user.FileNode> files;
-        public bool containSelf;
-        public string marker;
-    }
 
     public class UserCredentials
     {
@@ -79,6 +57,28 @@ namespace Rackspace.CloudFiles
                 throw new ConfigurationErrorsException("no address set for the cloud " + name);
             return new Uri(address);
         }
+    }
+}
+
+namespace Rackspace.CloudFiles
+{
+    using Utils;
+    using Domain;
+
+    /// <summary>Listing options; StartMarker and MaxKeys are the fork's other names for Marker and Limit.</summary>
+    public enum GetListParameters { Limit, Marker, Prefix, Delimiter, StartMarker = Marker, MaxKeys = Limit }
+
+    /// <summary>
+    /// A container listing under a prefix: files holds the objects and sub-folders below the prefix's last
+    /// "/" (Key relative to it, RawKey the object name), null when the container is missing; containSelf
+    /// says the folder marker object named as the prefix exists; marker is the last name when the listing
+    /// stopped at its limit (more follow), else null.
+    /// </summary>
+    public class OpenStackDirResult
+    {
+        public List<user.FileNode> files;
+        public bool containSelf;
+        public string marker;
     }
 
     /// <summary>A Swift account signed in with v1 auth.</summary>

@@ -283,7 +283,7 @@ namespace WelreTor.StorageConfig
             }
             catch (Exception ex)
             {
-                Trace.WriteLine(ex.Message);
+                System.Diagnostics.Trace.WriteLine(ex.Message);
             }
 
         }

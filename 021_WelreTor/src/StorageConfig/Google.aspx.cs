@@ -298,7 +298,7 @@ namespace WelreTor.StorageConfig
             }
             catch (Exception err)
             {
-                Trace.WriteLine(err.Message);
+                System.Diagnostics.Trace.WriteLine(err.Message);
             }
 
 

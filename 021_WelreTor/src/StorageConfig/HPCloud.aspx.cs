@@ -5,12 +5,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using storage;
 using System.Diagnostics;
-using Hammock;
 
 using Rackspace.CloudFiles.Utils;
-using Rackspace.CloudFiles.Security.CloudAuthentication;
 
 using VelteZo;
 
@@ -355,7 +352,7 @@ namespace WelreTor.StorageConfig
             }
             catch (Exception ex1)
             {
-                Trace.WriteLine(ex1.Message);
+                System.Diagnostics.Trace.WriteLine(ex1.Message);
                 return;
             }
         }

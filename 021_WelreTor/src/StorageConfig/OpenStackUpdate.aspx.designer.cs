@@ -1,0 +1,24 @@
+namespace WelreTor.StorageConfig
+{
+    public partial class OpenStackUpdate
+    {
+        protected global::System.Web.UI.WebControls.Label ErrorMsg;
+        protected global::System.Web.UI.WebControls.Label LabelStorage;
+        protected global::System.Web.UI.WebControls.Label LabelStorage1;
+        protected global::System.Web.UI.WebControls.Image ImageStorage;
+        protected global::System.Web.UI.WebControls.Panel PanelEndPoint;
+        protected global::System.Web.UI.WebControls.TextBox TextBoxEndPoint;
+        protected global::System.Web.UI.WebControls.Label LabelAccessKey;
+        protected global::System.Web.UI.WebControls.TextBox TxtAccessKey;
+        protected global::System.Web.UI.WebControls.Label LabelSecret;
+        protected global::System.Web.UI.WebControls.TextBox TxtSecretKey;
+        protected global::System.Web.UI.WebControls.HiddenField HiddenFieldGoodConnection;
+        protected global::System.Web.UI.WebControls.Panel PanelPickBucket;
+        protected global::System.Web.UI.WebControls.DropDownList DropDownListBuckets;
+        protected global::System.Web.UI.WebControls.Label LabelOldBucket;
+        protected global::System.Web.UI.WebControls.Panel PanelCreateBucket;
+        protected global::System.Web.UI.WebControls.TextBox TxtNewBucket;
+        protected global::System.Web.UI.WebControls.Panel PanelPickFolder;
+        protected global::System.Web.UI.WebControls.DropDownList DropDownListFolder;
+    }
+}
