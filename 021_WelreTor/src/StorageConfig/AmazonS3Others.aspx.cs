@@ -191,6 +191,8 @@ namespace WelreTor.StorageConfig
             else
             {
                 Amazon.S3.AmazonS3Client client = GetS3CloneClient();
+                if (client == null)
+                    return;
 
                 Amazon.S3.Model.ListObjectsRequest req = new Amazon.S3.Model.ListObjectsRequest();
                 req.WithBucketName(DropDownListBuckets.SelectedValue);

@@ -149,7 +149,7 @@ namespace WelreTor.StorageConfig
         {
             String theendpoint = Request.Params["f"];
 
-            if (theendpoint == null)
+            if (theendpoint == null || this.Flavor == AuthUrl.Custom)
                 theendpoint = this.TextBoxEndPoint.Text.Trim();
 
             AuthUrl openfstackUrlFlavor;
@@ -267,6 +267,8 @@ namespace WelreTor.StorageConfig
             }
 
             Connection openStackConnection = GetOpenStackConnection(this.TxtAccessKey.Text.Trim(), this.TxtSecretKey.Text.Trim());
+            if (openStackConnection == null)
+                return;
             List<String> folderList= openStackConnection.GetContainerItemList(this.DropDownListBuckets.SelectedValue);
 
             if (folderList==null)
