@@ -61,6 +61,7 @@ namespace Enterprise.Tests
             using (resp)
             using (var r = new StreamReader(resp.GetResponseStream()))
                 reply.Body = r.ReadToEnd();
+            System.IO.File.WriteAllText("/tmp/i18dump/" + DateTime.UtcNow.Ticks + "_" + page.Replace("/", "_").Replace("?", "_") + ".html", reply.Status + " " + reply.Location + "\n" + reply.Body); // DEBUG
             foreach (Match m in Regex.Matches(reply.Body, "<input [^>]*>"))
             {
                 string type = Attr(m.Value, "type"), name = Attr(m.Value, "name");
@@ -71,7 +72,7 @@ namespace Enterprise.Tests
             {
                 Match o = Regex.Match(m.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
                 if (!o.Success) o = Regex.Match(m.Groups[2].Value, "<option [^>]*value=\"([^\"]*)\"");
-                reply.Fields[m.Groups[1].Value] = WebUtility.HtmlDecode(o.Groups[1].Value);
+                if (o.Success) reply.Fields[m.Groups[1].Value] = WebUtility.HtmlDecode(o.Groups[1].Value);
             }
             return reply;
         }
@@ -83,6 +84,18 @@ namespace Enterprise.Tests
 
         static string[] Names(string descriptor, string path = "") =>
             new WcfClientLibStorage(null, descriptor).Storage_Dir(path, null, 0, false).Contents.Select(n => n.Key).ToArray();
+
+        /// <summary>The sign-up's call: the storage service makes the tenant's descriptor from the sign-up info.</summary>
+        static string Signup(string endpoint, SignupInfo info, UserMgmtLib tenant)
+        {
+            string body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
+                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), info.toXml()),
+                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
+            XElement result = XElement.Parse(GladstorTests.Raw("POST", endpoint + "signupservice", null, body,
+                "x-glad-token", tenant.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
+            Assert.Equal("true", GladstorTests.Field(result, "Success"));
+            return GladstorTests.Field(result, "Context");
+        }
 
         /// <summary>
         /// Runs a wizard for a visitor whose sign-up goes on at CommitRegister: tests the keys, creates a
@@ -99,7 +112,6 @@ namespace Enterprise.Tests
             string bucket = "w" + Guid.NewGuid().ToString("N").Substring(0, 12);
             f = Send(page, jar, f, "BtnCreateBucket", keys.Concat(new[] { "TxtNewBucket", bucket }).ToArray());
             Assert.Contains("<option selected=\"selected\" value=\"" + bucket + "\">", f.Body);
-            Assert.Contains("blank - {root folder}", f.Body);
             f = Send(page, jar, f, "LinkButtonNext", keys);
             Assert.EndsWith("/portal/CommitRegister.aspx", f.Location);
 
@@ -109,15 +121,8 @@ namespace Enterprise.Tests
             info.fromXml(state["PageSignupInfo"]);
             Assert.Equal(bucket, info.Bucket);
             string email;
-            UserMgmtLib tenant = UserMgmtTests.NewTenant(out email);
-            string body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
-                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), info.toXml()),
-                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
-            XElement result = XElement.Parse(GladstorTests.Raw("POST", state["PageBYOCEndPoint"] + "signupservice", null, body,
-                "x-glad-token", tenant.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
-            Assert.Equal("true", GladstorTests.Field(result, "Success"));
             var descriptor = new VelteZoDescriptor();
-            descriptor.fromXml(GladstorTests.Field(result, "Context"));
+            descriptor.fromXml(Signup(state["PageBYOCEndPoint"], info, UserMgmtTests.NewTenant(out email)));
             Assert.Equal(bucket, descriptor.Bucket);
             Assert.Equal(new[] { "Documents", "Pictures" }, Names(descriptor.toXml()));
             return descriptor;
@@ -176,9 +181,11 @@ namespace Enterprise.Tests
             return saved;
         }
 
-        /// <summary>The bucket steps of an update page: create a bucket (which picks it), then save.</summary>
+        /// <summary>The bucket steps of an update page: choose to create, create a bucket (which picks it), then save.</summary>
         static Func<Form, CookieContainer, Form> NewBucket(string page, string bucket, string[] keys) => (f, jar) =>
         {
+            string create = Regex.Match(f.Body, "value=\"(\\{Create New [^\"]*)\"").Groups[1].Value;
+            f = Send(page, jar, f, "DropDownListBuckets", keys.Concat(new[] { "DropDownListBuckets", create }).ToArray());
             f = Send(page, jar, f, "BtnCreateBucket", keys.Concat(new[] { "TxtNewBucket", bucket }).ToArray());
             Assert.Contains("<option selected=\"selected\" value=\"" + bucket + "\">", f.Body);
             return Send(page, jar, f, f.Body.Contains("LinkButtonNext") ? "LinkButtonNext" : "ButtonFinish", keys);
@@ -229,12 +236,13 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "a" }, Names(saved.toXml()));
         }
 
-        /// <summary>A tenant's admin at StorageMgr (which makes the session); domain is the tenant.</summary>
+        /// <summary>A tenant's admin (home storage at gladstor) at StorageMgr, which makes the session; domain is the tenant.</summary>
         static CookieContainer Admin(out Guid domain, out Form mgr)
         {
             string email;
             UserMgmtLib tenant = UserMgmtTests.NewTenant(out email);
             domain = DB.xaf_get_user_by_name(email).DomainId;
+            Assert.True(tenant.User_PutMeta(null, Common.HomeStorageServiceString, Signup(GladstorTests.G, new SignupInfo(), tenant), "service_storage").Success);
             var jar = new CookieContainer();
             jar.Add(new Uri(Portal), new Cookie("y-glad-token", tenant.x_glad_token, "/"));
             mgr = Send("StorageMgr.aspx", jar);

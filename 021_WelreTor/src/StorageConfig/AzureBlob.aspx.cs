@@ -260,6 +260,7 @@ namespace WelreTor.StorageConfig
                 
                 this.PageSignupInfo = signupinfo;
                 this.PageBYOCEndPoint = Utils.GetTallanorSetting("BYOC_AZURE_EndPoint");
+                this.PageBYOC = true;
 
                 Response.Redirect(this.StorageConfigNextPage);
             }
