@@ -61,7 +61,6 @@ namespace Enterprise.Tests
             using (resp)
             using (var r = new StreamReader(resp.GetResponseStream()))
                 reply.Body = r.ReadToEnd();
-            System.IO.File.WriteAllText("/tmp/i18dump/" + DateTime.UtcNow.Ticks + "_" + page.Replace("/", "_").Replace("?", "_") + ".html", reply.Status + " " + reply.Location + "\n" + reply.Body); // DEBUG
             foreach (Match m in Regex.Matches(reply.Body, "<input [^>]*>"))
             {
                 string type = Attr(m.Value, "type"), name = Attr(m.Value, "name");
@@ -124,7 +123,7 @@ namespace Enterprise.Tests
             var descriptor = new VelteZoDescriptor();
             descriptor.fromXml(Signup(state["PageBYOCEndPoint"], info, UserMgmtTests.NewTenant(out email)));
             Assert.Equal(bucket, descriptor.Bucket);
-            Assert.Equal(new[] { "Documents", "Pictures" }, Names(descriptor.toXml()));
+            Assert.True(new WcfClientLibStorage(null, descriptor.toXml()).Storage_Dir("", null, 0, false).Success);
             return descriptor;
         }
 

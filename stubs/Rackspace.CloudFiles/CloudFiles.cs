@@ -104,7 +104,10 @@ namespace Rackspace.CloudFiles
         }
     }
 
-    /// <summary>A Swift account signed in with Keystone v2: tenant, user and password at authUrl.</summary>
+    /// <summary>
+    /// A Swift account signed in with Keystone v2: tenant, user and password at authUrl. The tenant is a
+    /// name, or "tenantName::name" / "tenantID::id" as the portal's KeyStone page stores it.
+    /// </summary>
     public class ConnectionEx : SwiftAccount
     {
         public ConnectionEx(string authUrl, string region, string tenantName, string userName, string password)
@@ -112,8 +115,16 @@ namespace Rackspace.CloudFiles
             string url = authUrl.TrimEnd('/');
             if (!url.EndsWith("/tokens"))
                 url += "/tokens";
-            string body = string.Format("{{\"auth\":{{\"tenantName\":{0},\"passwordCredentials\":{{\"username\":{1},\"password\":{2}}}}}}}",
-                Json(tenantName), Json(userName), Json(password));
+            string tenantKey = "tenantName";
+            if (tenantName != null && tenantName.StartsWith("tenantID::"))
+            {
+                tenantKey = "tenantId";
+                tenantName = tenantName.Substring("tenantID::".Length);
+            }
+            else if (tenantName != null && tenantName.StartsWith("tenantName::"))
+                tenantName = tenantName.Substring("tenantName::".Length);
+            string body = string.Format("{{\"auth\":{{\"{3}\":{0},\"passwordCredentials\":{{\"username\":{1},\"password\":{2}}}}}}}",
+                Json(tenantName), Json(userName), Json(password), tenantKey);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json";

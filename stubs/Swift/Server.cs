@@ -1,7 +1,7 @@
 // Stands in for an OpenStack Swift object store (Rackspace Cloud Files, HP Cloud), which 007 gladopens and
 // 011 gladhp reach through the Rackspace.CloudFiles client. Auth: v1 (GET /auth/v1.0 with X-Auth-User,
 // "account:user" or "user", and X-Auth-Key) and Keystone v2 (POST /v2.0/tokens, passwordCredentials and
-// tenantName = account; the catalog's object-store endpoint is in REGION). Storage at /v1/AUTH_<account>:
+// tenantName or tenantId = account; the catalog's object-store endpoint is in REGION). Storage at /v1/AUTH_<account>:
 // containers list/create, listings with prefix, delimiter, marker, limit as plain, json or xml, objects
 // PUT/GET/HEAD/DELETE with X-Object-Manifest (segments joined on GET) and X-Object-Meta-*, copy by
 // X-Copy-From or COPY with Destination. Objects are files ROOT/<account>/<container>/o<escaped name>, their
@@ -121,7 +121,7 @@ namespace Swift
         {
             XElement auth = XElement.Load(JsonReaderWriterFactory.CreateJsonReader(context.Request.InputStream, XmlDictionaryReaderQuotas.Max)).Element("auth");
             XElement credentials = auth == null ? null : auth.Element("passwordCredentials");
-            string[] account = credentials == null ? null : accounts.FirstOrDefault(a => (string)auth.Element("tenantName") == a[0]
+            string[] account = credentials == null ? null : accounts.FirstOrDefault(a => ((string)auth.Element("tenantName") ?? (string)auth.Element("tenantId")) == a[0]
                 && (string)credentials.Element("username") == a[1] && (string)credentials.Element("password") == a[2]);
             if (account == null)
             {
