@@ -148,6 +148,24 @@ namespace Enterprise.Tests
             "TxtAccessKey", "gladhp", "TxtUsername", "hp", "TxtSecretKey", "hp-secret");
 
         [Fact]
+        public void G2_WizardsReachOnlyTheTypedAccessPoint()
+        {
+            // A custom OpenStack flavour signs in at the typed endpoint, not at the named clouds' address.
+            var jar = new CookieContainer();
+            Form f = Send("StorageConfig/OpenStack.aspx?f=Custom", jar);
+            f = Send("StorageConfig/OpenStack.aspx?f=Custom", jar, f, "BtnTestConnection", "TextBoxEndPoint", "http://127.0.0.1:1/auth/v1.0", "TxtAccessKey", "opens", "TxtSecretKey", "opens-key");
+            Assert.DoesNotContain("{Create New ", f.Body);
+
+            // An S3-compatible bucket chosen after the access point was cleared asks for it again.
+            string[] keys = { "TextBoxAccessPoint", "http://127.0.0.1:4568", "TxtAccessKey", "S3RVER", "TxtSecretKey", "S3RVER" };
+            f = Send("StorageConfig/AmazonS3Others.aspx", jar);
+            f = Send("StorageConfig/AmazonS3Others.aspx", jar, f, "BtnTestConnection", keys);
+            f = Send("StorageConfig/AmazonS3Others.aspx", jar, f, "DropDownListBuckets", "TextBoxAccessPoint", "", "DropDownListBuckets", "glads3clone");
+            Assert.Equal(HttpStatusCode.OK, f.Status);
+            Assert.Contains("Missing Access Point", f.Body);
+        }
+
+        [Fact]
         public void G2_GoogleDriveKeepsOnlyTheProvider()
         {
             var jar = new CookieContainer();
@@ -269,7 +287,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void G6_AddLocalStorageAttachesAnExistingFolderOnly()
+        public void G6_AddLocalStorageAttachesAnExistingFolderUnderANewName()
         {
             Guid domain;
             Form f;
@@ -280,6 +298,9 @@ namespace Enterprise.Tests
             f = Send("AddLocalStorage.aspx", jar, f, "LinkButton3", values);
             Assert.Contains("Specified location does not exist.", f.Body);
             Assert.Null(ClusterSettings.GetSingleUserSetting(domain, name, "service_storage"));
+
+            f = Send("AddLocalStorage.aspx", jar, f, "LinkButton3", values.Select(v => v == name ? "Documents" : v).ToArray());
+            Assert.Contains("folder with the same name already exists.", f.Body);   // a folder of the tenant's namespace root
 
             Directory.CreateDirectory(Path.Combine(dir, "inside"));
             Assert.Equal("/portal/CloseWin.htm", Send("AddLocalStorage.aspx", jar, f, "LinkButton3", values).Location);

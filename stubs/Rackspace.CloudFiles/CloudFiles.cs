@@ -17,11 +17,14 @@ using System.Xml.Linq;
 
 namespace Rackspace.CloudFiles.Utils
 {
-    /// <summary>Named clouds (every name the callers use or parse).</summary>
+    /// <summary>
+    /// Named clouds (every name the callers use or parse). Names that differ only in case are one value,
+    /// so that a name parsed ignoring case (a wizard's ?f=) equals each spelling.
+    /// </summary>
     public enum AuthUrl
     {
-        Default, Internal, RACK_US, US, Us, RackspaceUS, Rackspace, UK, Uk, RackspaceUK, CLOUDPRO, INT_US,
-        Internap, InternapCloud, HpCloud, CloudFilesHPCloud, OpenStack, CUSTOM, Custom
+        Default, Internal, RACK_US, US, Us = US, RackspaceUS, Rackspace, UK, Uk = UK, RackspaceUK, CLOUDPRO, INT_US,
+        Internap, InternapCloud, HpCloud, CloudFilesHPCloud, OpenStack, CUSTOM, Custom = CUSTOM
     }
 }
 
