@@ -144,7 +144,7 @@ namespace WelreTor.StorageConfig
         private Rackspace.CloudFiles.Connection GetOpenStackConnection(String accesskey, String secretkey)
         {
             String flavorStr = Request.Params["f"];
-            if (flavorStr == null)
+            if (flavorStr == null || Flavor == AuthUrl.OpenStack)
             { 
                 flavorStr = TextBoxEndPoint.Text.Trim();
             }
@@ -268,6 +268,8 @@ namespace WelreTor.StorageConfig
             }
 
             Rackspace.CloudFiles.Connection conn = GetOpenStackConnection(TxtAccessKey.Text.Trim(), TxtSecretKey.Text.Trim());
+            if (conn == null)
+                return;
 
             List<String> containerNames = conn.GetContainerItemList(DropDownListBuckets.SelectedValue);
 
