@@ -17,11 +17,14 @@ using System.Xml.Linq;
 
 namespace Rackspace.CloudFiles.Utils
 {
-    /// <summary>Named clouds (every name the callers use or parse).</summary>
+    /// <summary>
+    /// Named clouds (every name the callers use or parse). Names that differ only in case are one value,
+    /// so that a name parsed ignoring case (a wizard's ?f=) equals each spelling.
+    /// </summary>
     public enum AuthUrl
     {
-        Default, Internal, RACK_US, US, Us, RackspaceUS, Rackspace, UK, Uk, RackspaceUK, CLOUDPRO, INT_US,
-        Internap, InternapCloud, HpCloud, CloudFilesHPCloud, OpenStack, CUSTOM, Custom
+        Default, Internal, RACK_US, US, Us = US, RackspaceUS, Rackspace, UK, Uk = UK, RackspaceUK, CLOUDPRO, INT_US,
+        Internap, InternapCloud, HpCloud, CloudFilesHPCloud, OpenStack, CUSTOM, Custom = CUSTOM
     }
 }
 
@@ -32,28 +35,6 @@ namespace Rackspace.CloudFiles.Domain
     {
         public WebHeaderCollection headers;
         public string ContentLength { get { return headers["Content-Length"]; } }
-    }
-}
-
-namespace Rackspace.CloudFiles
-{
-    using Utils;
-    using Domain;
-
-    /// <summary>Listing options; StartMarker and MaxKeys are the fork's other names for Marker and Limit.</summary>
-    public enum GetListParameters { Limit, Marker, Prefix, Delimiter, StartMarker = Marker, MaxKeys = Limit }
-
-    /// <summary>
-    /// A container listing under a prefix: files holds the objects and sub-folders below the prefix's last
-    /// "/" (Key relative to it, RawKey the object name), null when the container is missing; containSelf
-    /// says the folder marker object named as the prefix exists; marker is the last name when the listing
-    /// stopped at its limit (more follow), else null.
-    /// </summary>
-    public class OpenStackDirResult
-    {
-        public List<user.FileNode> files;
-        public bool containSelf;
-        public string marker;
     }
 
     public class UserCredentials
@@ -80,6 +61,28 @@ namespace Rackspace.CloudFiles
             return new Uri(address);
         }
     }
+}
+
+namespace Rackspace.CloudFiles
+{
+    using Utils;
+    using Domain;
+
+    /// <summary>Listing options; StartMarker and MaxKeys are the fork's other names for Marker and Limit.</summary>
+    public enum GetListParameters { Limit, Marker, Prefix, Delimiter, StartMarker = Marker, MaxKeys = Limit }
+
+    /// <summary>
+    /// A container listing under a prefix: files holds the objects and sub-folders below the prefix's last
+    /// "/" (Key relative to it, RawKey the object name), null when the container is missing; containSelf
+    /// says the folder marker object named as the prefix exists; marker is the last name when the listing
+    /// stopped at its limit (more follow), else null.
+    /// </summary>
+    public class OpenStackDirResult
+    {
+        public List<user.FileNode> files;
+        public bool containSelf;
+        public string marker;
+    }
 
     /// <summary>A Swift account signed in with v1 auth.</summary>
     public class Connection : SwiftAccount
@@ -104,7 +107,10 @@ namespace Rackspace.CloudFiles
         }
     }
 
-    /// <summary>A Swift account signed in with Keystone v2: tenant, user and password at authUrl.</summary>
+    /// <summary>
+    /// A Swift account signed in with Keystone v2: tenant, user and password at authUrl. The tenant is a
+    /// name, or "tenantName::name" / "tenantID::id" as the portal's KeyStone page stores it.
+    /// </summary>
     public class ConnectionEx : SwiftAccount
     {
         public ConnectionEx(string authUrl, string region, string tenantName, string userName, string password)
@@ -112,8 +118,16 @@ namespace Rackspace.CloudFiles
             string url = authUrl.TrimEnd('/');
             if (!url.EndsWith("/tokens"))
                 url += "/tokens";
-            string body = string.Format("{{\"auth\":{{\"tenantName\":{0},\"passwordCredentials\":{{\"username\":{1},\"password\":{2}}}}}}}",
-                Json(tenantName), Json(userName), Json(password));
+            string tenantKey = "tenantName";
+            if (tenantName != null && tenantName.StartsWith("tenantID::"))
+            {
+                tenantKey = "tenantId";
+                tenantName = tenantName.Substring("tenantID::".Length);
+            }
+            else if (tenantName != null && tenantName.StartsWith("tenantName::"))
+                tenantName = tenantName.Substring("tenantName::".Length);
+            string body = string.Format("{{\"auth\":{{\"{3}\":{0},\"passwordCredentials\":{{\"username\":{1},\"password\":{2}}}}}}}",
+                Json(tenantName), Json(userName), Json(password), tenantKey);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json";
