@@ -151,6 +151,7 @@ namespace IisHost
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
+            Console.Error.WriteLine(error);   // to the server's log (run/fastcgi.out), as IIS logs a failed request
             fault = Message.CreateMessage(version, (string)null, (object)error.Message);
             fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty
             {
