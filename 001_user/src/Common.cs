@@ -47,6 +47,8 @@ namespace user
     }
     public class Common
     {
+        /// <summary>The folder that holds files made at a tenant's root when the tenant forces versioning.</summary>
+        public static readonly string RootVersionedFolderGuidStr = "5B0E3A64-7C1D-4F0B-9E7A-2D6C1F8A9B30";
         /// <summary>
         /// Per-user prices by user-count tier. The suffix gives the inclusive range, so Pro10_24
         /// covers 10 through 24 users. The academic and upgrade tables use the same boundaries.
@@ -866,6 +868,8 @@ namespace user
     [XmlRoot("StorageDescriptor")]
     public class VelteZoDescriptor : XMLBaseObject
     {
+        /// <summary>No storage here keeps a file's versions itself: the namespace keeps them.</summary>
+        public bool IsInplaceVersioned() { return false; }
         [XmlIgnore]
         public bool IsDir { get; set; }
         [XmlIgnore]

@@ -468,6 +468,8 @@ namespace user
     [DataContract(Namespace = "")]
     public class Result
     {
+        [DataMember(Order = 9)]
+        public string Context1 { get; set; }
         private bool success = false;
         [DataMember(Order = 0)]
         public bool Success { get { return success; } set { success = value; } }
@@ -586,6 +588,9 @@ namespace user
     [DataContract(Namespace = "")]
     public class GuidResult : Result
     {
+        /// <summary>Seconds the identity ticket was issued for (888 marks a read-only ticket).</summary>
+        [DataMember(Order = 9)]
+        public int LapseSeconds { get; set; }
         private Guid _guid = Guid.Empty;
         [DataMember(Order = 3)]
         public Guid Guid { get { return _guid; } set { _guid = value; } }

@@ -13,6 +13,8 @@ namespace user
     [DataContract(Namespace = "")]
     public class DownloadResult : Result
     {
+        [DataMember(Order = 9)]
+        public string DAREPwd { get; set; }
         HttpStatusCode _code;
         string _description;
         string _url;

@@ -16,6 +16,10 @@ namespace user
     /// </summary>
     public class PeerShareACL
     {
+        public string PathLoc { get; set; }
+        public string Creator { get; set; }
+        public string ShareLink { get; set; }
+        public DateTime CreateTime { get; set; }
         private Guid _pkid;
         private Guid _shareuid;
         private String _useremail;

@@ -7,6 +7,12 @@ namespace user
     /// </summary>
     public static class GladUserMgr
     {
+        public static SingleUser GetUserObjectByEmail(string Email)
+        {
+            DBUser u = DB.xaf_get_user_by_name(Email);
+            return u == null ? null : GetUserObject(u.UserGuid);
+        }
+
         /// <summary>
         /// The user of that Guid from the user table (cached), else from the directory; null when
         /// neither knows it.

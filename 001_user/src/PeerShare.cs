@@ -12,6 +12,8 @@ namespace user
     [DataContract(Namespace = "")]
     public class PeerShare
     {
+        public bool IsPublicUrl { get; set; }
+        public bool IsFileRequest { get; set; }
         private Guid _shareuid;
         private String _sharename;
         private Guid _publisher;

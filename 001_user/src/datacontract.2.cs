@@ -251,6 +251,10 @@ namespace user {
 	[DataContract(Namespace="")]
 	public class BasicFileInfo : Result
 	{
+		[DataMember(Order = 9)]
+		public string LastUpload { get; set; }
+		[DataMember(Order = 9)]
+		public string ResolvedPath { get; set; }
 		[DataMember(Order=3)]
 		public bool FileExist
 		{
@@ -288,6 +292,13 @@ namespace user {
 	[DataContract(Namespace="")]
 	public class FileNode
 	{
+		[DataMember(Order = 9)]
+		public string AliasLocation { get; set; }
+		public string NodeId { get; set; }
+		public string DescTitle { get; set; }
+		public string DisplayName { get; set; }
+		public string PreviewImgUrl { get; set; }
+		public string TypeImgUrl { get; set; }
 		/// <summary>
 		/// Values for Attribute. The field is a plain int, so any other number is passed through
 		/// unchecked.
@@ -751,6 +762,15 @@ namespace user {
     [DataContract(Namespace = "")]
     public class FileVersionNode
     {
+        [DataMember(Order = 9)]
+        public string VersionModifyTime { get; set; }
+        [DataMember(Order = 9)]
+        public long LastDeleteTick { get; set; }
+        [DataMember(Order = 9)]
+        public string LastDeleteUserId { get; set; }
+        public string OrigLastWriteTime { get; set; }
+        public string OrigLastVerWriteTime { get; set; }
+        public string VersionNote { get; set; }
         string KeyField;
         string LastModifiedField;
         string ETagField;
@@ -1023,6 +1043,8 @@ namespace user {
     [DataContract(Namespace = "")]
     public class EnumFileVersionResult : Result
     {
+        [DataMember(Order = 9)]
+        public bool CanWrite { get; set; }
         [DataMember(Order = 0)]
         public List<FileVersionNode> VersionList
         {

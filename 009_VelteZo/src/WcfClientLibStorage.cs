@@ -213,5 +213,104 @@ namespace VelteZo
         {
             return Call<StoragePluginInfo>("GET", "storageplugininfo", "GetStoragePluginInfoResult");
         }
+    
+        #region The namespace's file metadata, for the portal's file panel
+        const string CommentMarker = "{FD748502-901E-4A5C-B5B4-198275E8ACA6}";
+
+        /// <summary>
+        /// The file's meta as the panel reads it: Reason holds the description, the comment
+        /// marker, then the comment lines ("user\ttime\tcomment").
+        /// </summary>
+        public Result Storage_LoadMetaData(string Path)
+        {
+            Result r = Call<Result>("POST", "loadmetafile", "LoadMetaFileResult", Wrap("LoadMetaFile", "Path", Path));
+            if (!r.Success)
+                return r;
+            StringBuilder sb = new StringBuilder((r.Context ?? "") + CommentMarker);
+            foreach (string line in (r.Reason ?? "").Split('\n'))
+            {
+                string[] cols = line.Split(new char[] { '\t' }, 3);
+                if (cols.Length == 3)
+                    sb.Append(cols[1] + "\t" + cols[0] + "\t" + cols[2] + "\n");
+            }
+            return new Result { Success = true, Reason = sb.ToString() };
+        }
+
+        public Result Storage_UpdateDescription(string Path, string Desc)
+        {
+            return Call<Result>("POST", "updatedescription", "UpdateDescriptionResult", Wrap("UpdateDescription", "Path", Path, "Desc", Desc));
+        }
+
+        public Result Storage_AddComment(string Path, string User, string Comment)
+        {
+            return Call<Result>("POST", "addcomment", "AddCommentResult", Wrap("AddComment", "Path", Path, "User", User, "Comment", Comment));
+        }
+
+        public Result Storage_LockFile(string Path, string FullName, string Email, string UserId)
+        {
+            return Call<Result>("POST", "lockfile", "LockFileResult", Wrap("LockFile", "Path", Path, "FullName", FullName, "Email", Email, "UserId", UserId));
+        }
+
+        public Result Storage_WhoHasLockFile(string Path)
+        {
+            return Call<Result>("POST", "whohaslockfile", "WhoHasLockFileResult", Wrap("WhoHasLockFile", "Path", Path));
+        }
+
+        public Result Storage_UnLockFile(string Path, string UserId)
+        {
+            return Call<Result>("POST", "unlockfile", "UnLockFileResult", Wrap("UnLockFile", "Path", Path, "UserId", UserId));
+        }
+
+        public FileResolveResult Storage_ResolveFile(string Path)
+        {
+            return Call<FileResolveResult>("POST", "resolvefile", "ResolveFileResult", Wrap("ResolveFile", "Path", Path));
+        }
+
+        public TallanorFolderInfo Storage_GetFolderInfo(string Path)
+        {
+            return Call<TallanorFolderInfo>("POST", "getfolderinfo", "GetFolderInfoResult", Wrap("GetFolderInfo", "Path", Path));
+        }
+
+        public Result GetDisplayName(string UserId)
+        {
+            return Call<Result>("POST", "getdisplaynamexml", "GetDisplayNameXMLResult", Wrap("GetDisplayNameXML", "UserId", UserId));
+        }
+
+        /// <summary>
+        /// Path's changes in this hour's change log of the caller's domain, newest first, at most
+        /// Count.
+        /// </summary>
+        public TallanorChangesResult Storage_GetFileChanges(string Path, int Count)
+        {
+            Result r = Call<Result>("POST", "loadchangelog", "LoadChangeLogResult", Wrap("LoadChangeLog", "LogName", DateTime.Now.ToString("yyyy_MM_dd_HH")));
+            if (!r.Success)
+                return new TallanorChangesResult { Success = false, Reason = r.Reason };
+            string target = (Path ?? "").Trim('/');
+            System.Collections.Generic.List<GladFileChangeEntry> changes = new System.Collections.Generic.List<GladFileChangeEntry>();
+            foreach (string line in (r.Context ?? "").Split('\n'))
+            {
+                string[] cols = line.Split('\t');
+                if (cols.Length < 5 || cols[3].Trim('/') != target)
+                    continue;
+                changes.Insert(0, new GladFileChangeEntry { TraceTime = cols[0], AbbrevName = cols[1], UserEmail = cols[1], Action = cols[2],
+                    ResolvedFileName = cols[3], FileName = cols[3], Trace = cols[4] });
+            }
+            if (changes.Count > Count)
+                changes.RemoveRange(Count, changes.Count - Count);
+            return new TallanorChangesResult { Success = true, Changes = changes };
+        }
+
+        /// <summary>The file's versions (the namespace's getversionlist operation).</summary>
+        public EnumFileVersionResult Storage_GetVersionList(string Path)
+        {
+            return Call<EnumFileVersionResult>("POST", "getversionlist", "GetVersionListResult", Wrap("GetVersionList", "Path", Path));
+        }
+
+        /// <summary>Makes the version at VersionPath the file's current content (restorefile).</summary>
+        public Result Storage_RestoreFile(string VersionPath)
+        {
+            return Call<Result>("POST", "restorefile", "RestoreFileResult", Wrap("RestoreFile", "Path", VersionPath));
+        }
+        #endregion
     }
 }

@@ -7,9 +7,6 @@ using System.Web.UI.WebControls;
 using System.Net;
 using System.IO;
 using System.Security.Cryptography;
-using ZXing;
-using ZXing.Common;
-using ZXing.QrCode;
 using System.Drawing;
 using System.Drawing.Imaging;
 

@@ -153,6 +153,12 @@ namespace VelteZo
 
         [OperationContract]
         Result LoadMetaFile(String Path);        
+
+        [OperationContract]
+        FileResolveResult ResolveFile(String Path);
+
+        [OperationContract]
+        TallanorFolderInfo GetFolderInfo(String Path);
         
         //Share
         [OperationContract]

@@ -1122,6 +1122,33 @@ namespace VelteZo
                 return Fail<GetVerListConfig>(reason);
             return new GetVerListConfig { Success = true, Path = fsd.ResolvedPath, HomeConfig = fsd.ResolvedGsdHome.RawXml, StorConfig = fsd.ResolvedGsd.RawXml, Token = Token() };
         }
+
+        /// <summary>
+        /// Whose storage Path lives in (owner and domain) and its path there.
+        /// </summary>
+        [WebInvoke(UriTemplate = "resolvefile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
+        public FileResolveResult ResolveFile(string Path)
+        {
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, false, out fsd, out reason) == null)
+                return Fail<FileResolveResult>(reason);
+            return new FileResolveResult { Success = true, ObjetcType = user.FileSysObjectType.File,
+                UserId = fsd.ResolvedUserId, DomainId = fsd.ResolvedDomainId, RelPath = (Path ?? "").TrimStart('/'), ResolvedPath = fsd.ResolvedPath };
+        }
+
+        /// <summary>
+        /// The caller's rights on Path: read, and share (which needs write).
+        /// </summary>
+        [WebInvoke(UriTemplate = "getfolderinfo", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
+        public TallanorFolderInfo GetFolderInfo(string Path)
+        {
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            if (MetaTarget(Path, false, out fsd, out reason) == null)
+                return Fail<TallanorFolderInfo>(reason);
+            return new TallanorFolderInfo { Success = true, CanRead = fsd.CanRead, CanShare = fsd.CanWrite };
+        }
         #endregion
 
         #region E-mail and payment

@@ -375,5 +375,8 @@ namespace GladPageUILib
             return GladBrandingMgr.GetProductName(GetBrandingSettingObjectId());
         }
         #endregion
+    
+        /// <summary>Set by a share landing when the share's owner turned download off for the recipient.</summary>
+        public bool DisableShareDownload = false;
     }
 }
