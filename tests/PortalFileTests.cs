@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using VelteZo;
+using Xunit;
+using static Enterprise.Tests.NamespaceTests;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// The portal's file panel and share landing (issue 19) at http://localhost/portal/, for a user
+    /// with home storage: each page action is checked against what the namespace service answers.
+    /// </summary>
+    public class PortalFileTests
+    {
+        const string Portal = "http://localhost/portal/";
+
+        static string Send(string page, string token, Dictionary<string, string> form = null)
+        {
+            var req = (HttpWebRequest)WebRequest.Create(Portal + page);
+            req.AllowAutoRedirect = false;
+            req.CookieContainer = new CookieContainer();
+            req.CookieContainer.Add(new Uri(Portal), new Cookie("y-glad-token", token, "/"));
+            if (form != null)
+            {
+                byte[] b = Encoding.UTF8.GetBytes(string.Join("&", Array.ConvertAll(new List<KeyValuePair<string, string>>(form).ToArray(),
+                    kv => HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value))));
+                req.Method = "POST";
+                req.ContentType = "application/x-www-form-urlencoded";
+                using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
+            }
+            HttpWebResponse resp;
+            try { resp = (HttpWebResponse)req.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
+            using (resp)
+            using (var r = new StreamReader(resp.GetResponseStream()))
+                return r.ReadToEnd();
+        }
+
+        /// <summary>Posts the page back as a browser does when the button is clicked.</summary>
+        static string Click(string page, string token, string button, Dictionary<string, string> fields = null)
+        {
+            string html = Send(page, token);
+            var form = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(html, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
+                form[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value);
+            Match btn = Regex.Match(html, "name=\"([^\"]*\\$" + button + ")\"");
+            if (btn.Success)
+                form[btn.Groups[1].Value] = "x";
+            else
+                form["__EVENTTARGET"] = Regex.Match(html, "__doPostBack\\(&#39;([^&]*\\$" + button + ")&#39;").Groups[1].Value;
+            foreach (var kv in fields ?? new Dictionary<string, string>())
+                form[Regex.Match(html, "name=\"([^\"]*\\$" + kv.Key + ")\"").Groups[1].Value] = kv.Value;
+            return Send(page, token, form);
+        }
+
+        static string HomeFile(out string token)
+        {
+            UserMgmtLib admin;
+            string email;
+            token = NewHomeUser(out admin, out email);
+            Assert.Equal(HttpStatusCode.Found, FormUpload(token, "Documents/c.txt", "text").StatusCode);
+            return "Documents/c.txt";
+        }
+
+        [Fact]
+        public void G3_FileLockThenUnlock()
+        {
+            string token;
+            string f = HomeFile(out token);
+            Click("File.aspx?f=" + f, token, "LockBtn");
+            Assert.Contains("\t", Client(token).Storage_WhoHasLockFile(f).Reason);
+            Click("File.aspx?f=" + f, token, "UnlockBtn");
+            Assert.True(string.IsNullOrEmpty(Client(token).Storage_WhoHasLockFile(f).Reason));
+        }
+
+        [Fact]
+        public void G3_DescriptionAndCommentFromTheFilePanel()
+        {
+            string token;
+            string f = HomeFile(out token);
+            Click("File.aspx?f=" + f, token, "UpdateDesc", new Dictionary<string, string> { { "Description", "the plan" } });
+            Click("File.aspx?f=" + f, token, "AddComment", new Dictionary<string, string> { { "NewComments", "looks good" } });
+            string meta = Client(token).Storage_LoadMetaData(f).Reason;
+            Assert.StartsWith("the plan{FD748502-901E-4A5C-B5B4-198275E8ACA6}", meta);
+            Assert.Contains("\tlooks good\n", meta);
+            Assert.Contains("looks good", Send("File.aspx?f=" + f, token));
+        }
+
+        [Fact]
+        public void G3_CommentShownInAuditTrace()
+        {
+            string token;
+            HomeFile(out token);
+            Assert.True(Client(token).Storage_AddComment("C06A6D99-099C-4014-967B-8D4EEFCCE860", "Ada", "audited").Success);
+            Assert.Contains("audited", Send("AuditTrace.aspx", token));
+        }
+    }
+}
