@@ -52,7 +52,7 @@ namespace Enterprise.Tests
             if (btn.Success)
                 form[btn.Groups[1].Value] = "x";
             else
-                form["__EVENTTARGET"] = Regex.Match(html, "__doPostBack\\(&#39;([^&]*\\$" + button + ")&#39;").Groups[1].Value;
+                form["__EVENTTARGET"] = Regex.Match(html, "__doPostBack\\((?:&#39;|')([^&']*\\$" + button + ")").Groups[1].Value;
             foreach (var kv in fields ?? new Dictionary<string, string>())
                 form[Regex.Match(html, "name=\"([^\"]*\\$" + kv.Key + ")\"").Groups[1].Value] = kv.Value;
             return Send(page, token, form);
@@ -84,11 +84,11 @@ namespace Enterprise.Tests
             string token;
             string f = HomeFile(out token);
             Click("File.aspx?f=" + f, token, "UpdateDesc", new Dictionary<string, string> { { "Description", "the plan" } });
-            Click("File.aspx?f=" + f, token, "AddComment", new Dictionary<string, string> { { "NewComments", "looks good" } });
+            string page = Click("File.aspx?f=" + f, token, "AddComment", new Dictionary<string, string> { { "NewComments", "looks good" } });
             string meta = Client(token).Storage_LoadMetaData(f).Reason;
             Assert.StartsWith("the plan{FD748502-901E-4A5C-B5B4-198275E8ACA6}", meta);
             Assert.Contains("\tlooks good\n", meta);
-            Assert.Contains("looks good", Send("File.aspx?f=" + f, token));
+            Assert.Contains("looks good", page);
         }
 
         [Fact]
