@@ -1254,7 +1254,7 @@ namespace WelreTor
 
             if (string.IsNullOrEmpty(NewTag.Text) == true)
             {
-                user.GladDBFileTags.AddOrUpdateFileTags(ResolveResult.DomainId , ResolveResult.UserId, ResolveResult.ResolvedPath, null);
+                user.GladDBFileTags.AddOrUpdateFileTags(ResolveResult.DomainId , ResolveResult.UserId, ResolveResult.RelPath, null);
             }
             else
             {
@@ -1401,7 +1401,7 @@ namespace WelreTor
                     m_CanRead = false;
                     m_CanShare = false;
 
-                    SharesCount.Text = dg.Reason;
+                    SharesCount.Text = dg == null ? "" : dg.Reason;
 
                     return;
                 }
