@@ -99,5 +99,52 @@ namespace Enterprise.Tests
             Assert.True(Client(token).Storage_AddComment("C06A6D99-099C-4014-967B-8D4EEFCCE860", "Ada", "audited").Success);
             Assert.Contains("audited", Send("AuditTrace.aspx", token));
         }
+    
+        [Fact]
+        public void G3_TagsSavedAndCleared()
+        {
+            string token;
+            string f = HomeFile(out token);
+            Guid owner = Client(token).Storage_ResolveFile(f).UserId;
+            Click("File.aspx?f=" + f, token, "SaveEdit", new Dictionary<string, string> { { "NewTag", "alpha beta" } });
+            Assert.Equal(new[] { "alpha", "beta" }, user.GladDBFileTags.GetFileTags(owner, f).ConvertAll(t => t.Tag).ToArray());
+            Click("File.aspx?f=" + f, token, "SaveEdit", new Dictionary<string, string> { { "NewTag", "" } });
+            Assert.Empty(user.GladDBFileTags.GetFileTags(owner, f));
+        }
+
+        [Fact]
+        public void G4_ShareLinkLandingWithAndWithoutDownload()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            string friend = UserMgmtTests.NewEmail("friend");
+            Guid share = new Guid(Field(Post("peeraddshare", "PeerAddShare", token, "Name", "Plan", "PathLocation", "Documents/plan.txt", "IsDir", "false",
+                "Memo", "m", "Password", "", "WillExpire", "false", "Minutes", "0", "FileSize", "10"), "Guid"));
+            Post("peeraddshareacl", "PeerAddShareACL", token, "UserEmail", friend, "ShareGuid", share.ToString(),
+                "CanRead", "true", "CanWrite", "false", "CanDelete", "false", "Password", "", "ExpireMinutes", "0");
+            Guid acl = user.DB.xaf_peer_enum_share_acl_by_share(share)[0].PkId;
+            string page = "ShareFileOpenFile.aspx?t=" + HttpUtility.UrlEncode(user.AccessTicket.GetPeerShareTicket(acl, DateTime.Now)) + "&e=" + HttpUtility.UrlEncode(friend);
+            string html = Send(page, "");
+            Assert.Contains(">Plan</span>", html);
+            Assert.Contains(">" + email + "</span>", html);
+            Assert.Contains("/storage/download.dn?f=Documents%2fplan.txt", html);
+            user.ClusterSettings.AddOrUpdateUserSetting(share, friend.ToLower(), "true", "share_perm_ex");
+            Assert.DoesNotContain("download.dn", Send(page, ""));
+            Assert.Contains("SHARE_NOT_IN_ACL", Send("ShareFileOpenFile.aspx?t=" + HttpUtility.UrlEncode(user.AccessTicket.GetPeerShareTicket(Guid.NewGuid(), DateTime.Now)) + "&e=" + friend, ""));
+        }
+
+        [Fact]
+        public void G3_ReadOnlyToken888HidesEdits()
+        {
+            string token;
+            string f = HomeFile(out token);
+            Assert.Contains("$LockBtn", Send("File.aspx?f=" + f, token));
+            string ro = user.AccessTicket.GetIdentityTicket(888, user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid);
+            string html = Send("File.aspx?f=" + f, ro);
+            Assert.Contains("c.txt", html);
+            Assert.DoesNotContain("$LockBtn", html);
+            Assert.DoesNotContain("$AddComment", html);
+        }
     }
 }

@@ -108,7 +108,10 @@ namespace user
             string[] parts = plain == null ? null : plain.Split('\n');
             r.Success = parts != null && parts.Length == 4 && parts[0] == IdentityPrefix;
             if (r.Success)
+            {
                 r.Guid = new Guid(parts[2]);
+                r.LapseSeconds = int.Parse(parts[1]);
+            }
             else
                 r.Reason = FAILED_REASON.INVALID_TOKEN.ToString("f");
             return r;

@@ -12,14 +12,11 @@
     <asp:Label ID="DisplayPath" runat="server" />
     <asp:Localize ID="Localize2" runat="server" />
     <asp:Label ID="SizeDisplay" runat="server" />
-    <asp:LinkButton ID="RecoverLargeFile" runat="server" OnClick="RecoverLargeFile_Click" />
     <asp:Localize ID="OpenStr" runat="server" />
     <asp:Localize ID="ShareStr" runat="server" />
     <asp:Panel ID="RevisionPanel" runat="server" />
     <asp:Localize ID="RevStr" runat="server" />
     <asp:Label ID="LockInfo" runat="server" />
-    <asp:LinkButton ID="LockBtn" runat="server" OnClick="LockBtn_Click" />
-    <asp:LinkButton ID="UnlockBtn" runat="server" OnClick="UnlockBtn_Click" />
     <asp:Label ID="ErrorMsg" runat="server" />
     <asp:Panel ID="PreviewPanel" runat="server" />
     <asp:Repeater ID="ChangesRepeater" runat="server"><ItemTemplate><div class="ChangesRepeater"><%# Eval("Action") %> <%# Eval("FileName") %> <%# Eval("TraceTime") %></div></ItemTemplate></asp:Repeater>
@@ -30,12 +27,9 @@
     <asp:Localize ID="Localize3" runat="server" />
     <asp:Localize ID="Localize4" runat="server" />
     <asp:TextBox ID="Description" runat="server" />
-    <asp:Button ID="UpdateDesc" runat="server" OnClick="UpdateDesc_Click" />
     <asp:Button ID="Button1" runat="server" />
     <asp:Label ID="Tags" runat="server" />
     <asp:TextBox ID="NewTag" runat="server" />
-    <asp:Button ID="SaveEdit" runat="server" OnClick="SaveEdit_Click" />
-    <asp:Button ID="CancelEdit" runat="server" />
     <asp:CheckBox ID="ContainsPersonalData" runat="server" AutoPostBack="true" OnCheckedChanged="ContainsPersonalData_CheckedChanged" />
     <asp:Panel ID="SharesPanel" runat="server" />
     <asp:Label ID="SharesCount" runat="server" />
@@ -44,12 +38,10 @@
     <asp:Localize ID="Localize5" runat="server" />
     <asp:Localize ID="Localize6" runat="server" />
     <asp:TextBox ID="NewComments" runat="server" />
-    <asp:Button ID="AddComment" runat="server" OnClick="AddComment_Click" />
     <asp:Button ID="Button2" runat="server" />
     <asp:Repeater ID="CommentsReapter" runat="server"><ItemTemplate><div class="CommentsReapter"><%# Eval("User") %>	<%# Eval("Comment") %></div></ItemTemplate></asp:Repeater>
     <asp:HiddenField ID="FileSize" runat="server" />
     <asp:HiddenField ID="VendorData" runat="server" />
-    <asp:LinkButton ID="EditTag" runat="server" />
     <asp:LinkButton ID="LinkButton1" runat="server" />
     <asp:Repeater ID="PolicyRepeater" runat="server"><ItemTemplate><div class="PolicyRepeater"><%# Eval("Name") %></div></ItemTemplate></asp:Repeater>
     <asp:Button ID="ShowActivities" runat="server" OnClick="ShowActivities_Click" />
@@ -78,4 +70,14 @@
     <asp:Localize ID="str_act" runat="server" />
     <asp:Panel ID="LockPanel" runat="server" />
 
+    <% if (!m_ReadOnly) { %>
+    <asp:LinkButton ID="RecoverLargeFile" runat="server" OnClick="RecoverLargeFile_Click" />
+    <asp:LinkButton ID="LockBtn" runat="server" OnClick="LockBtn_Click" />
+    <asp:LinkButton ID="UnlockBtn" runat="server" OnClick="UnlockBtn_Click" />
+    <asp:Button ID="UpdateDesc" runat="server" OnClick="UpdateDesc_Click" />
+    <asp:Button ID="SaveEdit" runat="server" OnClick="SaveEdit_Click" />
+    <asp:Button ID="CancelEdit" runat="server" />
+    <asp:Button ID="AddComment" runat="server" OnClick="AddComment_Click" />
+    <asp:LinkButton ID="EditTag" runat="server" />
+    <% } %>
 </asp:Content>
