@@ -137,9 +137,10 @@ namespace VelteZo
             return sb.Append("</" + Op + ">").ToString();
         }
 
+        /// <summary>A '#' (the version suffix) would end the URL's path: it goes escaped.</summary>
         static string Enc(string Path)
         {
-            return Path ?? "";
+            return (Path ?? "").Replace("#", "%23");
         }
 
         public UploadResult Storage_CreateUploadSession(string Path, string UserAgent)

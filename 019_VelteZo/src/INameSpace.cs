@@ -158,6 +158,12 @@ namespace VelteZo
         FileResolveResult ResolveFile(String Path);
 
         [OperationContract]
+        EnumFileVersionResult GetVersionList(String Path);
+
+        [OperationContract]
+        Result RestoreFile(String Path);
+
+        [OperationContract]
         TallanorFolderInfo GetFolderInfo(String Path);
         
         //Share

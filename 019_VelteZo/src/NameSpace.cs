@@ -200,7 +200,7 @@ namespace VelteZo
             WcfClientLibStorage client = Storage(RequestPath(path), true, out fsd, out reason);
             if (client == null)
                 return Fail<Result>(reason);
-            Result r = client.Storage_DeleteFile(fsd.ResolvedPath);
+            Result r = client.Storage_DeleteFile((IsVersionKey(fsd.ResolvedPath) ? VersionFolder : "") + fsd.ResolvedPath);
             if (r.Success)
                 Changed(fsd, FileSysOperationType.DeleteFile, null);
             return r;
@@ -276,6 +276,7 @@ namespace VelteZo
             FileSysUser u = FileSysUserCache.GetFileSysUserObject(fsd.UserId);
             if (u.isDupUploadFile(path, newSize, oldSize, false))
                 return Fail<UploadResult>(FAILED_REASON.OPERATION_NOT_ALLOWED);
+            KeepVersion(client, fsd);
             UploadResult ur = client.Storage_CreateUploadSession(fsd.ResolvedPath, useragent);
             if (ur.Success && string.IsNullOrEmpty(ur.Url))
                 foreach (NamedValue nv in ur.Para ?? new List<NamedValue>())
@@ -1121,6 +1122,103 @@ namespace VelteZo
             if (Storage(Path, false, out fsd, out reason) == null)
                 return Fail<GetVerListConfig>(reason);
             return new GetVerListConfig { Success = true, Path = fsd.ResolvedPath, HomeConfig = fsd.ResolvedGsdHome.RawXml, StorConfig = fsd.ResolvedGsd.RawXml, Token = Token() };
+        }
+
+        /// <summary>
+        /// Earlier versions of a file stand in its storage under VersionFolder, at the file's path
+        /// plus "@m#N^UserId" (N counts from 1; the suffix FileVersionNode reads).
+        /// </summary>
+        const string VersionFolder = "B1F5C8E2-3A47-4D96-8E0B-6C2D9F7A1E54/";
+
+        static bool IsVersionKey(string Path)
+        {
+            string name = Path.Substring(Path.LastIndexOf('/') + 1);
+            int at = name.LastIndexOf('@');
+            return at > 0 && name.IndexOf('#', at) > 0 && name.IndexOf('^', at) > 0;
+        }
+
+        static List<FileNode> Versions(WcfClientLibStorage client, string ResolvedPath)
+        {
+            int slash = ResolvedPath.LastIndexOf('/');
+            string name = ResolvedPath.Substring(slash + 1) + "@";
+            List<FileNode> vers = new List<FileNode>();
+            string marker = null;
+            do
+            {
+                DirResult dr = client.Storage_Dir(VersionFolder + ResolvedPath.Substring(0, slash + 1), marker, 0, false);
+                if (dr == null || !dr.Success || dr.Contents == null)
+                    break;
+                foreach (FileNode fn in dr.Contents)
+                {
+                    string key = fn.Key.Substring(fn.Key.TrimEnd('/').LastIndexOf('/') + 1);
+                    if (key.StartsWith(name))
+                    {
+                        fn.Key = key;
+                        vers.Add(fn);
+                    }
+                }
+                marker = dr.Marker;
+            } while (!string.IsNullOrEmpty(marker) && marker != "null");
+            return vers;
+        }
+
+        /// <summary>Copies the file, when it exists, to its next version.</summary>
+        static void KeepVersion(WcfClientLibStorage client, FileSysObjectDescriptor fsd)
+        {
+            BasicFileInfo bi = client.Storage_GetBasicFileInfo(fsd.ResolvedPath);
+            if (bi == null || !bi.Success || !bi.FileExist)
+                return;
+            int n = Versions(client, fsd.ResolvedPath).Count + 1;
+            client.Storage_MoveFile(fsd.ResolvedPath, VersionFolder + fsd.ResolvedPath + "@m#" + n + "^" + fsd.UserId, true);
+        }
+
+        /// <summary>
+        /// The file and its earlier versions, newest first; each version's Key is its name with
+        /// the version suffix, in Path's folder.
+        /// </summary>
+        [WebInvoke(UriTemplate = "getversionlist", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
+        public EnumFileVersionResult GetVersionList(string Path)
+        {
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            WcfClientLibStorage client = MetaTarget(Path, false, out fsd, out reason);
+            if (client == null)
+                return Fail<EnumFileVersionResult>(reason);
+            BasicFileInfo bi = client.Storage_GetBasicFileInfo(fsd.ResolvedPath);
+            List<FileNode> vers = Versions(client, fsd.ResolvedPath);
+            List<FileVersionNode> list = new List<FileVersionNode>();
+            if (bi != null && bi.Success && bi.FileExist)
+            {
+                string name = fsd.ResolvedPath.Substring(fsd.ResolvedPath.LastIndexOf('/') + 1);
+                list.Add(new FileVersionNode { Key = name, OrigKey = name, LastModified = bi.LastModified, Size = bi.Size, ETag = bi.ETag, Version = vers.Count + 1, LastOp = 'm' });
+            }
+            List<FileVersionNode> old = vers.ConvertAll(fn => new FileVersionNode(fn));
+            old.Sort((a, b) => b.Version.CompareTo(a.Version));
+            list.AddRange(old);
+            return new EnumFileVersionResult { Success = true, VersionList = list, CanWrite = fsd.CanWrite };
+        }
+
+        /// <summary>
+        /// Makes the version Path names (the file's path plus its version suffix) the file's
+        /// content; the content it replaces is kept as a version first.
+        /// </summary>
+        [WebInvoke(UriTemplate = "restorefile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
+        public Result RestoreFile(string Path)
+        {
+            if (string.IsNullOrEmpty(Path) || !IsVersionKey(Path))
+                return Fail<Result>(FAILED_REASON.INVALID_PATH);
+            string version = Path.Substring(Path.LastIndexOf('/') + 1);
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            WcfClientLibStorage client = MetaTarget(Path.Substring(0, Path.LastIndexOf('@')), true, out fsd, out reason);
+            if (client == null)
+                return Fail<Result>(reason);
+            string from = VersionFolder + fsd.ResolvedPath.Substring(0, fsd.ResolvedPath.LastIndexOf('/') + 1) + version;
+            KeepVersion(client, fsd);
+            Result r = client.Storage_MoveFile(from, fsd.ResolvedPath, true);
+            if (r.Success)
+                Changed(fsd, FileSysOperationType.Update, null);
+            return r;
         }
 
         /// <summary>
