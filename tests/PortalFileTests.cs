@@ -162,7 +162,8 @@ namespace Enterprise.Tests
             var msg = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, Portal + page) { Content = form };
             msg.Headers.Add("Cookie", "y-glad-token=" + token);
             using (var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false }))
-                Assert.Equal(HttpStatusCode.Found, http.SendAsync(msg).Result.StatusCode);
+            using (var resp = http.SendAsync(msg).Result)
+                Assert.Equal(HttpStatusCode.Found, resp.StatusCode);
 
             var vers = Client(token).Storage_GetVersionList(f).VersionList;
             Assert.Equal(2, vers.Count);

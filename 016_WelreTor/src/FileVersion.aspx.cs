@@ -545,6 +545,8 @@ namespace WelreTor
 
                 fakeResponse = req.GetResponse();
                 HttpWebResponse webResp = (HttpWebResponse)fakeResponse;
+                // Released at once, or its connection to the local proxy stays taken and later calls wait.
+                fakeResponse.Close();
 
                 // Only 200 and 201 count as success. Any other status is shown to the user.
                 if (webResp.StatusCode == HttpStatusCode.OK || webResp.StatusCode == HttpStatusCode.Created)

@@ -200,7 +200,7 @@ namespace VelteZo
             WcfClientLibStorage client = Storage(RequestPath(path), true, out fsd, out reason);
             if (client == null)
                 return Fail<Result>(reason);
-            Result r = client.Storage_DeleteFile((IsVersionKey(fsd.ResolvedPath) ? VersionFolder : "") + fsd.ResolvedPath);
+            Result r = client.Storage_DeleteFile(IsVersionKey(fsd.ResolvedPath) ? StoredVersion(fsd.ResolvedPath) : fsd.ResolvedPath);
             if (r.Success)
                 Changed(fsd, FileSysOperationType.DeleteFile, null);
             return r;
@@ -1126,7 +1126,8 @@ namespace VelteZo
 
         /// <summary>
         /// Earlier versions of a file stand in its storage under VersionFolder, at the file's path
-        /// plus "@m#N^UserId" (N counts from 1; the suffix FileVersionNode reads).
+        /// plus "~N~UserId" (N counts from 1); callers name them by the path plus "@m#N^UserId",
+        /// the suffix FileVersionNode reads ('@', '#' and '^' do not survive an S3 copy source).
         /// </summary>
         const string VersionFolder = "B1F5C8E2-3A47-4D96-8E0B-6C2D9F7A1E54/";
 
@@ -1137,10 +1138,17 @@ namespace VelteZo
             return at > 0 && name.IndexOf('#', at) > 0 && name.IndexOf('^', at) > 0;
         }
 
+        static string StoredVersion(string Path)
+        {
+            int at = Path.LastIndexOf('@');
+            string ver = Path.Substring(at);
+            return VersionFolder + Path.Substring(0, at) + "~" + ver.Substring(ver.IndexOf('#') + 1).Replace('^', '~');
+        }
+
         static List<FileNode> Versions(WcfClientLibStorage client, string ResolvedPath)
         {
             int slash = ResolvedPath.LastIndexOf('/');
-            string name = ResolvedPath.Substring(slash + 1) + "@";
+            string name = ResolvedPath.Substring(slash + 1) + "~";
             List<FileNode> vers = new List<FileNode>();
             string marker = null;
             do
@@ -1151,9 +1159,10 @@ namespace VelteZo
                 foreach (FileNode fn in dr.Contents)
                 {
                     string key = fn.Key.Substring(fn.Key.TrimEnd('/').LastIndexOf('/') + 1);
-                    if (key.StartsWith(name))
+                    string[] cols = key.StartsWith(name) ? key.Substring(name.Length - 1).Split('~') : null;
+                    if (cols != null && cols.Length == 3)
                     {
-                        fn.Key = key;
+                        fn.Key = name.TrimEnd('~') + "@m#" + cols[1] + "^" + cols[2];
                         vers.Add(fn);
                     }
                 }
@@ -1169,7 +1178,7 @@ namespace VelteZo
             if (bi == null || !bi.Success || !bi.FileExist)
                 return;
             int n = Versions(client, fsd.ResolvedPath).Count + 1;
-            client.Storage_MoveFile(fsd.ResolvedPath, VersionFolder + fsd.ResolvedPath + "@m#" + n + "^" + fsd.UserId, true);
+            client.Storage_MoveFile(fsd.ResolvedPath, VersionFolder + fsd.ResolvedPath + "~" + n + "~" + fsd.UserId, true);
         }
 
         /// <summary>
@@ -1213,7 +1222,7 @@ namespace VelteZo
             WcfClientLibStorage client = MetaTarget(Path.Substring(0, Path.LastIndexOf('@')), true, out fsd, out reason);
             if (client == null)
                 return Fail<Result>(reason);
-            string from = VersionFolder + fsd.ResolvedPath.Substring(0, fsd.ResolvedPath.LastIndexOf('/') + 1) + version;
+            string from = StoredVersion(fsd.ResolvedPath.Substring(0, fsd.ResolvedPath.LastIndexOf('/') + 1) + version);
             KeepVersion(client, fsd);
             Result r = client.Storage_MoveFile(from, fsd.ResolvedPath, true);
             if (r.Success)
