@@ -292,6 +292,8 @@ namespace VelteZo
             catch( WebException we )
             {
                 Trace.WriteLine( "failed " + we.Message );
+                // An error answer is released too, or its connection stays taken and later calls wait.
+                if( we.Response != null ) we.Response.Close();
                 return we.Message;
             }
 

@@ -103,6 +103,7 @@ namespace VelteZo
             }
             catch (WebException we)
             {
+                if (we.Response != null) we.Response.Close();
                 return we.Message;
             }
         }
