@@ -215,8 +215,10 @@ namespace VelteZo
                                 }
                             }
                         }
-                        catch (WebException)
+                        catch (WebException we)
                         {
+                            // An error answer is released, or its connection to the storage stays taken.
+                            if (we.Response != null) we.Response.Close();
                         }
                         finally
                         {
