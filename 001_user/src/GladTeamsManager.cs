@@ -36,6 +36,12 @@ namespace user
         {
             return !ClusterSettings.GetUserBooleabValue(DomainId, "LockLDAPSetting", false, "ldap");
         }
+
+        /// <summary>Every upload keeps a version when the tenant's group policy sets ForceVersioned.</summary>
+        public static bool ForceVersioned(Guid DomainId)
+        {
+            return ClusterSettings.GetUserBooleabValue(DomainId, "ForceVersioned", false, "group_policy");
+        }
     }
 
     /// <summary>The group-policy settings (tag group_policy) GroupPolicyPage stores.</summary>

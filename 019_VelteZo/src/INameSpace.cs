@@ -153,6 +153,18 @@ namespace VelteZo
 
         [OperationContract]
         Result LoadMetaFile(String Path);        
+
+        [OperationContract]
+        FileResolveResult ResolveFile(String Path);
+
+        [OperationContract]
+        EnumFileVersionResult GetVersionList(String Path);
+
+        [OperationContract]
+        Result RestoreFile(String Path);
+
+        [OperationContract]
+        TallanorFolderInfo GetFolderInfo(String Path);
         
         //Share
         [OperationContract]
