@@ -146,5 +146,33 @@ namespace Enterprise.Tests
             Assert.DoesNotContain("$LockBtn", html);
             Assert.DoesNotContain("$AddComment", html);
         }
+
+        [Fact]
+        public void G3_NewVersionListedThenRestored()
+        {
+            string token;
+            string f = HomeFile(out token);
+            string page = "FileVersion.aspx?f=" + f;
+            string html = Send(page, token);
+            var form = new System.Net.Http.MultipartFormDataContent();
+            foreach (Match m in Regex.Matches(html, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
+                form.Add(new System.Net.Http.StringContent(HttpUtility.HtmlDecode(m.Groups[2].Value)), m.Groups[1].Value);
+            form.Add(new System.Net.Http.StringContent("x"), Regex.Match(html, "name=\"([^\"]*\\$AddNewVersion)\"").Groups[1].Value);
+            form.Add(new System.Net.Http.ByteArrayContent(Encoding.UTF8.GetBytes("second")), Regex.Match(html, "name=\"([^\"]*\\$FileUpload1)\"").Groups[1].Value, "c.txt");
+            var msg = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, Portal + page) { Content = form };
+            msg.Headers.Add("Cookie", "y-glad-token=" + token);
+            using (var http = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false }))
+            using (var resp = http.SendAsync(msg).Result)
+                Assert.Equal(HttpStatusCode.Found, resp.StatusCode);
+
+            var vers = Client(token).Storage_GetVersionList(f).VersionList;
+            Assert.Equal(2, vers.Count);
+            Assert.Contains("Documents/" + vers[1].OrigKey.Replace('#', '|'), Send(page, token));
+            Assert.Equal("second", new WebClient { Headers = { ["x-glad-token"] = token } }.DownloadString(NS + "file/" + f));
+
+            Click(page, token, "RestoreVer", new Dictionary<string, string> { { "VersionUrl", "Documents/" + vers[1].OrigKey.Replace('#', '|') } });
+            Assert.Equal("text", new WebClient { Headers = { ["x-glad-token"] = token } }.DownloadString(NS + "file/" + f));
+            Assert.Equal(3, Client(token).Storage_GetVersionList(f).VersionList.Count);
+        }
     }
 }
