@@ -107,7 +107,10 @@ if alive "$RUN/fastcgi.pid" && [ "$(cat "$RUN/fastcgi.apps" 2>/dev/null)" != "$a
 fi
 if ! alive "$RUN/fastcgi.pid"; then
     echo "$applications" >"$RUN/fastcgi.apps"
-    nohup fastcgi-mono-server4 "/applications=$applications" "/socket=tcp:127.0.0.1:$FASTCGI_PORT" \
+    # Each app domain watches its files through inotify, one instance per watcher: with every app
+    # started, that passes the kernel's default limit of 128 per user and the last apps fail to
+    # start. The host is restarted on a change anyway, so Mono's watcher is off.
+    MONO_MANAGED_WATCHER=disabled nohup fastcgi-mono-server4 "/applications=$applications" "/socket=tcp:127.0.0.1:$FASTCGI_PORT" \
         "/logfile=$RUN/fastcgi.log" /loglevels=Standard </dev/null >>"$RUN/fastcgi.out" 2>&1 &
     echo $! >"$RUN/fastcgi.pid"
 fi

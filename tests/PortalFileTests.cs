@@ -54,7 +54,10 @@ namespace Enterprise.Tests
             else
                 form["__EVENTTARGET"] = Regex.Match(html, "__doPostBack\\((?:&#39;|')([^&']*\\$" + button + ")").Groups[1].Value;
             foreach (var kv in fields ?? new Dictionary<string, string>())
-                form[Regex.Match(html, "name=\"([^\"]*\\$" + kv.Key + ")\"").Groups[1].Value] = kv.Value;
+            {
+                Match named = Regex.Match(html, "name=\"([^\"]*\\$" + Regex.Escape(kv.Key) + ")\"");
+                form[named.Success ? named.Groups[1].Value : kv.Key] = kv.Value;
+            }
             return Send(page, token, form);
         }
 
@@ -173,6 +176,82 @@ namespace Enterprise.Tests
             Click(page, token, "RestoreVer", new Dictionary<string, string> { { "VersionUrl", "Documents/" + vers[1].OrigKey.Replace('#', '|') } });
             Assert.Equal("text", new WebClient { Headers = { ["x-glad-token"] = token } }.DownloadString(NS + "file/" + f));
             Assert.Equal(3, Client(token).Storage_GetVersionList(f).VersionList.Count);
+        }
+
+        [Fact]
+        public void G3_SearchFindsByNameAndByTag()
+        {
+            string token;
+            string f = HomeFile(out token);
+            Guid owner = Client(token).Storage_ResolveFile(f).UserId;
+            user.GladDBFileTags.AddOrUpdateFileTags(Guid.Empty, owner, "Documents/other.txt", new[] { "budget2027" });
+            Assert.Contains("File.aspx?f=Documents%2fc.txt", Send("TFFileSearch.aspx?f=c.tx", token));
+            string html = Send("TFFileSearch.aspx?f=budget", token);
+            Assert.Contains("File.aspx?f=Documents%2fother.txt", html);
+            Assert.DoesNotContain("c.txt", html);
+        }
+
+        /// <summary>A tenant's share of Path to each of Friends; the share's id.</summary>
+        static Guid Share(string token, string path, params string[] friends)
+        {
+            Guid share = new Guid(Field(Post("peeraddshare", "PeerAddShare", token, "Name", "Plan", "PathLocation", path, "IsDir", "false",
+                "Memo", "m", "Password", "", "WillExpire", "false", "Minutes", "0", "FileSize", "10"), "Guid"));
+            foreach (string friend in friends)
+                Post("peeraddshareacl", "PeerAddShareACL", token, "UserEmail", friend, "ShareGuid", share.ToString(),
+                    "CanRead", "true", "CanWrite", "false", "CanDelete", "false", "Password", "", "ExpireMinutes", "0");
+            return share;
+        }
+
+        [Fact]
+        public void G4_ShareReportDeletesOneAclThenTheShare()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            Guid owner = user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid;
+            string friend = UserMgmtTests.NewEmail("friend");
+            Guid share = Share(token, "Documents/plan.txt", friend);
+            Assert.Contains(friend, Send("ShareReportPage.aspx", token));
+            Click("ShareReportPage.aspx", token, "DeleteAcl", new Dictionary<string, string> { { "ShareAclType", "Download only" },
+                { "ShareId", share.ToString() }, { "OwnerId", owner.ToString() }, { "ShareAclEmail", friend }, { "ShareLoc", "Documents/plan.txt" } });
+            Assert.Empty(user.DB.xaf_peer_owner_enum_share(owner));
+            Assert.Equal(friend, user.GladAuditTraceMgr.Search(user.GladUserMgr.GetUserObject(owner).DomainId, owner, "action", "AUDIT_DELETE_SHARE_FOLDER", 0, 10, DateTime.Today)[0].Trace);
+        }
+
+        [Fact]
+        public void G4_ShareReportDeletesTheSelected()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            Guid owner = user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid;
+            string path = "Documents/" + Guid.NewGuid() + ".txt", kept = UserMgmtTests.NewEmail("kept"), gone = UserMgmtTests.NewEmail("gone");
+            Guid share = Share(token, path, kept, gone);
+            user.ClusterSettings.AddOrUpdateSetting("link" + share, path + "\n" + owner, "public_url");
+            string html = Send("ShareReportPage.aspx", token);
+            var selected = new Dictionary<string, string>();
+            foreach (string who in new[] { gone, "Everyone" })
+                selected[HttpUtility.HtmlDecode(Regex.Match(html, "name=\"(su_[^\"]*;" + Regex.Escape(who) + ";[^\"]*)\"").Groups[1].Value)] = "on";
+            Click("ShareReportPage.aspx", token, "DelSelected", selected);
+            Assert.Equal(new[] { kept }, user.DB.xaf_peer_enum_share_acl_by_share(share).ConvertAll(a => a.UserEmail).ToArray());
+            Assert.Null(user.ClusterSettings.GetSingleSetting("link" + share, "public_url"));
+        }
+
+        [Fact]
+        public void G4_ShareReportCsvQuotesAndLinkExpiry()
+        {
+            UserMgmtLib admin;
+            string email;
+            string token = NewHomeUser(out admin, out email);
+            Guid owner = user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid;
+            string friend = UserMgmtTests.NewEmail("friend");
+            Share(token, "Documents/say \"hi\".txt", friend);
+            user.ClusterSettings.AddOrUpdateSetting("link" + owner, "Documents/c.txt\n" + owner, "public_url");
+            user.ClusterSettings.AddOrUpdateUserSetting(user.GladUserMgr.GetUserObject(owner).DomainId, "LinkExpireDays", "3", "group_policy");
+            string csv = Click("ShareReportPage.aspx", token, "exportcsv");
+            Assert.Contains("\"Documents/say \"\"hi\"\".txt\",", csv);
+            Assert.Contains("\"" + friend + "\",\"Download only\"", csv);
+            Assert.Contains("\"Everyone\",\"Public link\",\"2 Day(s) 23 Hour(s)\"", csv);
         }
     }
 }

@@ -84,5 +84,27 @@ namespace user
             ClusterSettings.AddOrUpdateUserSetting(DomainId, "SubUserStorage", StorageName, "sys");
             OnTeamConfigureChanged(DomainId);
         }
+
+        /// <summary>A directory group by its object Guid, or null (as LDAPAuthenticator.GetUserFromLDAP finds users).</summary>
+        public static ProxiedGroup GetProxiedGroupById(Guid DomainId, string GroupId)
+        {
+            return LDAPAuthenticator.FindByGuid(GroupId, found => new ProxiedGroup { m_GroupName = LDAPAuthenticator.First(found, "sAMAccountName") });
+        }
+    }
+
+    /// <summary>A group of the tenant's directory.</summary>
+    public class ProxiedGroup
+    {
+        public string m_GroupName;
+    }
+
+    public static class GladGroupMgr
+    {
+        /// <summary>The name of the tenant's group (setting tag group: the name, then one member a line), or null.</summary>
+        public static string GetGroupName(Guid DomainId, string GroupId)
+        {
+            string v = ClusterSettings.GetSingleUserSetting(DomainId, GroupId, Common.GroupTag);
+            return v == null ? null : v.Split('\n')[0];
+        }
     }
 }

@@ -13,6 +13,22 @@ namespace user
         /// </summary>
         public static SingleUser GetUserFromLDAP(string uid)
         {
+            return FindByGuid(uid, found =>
+            {
+                SingleUser su = new SingleUser();
+                su.UserGuid = WebServiceLib.IsGuid(uid);
+                su.Email = First(found, "mail");
+                su.FirstName = First(found, "givenName");
+                su.LastName = First(found, "sn");
+                su.IsActivated = true;
+                su.UserType = Common.LDAP_ADS_USER;
+                return su;
+            });
+        }
+
+        /// <summary>What Read makes of the directory object with this object Guid, or null when there is none.</summary>
+        internal static T FindByGuid<T>(string uid, Func<SearchResult, T> Read) where T : class
+        {
             string path = Utils.GetTallanorSetting("LDAPPath");
             Guid id = WebServiceLib.IsGuid(uid);
             if (String.IsNullOrEmpty(path) || id == Guid.Empty)
@@ -24,20 +40,11 @@ namespace user
             using (DirectorySearcher searcher = new DirectorySearcher(root, filter + ")"))
             {
                 SearchResult found = searcher.FindOne();
-                if (found == null)
-                    return null;
-                SingleUser su = new SingleUser();
-                su.UserGuid = id;
-                su.Email = First(found, "mail");
-                su.FirstName = First(found, "givenName");
-                su.LastName = First(found, "sn");
-                su.IsActivated = true;
-                su.UserType = Common.LDAP_ADS_USER;
-                return su;
+                return found == null ? null : Read(found);
             }
         }
 
-        static string First(SearchResult found, string name)
+        internal static string First(SearchResult found, string name)
         {
             return found.Properties.Contains(name) ? found.Properties[name][0].ToString() : null;
         }

@@ -717,17 +717,17 @@ namespace WelreTor
                             foreach (PeerShareACL nacl in shareListAcls)
                             {
                                 sb.Append("\"");
-                                sb.Append(pshare.PathLocation.Replace("\"", "\\\""));
+                                sb.Append(pshare.PathLocation.Replace("\"", "\"\""));
                                 sb.Append("\",\"");
-                                sb.Append(pshare.Memo.Replace("\"", "\\\""));
+                                sb.Append(pshare.Memo.Replace("\"", "\"\""));
                                 sb.Append("\",\"");
-                                sb.Append(pshare.CreateTime.ToString().Replace("\"", "\\\""));
+                                sb.Append(pshare.CreateTime.ToString().Replace("\"", "\"\""));
                                 sb.Append("\",\"");
-                                sb.Append(nacl.UserEmail.Replace("\"", "\\\""));
+                                sb.Append(nacl.UserEmail.Replace("\"", "\"\""));
                                 sb.Append("\",\"");
-                                sb.Append(nacl.PublicLink.Replace("\"", "\\\""));
+                                sb.Append(nacl.PublicLink.Replace("\"", "\"\""));
                                 sb.Append("\",\"");
-                                sb.Append(nacl.DisplayExpireTime.Replace("\"", "\\\""));
+                                sb.Append(nacl.DisplayExpireTime.Replace("\"", "\"\""));
 
                                 sb.Append("\"\n");
                             }

@@ -112,13 +112,13 @@ namespace WelreTor
 
             dirRet = ns.Storage_Dir("/4A1ADDAD-93CF-4F43-A7F3-D1036A522665", null, 0, false);
 
-            if (dirRet == null || dirRet.Success != true || dirRet.Contents == null)
-                return;
-
-            foreach (FileNode n in dirRet.Contents)
+            if (dirRet != null && dirRet.Success == true && dirRet.Contents != null)
             {
-                PrepareFileNode(n);
-                result.Add(n);
+                foreach (FileNode n in dirRet.Contents)
+                {
+                    PrepareFileNode(n);
+                    result.Add(n);
+                }
             }
 
             if (result.Count == 0)

@@ -41,6 +41,12 @@ namespace WelreTor
             get { return CheckSession(true, false); }
         }
 
+        /// <summary>Records an operation of the signed-in user in the tenant's audit trail.</summary>
+        public void AddOperationAudit(AuditAction Action, string Trace)
+        {
+            GladAuditTraceMgr.AddAuditTrace(new Guid(SessionDomainId), new Guid(SessionUserId), Action, Trace);
+        }
+
         /// <summary>Records a use of the session now.</summary>
         public void ResetCookieTimeout()
         {

@@ -26,6 +26,9 @@ namespace VelteZo
         /// <summary>Where ChangeManager writes the hourly change logs (yyyy_MM_dd_HH).</summary>
         const string ChangeLogFolder = "224C2C35-44DC-4E23-8F5E-E948AC746C6D/";
 
+        /// <summary>The search folder: its listing holds the caller's matches for x-glad-filter.</summary>
+        const string SearchFolder = "4A1ADDAD-93CF-4F43-A7F3-D1036A522665";
+
         static string Header(string Name)
         {
             return WebOperationContext.Current.IncomingRequest.Headers[Name];
@@ -123,6 +126,9 @@ namespace VelteZo
             FileSysObjectDescriptor fsd;
             FAILED_REASON reason;
             path = RequestPath(path);
+            string filter = Header("x-glad-filter");
+            if (path == SearchFolder && !string.IsNullOrEmpty(filter))
+                return Search(filter);
             WcfClientLibStorage client = Storage(path, false, out fsd, out reason);
             if (client == null)
                 return Fail<DirResult>(reason);
@@ -144,6 +150,55 @@ namespace VelteZo
                 }
             }
             return dr;
+        }
+
+        /// <summary>
+        /// The search folder's listing. Filter is "term^names^max" (the caller's files and folders
+        /// whose name holds the term, walking the folders from the root) or "term^tag^max" (the
+        /// files a tag of the caller holds the term on); the term is URL-encoded. Keys are full paths.
+        /// </summary>
+        static DirResult Search(string Filter)
+        {
+            string[] f = Filter.Split('^');
+            Guid caller = Caller();
+            if (caller == Guid.Empty)
+                return Fail<DirResult>(FAILED_REASON.INVALID_TOKEN);
+            int max = 0;
+            if (f.Length != 3 || !int.TryParse(f[2], out max))
+                return Fail<DirResult>(FAILED_REASON.FAILED_INVALIDINPUT);
+            string term = HttpUtility.UrlDecode(f[0]);
+            DirResult found = new DirResult { Success = true, Path = SearchFolder, Contents = new List<FileNode>() };
+            if (f[1] == "tag")
+            {
+                foreach (NamedValue nv in ClusterSettings.GetUserSettings(caller, "file_tags"))
+                    if (found.Contents.Count < max && Array.Exists(nv.Value.Split('\n'), t => t.IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0))
+                        found.Contents.Add(new FileNode { Key = nv.Name });
+                return found;
+            }
+            Queue<string> folders = new Queue<string>();
+            folders.Enqueue("");
+            while (folders.Count > 0 && found.Contents.Count < max)
+            {
+                string folder = folders.Dequeue();
+                FileSysObjectDescriptor fsd;
+                FAILED_REASON reason;
+                WcfClientLibStorage client = Storage(folder, false, out fsd, out reason);
+                DirResult dr = client == null ? null : client.Storage_Dir(fsd.ResolvedPath, null, 0, false);
+                if (dr == null || !dr.Success || dr.Contents == null)
+                    continue;
+                foreach (FileNode n in dr.Contents)
+                {
+                    string key = folder.Length == 0 ? n.Key : folder + "/" + n.Key;
+                    if (n.IsFolder)
+                        folders.Enqueue(key);
+                    if (found.Contents.Count < max && n.Key.IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0)
+                    {
+                        n.Key = key;
+                        found.Contents.Add(n);
+                    }
+                }
+            }
+            return found;
         }
 
         [WebGet(UriTemplate = "jsondir/{*path}?f={folderonly}", BodyStyle = WebMessageBodyStyle.WrappedRequest, ResponseFormat = WebMessageFormat.Json)]

@@ -2,6 +2,7 @@
 // that lets Mono's WCF serve the REST services as IIS did. Each app's web.config registers it:
 //   <extensions><behaviorExtensions><add name="iisHost" type="IisHost.IisHostElement, IisHost" /></behaviorExtensions></extensions>
 // and lists <iisHost /> in the service's behaviour.
+// ParamsModule (end of file) works around a Mono quirk of Request.Params for WebForms pages.
 using System;
 using System.Linq;
 using System.Net;
@@ -244,6 +245,24 @@ namespace IisHost
             match.BoundVariables[wildcard] = value;
             if (wildcardInput >= 0 && inputs[wildcardInput] is string)
                 inputs[wildcardInput] = value;
+        }
+    }
+
+    /// <summary>
+    /// Mono's Request.Params merges its sources the first time it is counted, so a page enumerating
+    /// Params.Keys before that fails on the second key (the merge changed the collection). This module
+    /// counts it once the request's state is acquired, as the portal's web.config registers it:
+    /// &lt;httpModules&gt;&lt;add name="iisParams" type="IisHost.ParamsModule, IisHost" /&gt;&lt;/httpModules&gt;
+    /// </summary>
+    public class ParamsModule : IHttpModule
+    {
+        public void Init(HttpApplication app)
+        {
+            app.PostAcquireRequestState += (sender, e) => { int merged = ((HttpApplication)sender).Request.Params.Count; };
+        }
+
+        public void Dispose()
+        {
         }
     }
 }
