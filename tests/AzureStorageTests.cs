@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using user;
 using VelteZo;
 using Xunit;
+using static Enterprise.Tests.GladstorTests;
 
 namespace Enterprise.Tests
 {
@@ -24,38 +25,11 @@ namespace Enterprise.Tests
 
         string store = new VelteZoDescriptor { AccessKeyId = "devstoreaccount1", SecretKey = Key, Bucket = "gladazure", Folder = "t" + Guid.NewGuid().ToString("N"), Endpoint = G }.toXml();
 
-        static (HttpStatusCode status, string body) Raw(string method, string url, string storeConfig, string body = null, params string[] headers)
-        {
-            var req = (HttpWebRequest)WebRequest.Create(url);
-            req.Method = method;
-            if (storeConfig != null) req.Headers["x-glad-storeconfig"] = storeConfig;
-            for (int i = 0; i < headers.Length; i += 2) req.Headers[headers[i]] = headers[i + 1];
-            if (body != null || method == "PUT" || method == "POST")
-            {
-                if (body != null) req.ContentType = "application/xml; charset=utf-8";
-                byte[] b = Encoding.UTF8.GetBytes(body ?? "");
-                req.ContentLength = b.Length;
-                using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
-            }
-            HttpWebResponse resp;
-            try { resp = (HttpWebResponse)req.GetResponse(); }
-            catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
-            using (resp)
-            using (var reader = new StreamReader(resp.GetResponseStream()))
-                return (resp.StatusCode, reader.ReadToEnd());
-        }
-
         /// <summary>A call with the descriptor; a JSON reply is read as XML of the same names.</summary>
         XElement Call(string method, string op, params string[] headers)
         {
-            string body = Raw(method, G + op, store, null, headers).body;
-            return body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
+            return Parse(Raw(method, G + op, store, null, headers).body);
         }
-
-        static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
-
-        static string Para(XElement x, string name) =>
-            x.Descendants().First(e => e.Elements().Any(c => c.Name.LocalName == "Name" && c.Value == name)).Elements().First(e => e.Name.LocalName == "Value").Value;
 
         /// <summary>Asks for an upload session and PUTs the text to upload.up with the headers it names; returns the status.</summary>
         HttpStatusCode Upload(string op, string text, string storeHeader = null)
@@ -160,16 +134,11 @@ namespace Enterprise.Tests
         {
             string email;
             UserMgmtLib user = UserMgmtTests.NewTenant(out email);
-            string body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
-                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), new SignupInfo().toXml()),
-                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
-
             // Without the system token, or with a forged one, nothing is made.
             foreach (string[] headers in new[] { new[] { "x-glad-token", user.x_glad_token }, new[] { "x-glad-token", user.x_glad_token, "x-glad-systok", "forged" } })
-                Assert.Equal(FAILED_REASON.SYSTEMTOKEN_INVALID.ToString(), Field(XElement.Parse(Raw("POST", G + "signupservice", null, body, headers).body), "Reason"));
+                Assert.Equal(FAILED_REASON.SYSTEMTOKEN_INVALID.ToString(), Field(Signup(G, new SignupInfo(), headers), "Reason"));
 
-            XElement result = XElement.Parse(Raw("POST", G + "signupservice", null, body,
-                "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
+            XElement result = Signup(G, new SignupInfo(), "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage"));
             Assert.Equal("true", Field(result, "Success"));
             var descriptor = new VelteZoDescriptor();
             descriptor.fromXml(Field(result, "Context"));

@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using user;
 using VelteZo;
 using Xunit;
+using static Enterprise.Tests.GladstorTests;
 
 namespace Enterprise.Tests
 {
@@ -31,35 +32,11 @@ namespace Enterprise.Tests
 
         string Local(string path) => Path.Combine(Root, folder, path);
 
-        static (HttpStatusCode status, string body) Raw(string method, string url, string storeConfig, string body = null, params string[] headers)
-        {
-            var req = (HttpWebRequest)WebRequest.Create(url);
-            req.Method = method;
-            if (storeConfig != null) req.Headers["x-glad-storeconfig"] = storeConfig;
-            for (int i = 0; i < headers.Length; i += 2) req.Headers[headers[i]] = headers[i + 1];
-            if (body != null || method == "PUT" || method == "POST")
-            {
-                if (body != null) req.ContentType = "application/xml; charset=utf-8";
-                byte[] b = Encoding.UTF8.GetBytes(body ?? "");
-                req.ContentLength = b.Length;
-                using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
-            }
-            HttpWebResponse resp;
-            try { resp = (HttpWebResponse)req.GetResponse(); }
-            catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
-            using (resp)
-            using (var reader = new StreamReader(resp.GetResponseStream()))
-                return (resp.StatusCode, reader.ReadToEnd());
-        }
-
         /// <summary>A call with the descriptor; a JSON reply is read as XML of the same names.</summary>
         XElement Call(string method, string op, params string[] headers)
         {
-            string body = Raw(method, F + op, Store, null, headers).body;
-            return body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
+            return Parse(Raw(method, F + op, Store, null, headers).body);
         }
-
-        static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
 
         public FileServerTests()
         {
@@ -184,15 +161,11 @@ namespace Enterprise.Tests
             // The folder, account and sealed password that the portal's AddLocalStorage puts in its descriptor.
             string sealedPw = AccessTicket.Encrypt("pw", 1);
             var signup = new SignupInfo { BringOwnAccount = true, AuthUrl = Path.Combine(Root, folder), AccessKeyId = "svc", SecretKey = sealedPw };
-            string body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
-                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), signup.toXml()),
-                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
 
-            Assert.Equal(FAILED_REASON.FILE_PERMISION_DENIED.ToString(), Field(XElement.Parse(Raw("POST", F + "signupservice", null, body,
-                "x-glad-token", user.x_glad_token, "x-glad-systok", "forged").body), "Reason"));
+            Assert.Equal(FAILED_REASON.FILE_PERMISION_DENIED.ToString(), Field(Signup(F, signup,
+                "x-glad-token", user.x_glad_token, "x-glad-systok", "forged"), "Reason"));
 
-            XElement result = XElement.Parse(Raw("POST", F + "signupservice", null, body,
-                "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
+            XElement result = Signup(F, signup, "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage"));
             Assert.Equal("true", Field(result, "Success"));
             var descriptor = new VelteZoDescriptor();
             descriptor.fromXml(Field(result, "Context"));

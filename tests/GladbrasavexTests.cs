@@ -9,6 +9,7 @@ using System.Xml.Linq;
 using user;
 using VelteZo;
 using Xunit;
+using static Enterprise.Tests.GladstorTests;
 
 namespace Enterprise.Tests
 {
@@ -56,7 +57,6 @@ namespace Enterprise.Tests
 
         static XElement Xml(string method, string path, params string[] headers) { return XElement.Parse(Send(method, path, null, headers)); }
 
-        static string Field(XElement reply, string name) { return reply.Descendants().First(e => e.Name.LocalName == name).Value; }
 
         static string[] Keys(string folder, bool folderOnly = false)
         {
@@ -223,20 +223,7 @@ namespace Enterprise.Tests
         {
             string email;
             UserMgmtLib tenant = UserMgmtTests.NewTenant(out email);
-            Func<string, SignupInfo, XElement> signup = (systemToken, info) =>
-            {
-                var request = (HttpWebRequest)WebRequest.Create(App + "signupservice");
-                request.Method = "POST";
-                request.ContentType = "application/xml; charset=utf-8";
-                request.Headers["x-glad-systok"] = systemToken;
-                request.Headers["x-glad-token"] = tenant.x_glad_token;
-                XNamespace t = "http://tempuri.org/";
-                byte[] body = Encoding.UTF8.GetBytes(new XElement(t + "SignupService", new XElement(t + "Descriptor", info.toXml()),
-                    new XElement(t + "WcfEndPoint", UserMgmtTests.Rest)).ToString());
-                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
-                using (var response = request.GetResponse())
-                    return XElement.Load(response.GetResponseStream());
-            };
+            Func<string, SignupInfo, XElement> signup = (systemToken, info) => Signup(App, info, "x-glad-systok", systemToken, "x-glad-token", tenant.x_glad_token);
 
             Assert.Equal("false", Field(signup("forged", new SignupInfo()), "Success"));
 

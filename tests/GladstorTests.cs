@@ -49,9 +49,17 @@ namespace Enterprise.Tests
         /// <summary>A call with the descriptor; a JSON reply is read as XML of the same names.</summary>
         XElement Call(string method, string op, params string[] headers)
         {
-            string body = Raw(method, G + op, store, null, headers).body;
-            return body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
+            return Parse(Raw(method, G + op, store, null, headers).body);
         }
+
+        /// <summary>A signupservice call to the storage app at EndPoint, Info as its descriptor, with the given headers; the reply.</summary>
+        internal static XElement Signup(string EndPoint, SignupInfo Info, params string[] headers) =>
+            XElement.Parse(Raw("POST", EndPoint + "signupservice", null, new XElement(XName.Get("SignupService", "http://tempuri.org/"),
+                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), Info.toXml()),
+                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString(), headers).body);
+
+        /// <summary>A reply; a JSON one is read as XML of the same names.</summary>
+        internal static XElement Parse(string body) => body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
 
         internal static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
 
@@ -210,16 +218,11 @@ namespace Enterprise.Tests
         {
             string email;
             UserMgmtLib user = UserMgmtTests.NewTenant(out email);
-            string body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
-                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), new SignupInfo().toXml()),
-                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
-
             // Without the system token, or with a forged one, nothing is made.
             foreach (string[] headers in new[] { new[] { "x-glad-token", user.x_glad_token }, new[] { "x-glad-token", user.x_glad_token, "x-glad-systok", "forged" } })
-                Assert.Equal(FAILED_REASON.system_token_wrong.ToString(), Field(XElement.Parse(Raw("POST", G + "signupservice", null, body, headers).body), "Reason"));
+                Assert.Equal(FAILED_REASON.system_token_wrong.ToString(), Field(Signup(G, new SignupInfo(), headers), "Reason"));
 
-            XElement result = XElement.Parse(Raw("POST", G + "signupservice", null, body,
-                "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
+            XElement result = Signup(G, new SignupInfo(), "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage"));
             Assert.Equal("true", Field(result, "Success"));
             var descriptor = new VelteZoDescriptor();
             descriptor.fromXml(Field(result, "Context"));

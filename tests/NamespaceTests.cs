@@ -45,16 +45,7 @@ namespace Enterprise.Tests
         internal static string NewHomeUser(out UserMgmtLib admin, out string email)
         {
             admin = UserMgmtTests.NewTenant(out email);
-            var req = (HttpWebRequest)WebRequest.Create(G + "signupservice");
-            req.Method = "POST";
-            req.ContentType = "application/xml; charset=utf-8";
-            req.Headers["x-glad-token"] = admin.x_glad_token;
-            req.Headers["x-glad-systok"] = AccessTicket.GetSystemToken("initstorage");
-            byte[] b = Encoding.UTF8.GetBytes(new XElement(T + "SignupService", new XElement(T + "Descriptor", new SignupInfo().toXml()),
-                new XElement(T + "WcfEndPoint", UserMgmtTests.Rest)).ToString());
-            using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
-            string descriptor;
-            using (var resp = req.GetResponse()) descriptor = Field(XElement.Load(resp.GetResponseStream()), "Context");
+            string descriptor = Field(GladstorTests.Signup(G, new SignupInfo(), "x-glad-token", admin.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")), "Context");
             Assert.True(admin.User_PutMeta(null, Common.HomeStorageServiceString, descriptor, "service_storage").Success);
             return Login(email, "pw1");
         }

@@ -87,11 +87,7 @@ namespace Enterprise.Tests
         /// <summary>The sign-up's call: the storage service makes the tenant's descriptor from the sign-up info.</summary>
         static string Signup(string endpoint, SignupInfo info, UserMgmtLib tenant)
         {
-            string body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
-                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), info.toXml()),
-                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
-            XElement result = XElement.Parse(GladstorTests.Raw("POST", endpoint + "signupservice", null, body,
-                "x-glad-token", tenant.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")).body);
+            XElement result = GladstorTests.Signup(endpoint, info, "x-glad-token", tenant.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage"));
             Assert.Equal("true", GladstorTests.Field(result, "Success"));
             return GladstorTests.Field(result, "Context");
         }

@@ -10,6 +10,7 @@ using System.Xml.Linq;
 using user;
 using VelteZo;
 using Xunit;
+using static Enterprise.Tests.GladstorTests;
 
 namespace Enterprise.Tests
 {
@@ -36,33 +37,8 @@ namespace Enterprise.Tests
             return d.toXml();
         }
 
-        static string Raw(string method, string url, string store, string body = null, params string[] headers)
-        {
-            var req = (HttpWebRequest)WebRequest.Create(url);
-            req.Method = method;
-            if (store != null) req.Headers["x-glad-storeconfig"] = store;
-            for (int i = 0; i < headers.Length; i += 2) req.Headers[headers[i]] = headers[i + 1];
-            if (method == "PUT" || method == "POST")
-            {
-                if (body != null) req.ContentType = "application/xml; charset=utf-8";
-                byte[] b = Encoding.UTF8.GetBytes(body ?? "");
-                req.ContentLength = b.Length;
-                using (Stream s = req.GetRequestStream()) s.Write(b, 0, b.Length);
-            }
-            HttpWebResponse resp;
-            try { resp = (HttpWebResponse)req.GetResponse(); }
-            catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
-            using (resp)
-            using (var reader = new StreamReader(resp.GetResponseStream()))
-                return reader.ReadToEnd();
-        }
-
         /// <summary>A call with the descriptor; a JSON reply is read as XML of the same names.</summary>
-        XElement Call(string app, string method, string op, params string[] headers) => Parse(Raw(method, Host + app + "/g.svc/" + op, Store(app), null, headers));
-
-        static XElement Parse(string body) => body.StartsWith("{") ? XElement.Load(JsonReaderWriterFactory.CreateJsonReader(Encoding.UTF8.GetBytes(body), XmlDictionaryReaderQuotas.Max)) : XElement.Parse(body);
-
-        static string Field(XElement x, string name) => x.Descendants().First(e => e.Name.LocalName == name).Value;
+        XElement Call(string app, string method, string op, params string[] headers) => Parse(Raw(method, Host + app + "/g.svc/" + op, Store(app), null, headers).body);
 
         static string[] Keys(XElement dir) => dir.Descendants().Where(e => e.Name.LocalName == "Key").Select(e => e.Value).ToArray();
 
@@ -91,8 +67,8 @@ namespace Enterprise.Tests
         [Theory, InlineData("gladopens", "openstack"), InlineData("gladhp", "hpcloud")]
         public void Swift_Hello(string app, string name)
         {
-            Assert.Contains("IVelteZo(" + name + " stor) @ 127.0.0.1", Raw("GET", Host + app + "/g.svc/helloworld", null));
-            Assert.Contains("Hello World2", Raw("GET", Host + app + "/g.svc/helloworld2", null));
+            Assert.Contains("IVelteZo(" + name + " stor) @ 127.0.0.1", Raw("GET", Host + app + "/g.svc/helloworld", null).body);
+            Assert.Contains("Hello World2", Raw("GET", Host + app + "/g.svc/helloworld2", null).body);
         }
 
         [Theory, InlineData("gladopens", "DirAlreadyExist", "DirHaveSubDirs", "DirNotExist"), InlineData("gladhp", "OBJECT_ALREADY_EXIST", "RMDIR_NOT_EMPTY", "CONNECT_TO_BUCKET_FAILED")]
@@ -117,7 +93,7 @@ namespace Enterprise.Tests
             Assert.Empty(Keys(Call(app, "GET", "dir/")));
 
             // A missing container fails the listing.
-            XElement missing = Parse(Raw("GET", Host + app + "/g.svc/dir/", Store(app, bucket: "nosuch")));
+            XElement missing = Parse(Raw("GET", Host + app + "/g.svc/dir/", Store(app, bucket: "nosuch")).body);
             Assert.Equal("false", Field(missing, "Success"));
             Assert.Equal(noContainer, Field(missing, "Reason"));
         }
@@ -188,35 +164,32 @@ namespace Enterprise.Tests
         {
             string email;
             UserMgmtLib user = UserMgmtTests.NewTenant(out email);
-            string g = Host + app + "/g.svc/", body = new XElement(XName.Get("SignupService", "http://tempuri.org/"),
-                new XElement(XName.Get("Descriptor", "http://tempuri.org/"), new SignupInfo().toXml()),
-                new XElement(XName.Get("WcfEndPoint", "http://tempuri.org/"), UserMgmtTests.Rest)).ToString();
+            string g = Host + app + "/g.svc/";
 
             // Without the system token nothing is made.
-            Assert.Equal("false", Field(XElement.Parse(Raw("POST", g + "signupservice", null, body, "x-glad-token", user.x_glad_token)), "Success"));
+            Assert.Equal("false", Field(Signup(g, new SignupInfo(), "x-glad-token", user.x_glad_token), "Success"));
 
-            XElement result = XElement.Parse(Raw("POST", g + "signupservice", null, body,
-                "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage")));
+            XElement result = Signup(g, new SignupInfo(), "x-glad-token", user.x_glad_token, "x-glad-systok", AccessTicket.GetSystemToken("initstorage"));
             Assert.Equal("true", Field(result, "Success"));
             var descriptor = new VelteZoDescriptor();
             descriptor.fromXml(Field(result, "Context"));
             Assert.Equal(g, descriptor.Endpoint);
             Assert.Equal(shared, descriptor.AccessKeyId);
             Assert.Equal(Common.ServiceType_Main, descriptor.ServiceType);
-            Assert.Equal(new[] { "Documents", "Pictures" }, Keys(Parse(Raw("GET", g + "dir/", descriptor.toXml()))));
+            Assert.Equal(new[] { "Documents", "Pictures" }, Keys(Parse(Raw("GET", g + "dir/", descriptor.toXml()).body)));
         }
 
         [Fact]
         public void Swift_AuthKindsAndWrongKey()
         {
             // v1 auth at a named cloud (the address its setting gives) and Keystone v2 tokens both reach the store.
-            Assert.Equal("true", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/N", Store("gladopens", accessPoint: "RACK_US"))), "Success"));
+            Assert.Equal("true", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/N", Store("gladopens", accessPoint: "RACK_US")).body), "Success"));
             Assert.Equal(new[] { "N" }, Keys(Call("gladopens", "GET", "dir/")));
             Assert.Equal("true", Field(Call("gladhp", "PUT", "dir/K"), "Success"));
 
             // A wrong key is refused by either kind.
-            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/W", Store("gladopens", "wrong", accessPoint: "Internal"))), "Reason"));
-            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladhp/g.svc/dir/W", Store("gladhp", "wrong", "opens"))), "Reason"));
+            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladopens/g.svc/dir/W", Store("gladopens", "wrong", accessPoint: "Internal")).body), "Reason"));
+            Assert.Contains("401", Field(Parse(Raw("PUT", Host + "gladhp/g.svc/dir/W", Store("gladhp", "wrong", "opens")).body), "Reason"));
         }
     }
 }

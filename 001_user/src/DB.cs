@@ -9,7 +9,8 @@ namespace user
 {
     /// <summary>
     /// Data access to the "user" database (PostgreSQL, schema dbo, see 001_user/user.sql) through
-    /// the connection string named "user". Users are found by their lower-case e-mail.
+    /// the connection string named "user". Users are found by their lower-case e-mail. Execute,
+    /// Scalar and Query take the values of @p0, @p1 … in order; the other services' SQL runs through them.
     /// </summary>
     public static class DB
     {
@@ -33,7 +34,7 @@ namespace user
             return conn;
         }
 
-        static int Execute(string sql, params object[] values)
+        public static int Execute(string sql, params object[] values)
         {
             using (NpgsqlConnection conn = Open())
             using (NpgsqlCommand cmd = Command(conn, sql, values))
@@ -42,7 +43,7 @@ namespace user
             }
         }
 
-        static object Scalar(string sql, params object[] values)
+        public static object Scalar(string sql, params object[] values)
         {
             using (NpgsqlConnection conn = Open())
             using (NpgsqlCommand cmd = Command(conn, sql, values))
@@ -52,7 +53,7 @@ namespace user
             }
         }
 
-        static DataTable Query(string sql, params object[] values)
+        public static DataTable Query(string sql, params object[] values)
         {
             using (NpgsqlConnection conn = Open())
             using (NpgsqlCommand cmd = Command(conn, sql, values))
@@ -64,7 +65,7 @@ namespace user
             }
         }
 
-        static List<T> Map<T>(DataTable dt, Func<DataRow, T> f)
+        public static List<T> Map<T>(DataTable dt, Func<DataRow, T> f)
         {
             return dt.Rows.Cast<DataRow>().Select(f).ToList();
         }

@@ -1,7 +1,6 @@
 using System;
-using System.Configuration;
+using System.Data;
 using System.Web.Security;
-using Npgsql;
 
 namespace user
 {
@@ -23,25 +22,17 @@ namespace user
         /// </summary>
         public static GladReseller GetReseller(Guid CompanyId)
         {
-            using (NpgsqlConnection conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["user"].ConnectionString))
-            using (NpgsqlCommand cmd = new NpgsqlCommand(@"SELECT ""UserLine"", ""StorageLine"" FROM dbo.""xaf_Resellers"" WHERE ""CompanyId"" = @p0", conn))
-            {
-                cmd.Parameters.AddWithValue("p0", CompanyId);
-                conn.Open();
-                using (NpgsqlDataReader r = cmd.ExecuteReader())
-                {
-                    if (!r.Read())
-                        return null;
-                    GladReseller reseller = new GladReseller { CompanyId = CompanyId, UserLine = r.GetInt32(0), StorageLine = r.GetInt32(1) };
-                    int used;
-                    int.TryParse(ClusterSettings.GetSingleUserSetting(CompanyId, "UserLineUsed", "reseller_credit"), out used);
-                    reseller.UserLineUsed = used;
-                    used = 0;
-                    int.TryParse(ClusterSettings.GetSingleUserSetting(CompanyId, "StorageLineUsed", "reseller_credit"), out used);
-                    reseller.StorageLineUsed = used;
-                    return reseller;
-                }
-            }
+            DataTable dt = DB.Query(@"SELECT ""UserLine"", ""StorageLine"" FROM dbo.""xaf_Resellers"" WHERE ""CompanyId"" = @p0", CompanyId);
+            if (dt.Rows.Count == 0)
+                return null;
+            GladReseller reseller = new GladReseller { CompanyId = CompanyId, UserLine = (int)dt.Rows[0]["UserLine"], StorageLine = (int)dt.Rows[0]["StorageLine"] };
+            int used;
+            int.TryParse(ClusterSettings.GetSingleUserSetting(CompanyId, "UserLineUsed", "reseller_credit"), out used);
+            reseller.UserLineUsed = used;
+            used = 0;
+            int.TryParse(ClusterSettings.GetSingleUserSetting(CompanyId, "StorageLineUsed", "reseller_credit"), out used);
+            reseller.StorageLineUsed = used;
+            return reseller;
         }
 
         public static void UpdateResellerCreditLineUsed(Guid CompanyId, int UserLineUsed, int StorageLineUsed)
@@ -57,15 +48,8 @@ namespace user
         public static Guid GetResellerIdByLogin(string Email, string Password)
         {
             string hash = FormsAuthentication.HashPasswordForStoringInConfigFile((Password ?? "").Trim(), "MD5");
-            using (NpgsqlConnection conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["user"].ConnectionString))
-            using (NpgsqlCommand cmd = new NpgsqlCommand(@"SELECT ""CompanyId"" FROM dbo.""xaf_Resellers"" WHERE ""EmailLowerCase"" = @p0 AND ""Password"" = @p1", conn))
-            {
-                conn.Open();
-                cmd.Parameters.AddWithValue("p0", (Email ?? "").Trim().ToLower());
-                cmd.Parameters.AddWithValue("p1", hash);
-                object id = cmd.ExecuteScalar();
-                return id == null || id == DBNull.Value ? Guid.Empty : (Guid)id;
-            }
+            object id = DB.Scalar(@"SELECT ""CompanyId"" FROM dbo.""xaf_Resellers"" WHERE ""EmailLowerCase"" = @p0 AND ""Password"" = @p1", (Email ?? "").Trim().ToLower(), hash);
+            return id == null ? Guid.Empty : (Guid)id;
         }
     }
 }

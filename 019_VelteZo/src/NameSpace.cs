@@ -96,6 +96,23 @@ namespace VelteZo
             return client;
         }
 
+        /// <summary>
+        /// Runs Op on the storage Path resolves to for writing, with the resolved path, and reports
+        /// the change to the user's domain when it succeeds.
+        /// </summary>
+        static Result Change(string Path, FileSysOperationType OpType, string Desc, Func<WcfClientLibStorage, string, Result> Op)
+        {
+            FileSysObjectDescriptor fsd;
+            FAILED_REASON reason;
+            WcfClientLibStorage client = Storage(RequestPath(Path), true, out fsd, out reason);
+            if (client == null)
+                return Fail<Result>(reason);
+            Result r = Op(client, fsd.ResolvedPath);
+            if (r.Success)
+                Changed(fsd, OpType, Desc);
+            return r;
+        }
+
         static void Changed(FileSysObjectDescriptor fsd, FileSysOperationType OpType, string Desc)
         {
             try
@@ -210,15 +227,7 @@ namespace VelteZo
         [WebInvoke(Method = "PUT", UriTemplate = "dir/{*path}", BodyStyle = WebMessageBodyStyle.Wrapped, ResponseFormat = WebMessageFormat.Xml)]
         public Result MkDir(string path)
         {
-            FileSysObjectDescriptor fsd;
-            FAILED_REASON reason;
-            WcfClientLibStorage client = Storage(RequestPath(path), true, out fsd, out reason);
-            if (client == null)
-                return Fail<Result>(reason);
-            Result r = client.Storage_MkDir(fsd.ResolvedPath);
-            if (r.Success)
-                Changed(fsd, FileSysOperationType.MkDir, null);
-            return r;
+            return Change(path, FileSysOperationType.MkDir, null, (client, resolved) => client.Storage_MkDir(resolved));
         }
 
         [WebInvoke(Method = "PUT", UriTemplate = "jsondir/{*path}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
@@ -230,15 +239,7 @@ namespace VelteZo
         [WebInvoke(Method = "DELETE", UriTemplate = "dir/{*path}", BodyStyle = WebMessageBodyStyle.Wrapped, ResponseFormat = WebMessageFormat.Xml)]
         public Result RmDir(string path)
         {
-            FileSysObjectDescriptor fsd;
-            FAILED_REASON reason;
-            WcfClientLibStorage client = Storage(RequestPath(path), true, out fsd, out reason);
-            if (client == null)
-                return Fail<Result>(reason);
-            Result r = client.Storage_RmDir(fsd.ResolvedPath);
-            if (r.Success)
-                Changed(fsd, FileSysOperationType.DeleteDirectory, null);
-            return r;
+            return Change(path, FileSysOperationType.DeleteDirectory, null, (client, resolved) => client.Storage_RmDir(resolved));
         }
 
         [WebInvoke(Method = "DELETE", UriTemplate = "jsondir/{*path}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
@@ -250,15 +251,8 @@ namespace VelteZo
         [WebInvoke(Method = "DELETE", UriTemplate = "file/{*path}", BodyStyle = WebMessageBodyStyle.Wrapped, ResponseFormat = WebMessageFormat.Xml)]
         public Result DeleteFile(string path)
         {
-            FileSysObjectDescriptor fsd;
-            FAILED_REASON reason;
-            WcfClientLibStorage client = Storage(RequestPath(path), true, out fsd, out reason);
-            if (client == null)
-                return Fail<Result>(reason);
-            Result r = client.Storage_DeleteFile(IsVersionKey(fsd.ResolvedPath) ? StoredVersion(fsd.ResolvedPath) : fsd.ResolvedPath);
-            if (r.Success)
-                Changed(fsd, FileSysOperationType.DeleteFile, null);
-            return r;
+            return Change(path, FileSysOperationType.DeleteFile, null,
+                (client, resolved) => client.Storage_DeleteFile(IsVersionKey(resolved) ? StoredVersion(resolved) : resolved));
         }
 
         [WebInvoke(Method = "DELETE", UriTemplate = "jsonfile/{*path}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]
@@ -354,17 +348,9 @@ namespace VelteZo
         [WebInvoke(Method = "PUT", UriTemplate = "rename/{*path}?name={name}", BodyStyle = WebMessageBodyStyle.Wrapped, ResponseFormat = WebMessageFormat.Xml)]
         public Result Rename(string path, string name)
         {
-            FileSysObjectDescriptor fsd;
-            FAILED_REASON reason;
-            WcfClientLibStorage client = Storage(RequestPath(path), true, out fsd, out reason);
-            if (client == null)
-                return Fail<Result>(reason);
             if (string.IsNullOrEmpty(name))
                 name = Header("x-glad-newname");
-            Result r = client.Storage_Rename(fsd.ResolvedPath, name);
-            if (r.Success)
-                Changed(fsd, FileSysOperationType.RenameFile, name);
-            return r;
+            return Change(path, FileSysOperationType.RenameFile, name, (client, resolved) => client.Storage_Rename(resolved, name));
         }
 
         [WebInvoke(Method = "PUT", UriTemplate = "jsonrename/{*path}?name={name}", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json)]

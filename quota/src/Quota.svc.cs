@@ -3,7 +3,6 @@ using System.Configuration;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Web;
-using Npgsql;
 
 namespace Quota
 {
@@ -28,7 +27,7 @@ namespace Quota
         public user.Result GetFullPathByEtagSize(string etag, long size)
         {
             user.Result result = new user.Result();
-            string found = Scalar(@"SELECT ""FullPath"" FROM dbo.""xaf_FileEtags"" WHERE ""ETag"" = @p0 AND ""Size"" = @p1", etag, size) as string;
+            string found = user.DB.Scalar(@"SELECT ""FullPath"" FROM dbo.""xaf_FileEtags"" WHERE ""ETag"" = @p0 AND ""Size"" = @p1", etag, size) as string;
             if (found != null)
             {
                 result.Success = true;
@@ -38,7 +37,7 @@ namespace Quota
 
             string destination = HttpUtility.UrlDecode(WebOperationContext.Current.IncomingRequest.Headers["x-glad-altpath"]);
             if (string.IsNullOrEmpty(destination) == false)
-                Scalar(@"INSERT INTO dbo.""xaf_FileEtags"" (""ETag"", ""Size"", ""FullPath"") VALUES (@p0, @p1, @p2) ON CONFLICT DO NOTHING", etag, size, destination);
+                user.DB.Scalar(@"INSERT INTO dbo.""xaf_FileEtags"" (""ETag"", ""Size"", ""FullPath"") VALUES (@p0, @p1, @p2) ON CONFLICT DO NOTHING", etag, size, destination);
             result.Success = false;
             result.Reason = user.FAILED_REASON.NOT_FOUND.ToString("f");
             return result;
@@ -51,23 +50,10 @@ namespace Quota
         public user.Result DeleteByEtagSize(string etag, long size)
         {
             user.Result result = new user.Result();
-            result.Success = Scalar(@"DELETE FROM dbo.""xaf_FileEtags"" WHERE ""ETag"" = @p0 AND ""Size"" = @p1 RETURNING 1", etag, size) != null;
+            result.Success = user.DB.Scalar(@"DELETE FROM dbo.""xaf_FileEtags"" WHERE ""ETag"" = @p0 AND ""Size"" = @p1 RETURNING 1", etag, size) != null;
             if (result.Success == false)
                 result.Reason = user.FAILED_REASON.NOT_FOUND.ToString("f");
             return result;
-        }
-
-        static object Scalar(string sql, params object[] values)
-        {
-            using (NpgsqlConnection conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["user"].ConnectionString))
-            using (NpgsqlCommand cmd = new NpgsqlCommand(sql, conn))
-            {
-                conn.Open();
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
-                object o = cmd.ExecuteScalar();
-                return o == DBNull.Value ? null : o;
-            }
         }
     }
 }

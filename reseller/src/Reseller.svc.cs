@@ -6,7 +6,6 @@ using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Text;
-using Npgsql;
 using user;
 
 namespace Reseller
@@ -59,7 +58,7 @@ namespace Reseller
                 return r;
 
             Guid domain = TenantDomain(Email);
-            Execute(@"UPDATE dbo.""xaf_ResellerSale"" SET ""Memo"" = @p2 WHERE ""SellById"" = @p0 AND ""SellToId"" = @p1", company, domain, Memo ?? "");
+            DB.Execute(@"UPDATE dbo.""xaf_ResellerSale"" SET ""Memo"" = @p2 WHERE ""SellById"" = @p0 AND ""SellToId"" = @p1", company, domain, Memo ?? "");
             if (!string.IsNullOrEmpty(StorageConfig))
                 ClusterSettings.AddOrUpdateUserSetting(domain, Common.HomeStorageServiceString, StorageConfig, "service_storage");
             return r;
@@ -75,7 +74,7 @@ namespace Reseller
                 return Fail(r, FAILED_REASON.INVALID_TOKEN);
 
             DateTime before = FilterExpireDate ? DateTime.Parse(BeforeExpireDate) : DateTime.MaxValue;
-            DataTable dt = Query(@"SELECT s.*, u.""EmailLowerCase"", u.""FirstName"", u.""LastName"" FROM dbo.""xaf_ResellerSale"" s
+            DataTable dt = DB.Query(@"SELECT s.*, u.""EmailLowerCase"", u.""FirstName"", u.""LastName"" FROM dbo.""xaf_ResellerSale"" s
                 LEFT JOIN dbo.""xaf_Users"" u ON u.""DomainId"" = s.""SellToId"" AND u.""IsRootAdmin""
                 WHERE s.""SellById"" = @p0 AND (NOT @p1 OR s.""IsActive"" = @p2) AND (NOT @p3 OR s.""ExpireDate"" < @p4)
                 ORDER BY s.""CreateDate""", company, FilterActive, Active, FilterExpireDate, before);
@@ -184,7 +183,7 @@ namespace Reseller
                 return r;
             List<object> args = new List<object> { CompanyFromToken(), domain };
             args.AddRange(Values);
-            r.Success = Execute(@"UPDATE dbo.""xaf_ResellerSale"" SET " + Set + @" WHERE ""SellById"" = @p0 AND ""SellToId"" = @p1", args.ToArray()) > 0;
+            r.Success = DB.Execute(@"UPDATE dbo.""xaf_ResellerSale"" SET " + Set + @" WHERE ""SellById"" = @p0 AND ""SellToId"" = @p1", args.ToArray()) > 0;
             return r;
         }
 
@@ -199,7 +198,7 @@ namespace Reseller
                 return false;
             }
             Domain = TenantDomain(Email);
-            if (Domain == Guid.Empty || Scalar(@"SELECT 1 FROM dbo.""xaf_ResellerSale"" WHERE ""SellById"" = @p0 AND ""SellToId"" = @p1", company, Domain) == null)
+            if (Domain == Guid.Empty || DB.Scalar(@"SELECT 1 FROM dbo.""xaf_ResellerSale"" WHERE ""SellById"" = @p0 AND ""SellToId"" = @p1", company, Domain) == null)
             {
                 Fail(r, FAILED_REASON.USER_NOT_FOUND);
                 return false;
@@ -224,50 +223,6 @@ namespace Reseller
             r.Success = false;
             r.Reason = Reason.ToString("f");
             return r;
-        }
-
-        static NpgsqlCommand Command(NpgsqlConnection conn, string sql, object[] values)
-        {
-            NpgsqlCommand cmd = new NpgsqlCommand(sql, conn);
-            for (int i = 0; i < values.Length; i++)
-                cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
-            return cmd;
-        }
-
-        static NpgsqlConnection Open()
-        {
-            NpgsqlConnection conn = new NpgsqlConnection(ConfigurationManager.ConnectionStrings["user"].ConnectionString);
-            conn.Open();
-            return conn;
-        }
-
-        static int Execute(string sql, params object[] values)
-        {
-            using (NpgsqlConnection conn = Open())
-            using (NpgsqlCommand cmd = Command(conn, sql, values))
-                return cmd.ExecuteNonQuery();
-        }
-
-        static object Scalar(string sql, params object[] values)
-        {
-            using (NpgsqlConnection conn = Open())
-            using (NpgsqlCommand cmd = Command(conn, sql, values))
-            {
-                object o = cmd.ExecuteScalar();
-                return o == DBNull.Value ? null : o;
-            }
-        }
-
-        static DataTable Query(string sql, params object[] values)
-        {
-            using (NpgsqlConnection conn = Open())
-            using (NpgsqlCommand cmd = Command(conn, sql, values))
-            using (NpgsqlDataAdapter adapter = new NpgsqlDataAdapter(cmd))
-            {
-                DataTable dt = new DataTable();
-                adapter.Fill(dt);
-                return dt;
-            }
         }
     }
 }
