@@ -48,14 +48,9 @@ namespace Enterprise.Tests
 
         static string Send(string method, string path, string descriptor = null, params string[] headers)
         {
-            var request = (HttpWebRequest)WebRequest.Create(App + path);
-            request.Method = method;
-            request.Headers["x-glad-storeconfig"] = descriptor ?? Descriptor;
-            for (int i = 0; i < headers.Length; i += 2) request.Headers[headers[i]] = headers[i + 1];
-            if (method == "PUT") request.ContentLength = 0;
-            using (var response = request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
-                return reader.ReadToEnd();
+            var reply = Raw(method, App + path, descriptor ?? Descriptor, null, headers);
+            Assert.Equal(HttpStatusCode.OK, reply.status);
+            return reply.body;
         }
 
         static XElement Xml(string method, string path, params string[] headers) { return XElement.Parse(Send(method, path, null, headers)); }
