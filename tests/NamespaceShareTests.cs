@@ -38,15 +38,15 @@ namespace Enterprise.Tests
             return token;
         }
 
-        /// <summary>An upload through 019's proxied PUT handler, which tells the domain of the change.</summary>
-        static void PutUpload(string token, string path, string text)
+        /// <summary>An upload through a proxied PUT handler (019's, which tells the domain of the change, unless another is given).</summary>
+        static HttpStatusCode PutUpload(string token, string path, string text, string handler = "http://localhost/namespace/proxiedputupload.up")
         {
             using (var http = new System.Net.Http.HttpClient())
             {
-                var put = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Put, "http://localhost/namespace/proxiedputupload.up") { Content = new System.Net.Http.StringContent(text) };
+                var put = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Put, handler) { Content = new System.Net.Http.StringContent(text) };
                 put.Headers.Add("x-glad-altpath", path);
                 put.Headers.Add("x-glad-token", token);
-                Assert.Equal(HttpStatusCode.OK, http.SendAsync(put).Result.StatusCode);
+                return http.SendAsync(put).Result.StatusCode;
             }
         }
 
@@ -89,6 +89,16 @@ namespace Enterprise.Tests
             Assert.Equal("true", Field(Post("setfolderpermission", "SetFolderPermission", token, "Path", "/Team/ro", "Permission", perm), "Success"));
             Assert.Equal(perm, Field(Post("getfolderpermission", "GetFolderPermission", token, "Path", "Team/ro/deeper"), "Context"));
             Assert.Equal(FAILED_REASON.ACCESS_DENIED_WRITE.ToString(), Client(subToken).Storage_MkDir("Team/ro/x").Reason);
+            // The proxied uploads (the namespace's PUT and form post, /storage's PUT) are refused too.
+            Assert.Equal(HttpStatusCode.Unauthorized, PutUpload(subToken, "Team/ro/p.txt", "no"));
+            Assert.Equal(HttpStatusCode.Unauthorized, PutUpload(subToken, "Team/ro/s.txt", "no", "http://localhost/storage/proxiedupload.up"));
+            var form = new System.Net.Http.MultipartFormDataContent();
+            form.Add(new System.Net.Http.StringContent(subToken), "x_glad_token");
+            form.Add(new System.Net.Http.StringContent("Team/ro/q.txt"), "x_glad_altpath");
+            form.Add(new System.Net.Http.StringContent("no"), "file", "q.txt");
+            using (var http = new System.Net.Http.HttpClient())
+                Assert.Equal(HttpStatusCode.Unauthorized, http.PostAsync("http://localhost/namespace/proxiedpostupload.up", form).Result.StatusCode);
+            Assert.Empty(Client(token).Storage_Dir("Documents/ro", null, 0, false).Contents);
             Assert.Equal("false", Field(Post("getfolderacl", "GetFolderAcl", subToken, "Path", "Team/ro/x"), "CanWrite"));
             uint flag = uint.Parse(Field(Post("getfolderpermflag", "GetFolderPermFlag", subToken, "Path", "Team/ro"), "Perm"));
             Assert.Equal(FileItemPermFlag.GLAD_PERM_READ, flag & (FileItemPermFlag.GLAD_PERM_READ | FileItemPermFlag.GLAD_PERM_WRITE));
@@ -107,6 +117,7 @@ namespace Enterprise.Tests
             Assert.True(ClusterSettings.AddOrUpdateUserSetting(domain, "grp1", "Writers\n" + subId + ",Bo", "group"));
             Post("onreceivedomainchange", "OnReceiveDomainChange", token, "DomainIds", domain.ToString());
             Assert.Equal("Writers", Field(Post("getgroupsforuser", "GetGroupsForUser", subToken, "UserId", subId.ToString()), "Name"));
+            Assert.Equal("Writers", Field(Post("gettallanorgroupbyid", "GetTallanorGroupById", subToken, "GroupId", "grp1"), "GroupName"));
 
             Assert.Equal("true", Field(Post("setfolderpermission", "SetFolderPermission", token, "Path", "Team", "Permission", subId + ",true,true,false,false"), "Success"));
             Assert.Equal("true", Field(Post("setfolderpermission", "SetFolderPermission", token, "Path", "Team/w", "Permission", "grp1,true,true,true,true"), "Success"));
@@ -145,9 +156,15 @@ namespace Enterprise.Tests
             UserMgmtLib admin;
             string email;
             string token = NewHomeUser(out admin, out email);
-            PutUpload(token, "Documents/log.txt", "logged");
+            Assert.Equal(HttpStatusCode.OK, PutUpload(token, "Documents/log.txt", "logged"));
             string log = Field(Post("loadchangelog", "LoadChangeLog", token, "LogName", DateTime.Now.ToString("yyyy_MM_dd_HH")), "Context");
             Assert.Contains("\tupdate\tDocuments/log.txt", log);
+
+            // A share change drops every cached user; the lines still pending are written first.
+            Assert.True(Client(token).Storage_MkDir("Documents/before-share").Success);
+            Assert.Equal("true", Field(Post("addshare", "AddShare", token, "Name", "Log", "PathLocation", "Documents"), "Success"));
+            log = Field(Post("loadchangelog", "LoadChangeLog", token, "LogName", DateTime.Now.ToString("yyyy_MM_dd_HH")), "Context");
+            Assert.Contains("\tDocuments/before-share", log);
         }
 
         [Fact]
@@ -188,7 +205,15 @@ namespace Enterprise.Tests
         public void D12_PaymentAnswersUnpaid()
         {
             Assert.Equal(FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE.ToString(), Field(Post("isprofileactive", "IsProfileActive", null, "Profile", "P-1"), "Reason"));
-            Assert.Equal("false", Field(Post("getgceprice", "GetGCEPrice", null, "Ver", "1"), "Success"));
+            // The billing layer's own answers are passed on (the stand-in declines each).
+            Assert.Equal(GladEntProfile.GetGCEPrice().Reason, Field(Post("getgceprice", "GetGCEPrice", null, "Ver", "1"), "Reason"));
+            Assert.Equal(GladEntProfile.IncreaseRecurringAmount("P-1", 1, 2), Field(Post("increaserecurringamount", "IncreaseRecurringAmount", null,
+                "ProfileId", "P-1", "RecurringAmountChange", "2", "OptAmount", "1"), "Reason"));
+            string[] card = { "NameOnCard", "Ada", "Email", "a@x", "Street", "1 Main", "State", "CA", "City", "C", "Zip", "1", "PhoneNo", "1", "Country", "US",
+                "CardNo", "4111111111111111", "Cvv2", "123", "ExpDate", "1230" };
+            Assert.Equal(GladEntProfile.CreateGCERecurringProfile("Ada", "a@x", "1 Main", "CA", "C", "1", "1", "US", "4111111111111111", "123", "1230", 1, 2).Reason,
+                Field(Post("creategcerecurringprofile", "CreateGCERecurringProfile", null, card.Concat(new[] { "OptAmount", "1", "RecurringAmount", "2" }).ToArray()), "Reason"));
+            Assert.Equal(GladEntProfile.GetGCEPrice().Reason, Field(Post("createentrecurringprofile", "CreateEntRecurringProfile", null, card.Concat(new[] { "TryDays", "14" }).ToArray()), "Reason"));
         }
     }
 }

@@ -122,6 +122,9 @@ namespace Enterprise.Tests
             Assert.Equal("Documents", Field(Post("getticketinfo", "GetTicketInfo", null, "Ticket", ticket), "Context"));
             string again = Field(Post("getlogintokenfromticket", "GetLoginTokenFromTicket", null, "Ticket", ticket), "Cookie");
             Assert.True(Client(again).Storage_Dir("Documents", null, 0, false).Success);
+
+            var wc = new WebClient { Headers = { ["x-glad-token"] = again, ["Content-Type"] = "application/xml; charset=utf-8" } };
+            Assert.Contains("\"Success\":true", wc.UploadString(NS + "jsonlogout", new XElement(T + "JsonLogout").ToString()));
         }
 
         [Fact]

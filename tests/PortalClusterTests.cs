@@ -383,6 +383,7 @@ namespace Enterprise.Tests
 
             Assert.True(lib.ChangePlan(email, 9, 4000).Success);
             Assert.Equal(9, Sale(lib, email).UserPlan);
+            Assert.Equal(4000, DB.xaf_get_quota_by_user(domain).Quota);
             Assert.True(lib.AddAccountInfo(email, new List<NamedValue> { new NamedValue { Name = "PaypalProfileId", Value = "P-1" } }).Success);
             MetaResult info = lib.GetAccountInfo(email);
             Assert.True(info.Success, info.Reason);

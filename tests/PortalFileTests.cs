@@ -113,6 +113,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "alpha", "beta" }, user.GladDBFileTags.GetFileTags(owner, f).ConvertAll(t => t.Tag).ToArray());
             Click("File.aspx?f=" + f, token, "SaveEdit", new Dictionary<string, string> { { "NewTag", "" } });
             Assert.Empty(user.GladDBFileTags.GetFileTags(owner, f));
+            Assert.Contains("Illegal characters detected", Click("File.aspx?f=" + f, token, "SaveEdit", new Dictionary<string, string> { { "NewTag", "(a)" } }));
         }
 
         [Fact]
@@ -131,6 +132,7 @@ namespace Enterprise.Tests
             string html = Send(page, "");
             Assert.Contains(">Plan</span>", html);
             Assert.Contains(">" + email + "</span>", html);
+            Assert.Contains(">Tallanor Cloud Enterprise</span>", html);      // the product's name for an unbranded owner
             Assert.Contains("/storage/download.dn?f=Documents%2fplan.txt", html);
             user.ClusterSettings.AddOrUpdateUserSetting(share, friend.ToLower(), "true", "share_perm_ex");
             Assert.DoesNotContain("download.dn", Send(page, ""));
@@ -176,6 +178,11 @@ namespace Enterprise.Tests
             Click(page, token, "RestoreVer", new Dictionary<string, string> { { "VersionUrl", "Documents/" + vers[1].OrigKey.Replace('#', '|') } });
             Assert.Equal("text", new WebClient { Headers = { ["x-glad-token"] = token } }.DownloadString(NS + "file/" + f));
             Assert.Equal(3, Client(token).Storage_GetVersionList(f).VersionList.Count);
+
+            // A version that is not there is refused, and the file is not kept as one more.
+            string failed = Click(page, token, "RestoreVer", new Dictionary<string, string> { { "VersionUrl", "Documents/c.txt@m|9^" + Guid.NewGuid() } });
+            Assert.Contains("Failed to restore: FILE_NOT_EXIST", failed);
+            Assert.Equal(3, Client(token).Storage_GetVersionList(f).VersionList.Count);
         }
 
         [Fact]
@@ -184,11 +191,15 @@ namespace Enterprise.Tests
             string token;
             string f = HomeFile(out token);
             Guid owner = Client(token).Storage_ResolveFile(f).UserId;
+            Assert.Equal(HttpStatusCode.Found, FormUpload(token, "Documents/other.txt", "1234567").StatusCode);
             user.GladDBFileTags.AddOrUpdateFileTags(Guid.Empty, owner, "Documents/other.txt", new[] { "budget2027" });
             Assert.Contains("File.aspx?f=Documents%2fc.txt", Send("TFFileSearch.aspx?f=c.tx", token));
             string html = Send("TFFileSearch.aspx?f=budget", token);
             Assert.Contains("File.aspx?f=Documents%2fother.txt", html);
             Assert.DoesNotContain("c.txt", html);
+            string hit = Regex.Match(html, "<div class=\"SResult\".*?</div>", RegexOptions.Singleline).Value;    // the tag hit with its size and date
+            Assert.Contains("7 Bytes", hit);
+            Assert.Contains(DateTime.Now.Year.ToString(), hit);
         }
 
         /// <summary>A tenant's share of Path to each of Friends; the share's id.</summary>
@@ -228,13 +239,19 @@ namespace Enterprise.Tests
             string path = "Documents/" + Guid.NewGuid() + ".txt", kept = UserMgmtTests.NewEmail("kept"), gone = UserMgmtTests.NewEmail("gone");
             Guid share = Share(token, path, kept, gone);
             user.ClusterSettings.AddOrUpdateSetting("link" + share, path + "\n" + owner, "public_url");
+            // A file request of the owner: the ticket, and the owner's record of it under the folder's hash.
+            string asked = UserMgmtTests.NewEmail("asked"), request = "req" + share;
+            user.ClusterSettings.AddOrUpdateSetting(request, owner + "\n" + user.GladUserMgr.GetUserObject(owner).DomainId + "\nDocuments/In\nx\nIn", "reqfile_ticket");
+            user.ClusterSettings.AddOrUpdateUserSetting(owner, request, asked + "\nDocuments/In\n10\n" + DateTime.UtcNow.AddDays(2).ToString("s"), "reqfile_" + "Documents/In".GetHashCode());
             string html = Send("ShareReportPage.aspx", token);
             var selected = new Dictionary<string, string>();
-            foreach (string who in new[] { gone, "Everyone" })
+            foreach (string who in new[] { gone, "Everyone", asked })
                 selected[HttpUtility.HtmlDecode(Regex.Match(html, "name=\"(su_[^\"]*;" + Regex.Escape(who) + ";[^\"]*)\"").Groups[1].Value)] = "on";
             Click("ShareReportPage.aspx", token, "DelSelected", selected);
             Assert.Equal(new[] { kept }, user.DB.xaf_peer_enum_share_acl_by_share(share).ConvertAll(a => a.UserEmail).ToArray());
             Assert.Null(user.ClusterSettings.GetSingleSetting("link" + share, "public_url"));
+            Assert.Null(user.ClusterSettings.GetSingleSetting(request, "reqfile_ticket"));
+            Assert.Empty(user.ClusterSettings.GetUserSettings(owner, "reqfile_" + "Documents/In".GetHashCode()));
         }
 
         [Fact]

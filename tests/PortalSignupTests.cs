@@ -262,8 +262,7 @@ namespace Enterprise.Tests
             UserMgmtLib lib = UserMgmtTests.NewTenant(out email);
             domain = DB.xaf_get_user_by_name(email).DomainId;
             var jar = new CookieContainer();
-            jar.Add(new Uri(Portal), new Cookie("y-glad-token", lib.x_glad_token, "/"));
-            Assert.Equal(HttpStatusCode.OK, Send("NotifyPage.aspx", jar).Status);    // makes the session
+            jar.Add(new Uri(Portal), new Cookie("y-glad-token", lib.x_glad_token, "/"));    // the first page makes the session
             return jar;
         }
 

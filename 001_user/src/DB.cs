@@ -300,12 +300,12 @@ namespace user
                 VALUES (@p5, @p0, @p1, @p2, @p3, @p4)", UserGuid, Name, Value, Tag, now, Guid.NewGuid());
         }
 
-        /// <summary>Deletes the user's values under Tag; "*" (or null) as Name or Value matches any.</summary>
+        /// <summary>Deletes the user's values under Tag; "*" (or null) as Name, or "*", "" or null as Value, matches any.</summary>
         public static int xaf_delete_named_value(Guid UserGuid, string Name, string Tag, string Value)
         {
             string sql = @"DELETE FROM dbo.""xaf_NamedValues"" WHERE ""UserGuid"" = @p0 AND ""Tag"" = @p1";
             if (Name != null && Name != "*") sql += @" AND ""Name"" = @p2";
-            if (Value != null && Value != "*") sql += @" AND ""Value"" = @p3";
+            if (!string.IsNullOrEmpty(Value) && Value != "*") sql += @" AND ""Value"" = @p3";
             return Execute(sql, UserGuid, Tag, Name, Value);
         }
         #endregion

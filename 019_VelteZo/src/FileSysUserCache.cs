@@ -277,7 +277,8 @@ namespace VelteZo
 
         /// <summary>
         /// The cached user, else the user (or domain entry) loaded from the user store; null for
-        /// an id neither knows.
+        /// an id neither knows. A copy older than a configuration change of the user or its domain
+        /// (GladCloudDomain.OnTeamConfigureChanged) is loaded anew.
         /// </summary>
         public static FileSysUser GetFileSysUserObject(Guid UserId)
         {
@@ -285,15 +286,17 @@ namespace VelteZo
                 return null;
             FileSysUser u;
             lock (CACHE_LOCK)
+                m_Users.TryGetValue(UserId, out u);
+            if (u != null && !ConfigChanged(u))
             {
-                if (m_Users.TryGetValue(UserId, out u))
-                {
-                    u.m_LastAccessTime = DateTime.Now;
-                    return u;
-                }
+                u.m_LastAccessTime = DateTime.Now;
+                return u;
             }
+            if (u != null)
+                Invalidate(UserId);
             u = new FileSysUser();
             u.UserId = UserId;
+            u.ConfigChangeVer = DateTime.UtcNow.Ticks;
             user.SingleUser su = GladUserMgr.GetUserObject(UserId);
             if (su != null)
             {
@@ -324,6 +327,18 @@ namespace VelteZo
                 m_Users[UserId] = u;
             }
             return u;
+        }
+
+        /// <summary>Whether the user's or its domain's TeamConfigChanged stamp is newer than the copy.</summary>
+        static bool ConfigChanged(FileSysUser u)
+        {
+            foreach (Guid id in new[] { u.UserId, u.DomainId })
+            {
+                long stamp;
+                if (long.TryParse(user.ClusterSettings.GetSingleUserSetting(id, "TeamConfigChanged", "sys"), out stamp) && stamp > u.ConfigChangeVer)
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>
@@ -498,6 +513,11 @@ namespace VelteZo
                 ur.Reason = user.FAILED_REASON.STORAGE_CONFIG_NOT_COMPLETED.ToString("f");
                 return null;
             }
+            if (!fsd.CanWrite)
+            {
+                ur.Reason = user.FAILED_REASON.ACCESS_DENIED_WRITE.ToString("f");
+                return null;
+            }
             WcfClientLibStorage client = new WcfClientLibStorage(Token, fsd.ResolvedGsd.RawXml, fsd.ResolvedDomainId);
             client.x_glad_homeconfig = fsd.ResolvedGsdHome.RawXml;
             client.x_glad_size = (Context.Items["x-glad-size"] as string) ?? Context.Request.Headers["x-glad-size"] ?? TotalSize.ToString();
@@ -629,15 +649,35 @@ namespace VelteZo
 
         /// <summary>
         /// Forgets the cached user (all users when Guid.Empty), so the next call loads it anew.
+        /// The change-log lines and notices the forgotten copies hold are written and sent.
         /// </summary>
         public static void Invalidate(Guid UserId)
         {
+            List<FileSysUser> dropped = new List<FileSysUser>();
             lock (CACHE_LOCK)
             {
+                FileSysUser u;
+                if (UserId == Guid.Empty)
+                    dropped.AddRange(m_Users.Values);
+                else if (m_Users.TryGetValue(UserId, out u))
+                    dropped.Add(u);
                 if (UserId == Guid.Empty)
                     m_Users.Clear();
                 else
                     m_Users.Remove(UserId);
+            }
+            foreach (FileSysUser u in dropped)
+            {
+                if (u.m_ChangeManager == null)
+                    continue;
+                try
+                {
+                    u.m_ChangeManager.WriteChangeLog();
+                    u.m_ChangeManager.SendNotification();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
     }

@@ -189,7 +189,19 @@ namespace VelteZo
             {
                 foreach (NamedValue nv in ClusterSettings.GetUserSettings(caller, "file_tags"))
                     if (found.Contents.Count < max && Array.Exists(nv.Value.Split('\n'), t => t.IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0))
-                        found.Contents.Add(new FileNode { Key = nv.Name });
+                    {
+                        FileSysObjectDescriptor fsd;
+                        FAILED_REASON reason;
+                        WcfClientLibStorage client = Storage(nv.Name, false, out fsd, out reason);
+                        BasicFileInfo bi = client == null ? null : client.Storage_GetBasicFileInfo(fsd.ResolvedPath);
+                        FileNode hit = new FileNode { Key = nv.Name };
+                        if (bi != null && bi.Success)
+                        {
+                            hit.Size = bi.Size;
+                            hit.LastModified = bi.LastModified;
+                        }
+                        found.Contents.Add(hit);
+                    }
                 return found;
             }
             Queue<string> folders = new Queue<string>();
@@ -541,7 +553,8 @@ namespace VelteZo
         [WebInvoke(UriTemplate = "jsonlogout", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml, ResponseFormat = WebMessageFormat.Json)]
         public Result JsonLogout()
         {
-            return UserMgmt().User_UserLogout();
+            Result r = UserMgmt().User_UserLogout();
+            return new Result { Success = r.Success, Reason = r.Reason, Context = r.Context };
         }
 
         /// <summary>
@@ -717,7 +730,7 @@ namespace VelteZo
             FileSysGroup g = domain == null || domain.m_GroupMgr == null ? null : domain.m_GroupMgr.GetGroupById(GroupId);
             if (g == null)
                 return Fail<TallanorGroupResult>(FAILED_REASON.NOT_FOUND);
-            return new TallanorGroupResult { Success = true, Group = g };
+            return new TallanorGroupResult { Success = true, Group = new TallanorGroup { GroupName = g.GroupName, GroupId = g.GroupId, Users = g.Users, Sid = g.Sid } };
         }
 
         /// <summary>
@@ -1264,6 +1277,9 @@ namespace VelteZo
             if (client == null)
                 return Fail<Result>(reason);
             string from = StoredVersion(fsd.ResolvedPath.Substring(0, fsd.ResolvedPath.LastIndexOf('/') + 1) + version);
+            BasicFileInfo source = client.Storage_GetBasicFileInfo(from);
+            if (source == null || !source.Success || !source.FileExist)
+                return Fail<Result>(FAILED_REASON.FILE_NOT_EXIST);
             KeepVersion(client, fsd);
             Result r = client.Storage_MoveFile(from, fsd.ResolvedPath, true);
             if (r.Success)
@@ -1322,31 +1338,41 @@ namespace VelteZo
             return new Result { Success = active, Reason = active ? null : FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE.ToString("f") };
         }
 
+        /// <summary>
+        /// The Enterprise licence's recurring profile: billed yearly from the end of the trial at
+        /// the price list's per-user and support price, with the portal's 0.01 card check now.
+        /// </summary>
         [WebInvoke(UriTemplate = "createentrecurringprofile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result CreateEntRecurringProfile(string NameOnCard, string Email, string Street, string State, string City, string Zip, string PhoneNo, string Country,
             string CardNo, string Cvv2, string ExpDate, int TryDays)
         {
-            return Fail<Result>(FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE);
+            GCEPlanResult price = GladEntProfile.GetGCEPrice();
+            if (!price.Success)
+                return new Result { Success = false, Reason = price.Reason };
+            string profileId;
+            string msg = GladPayProfileMgr.CreateTallanorCloudProfile(NameOnCard, Email, Street, State, City, Zip, PhoneNo, Country, CardNo, Cvv2, ExpDate,
+                DateTime.Now.AddDays(TryDays).ToString("MMddyyyy"), "YEAR", 0.01, price.UserPrice + price.SupportPrice, out profileId, null);
+            return new Result { Success = string.IsNullOrEmpty(msg), Reason = msg, Context = profileId };
         }
 
         [WebInvoke(UriTemplate = "creategcerecurringprofile", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result CreateGCERecurringProfile(string NameOnCard, string Email, string Street, string State, string City, string Zip, string PhoneNo, string Country,
             string CardNo, string Cvv2, string ExpDate, double OptAmount, double RecurringAmount)
         {
-            return Fail<Result>(FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE);
+            return GladEntProfile.CreateGCERecurringProfile(NameOnCard, Email, Street, State, City, Zip, PhoneNo, Country, CardNo, Cvv2, ExpDate, OptAmount, RecurringAmount);
         }
 
         [WebInvoke(UriTemplate = "increaserecurringamount", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public Result IncreaseRecurringAmount(string ProfileId, double RecurringAmountChange, double OptAmount)
         {
-            return Fail<Result>(FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE);
+            string msg = GladEntProfile.IncreaseRecurringAmount(ProfileId, OptAmount, RecurringAmountChange);
+            return new Result { Success = string.IsNullOrEmpty(msg), Reason = msg };
         }
 
         [WebInvoke(UriTemplate = "getgceprice", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public GCEPlanResult GetGCEPrice(string Ver)
         {
-            // No price plan is had without the billing service.
-            return Fail<GCEPlanResult>(FAILED_REASON.PAYMENT_PROFILE_NOT_ACTIVE);
+            return GladEntProfile.GetGCEPrice();
         }
         #endregion
     }

@@ -157,7 +157,7 @@ namespace Reseller
             {
                 Guid domain = TenantDomain(Email);
                 ClusterSettings.AddOrUpdateUserSetting(domain, "UserPlan", UserPlan.ToString(), "acct_info");
-                ClusterSettings.AddOrUpdateUserSetting(domain, "StoragePlan", StoragePlan.ToString(), "acct_info");
+                DB.xaf_set_quota(domain, StoragePlan);    // as user management's setacctinfo keeps it
             }
             return r;
         }

@@ -3,8 +3,8 @@
 <asp:Content ID="Main" ContentPlaceHolderID="MainContent" runat="server">
     <asp:Localize ID="LocFilIsLocByOBJFroLOC" runat="server" />
     <asp:Localize ID="LocFaiToRel" runat="server" />
-    <asp:Localize ID="LocFaiToRes" runat="server" />
-    <asp:Localize ID="LocIllChaDet" runat="server" />
+    <asp:Localize ID="LocFaiToRes" runat="server" Text="Failed to resolve" />
+    <asp:Localize ID="LocIllChaDet" runat="server" Text="Illegal characters detected" />
     <asp:Localize ID="LocFaiToRetFilInf" runat="server" />
     <asp:Localize ID="LocMulMatChuFou" runat="server" />
     <asp:Localize ID="LocNoMatChuFou" runat="server" />

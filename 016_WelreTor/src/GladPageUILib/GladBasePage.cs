@@ -9,7 +9,7 @@ namespace GladPageUILib
     /// <summary>
     /// Page base of the portal. The session is the y-glad-state cookie (Base64 of "key\tvalue" lines,
     /// as MasterBase keeps it); the sign-in is the identity token in cookie y-glad-token, whose user
-    /// fills the session's identity on first use (InitFromCookie).
+    /// fills the session's identity on first use (GetSessionObject, InitFromCookie).
     /// </summary>
     public class GladBasePage : Page
     {
@@ -23,18 +23,23 @@ namespace GladPageUILib
                 return;
 
             m_Session = new Hashtable();
-            if (Request.Cookies["y-glad-state"] == null || string.IsNullOrEmpty(Request.Cookies["y-glad-state"].Value))
-                return;
-
-            byte[] data = Convert.FromBase64String(Request.Cookies["y-glad-state"].Value);
-            string text = Encoding.UTF8.GetString(data);
-            string[] lines = text.Split('\n');
-            for (int i = 0; i < lines.Length; i++)
+            if (Request.Cookies["y-glad-state"] != null && !string.IsNullOrEmpty(Request.Cookies["y-glad-state"].Value))
             {
-                string[] pair = lines[i].Split('\t');
-                if (pair.Length == 2)
-                    m_Session[pair[0]] = pair[1];
+                byte[] data = Convert.FromBase64String(Request.Cookies["y-glad-state"].Value);
+                string text = Encoding.UTF8.GetString(data);
+                string[] lines = text.Split('\n');
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    string[] pair = lines[i].Split('\t');
+                    if (pair.Length == 2)
+                        m_Session[pair[0]] = pair[1];
+                }
             }
+
+            // A state that is absent or belongs to another sign-in is made from the presented token.
+            string token = LoginToken;
+            if (!string.IsNullOrEmpty(token) && (m_Session["token"] as string != token || m_Session["userid"] == null))
+                InitFromCookie(token);
         }
 
         public string GetSessionValue(string name)
@@ -139,7 +144,7 @@ namespace GladPageUILib
             if (string.IsNullOrEmpty(token))
                 return false;
             if (GetSessionValue("token") != token || string.IsNullOrEmpty(SessionUserId))
-                return InitFromCookie(token);
+                return false;
 
             if (Timeout)
             {
