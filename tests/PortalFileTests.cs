@@ -113,7 +113,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "alpha", "beta" }, user.GladDBFileTags.GetFileTags(owner, f).ConvertAll(t => t.Tag).ToArray());
             Click("File.aspx?f=" + f, token, "SaveEdit", new Dictionary<string, string> { { "NewTag", "" } });
             Assert.Empty(user.GladDBFileTags.GetFileTags(owner, f));
-            Assert.Contains("Illegal characters detected", Click("File.aspx?f=" + f, token, "SaveEdit", new Dictionary<string, string> { { "NewTag", "(a)" } }));
+            Assert.Contains("ErrorMsg\">Illegal characters detected</span>", Click("File.aspx?f=" + f, token, "SaveEdit", new Dictionary<string, string> { { "NewTag", "(a)" } }));
         }
 
         [Fact]
@@ -181,7 +181,7 @@ namespace Enterprise.Tests
 
             // A version that is not there is refused, and the file is not kept as one more.
             string failed = Click(page, token, "RestoreVer", new Dictionary<string, string> { { "VersionUrl", "Documents/c.txt@m|9^" + Guid.NewGuid() } });
-            Assert.Contains("Failed to restore: FILE_NOT_EXIST", failed);
+            Assert.Contains("ErrorMsg\">Failed to restore: FILE_NOT_EXIST</span>", failed);
             Assert.Equal(3, Client(token).Storage_GetVersionList(f).VersionList.Count);
         }
 

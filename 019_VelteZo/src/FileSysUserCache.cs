@@ -661,10 +661,8 @@ namespace VelteZo
                     dropped.AddRange(m_Users.Values);
                 else if (m_Users.TryGetValue(UserId, out u))
                     dropped.Add(u);
-                if (UserId == Guid.Empty)
-                    m_Users.Clear();
-                else
-                    m_Users.Remove(UserId);
+                foreach (FileSysUser d in dropped)
+                    m_Users.Remove(d.UserId);
             }
             foreach (FileSysUser u in dropped)
             {

@@ -1,14 +1,16 @@
 <%@ Page Language="C#" MasterPageFile="~/WebAppPanel.master" Inherits="WelreTor.File" Title="File" %>
 <asp:Content ID="Head" ContentPlaceHolderID="HeadContent" runat="server"></asp:Content>
 <asp:Content ID="Main" ContentPlaceHolderID="MainContent" runat="server">
-    <asp:Localize ID="LocFilIsLocByOBJFroLOC" runat="server" />
-    <asp:Localize ID="LocFaiToRel" runat="server" />
-    <asp:Localize ID="LocFaiToRes" runat="server" Text="Failed to resolve" />
-    <asp:Localize ID="LocIllChaDet" runat="server" Text="Illegal characters detected" />
-    <asp:Localize ID="LocFaiToRetFilInf" runat="server" />
-    <asp:Localize ID="LocMulMatChuFou" runat="server" />
-    <asp:Localize ID="LocNoMatChuFou" runat="server" />
-    <asp:Localize ID="LocNoLarFilChuFou" runat="server" />
+    <div style="display:none">
+        <asp:Localize ID="LocFilIsLocByOBJFroLOC" runat="server" Text="File is locked by [$OBJECT] from [$LOCATION]" />
+        <asp:Localize ID="LocFaiToRel" runat="server" Text="Failed to relink" />
+        <asp:Localize ID="LocFaiToRes" runat="server" Text="Failed to resolve" />
+        <asp:Localize ID="LocIllChaDet" runat="server" Text="Illegal characters detected" />
+        <asp:Localize ID="LocFaiToRetFilInf" runat="server" Text="Failed to retrieve the file information" />
+        <asp:Localize ID="LocMulMatChuFou" runat="server" Text="Multiple matching chunks found" />
+        <asp:Localize ID="LocNoMatChuFou" runat="server" Text="No matching chunk found" />
+        <asp:Localize ID="LocNoLarFilChuFou" runat="server" Text="No large file chunk found" />
+    </div>
     <asp:Label ID="DisplayPath" runat="server" />
     <asp:Localize ID="Localize2" runat="server" />
     <asp:Label ID="SizeDisplay" runat="server" />

@@ -1,8 +1,10 @@
 <%@ Page Language="C#" MasterPageFile="~/WebAppPanel.master" Inherits="WelreTor.FileVersion" Title="FileVersion" %>
 <asp:Content ID="Head" ContentPlaceHolderID="HeadContent" runat="server"></asp:Content>
 <asp:Content ID="Main" ContentPlaceHolderID="MainContent" runat="server">
-    <asp:Localize ID="LocFaiToRes" runat="server" Text="Failed to restore" />
-    <asp:Localize ID="str_onfirmrestore" runat="server" />
+    <div style="display:none">
+        <asp:Localize ID="LocFaiToRes" runat="server" Text="Failed to restore" />
+        <asp:Localize ID="str_onfirmrestore" runat="server" />
+    </div>
     <asp:FileUpload ID="FileUpload1" runat="server" />
     <asp:Button ID="AddNewVersion" runat="server" OnClick="AddNewVersion_Click" />
     <asp:Localize ID="Localize2" runat="server" />

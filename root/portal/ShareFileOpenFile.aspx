@@ -1,8 +1,10 @@
 <%@ Page Language="C#" Inherits="WelreTor.ShareFileOpenFile" %>
 <html><body><form id="form1" runat="server">
-    <asp:Localize ID="LocGlaClo" runat="server" />
-    <asp:Localize ID="LocTri" runat="server" />
-    <asp:Localize ID="LocCen" runat="server" Text="Tallanor Cloud Enterprise" />
+    <div style="display:none">
+        <asp:Localize ID="LocGlaClo" runat="server" />
+        <asp:Localize ID="LocTri" runat="server" />
+        <asp:Localize ID="LocCen" runat="server" Text="Tallanor Cloud Enterprise" />
+    </div>
     <asp:Localize ID="Localize1" runat="server" />
     <asp:Label ID="LabelFileFolder" runat="server" />
     <asp:Localize ID="Localize2" runat="server" />
