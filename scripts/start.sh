@@ -110,11 +110,7 @@ if ! alive "$RUN/fastcgi.pid"; then
     # Each app domain watches its files through inotify, one instance per watcher: with every app
     # started, that passes the kernel's default limit of 128 per user and the last apps fail to
     # start. The host is restarted on a change anyway, so Mono's watcher is off.
-    # Mono's LDAP client (System.DirectoryServices on Novell.Directory.Ldap) may throw from its reader
-    # thread when a connection is closed, which would end the whole server: as under IIS, where that
-    # client has no such thread, the sites stay up (Mono's legacy policy for threads' exceptions).
-    sed 's#</configuration>#<legacyUnhandledExceptionPolicy enabled="1"/></configuration>#' /etc/mono/config >"$RUN/mono-config"
-    MONO_CONFIG="$RUN/mono-config" MONO_MANAGED_WATCHER=disabled nohup fastcgi-mono-server4 "/applications=$applications" "/socket=tcp:127.0.0.1:$FASTCGI_PORT" \
+    MONO_MANAGED_WATCHER=disabled nohup fastcgi-mono-server4 "/applications=$applications" "/socket=tcp:127.0.0.1:$FASTCGI_PORT" \
         "/logfile=$RUN/fastcgi.log" /loglevels=Standard </dev/null >>"$RUN/fastcgi.out" 2>&1 &
     echo $! >"$RUN/fastcgi.pid"
 fi

@@ -185,15 +185,15 @@ namespace Enterprise.Tests
             Assert.True(tenant.User_PutMeta(null, Common.HomeStorageServiceString, home.toXml(), "service_storage").Success);
             var jar = new CookieContainer();
             jar.Add(new Uri(Portal), new Cookie("y-glad-token", tenant.x_glad_token, "/"));
-            WcfClientLibStorage ns = NamespaceTests.Client(tenant.x_glad_token);
-            Assert.False(ns.Storage_Dir("", null, 0, false).Success);     // the namespace holds the tenant with the old keys
+            // The namespace holds the tenant, with its old storage.
+            Assert.Equal("true", NamespaceTests.Field(NamespaceTests.Post("getfolderacl", "GetFolderAcl", tenant.x_glad_token, "Path", ""), "Success"));
             Form f = Send(page, jar);
             f = steps(Send(page, jar, f, "BtnTestConnection", keys), jar);
             Assert.EndsWith("/portal/MyAccountPage.aspx", f.Location);
             var saved = new VelteZoDescriptor();
             saved.fromXml(tenant.User_GetMeta(null, Common.HomeStorageServiceString, "service_storage").MetaList[0].Value);
             Assert.Equal(home.Endpoint, saved.Endpoint);
-            DirResult dr = ns.Storage_Dir("", null, 0, false);
+            DirResult dr = NamespaceTests.Client(tenant.x_glad_token).Storage_Dir("", null, 0, false);
             Assert.True(dr.Success, dr.Reason);                             // and takes the saved storage at once
             return saved;
         }

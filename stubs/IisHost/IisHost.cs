@@ -195,6 +195,17 @@ namespace IisHost
 
         public object Invoke(object instance, object[] inputs, out object[] outputs)
         {
+            // Mono's answer to a call that threw can leave an abort pending on the pool thread, which
+            // then aborts the next call run there; under IIS one request never ends another.
+            try
+            {
+                if ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) != 0)
+                    System.Threading.Thread.ResetAbort();
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                System.Threading.Thread.ResetAbort();
+            }
             HttpContext saved = HttpContext.Current;
             HttpContext context = RequestHttpContext();
             string contentType = null;
