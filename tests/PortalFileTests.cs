@@ -213,13 +213,21 @@ namespace Enterprise.Tests
             return share;
         }
 
-        [Fact]
-        public void G4_ShareReportDeletesOneAclThenTheShare()
+        /// <summary>A new tenant with home storage: its token, and its user as the shares' owner.</summary>
+        static string Owner(out Guid owner)
         {
             UserMgmtLib admin;
             string email;
             string token = NewHomeUser(out admin, out email);
-            Guid owner = user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid;
+            owner = user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid;
+            return token;
+        }
+
+        [Fact]
+        public void G4_ShareReportDeletesOneAclThenTheShare()
+        {
+            Guid owner;
+            string token = Owner(out owner);
             string friend = UserMgmtTests.NewEmail("friend");
             Guid share = Share(token, "Documents/plan.txt", friend);
             Assert.Contains(friend, Send("ShareReportPage.aspx", token));
@@ -232,10 +240,8 @@ namespace Enterprise.Tests
         [Fact]
         public void G4_ShareReportDeletesTheSelected()
         {
-            UserMgmtLib admin;
-            string email;
-            string token = NewHomeUser(out admin, out email);
-            Guid owner = user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid;
+            Guid owner;
+            string token = Owner(out owner);
             string path = "Documents/" + Guid.NewGuid() + ".txt", kept = UserMgmtTests.NewEmail("kept"), gone = UserMgmtTests.NewEmail("gone");
             Guid share = Share(token, path, kept, gone);
             user.ClusterSettings.AddOrUpdateSetting("link" + share, path + "\n" + owner, "public_url");
@@ -257,10 +263,8 @@ namespace Enterprise.Tests
         [Fact]
         public void G4_ShareReportCsvQuotesAndLinkExpiry()
         {
-            UserMgmtLib admin;
-            string email;
-            string token = NewHomeUser(out admin, out email);
-            Guid owner = user.AccessTicket.GetUserGuidByIdentityTicket(token).Guid;
+            Guid owner;
+            string token = Owner(out owner);
             string friend = UserMgmtTests.NewEmail("friend");
             Share(token, "Documents/say \"hi\".txt", friend);
             user.ClusterSettings.AddOrUpdateSetting("link" + owner, "Documents/c.txt\n" + owner, "public_url");

@@ -332,7 +332,7 @@ namespace VelteZo
         /// <summary>Whether the user's or its domain's TeamConfigChanged stamp is newer than the copy.</summary>
         static bool ConfigChanged(FileSysUser u)
         {
-            foreach (Guid id in new[] { u.UserId, u.DomainId })
+            foreach (Guid id in u.IsDomainEntry ? new[] { u.UserId } : new[] { u.UserId, u.DomainId })
             {
                 long stamp;
                 if (long.TryParse(user.ClusterSettings.GetSingleUserSetting(id, "TeamConfigChanged", "sys"), out stamp) && stamp > u.ConfigChangeVer)
