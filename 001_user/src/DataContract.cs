@@ -395,6 +395,12 @@ namespace user
         /// </summary>
         Dictionary<string, int> _SuffixMap = new Dictionary<string, int>();
 
+        [OnDeserializing]
+        private void InitSuffixMapOnDeserializing(StreamingContext context)
+        {
+            _SuffixMap = new Dictionary<string, int>();
+        }
+
         public void AddSuffix(string s)
         {
             // The double negation reduces to String.IsNullOrEmpty(s), so only a null or empty
