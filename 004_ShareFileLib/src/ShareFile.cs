@@ -157,8 +157,13 @@ namespace ShareFileLib
             dirResult.Contents = new List<FileNode>();
 
             string value = HttpGetString( uri );
-            // HttpGetString returns null on a WebException. A null value makes the StringReader
-            // constructor throw here, and this method has no catch.
+            // HttpGetString returns null on a WebException. A null value is reported as a failed
+            // listing.
+            if( value == null )
+            {
+                dirResult.Success = false;
+                return dirResult;
+            }
             XmlTextReader rdr = new XmlTextReader( new StringReader( value ) );
 
             bool done = false;
