@@ -159,8 +159,8 @@ namespace VelteZo
         }
 
         /// <summary>
-        /// Stores the entry under both its token and the username. Hashtable.Add throws
-        /// ArgumentException if either key is already present.
+        /// Stores the entry under both its token and the username. An entry already present
+        /// under either key is replaced.
         /// </summary>
         public static void CacheLoginToken(String token, string username, user.StorageInfo info)
         {
@@ -170,13 +170,14 @@ namespace VelteZo
 
             lock (ActiveTokens)
             {
-                ActiveTokens.Add(info.Token, info);
-                ActiveTokens.Add(username, info);
+                ActiveTokens[info.Token] = info;
+                ActiveTokens[username] = info;
                 // The cleanup thread is started lazily on the first insert. The null check sits
                 // inside the lock so that only one thread is ever created.
                 if (oThread == null)
                 {
                     oThread = new Thread(new ThreadStart(CleanupThread));
+                    oThread.IsBackground = true;
                     oThread.Start();
                 }
             }
@@ -191,7 +192,7 @@ namespace VelteZo
             user.StorageInfo info = GetInfoByToken(token);
             if (info == null)
                 return;
-            String storageusername = info.storageusername;
+            String storageusername = info.username;
             string ipaddr = info.ipaddr;
             lock (ActiveTokens)
             {
