@@ -216,9 +216,9 @@ namespace VelteZo
 
                     textWriter.WriteElementString("Active", Active ? TRUE : FALSE);
                     textWriter.WriteElementString("FilterExpireDate", FilterExpireDate ? TRUE : FALSE);
-                    // DateTime.ToString() uses the current culture's format, so the text sent
-                    // depends on the machine's culture settings.
-                    textWriter.WriteElementString("BeforeExpireDate", BeforeExpireDate.ToString());
+                    // The date is written in XML dateTime form, so the text sent does not
+                    // depend on the machine's culture settings.
+                    textWriter.WriteElementString("BeforeExpireDate", XmlConvert.ToString(BeforeExpireDate, XmlDateTimeSerializationMode.RoundtripKind));
 
                     textWriter.WriteEndElement();
                     textWriter.WriteEndDocument();

@@ -64,7 +64,7 @@ namespace Reseller
             return r;
         }
 
-        /// <summary>The reseller's sales; BeforeExpireDate is the client's DateTime.ToString() of this machine's culture.</summary>
+        /// <summary>The reseller's sales; BeforeExpireDate is an XML dateTime, which DateTime.Parse reads.</summary>
         [WebInvoke(UriTemplate = "enumselltouser", BodyStyle = WebMessageBodyStyle.Wrapped, RequestFormat = WebMessageFormat.Xml)]
         public ResellerSaleListResult EnumSellToUsers(bool FilterActive, bool Active, bool FilterExpireDate, string BeforeExpireDate)
         {
