@@ -85,6 +85,7 @@ namespace TorleTor
         {
              ThreadStart ts = new ThreadStart(MonitorFunc);
              m_MonitorThread = new Thread(ts);
+             m_MonitorThread.IsBackground = true;
              m_MonitorThread.Start();
         }
 
