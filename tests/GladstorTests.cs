@@ -171,6 +171,9 @@ namespace Enterprise.Tests
                 Assert.Equal(text, http.GetStringAsync(Field(Call("GET", "jsonsession/d.txt"), "Url")).Result);
                 string direct = Raw("GET", G + "file/d.txt", store).headers["AlternateUrl"];
                 Assert.Equal(text, http.GetStringAsync(direct).Result);
+                // The path may come in the alternate path header, as every other operation takes it.
+                direct = Raw("GET", G + "file/other.txt", store, null, "x-glad-altpath", "/d.txt").headers["AlternateUrl"];
+                Assert.Equal(text, http.GetStringAsync(direct).Result);
             }
         }
 

@@ -1314,6 +1314,8 @@ namespace VelteZo
         {
             user.Result result = new user.Result();
 
+            path = GetRequestObjectPath(path);
+
             user.StorageInfo StorageInfo = GetInfoFromHeader();
             if (StorageInfo == null)
             {
