@@ -81,7 +81,7 @@ namespace WelreTor
                 string p = Request.QueryString["f"];
 
                 // The query string uses substitute characters: '|' for '#', ':' for '+', '*' for
-                // '&', '^' for '%'. AddNewVersion_Click applies the reverse of the first two when
+                // '&', '^' for '%'. AddNewVersion_Click applies the reverse of all four when
                 // it redirects.
                 if (p != null)
                     p = p.Replace('|', '#').Replace(':', '+').Replace('*', '&').Replace('^', '%');
@@ -152,8 +152,8 @@ namespace WelreTor
                                 ViewState["utcMinuteOffset"] = cstrArray[1];
 
                                 // The sign is inverted on purpose. "UTC+05:30" stores sign -1,
-                                // hour "05" and minute "30", and the hour is negated later when it
-                                // is applied. The minute part is used as parsed, with no sign.
+                                // hour "05" and minute "30", and both parts are negated later when
+                                // they are applied.
                                 if (utcSetting.StartsWith("UTC+") == true)
                                     ViewState["utcSign"] = -1;
                             }
@@ -251,7 +251,7 @@ namespace WelreTor
                     {
                         vsign = Convert.ToInt16(ViewState["utcSign"]);
                         vhourOffset = Convert.ToInt16(ViewState["utcHourOffset"]) * vsign;
-                        vminuteOffset = Convert.ToInt16(ViewState["utcMinuteOffset"]);
+                        vminuteOffset = Convert.ToInt16(ViewState["utcMinuteOffset"]) * vsign;
 
                         // The stored time is read as a wall-clock time at the configured offset,
                         // then shifted to UTC. Example: 10:00 with an offset of -05:00 gives
@@ -564,11 +564,18 @@ namespace WelreTor
                 return;
 
             }
+            finally
+            {
+                // A request left open by an early return is cancelled, which frees its connection
+                // to the local proxy and sends nothing.
+                if (requestStream != null)
+                    req.Abort();
+            }
 
             // This redirects to a fresh GET showing the new list, so a browser refresh does not
             // post the upload again. The path is re-encoded with the same substitutes Page_Load
             // decodes.
-            Response.Redirect("FileVersion.aspx?f=" + FullPath.Text.Replace('+', ':').Replace('#', '|'));
+            Response.Redirect("FileVersion.aspx?f=" + FullPath.Text.Replace('+', ':').Replace('#', '|').Replace('&', '*').Replace('%', '^'));
 
             return;
         }
