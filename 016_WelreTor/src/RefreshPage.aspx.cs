@@ -73,7 +73,8 @@ namespace WelreTor
                 }
 
                 //Will remain Valid Session With Updated Timeout
-                String token = Request.Cookies["y-glad-token"].Value;
+                HttpCookie tokenCookie = Request.Cookies["y-glad-token"];
+                String token = (tokenCookie != null && tokenCookie.Value != null) ? tokenCookie.Value : String.Empty;
                 if (!IsValidSessionWithoutUpdate)
                 {
                     Logout();
