@@ -193,6 +193,7 @@ namespace Enterprise.Tests
             Guid domain; DBUser admin;
             CookieContainer jar = Admin(out domain, out admin);
             string trace = "added user " + Guid.NewGuid().ToString("N");
+            Sql(@"UPDATE dbo.""xaf_Users"" SET ""LastName"" = 'Root, Jr.' WHERE ""UserGuid"" = @p0", admin.UserGuid);
             GladAuditTraceMgr.AddAuditTrace(domain, admin.UserGuid, AuditAction.ADD_USER, trace);
             Reply page = Send("SearchAuditPage.aspx", jar);
             Reply found = PostBack("SearchAuditPage.aspx", page, jar, "Field", "traces", "FileName", trace.Substring(12), "Button1", "Search");
@@ -202,6 +203,7 @@ namespace Enterprise.Tests
             Reply csv = PostBack("SearchAuditPage.aspx", found, jar, "@exportcsv", "");
             Assert.StartsWith("text/csv", csv.ContentType);
             Assert.Contains("ADD_USER,\"" + trace + "\"", csv.Body);
+            Assert.Contains(",\"Ada Root, Jr.\"\n", csv.Body);     // a name with a comma stays one field
             // Another tenant's admin does not see it.
             Guid other; DBUser otherAdmin;
             CookieContainer jar2 = Admin(out other, out otherAdmin);

@@ -219,6 +219,13 @@ namespace WelreTor
             }
         }
 
+        private static string CsvField(string value)
+        {
+            if (value == null || value.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) == -1)
+                return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
         /// <summary>
         /// This writes the raw search results as a CSV download and ends the response, so the page
         /// is not rendered.
@@ -268,7 +275,7 @@ namespace WelreTor
 
             foreach (user.GladAuditEntry singleTrace in traces)
             {
-                sb.Append(singleTrace.Action);
+                sb.Append(CsvField(singleTrace.Action));
                 sb.Append(",\"");
                 // The Trace field is wrapped in double quotes, and any quotes inside it are
                 // replaced with &quot; so they cannot close the field early.
@@ -289,9 +296,9 @@ namespace WelreTor
                 }
 
                 sb.Append(",");
-                sb.Append(singleTrace.UserEmail);
+                sb.Append(CsvField(singleTrace.UserEmail));
                 sb.Append(",");
-                sb.Append(singleTrace.FullName);               
+                sb.Append(CsvField(singleTrace.FullName));               
                 sb.Append("\n");
             }
 
