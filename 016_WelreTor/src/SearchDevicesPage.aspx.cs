@@ -201,7 +201,7 @@ namespace WelreTor
 
             }
 
-            if (string.IsNullOrEmpty(UserEmail) == false)
+            if (this.Page.IsPostBack == false && string.IsNullOrEmpty(UserEmail) == false)
             {
                 Field.SelectedValue = "UserEmail";
                 FileName.Text = UserEmail;
@@ -497,8 +497,23 @@ namespace WelreTor
         #endregion
 
         
+        private bool CanManageDevice(string deviceId)
+        {
+            if (m_CanEdit == false)
+                return false;
+
+            if (IsServo == false && (SessionIsClusterAdmin || SessionIsDelegateClusterAdmin))
+                return true;
+
+            user.GladDBDeviceNode node = user.GladDBDevices.GetDevice(deviceId);
+            return node != null && String.Compare(node.DomainId.ToString(), SessionDomainId, true) == 0;
+        }
+
         protected void AllowBtn_Click(object sender, EventArgs e)
         {
+            if (CanManageDevice(InstanceId.Value) == false)
+                return;
+
             user.GladDBDevices.UpdateDeviceEntryStatus(InstanceId.Value,"accepted");
 
             user.GladDBDeviceNode node = user.GladDBDevices.GetDevice(InstanceId.Value);
@@ -519,6 +534,9 @@ namespace WelreTor
         #region DenyBtn_Click
         protected void DenyBtn_Click(object sender, EventArgs e)
         {
+            if (CanManageDevice(InstanceId.Value) == false)
+                return;
+
             user.GladDBDevices.UpdateDeviceEntryStatus(InstanceId.Value, "rejected");
             user.GladDBDeviceNode node = user.GladDBDevices.GetDevice(InstanceId.Value);
             try
@@ -566,6 +584,9 @@ namespace WelreTor
         {
 
 
+            if (CanManageDevice(DeviceId.Value) == false)
+                return;
+
             user.Result Result = NSClient.User_WipeDevice(DeviceId.Value);
 
             if (Result == null)
@@ -595,6 +616,9 @@ namespace WelreTor
         #region DeleteDevice_Click
         protected void DeleteDevice_Click(object sender, EventArgs e)
         {
+            if (CanManageDevice(DeviceId.Value) == false)
+                return;
+
             user.GladDeviceManager.DeleteDevice(DeviceId.Value);
             
 
