@@ -539,6 +539,8 @@ namespace WelreTor
 
         protected void DeleteAcl_Click( object sender, EventArgs e )
         {
+            if ( !m_CanDelete )
+                return;
             if (ShareAclType.Value.ToLower() == LocPbcLnk.Text.ToLower())
             {
                 //delete the share link(really expensive)
@@ -602,6 +604,8 @@ namespace WelreTor
 
         protected void DelSelected_Click( object sender, EventArgs e )
         {
+            if ( !m_CanDelete )
+                return;
             foreach ( string parameter in  Request.Params.Keys)
             {
                 if (String.IsNullOrEmpty(parameter))
