@@ -187,11 +187,26 @@ namespace WelreTor.StorageConfig
             }
 
             AmazonS3Client s3Client = GetS3CloneClient();
+            if (s3Client == null)
+            {
+                PanelPickFolder.Visible = false;
+                return;
+            }
             ListObjectsRequest request = new ListObjectsRequest();
 
             request.WithBucketName(DropDownListBuckets.SelectedValue).WithDelimiter("/");
 
-            ListObjectsResponse response = s3Client.ListObjects(request);
+            ListObjectsResponse response;
+            try
+            {
+                response = s3Client.ListObjects(request);
+            }
+            catch (Exception err)
+            {
+                errmsg = err.Message;
+                PanelPickFolder.Visible = false;
+                return;
+            }
 
             List<string> folders = new List<string>();
             folders.Add("blank - {root folder}");
