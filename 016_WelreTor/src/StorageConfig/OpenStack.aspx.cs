@@ -116,7 +116,7 @@ namespace WelreTor.StorageConfig
           
             string customendpoint = Request.Params["f"];
 
-            if (customendpoint == null)
+            if (customendpoint == null || this.Flavor == AuthUrl.CUSTOM)
                 customendpoint = TextBoxEndPoint.Text.Trim();
 
             AuthUrl flavor; 
@@ -234,6 +234,13 @@ namespace WelreTor.StorageConfig
             else
             {
                 Connection conn = GetOpenStackConnection(TxtAccessKey.Text.Trim(), TxtSecretKey.Text.Trim());
+
+                if (conn == null)
+                {
+                    errmsg = "Error: invalid endpoint";
+                    PanelPickFolder.Visible = false;
+                    return;
+                }
 
                 var containerList = conn.GetContainerItemList(DropDownListBuckets.SelectedValue);
 
