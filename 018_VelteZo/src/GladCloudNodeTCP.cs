@@ -438,7 +438,7 @@ namespace VelteZo
 			{				
 				for(int i=0;i<m_MaxPendingRequest;i++)
 				{
-					if(m_PendingPacketIds[i] == m_PacketId)
+					if(m_PacketId != 0 && m_PendingPacketIds[i] == m_PacketId)
 					{
 						m_PendingRequests[i].RetCode = CloudRetCode.RESULT_ABORTED;
 						m_PendingRequests[i].WaitEvent.Set();
@@ -462,7 +462,7 @@ namespace VelteZo
 			{				
 				for(int i=0;i<m_MaxPendingRequest;i++)
 				{
-					if(m_PendingPacketIds[i] == m_PacketId)
+					if(m_PacketId != 0 && m_PendingPacketIds[i] == m_PacketId)
 					{
 						fFind = true;
 						
