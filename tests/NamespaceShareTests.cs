@@ -168,6 +168,21 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void D9_ChangeLogStartedOnAFileServerHome()
+        {
+            string email;
+            UserMgmtLib admin = UserMgmtTests.NewTenant(out email);
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gladfilesvr"), folder = "t" + Guid.NewGuid().ToString("N");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, folder));
+            var home = new VelteZoDescriptor { AccessPoint = root, Folder = folder, UserName = "svc", SecretKey = AccessTicket.Encrypt("pw", 1), Endpoint = "http://localhost:8080/gladfilesvr/f.svc/" };
+            Assert.True(admin.User_PutMeta(null, Common.HomeStorageServiceString, home.toXml(), "service_storage").Success);
+            string token = Login(email, "pw1");
+            Assert.True(Client(token).Storage_MkDir("Documents/logged").Success);
+            // This hour's log is not on the storage yet; the first lines start it.
+            Assert.Contains("\tDocuments/logged", Field(Post("loadchangelog", "LoadChangeLog", token, "LogName", DateTime.Now.ToString("yyyy_MM_dd_HH")), "Context"));
+        }
+
+        [Fact]
         public void D10_CommentDescriptionAndLock()
         {
             UserMgmtLib admin;

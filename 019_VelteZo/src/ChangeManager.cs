@@ -544,8 +544,12 @@ namespace VelteZo
                         adirs += Adirs[i];
                         client.Storage_MkDir(adirs);
                     }
+                    return s; //just return empty string
                 }
-                return s; //just return empty string
+                // A storage that reports the file missing (the file server) has no log yet, as a 404 below.
+                if (dr.Reason == FAILED_REASON.FILE_NOT_EXIST.ToString("f"))
+                    return s;
+                return null;
             }
             try
             {
