@@ -46,14 +46,15 @@ namespace VelteZo
                 //We would like to exit gracefully through
                 try
                 {
-                    ExpandPermissions();
-
                     lock (CACHE_LOCK)
                     {
-                        // Publishes only when no other thread has set a value already, so
-                        // concurrent readers all see the same list.
+                        // Expands and publishes under the lock, so an update cannot slip in
+                        // between and concurrent readers all see the same list.
                         if (m_ExpandedFolderPermissionsEx == null)
+                        {
+                            ExpandPermissions();
                             m_ExpandedFolderPermissionsEx = m_ExpandedFolderPermissions;
+                        }
                     }
                 }
                 catch (Exception )
@@ -322,6 +323,8 @@ namespace VelteZo
                 aclsList.Add(acl);
             }
 
+            lock (CACHE_LOCK)
+            {
             foreach (FolderAcls x in FolderPermissions)
             {
                 if (string.Compare(x.m_Location, path, true) == 0)
@@ -362,6 +365,7 @@ namespace VelteZo
                 m_ExpandedFolderPermissions = null;
                 m_ExpandedFolderPermissionsEx = null;
             }
+            }
 
             return true;
         }
@@ -382,6 +386,8 @@ namespace VelteZo
             if (path.StartsWith("/") == true)
                 path = path.Substring(1);
 
+            lock (CACHE_LOCK)
+            {
             foreach (FolderAcls fa in this.FolderPermissions)
             {
                 int index = path.IndexOf(fa.m_Location);
@@ -401,6 +407,7 @@ namespace VelteZo
                         result = fa;
                     }
                 }
+            }
             }
 
             return result;
