@@ -57,9 +57,17 @@ namespace VelteZo
                     filefieldname = "File1";
                 }
 
+                user.Result uploadResult;
                 using (Stream stream = context.Request.InputStream)
                 {
-                    UploadFilesToRemoteUrl(destination, filefieldname, filename, stream);
+                    uploadResult = UploadFilesToRemoteUrl(destination, filefieldname, filename, stream);
+                }
+
+                if (!uploadResult.Success)
+                {
+                    context.Response.StatusCode = 400;
+                    context.Response.StatusDescription = uploadResult.Reason;
+                    return;
                 }
 
                 context.Response.StatusCode = 200;
