@@ -103,6 +103,10 @@ namespace Enterprise.Tests
             session.GetFileDownloader().DownloadToStream("docs/report.bin", copy);
             Assert.Equal(bytes, copy.ToArray());
             Assert.Equal(bytes, new WebClient().DownloadData(session.GetFileDownloader().GetDownloadLink4SeveralHrsLBA("docs/report.bin", null)));
+            // A download that fails is reported, and leaves no file behind.
+            string missing = Path.Combine(standIn.Root, "missing.bin");
+            Assert.ThrowsAny<Exception>(() => session.GetFileDownloader().DownloadToLocalFile("docs/missing.bin", missing, true));
+            Assert.False(System.IO.File.Exists(missing));
 
             var info = session.GetFileInfo("docs/report.bin");
             var file = session.GetFolder("docs", 1, 500, FolderSortCode.Name, false).Files.Single();

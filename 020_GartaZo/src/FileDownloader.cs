@@ -32,16 +32,17 @@ namespace GartaZo
 			// transfer completed.
 			if (!isDownloadInProgress) return 0;
 
-			// Integer division truncates, so 1023 of 2048 bytes gives 49. If Content-Length was 0
-			// this divides by zero, and the multiply is done in long so large sizes do not
+			// Integer division truncates, so 1023 of 2048 bytes gives 49. While the size is unknown
+			// or 0 this reports 0, and the multiply is done in long so large sizes do not
 			// overflow.
+			if (sizeBytes == 0) return 0;
 			return (int)((bytesDownloaded*100)/sizeBytes);
 		}
 
 
 		/// <summary>
-		/// Writes the remote file to disk; any exception from the download is swallowed after the
-		/// partial file is removed, so the caller cannot tell failure from success.
+		/// Writes the remote file to disk; any exception from the download is rethrown after the
+		/// partial file is removed.
 		/// </summary>
 		public void DownloadToLocalFile(string path, string localFilePath, bool pathContainsNewFileName)
 		{
@@ -91,6 +92,7 @@ namespace GartaZo
 				}
 				catch
 				{ }
+				throw;
 			}
 		}
 
