@@ -43,11 +43,11 @@ namespace GartaZo
             // I don't believe this condition should ever be false; however, we need to keep our testing overhead to a minimum.
             if (this.sharePath[0] == '/')
             {
-                sb.Append(this.sharePath);
+                sb.Append(EscapePath(this.sharePath));
             }
             else
             {
-                sb.Append("/" + sharePath);
+                sb.Append("/" + EscapePath(sharePath));
             }
 
             // create the full download URL and return it.
@@ -56,6 +56,17 @@ namespace GartaZo
             // gains none.
             builder.Port = -1;
             return builder.ToString();
+        }
+
+        // escape each segment of a path, keeping the separators
+        private static string EscapePath(string path)
+        {
+            string[] parts = path.Split('/');
+            for (int i = 0; i < parts.Length; i++)
+            {
+                parts[i] = Uri.EscapeDataString(parts[i]);
+            }
+            return string.Join("/", parts);
         }
 
         // return a list of all hosted items
