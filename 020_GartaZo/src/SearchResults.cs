@@ -40,10 +40,13 @@ namespace GartaZo
 
             List<SearchItem> searchItemList = new List<SearchItem>();            
 
-            // A null Item array from the SOAP reply makes this loop throw.
-            foreach (GartaZo.WSIMFS.SearchItem item in searchResults.Item)
+            // A null Item array from the SOAP reply leaves Items as an empty array.
+            if (searchResults.Item != null)
             {
-                searchItemList.Add(new SearchItem(accountLogin, pathRoot, item));
+                foreach (GartaZo.WSIMFS.SearchItem item in searchResults.Item)
+                {
+                    searchItemList.Add(new SearchItem(accountLogin, pathRoot, item));
+                }
             }
 
             items = searchItemList.ToArray();
