@@ -107,16 +107,16 @@ namespace WelreTor
             v += "F98CC6A0-78EA-4B31-AD79-F4F493AA340C";
             v += "</Guid>";
             v += "<Name>";
-            v += StorageName.Text;
+            v += System.Security.SecurityElement.Escape(StorageName.Text);
             v += "</Name>";
             v += "<Endpoint>";
             v += gladfilesvrendpoint;
             v += "</Endpoint>";
             v += "<AccessPoint>";
-            v += StorageLocation.Text;
+            v += System.Security.SecurityElement.Escape(StorageLocation.Text);
             v += "</AccessPoint>";
             v += "<UserName>";
-            v += StorageUser.Text;
+            v += System.Security.SecurityElement.Escape(StorageUser.Text);
             v += "</UserName>";
 
             //always set the secret
