@@ -82,7 +82,14 @@ namespace WelreTor
             if (!Page.IsValid)
                 return;
 
-            Guid settingId = new Guid(BrandingObjectId.Value);
+            String mode = Request.QueryString["mode"];
+            String objectId = IsValidRSession ? PageCompanyId.ToString() : SessionDomainId;
+            if (String.Compare(mode, "team") == 0)
+                objectId = SessionDomainId;
+            if (String.Compare(mode, "cluster") == 0)
+                objectId = user.Common.ClusterSettingId.ToString();
+
+            Guid settingId = new Guid(objectId);
 
             if (!String.IsNullOrEmpty(DnsSubDomain.Text))
             {
