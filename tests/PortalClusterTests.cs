@@ -305,6 +305,7 @@ namespace Enterprise.Tests
         {
             string email;
             Guid company = NewReseller(out email);
+            Sql(@"UPDATE dbo.""xaf_Resellers"" SET ""CreateDate"" = '2020-01-02', ""ResellerLevel"" = 2 WHERE ""CompanyId"" = @p0", company);
             var jar = new CookieContainer();
             Page shown = Send("ResellerUpdate.aspx?companyid=" + company, jar);
             Assert.Equal("Resell Co", Field(shown, "Company"));
@@ -312,6 +313,8 @@ namespace Enterprise.Tests
             Page saved = Post("ResellerUpdate.aspx?companyid=" + company, jar, shown, "btnRegister", "UserLineField", "25", "StorageLineGB", "500");
             Assert.EndsWith("/portal/CloseWin.htm", saved.Location);
             Assert.Equal(25, Scalar(@"SELECT ""UserLine"" FROM dbo.""xaf_Resellers"" WHERE ""CompanyId"" = @p0", company));
+            // An update keeps the reseller's creation date and level.
+            Assert.Equal("2020-01-02 2", Scalar(@"SELECT to_char(""CreateDate"", 'YYYY-MM-DD') || ' ' || ""ResellerLevel"" FROM dbo.""xaf_Resellers"" WHERE ""CompanyId"" = @p0", company));
             Assert.Equal("500", Field(Send("ResellerUpdate.aspx?companyid=" + company, jar), "StorageLineGB"));
 
             // Without a company it makes a new reseller.

@@ -106,9 +106,12 @@ namespace WelreTor
                     reseller.Phone = this.Phone.Text.Trim();
                     reseller.Fax = this.Fax.Text.Trim();
                     reseller.Url = this.Url.Text.Trim();
-                    reseller.CreateDate = DateTime.Now;
-                    reseller.IsApproved = true;
-                    reseller.ResellerLevel = 1;
+                    if (isUpdate == false)
+                    {
+                        reseller.CreateDate = DateTime.Now;
+                        reseller.IsApproved = true;
+                        reseller.ResellerLevel = 1;
+                    }
                     reseller.UserLine = 10;
                     try
                     {
