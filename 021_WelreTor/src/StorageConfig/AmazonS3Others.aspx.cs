@@ -278,6 +278,7 @@ namespace WelreTor.StorageConfig
                 if (String.IsNullOrEmpty(PageBYOCEndPoint) == true)
                 {
                     errmsg = "S3Clone_EndPoint is null";
+                    return;
                 }
 
                 Response.Redirect(StorageConfigNextPage);
