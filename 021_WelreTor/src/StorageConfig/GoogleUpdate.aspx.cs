@@ -91,7 +91,10 @@ namespace WelreTor.StorageConfig
 
                 if (PageGSD != null)
                 {
-                    DropDownListBuckets.SelectedValue = PageGSD.Bucket;
+                    if (DropDownListBuckets.Items.FindByValue(PageGSD.Bucket) != null)
+                    {
+                        DropDownListBuckets.SelectedValue = PageGSD.Bucket;
+                    }
                     LabelOldBucket.Text = PageGSD.Bucket;
                 }
 
@@ -247,6 +250,7 @@ namespace WelreTor.StorageConfig
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(ex.Message);
+                errmsg = ex.Message;
             }
 
         }
