@@ -365,6 +365,7 @@ namespace WelreTor.StorageConfig
             catch (Exception exp)
             {
                 System.Diagnostics.Trace.WriteLine(exp.Message);
+                this.errmsg = exp.Message;
             }
         }
     }
