@@ -331,7 +331,7 @@ namespace WelreTor.StorageConfig
                 gsd.AccessKeyId = TxtAccessKey.Text.Trim();
                 gsd.SecretKey = TxtSecretKey.Text.Trim();
                 gsd.Bucket = this.DropDownListBuckets.SelectedValue;
-                gsd.Folder = "";
+                gsd.Folder = this.DropDownListFolder.SelectedIndex > 0 ? this.DropDownListFolder.SelectedValue : "";
 
                 if (Flavor == AuthUrl.OpenStack)
                 {
