@@ -185,7 +185,7 @@ namespace WelreTor
         protected void SetSubUserStorage_Click(object sender, EventArgs e)
         {
             
-            if (String.IsNullOrEmpty(StorageName.Value) == false)
+            if (m_CanEdit && String.IsNullOrEmpty(StorageName.Value) == false)
             {
                 if (String.Compare(StorageName.Value, "/") == 0)
                     GladCloudDomain.SetDomainSubUserStoage(new Guid(SessionDomainId), Common.HomeStorageServiceString);
