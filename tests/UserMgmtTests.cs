@@ -116,6 +116,8 @@ namespace Enterprise.Tests
             // The fields registeruser requires, and its system token.
             var reg = new UserMgmtLib(Rest) { x_glad_sys_token = AccessTicket.GetSystemToken("user_registeradmin") };
             Assert.Equal(FAILED_REASON.FAILED_NOFIRSTNAME.ToString(), reg.User_RegisterAdminUser(null, "L", NewEmail("x"), "p", null, null).Reason);
+            // An e-mail that already has an account gets no second one.
+            Assert.Equal(FAILED_REASON.CREATE_USER_ACCOUNT_ALREADY_EXIST.ToString(), reg.User_RegisterAdminUser("F", "L", email, "p", "Org", null).Reason);
             Assert.Equal(FAILED_REASON.FAILED_SYSINVALID.ToString(),
                 new UserMgmtLib(Rest).User_RegisterAdminUser("F", "L", NewEmail("x"), "p", null, null).Reason);
         }

@@ -82,7 +82,7 @@ namespace WcfWebService
                     {
                         // Parsing ADS password.
                         // Format : ADS:xxDomain:Password
-                        String[] obj = p.Split(':');
+                        String[] obj = p.Split(new char[] { ':' }, 3);
                         if(3==obj.Length){
                             User.Password = "ADS:"+ obj[1]+":"+FormsAuthentication.HashPasswordForStoringInConfigFile(obj[2], "MD5");
                         }else{
@@ -219,6 +219,16 @@ namespace WcfWebService
                 // Create new user and update user properties to database.
                 using (DataClassesUserDataContext DB = new DataClassesUserDataContext(Config.ConnectionString))
                 {
+                    // check if account exist or not  
+                    IQueryable<xaf_User> UserData = DB.xaf_Users.Where(u => u.EmailLowerCase == Email.Trim().ToLower());
+                    if (null != UserData && UserData.Count() > 0)
+                    {
+                        // Account exist
+                        Result.Success = false;
+                        Result.Reason = FAILED_REASON.CREATE_USER_ACCOUNT_ALREADY_EXIST.ToString("f");
+                        return Result;   // Account already exist
+                    }
+
                     xaf_User User = new xaf_User();
 
                     FirstName = FirstName.Trim();
