@@ -858,6 +858,9 @@ namespace VelteZo
         public Stream DownloadFile(string path)
         {
             Result result = new Result();
+
+            path = GetRequestObjectPath(path);
+
             StorageInfo StorageInfo = GetInfoFromHeader();
             if (StorageInfo == null)
             {

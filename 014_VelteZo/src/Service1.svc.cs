@@ -937,6 +937,8 @@ namespace VelteZo
         {
             user.Result metaResult = new user.Result();
 
+            path = GetRequestObjectPath(path);
+
             StorageInfo info = GetInfoFromHeader();
             if (info == null) //The new approch is to get the info from the header
             {
