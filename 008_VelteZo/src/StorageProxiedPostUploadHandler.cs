@@ -129,7 +129,11 @@ namespace VelteZo
 
                         using (Stream s = inputStream)
                         {
-                            StoragePutUploadHandler.MultipartPost(meta_ur, inputStream);
+                            if (!StoragePutUploadHandler.MultipartPost(meta_ur, inputStream).Success)
+                            {
+                                context.Response.StatusCode = 500;
+                                return;
+                            }
                         }
 
                         try

@@ -46,9 +46,17 @@ namespace VelteZo
                     fileField = "File1";
                 }
 
+                Result uploadResult;
                 using (Stream inputStream = context.Request.InputStream)
                 {
-                    UploadFilesToRemoteUrl(actionUrl, fileField, fileNewName, inputStream); 
+                    uploadResult = UploadFilesToRemoteUrl(actionUrl, fileField, fileNewName, inputStream); 
+                }
+
+                if (!uploadResult.Success)
+                {
+                    context.Response.StatusCode = 400;
+                    context.Response.StatusDescription = uploadResult.Reason;
+                    return;
                 }
                 
                 context.Response.StatusCode = 200;

@@ -132,7 +132,11 @@ namespace VelteZo
                     {                      
                         using (Stream uploadStream = postStream)
                         {
-                            PutUploadHandler.MultipartPost(ur, postStream);
+                            if (!PutUploadHandler.MultipartPost(ur, postStream).Success)
+                            {
+                                context.Response.StatusCode = 500;
+                                return;
+                            }
                         }
                         context.Response.StatusCode = 200;
                         return;

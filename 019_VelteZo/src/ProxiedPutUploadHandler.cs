@@ -86,7 +86,11 @@ namespace VelteZo
                     {
                         using (Stream clientStream = stream)
                         {
-                            PutUploadHandler.MultipartPost(singleuploadResult, stream);
+                            if (!PutUploadHandler.MultipartPost(singleuploadResult, stream).Success)
+                            {
+                                context.Response.StatusCode = 500;
+                                return;
+                            }
                         }
 
                         context.Response.StatusCode = 200;
