@@ -238,7 +238,7 @@ namespace WelreTor.StorageConfig
                 newGsd.AccessKeyId = TxtAccessKey.Text.Trim();
                 newGsd.SecretKey = TxtSecretKey.Text.Trim();
                 newGsd.Bucket = DropDownListBuckets.SelectedValue;
-                newGsd.Folder = "";
+                newGsd.Folder = DropDownListFolder.SelectedIndex > 0 ? DropDownListFolder.SelectedValue : "";
 
                 user.Result r = SaveGSD(newGsd);
 

@@ -351,7 +351,7 @@ namespace WelreTor.StorageConfig
                     
 
                 
-                gsd.Folder = "";
+                gsd.Folder = this.DropDownListFolder.SelectedIndex > 0 ? this.DropDownListFolder.SelectedValue : "";
 
                 Result saveSTResult = SaveGSD(gsd);
 
