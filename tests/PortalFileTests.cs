@@ -12,7 +12,7 @@ using static Enterprise.Tests.NamespaceTests;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// The portal's file panel and share landing (issue 19) at http://localhost/portal/, for a user
+    /// The portal's file panel and share landing at http://localhost/portal/, for a user
     /// with home storage: each page action is checked against what the namespace service answers.
     /// </summary>
     public class PortalFileTests
