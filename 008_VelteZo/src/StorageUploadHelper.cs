@@ -228,7 +228,7 @@ namespace VelteZo
                      ChangeLogRequest.Method = "PUT";
                      // Set from the encoded bytes, not the string length, so multi-byte characters
                      // are counted right.
-                     ChangeLogRequest.ContentLength = (long)ChangeLogBytes.Length;
+                     ChangeLogRequest.ContentLength = ChangeLogBytes.Length;
 
                      if (ur.SignedMeta != null)
                      {

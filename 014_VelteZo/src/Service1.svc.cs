@@ -74,7 +74,7 @@ namespace VelteZo
 
             UserMgmtLib libRaw = new UserMgmtLib(WcfEndPoint);
             libRaw.x_glad_token = Token;
-            MetaResult tmpResult = (MetaResult)libRaw.User_GetMeta(DomainUser, Common.HomeStorageServiceString, "service_storage");
+            MetaResult tmpResult = libRaw.User_GetMeta(DomainUser, Common.HomeStorageServiceString, "service_storage");
 
             if (!tmpResult.Success)
             {

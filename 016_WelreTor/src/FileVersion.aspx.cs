@@ -191,7 +191,7 @@ namespace WelreTor
             for (i = 0; i < Suffix.Length; i++, divisor /= 1024)
             {
                 if (bytes < divisor) continue;
-                return string.Format("{0:##.##} {1}", decimal.Divide((decimal)bytes, (decimal)divisor), Suffix[i]);
+                return string.Format("{0:##.##} {1}", decimal.Divide(bytes, divisor), Suffix[i]);
             }
             return "";
         }

@@ -368,7 +368,7 @@ namespace WelreTor
                             try
                             {
                                 double TimeDifInDays = (DateTime.Now - pshare.CreateTime).TotalDays;
-                                double DayDiff = (double)m_maxPubLnkExpDys - TimeDifInDays;
+                                double DayDiff = m_maxPubLnkExpDys - TimeDifInDays;
                                 TimeSpan ts = TimeSpan.FromDays(DayDiff);
 
                                 nacl.DisplayExpireTime = string.Format("{0} Day(s) {1} Hour(s)", Math.Floor(ts.TotalDays), ts.Hours);

@@ -68,7 +68,7 @@ namespace WelreTor
 
             string[] Prefix = new string[] { "GB", "MB", "KB", "Bytes" };
 
-            double maxV = Math.Pow(1024, (double)maxIndex);
+            double maxV = Math.Pow(1024, maxIndex);
 
             long r = (long)maxV;
 

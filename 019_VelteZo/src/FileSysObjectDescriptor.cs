@@ -71,12 +71,12 @@ namespace VelteZo
         /// </summary>
         public void Lock()
         {
-            System.Threading.Monitor.Enter((System.Object)this);
+            System.Threading.Monitor.Enter(this);
         }
 
         public void Unlock()
         {
-            System.Threading.Monitor.Exit((System.Object)this);
+            System.Threading.Monitor.Exit(this);
         }
     }
 }

@@ -2422,7 +2422,7 @@ public class Service1 : IUserMgmt
 			return r;
 		}
 
-		DateTime Expire = DateTime.Now.AddMinutes((double)Minutes);
+		DateTime Expire = DateTime.Now.AddMinutes(Minutes);
 
 		try
 		{
@@ -2520,7 +2520,7 @@ public class Service1 : IUserMgmt
 		}
 		else
 		{
-			ExpirationUtc = DateTime.Now.AddMinutes((double)ExpireMinutes);
+			ExpirationUtc = DateTime.Now.AddMinutes(ExpireMinutes);
 		}
 		if(!String.IsNullOrEmpty(Password)) {
 			Password = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(Password.Trim(), "MD5");
