@@ -196,7 +196,8 @@ namespace IisHost
         public object Invoke(object instance, object[] inputs, out object[] outputs)
         {
             // Mono's answer to a call that threw can leave an abort pending on the pool thread, which
-            // then aborts the next call run there; under IIS one request never ends another.
+            // then aborts the next call run there; under IIS one request never ends another. A pending
+            // abort is cleared, and one that only shows at the call's first step sets the call up again.
             try
             {
                 if ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) != 0)
@@ -207,18 +208,16 @@ namespace IisHost
                 System.Threading.Thread.ResetAbort();
             }
             HttpContext saved = HttpContext.Current;
-            HttpContext context = RequestHttpContext();
-            string contentType = null;
-            if (context != null)
+            HttpContext context;
+            string contentType;
+            try
             {
-                HttpContext.Current = context;
-                if (context.Request.InputStream.CanSeek)
-                    context.Request.InputStream.Position = 0;
-                contentType = context.Response.ContentType;
-                // Mono's ASP.NET channel leaves out the caller's address, which IIS's hands on.
-                MessageProperties properties = OperationContext.Current.IncomingMessageProperties;
-                if (!properties.ContainsKey(RemoteEndpointMessageProperty.Name))
-                    properties.Add(RemoteEndpointMessageProperty.Name, new RemoteEndpointMessageProperty(context.Request.UserHostAddress, 0));
+                context = Prepare(out contentType);
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                System.Threading.Thread.ResetAbort();
+                context = Prepare(out contentType);
             }
             if (wildcard != null)
                 StripPrefix(inputs);
@@ -235,6 +234,25 @@ namespace IisHost
                     WebOperationContext.Current.OutgoingResponse.ContentType = context.Response.ContentType;
                 HttpContext.Current = saved;
             }
+        }
+
+        // The request's HttpContext made current, its body rewound and the caller's address handed on.
+        static HttpContext Prepare(out string contentType)
+        {
+            HttpContext context = RequestHttpContext();
+            contentType = null;
+            if (context != null)
+            {
+                HttpContext.Current = context;
+                if (context.Request.InputStream.CanSeek)
+                    context.Request.InputStream.Position = 0;
+                contentType = context.Response.ContentType;
+                // Mono's ASP.NET channel leaves out the caller's address, which IIS's hands on.
+                MessageProperties properties = OperationContext.Current.IncomingMessageProperties;
+                if (!properties.ContainsKey(RemoteEndpointMessageProperty.Name))
+                    properties.Add(RemoteEndpointMessageProperty.Name, new RemoteEndpointMessageProperty(context.Request.UserHostAddress, 0));
+            }
+            return context;
         }
 
         // Mono's RequestContext under ASP.NET has a Context property (AspNetHttpContextInfo) whose Source is the HttpContext.
