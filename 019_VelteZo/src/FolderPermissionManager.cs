@@ -341,11 +341,8 @@ namespace VelteZo
                         FolderPermissions.Remove(x);
                     }
 
-                    lock (CACHE_LOCK)
-                    {
-                        m_ExpandedFolderPermissions = null;
-                        m_ExpandedFolderPermissionsEx = null;
-                    }
+                    m_ExpandedFolderPermissions = null;
+                    m_ExpandedFolderPermissionsEx = null;
 
                     return true;
                 }
@@ -360,11 +357,8 @@ namespace VelteZo
                 FolderPermissions.Add(f);
             }
 
-            lock (CACHE_LOCK)
-            {
-                m_ExpandedFolderPermissions = null;
-                m_ExpandedFolderPermissionsEx = null;
-            }
+            m_ExpandedFolderPermissions = null;
+            m_ExpandedFolderPermissionsEx = null;
             }
 
             return true;
