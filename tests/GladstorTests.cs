@@ -24,12 +24,16 @@ namespace Enterprise.Tests
 
         readonly string store = new VelteZoDescriptor { AccessKeyId = "S3RVER", SecretKey = "S3RVER", Bucket = "gladstor", Folder = "t" + Guid.NewGuid().ToString("N"), Endpoint = G }.toXml();
 
-        /// <summary>A raw call with the descriptor and the given headers; returns the status and body.</summary>
+        /// <summary>A raw call with the descriptor (and a system token, as WcfClientLibStorage sends) and the given headers; returns the status and body.</summary>
         internal static (HttpStatusCode status, string body, WebHeaderCollection headers) Raw(string method, string url, string storeConfig, string body = null, params string[] headers)
         {
             var req = (HttpWebRequest)WebRequest.Create(url);
             req.Method = method;
-            if (storeConfig != null) req.Headers["x-glad-storeconfig"] = storeConfig;
+            if (storeConfig != null)
+            {
+                req.Headers["x-glad-storeconfig"] = storeConfig;
+                req.Headers["x-glad-systok"] = AccessTicket.GetSystemToken("WcfClientLibStorage");
+            }
             for (int i = 0; i < headers.Length; i += 2) req.Headers[headers[i]] = headers[i + 1];
             if (body != null || method == "PUT" || method == "POST")
             {
@@ -108,6 +112,22 @@ namespace Enterprise.Tests
             Assert.Equal("true", Field(Call("DELETE", "jsondir/A/Sub"), "Success"));
             Assert.Equal("true", Field(Call("DELETE", "dir/A"), "Success"));
             Assert.Empty(lib.Storage_Dir("", null, 0, false).Contents);
+        }
+
+        /// <summary>
+        /// The server's own account (a "*" marker) serves only a caller with a system token, as the
+        /// namespace service is: without one, each storage service answers as for a missing descriptor.
+        /// </summary>
+        [Theory, InlineData("gladstor", "*", "bad_store_config"), InlineData("googlestor", "*gcs", "AuthNotAvailableFromClient"),
+            InlineData("glads3clone", "*", "INVALID_CALL"), InlineData("gladopens", "*", "InvalidCredentials"),
+            InlineData("gladhp", "*hpcloud", "MISSING_STORAGE_INFORMATION"), InlineData("gladazure", "*azure", "CREDENTIALS_MISSING"),
+            InlineData("gladatmos2", "*atmos2", "INFO_MISSING"), InlineData("gladbrasavex", "*brasavex", "AccessKeyInvalid")]
+        public void ServerAccountOnlyWithASystemToken(string app, string marker, string reason)
+        {
+            string shared = new VelteZoDescriptor { AccessKeyId = marker, Folder = "t" + Guid.NewGuid().ToString("N") }.toXml();
+            XElement dir = Parse(Raw("GET", "http://localhost:8080/" + app + "/g.svc/dir/?f=false", null, null, "x-glad-storeconfig", shared).body);
+            Assert.Equal("false", Field(dir, "Success"));
+            Assert.Equal(reason, Field(dir, "Reason"));
         }
 
         [Fact]

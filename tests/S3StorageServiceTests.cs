@@ -56,7 +56,11 @@ namespace Enterprise.Tests
             var req = (HttpWebRequest)WebRequest.Create(url);
             req.Method = method;
             req.AllowAutoRedirect = false;
-            if (Store != null) req.Headers["x-glad-storeconfig"] = Store;
+            if (Store != null)
+            {
+                req.Headers["x-glad-storeconfig"] = Store;
+                req.Headers["x-glad-systok"] = AccessTicket.GetSystemToken("WcfClientLibStorage");
+            }
             for (int i = 0; i < headers.Length; i += 2) req.Headers[headers[i]] = headers[i + 1];
             if (method == "PUT") req.ContentLength = 0;
             return req;

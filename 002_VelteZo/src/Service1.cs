@@ -232,6 +232,12 @@ namespace VelteZo
             VelteZoDescriptor descriptor = new VelteZoDescriptor();
             descriptor.fromXml(header);
 
+            // The server's own account (a "*" marker) serves only a caller with a system token.
+            if ((descriptor.AccessKeyId == "*gcs" || descriptor.AccessKeyId == "*gcs2") && user.AccessTicket.CheckSystemToken(GetSysTokenFromHeader()) == false)
+            {
+                return null;
+            }
+
             if (descriptor.AccessKeyId == "*gcs")
             {
                 string AccessKey = Utils.GetTallanorSetting("GCSAccessKey");

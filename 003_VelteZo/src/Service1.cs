@@ -90,6 +90,10 @@ namespace VelteZo
             VelteZoDescriptor GSD = new VelteZoDescriptor();
             GSD.fromXml(descriptor);
 
+            // The server's own account (a "*" marker) serves only a caller with a system token.
+            if ((GSD.AccessKeyId == "*brasavex" || GSD.StorageRegion == "*brasavex") && !AccessTicket.CheckSystemToken(GetSysTokenFromHeader()))
+                return null;
+
             if(GSD.AccessKeyId == "*brasavex" || GSD.StorageRegion == "*brasavex")
             {
                 String UserName = Utils.GetTallanorSetting("BrasavexUserName");

@@ -115,6 +115,10 @@ namespace VelteZo
          VelteZoDescriptor GSD = new  VelteZoDescriptor();
          GSD.fromXml(safeA);
 
+         // The server's own account (a "*" marker) serves only a caller with a system token.
+         if (GSD.AccessKeyId == "*atmos2" && user.AccessTicket.CheckSystemToken(GetSysTokenFromHeader()) == false)
+             return null;
+
          if (GSD.AccessKeyId == "*atmos2")
          {
              GSD.AccessKeyId = Utils.GetTallanorSetting("Atmos2Subtenant");

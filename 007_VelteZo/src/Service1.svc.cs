@@ -165,6 +165,10 @@ namespace VelteZo
             user.VelteZoDescriptor desc = new VelteZoDescriptor();
             desc.fromXml(ser);
 
+            // The server's own account (a "*" marker) serves only a caller with a system token.
+            if (desc.AccessKeyId == "*" && !AccessTicket.CheckSystemToken(GetSysTokenFromHeader()))
+                return null;
+
 
             if (desc.AccessKeyId == "*")
             {

@@ -12,7 +12,7 @@ namespace VelteZo
 {
     /// <summary>
     /// Client of a storage service (IStorageService): the calls go to the descriptor's endpoint,
-    /// with the descriptor itself in x-glad-storeconfig.
+    /// with the descriptor itself in x-glad-storeconfig and a system token in x-glad-systok.
     /// </summary>
     public class WcfClientLibStorage : WcfClientLibBase
     {
@@ -29,6 +29,7 @@ namespace VelteZo
                 VelteZoDescriptor gsd = new VelteZoDescriptor();
                 gsd.fromXml(StoreConfigXml);
                 WcfEndPoint = gsd.Endpoint;
+                x_glad_sys_token = AccessTicket.GetSystemToken("WcfClientLibStorage");
             }
         }
 

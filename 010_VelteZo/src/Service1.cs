@@ -244,6 +244,12 @@ namespace VelteZo
             user.VelteZoDescriptor gsd = new user.VelteZoDescriptor();
             gsd.fromXml(xml);
 
+            // The server's own account (a "*" marker) serves only a caller with a system token.
+            if (gsd.AccessKeyId == "*azure" && user.AccessTicket.CheckSystemToken(GetSysTokenFromHeader()) == false)
+            {
+                return null;
+            }
+
 
             if (gsd.AccessKeyId == "*azure")
             {

@@ -344,6 +344,10 @@ namespace VelteZo
             user.VelteZoDescriptor gsd = new user.VelteZoDescriptor();
             gsd.fromXml(InfoXmlString);
 
+            // The server's own account (a "*" marker) serves only a caller with a system token.
+            if ((gsd.AccessKeyId == "*" || gsd.AccessKeyId == "*hpcloud") && !user.AccessTicket.CheckSystemToken(GetSysTokenFromHeader()))
+                return null;
+
 
             if (gsd.AccessKeyId == "*" )
             {

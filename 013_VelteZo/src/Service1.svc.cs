@@ -287,6 +287,10 @@ namespace VelteZo
             user.VelteZoDescriptor gsd = new user.VelteZoDescriptor();
             gsd.fromXml(strStoreConfig);
 
+            // The server's own account (a "*" marker) serves only a caller with a system token.
+            if ((gsd.AccessKeyId == "*" || gsd.AccessKeyId == "*2") && user.AccessTicket.CheckSystemToken(GetSysTokenFromHeader()) == false)
+                return null;
+
             if (gsd.AccessKeyId == "*")
             {
                 string key, secret, bucket;

@@ -232,6 +232,9 @@ namespace VelteZo
             VelteZoDescriptor gsdInfo = new VelteZoDescriptor();
             gsdInfo.fromXml(X2);
 
+            // The server's own account (a "*" marker) serves only a caller with a system token.
+            if( gsdInfo.AccessKeyId == "*" && !user.AccessTicket.CheckSystemToken(GetSysTokenFromHeader()) ) return null;
+
             if( gsdInfo.AccessKeyId == "*" )
             {
                 String AccessKeyId = Utils.GetTallanorSetting("AccessKey");
