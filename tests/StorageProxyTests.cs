@@ -102,15 +102,19 @@ namespace Enterprise.Tests
                 t.Result.Response.Close();
                 return body;
             });
-            HttpResponseMessage resp = Put("storageputupload.up", null, new StringContent("repost body"),
+            HttpResponseMessage resp = Put("storageputupload.up", ns.x_glad_token, new StringContent("repost body"),
                 "x-glad-form-action", action, "x-glad-form-filename", "r.txt", "x-glad-form-filefield", "Doc");
             Assert.Equal(HttpStatusCode.OK, resp.StatusCode);
             Assert.StartsWith("POST ", posted.Result);
             Assert.Contains("name=\"Doc\"; filename=\"r.txt\"\r\nContent-Type: text/plain; charset=utf-8\r\n\r\nrepost body\r\n", posted.Result);
             listener.Close();
 
-            // Without a file name nothing is posted.
-            Assert.Equal(HttpStatusCode.BadRequest, Put("storageputupload.up", null, new StringContent("x"), "x-glad-form-action", action).StatusCode);
+            // Without a file name nothing is posted, nor for a caller who is not signed in (here or at the namespace's putupload.up).
+            Assert.Equal(HttpStatusCode.BadRequest, Put("storageputupload.up", ns.x_glad_token, new StringContent("x"), "x-glad-form-action", action).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Put("storageputupload.up", null, new StringContent("x"),
+                "x-glad-form-action", action, "x-glad-form-filename", "r.txt").StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, Send(new HttpRequestMessage(HttpMethod.Put, "http://localhost/namespace/putupload.up") { Content = new StringContent("x"),
+                Headers = { { "x-glad-form-action", action }, { "x-glad-form-filename", "r.txt" } } }, null).StatusCode);
         }
 
         [Fact]

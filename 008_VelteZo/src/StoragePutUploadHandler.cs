@@ -24,6 +24,15 @@ namespace VelteZo
         {
             try
             {
+                // Only a signed-in user (cookie y-glad-token or header x-glad-token) has a body posted on.
+                HttpCookie cookie = context.Request.Cookies["y-glad-token"];
+                String token = cookie != null && !String.IsNullOrEmpty(cookie.Value) ? cookie.Value : context.Request.Headers["x-glad-token"];
+                if (!AccessTicket.GetUserGuidByIdentityTicket(token).Success)
+                {
+                    context.Response.StatusCode = 401;
+                    return;
+                }
+
                 String actionUrl = context.Request.Headers["x-glad-form-action"];
                 if (String.IsNullOrEmpty(actionUrl))
                 {

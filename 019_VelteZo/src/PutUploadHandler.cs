@@ -34,6 +34,15 @@ namespace VelteZo
         {
             try
             {
+                // Only a signed-in user (cookie y-glad-token or header x-glad-token) has a body posted on.
+                HttpCookie cookie = context.Request.Cookies["y-glad-token"];
+                string token = cookie != null && !string.IsNullOrEmpty(cookie.Value) ? cookie.Value : context.Request.Headers["x-glad-token"];
+                if (!user.AccessTicket.GetUserGuidByIdentityTicket(token).Success)
+                {
+                    context.Response.StatusCode = 401;
+                    return;
+                }
+
                 string destination = context.Request.Headers["x-glad-form-action"];
 
                 if (string.IsNullOrEmpty(destination))
