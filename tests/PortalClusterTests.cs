@@ -221,7 +221,10 @@ namespace Enterprise.Tests
             Page list = Send("WorkerNodesMgr.aspx", jar);
             Assert.Contains(">" + node + "</a>", list.Body);
             Assert.Contains("<td>" + node + ":9888</td>", list.Body);
-            Assert.DoesNotContain(">" + node + "</a>", Send("WorkerNodesMgr.aspx?op=delete&id=" + node, jar).Body);
+            // Deleted by the page's own link only, which carries the sign-in's key.
+            Assert.Contains(">" + node + "</a>", Send("WorkerNodesMgr.aspx?op=delete&id=" + node, jar).Body);
+            string delete = WebUtility.HtmlDecode(Regex.Match(list.Body, "WorkerNodesMgr\\.aspx\\?op=delete&(amp;)?id=" + node + "[^\"]*").Value);
+            Assert.DoesNotContain(">" + node + "</a>", Send(delete, jar).Body);
             Assert.Null(ClusterSettings.GetSingleSetting(node, "worker_nodes"));
 
             // Only the cluster's administrator reaches them.

@@ -281,7 +281,11 @@ namespace Enterprise.Tests
             Assert.Equal("Att#1", GladCloudDomain.GetDomainSubUserStorageName(domain));
             Assert.Contains("Sub-user storage", f.Body);
 
-            f = Send("StorageMgr.aspx?op=delete&id=Att|1", jar);
+            // The page's Delete link deletes; the same link without its key, as a link made elsewhere, does not.
+            string delete = WebUtility.HtmlDecode(Regex.Match(f.Body, "StorageMgr\\.aspx\\?op=delete&amp;id=Att\\|1[^\"]*").Value);
+            Send(delete.Substring(0, delete.IndexOf("&k=")), jar);
+            Assert.NotNull(ClusterSettings.GetSingleUserSetting(domain, "Att#1", "service_storage"));
+            f = Send(delete, jar);
             Assert.DoesNotContain("Att#1", f.Body);
             Assert.Null(ClusterSettings.GetSingleUserSetting(domain, "Att#1", "service_storage"));
         }

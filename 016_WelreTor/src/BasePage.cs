@@ -61,6 +61,19 @@ namespace WelreTor
             }
         }
 
+        /// <summary>
+        /// A key bound to the sign-in: a link that deletes carries it and its page checks it, so a
+        /// link made on another site deletes nothing.
+        /// </summary>
+        public string LinkKey
+        {
+            get
+            {
+                using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
+                    return HttpServerUtility.UrlTokenEncode(sha.ComputeHash(Encoding.UTF8.GetBytes(LoginToken ?? "")));
+            }
+        }
+
         private user.GladUserAcls m_Acls = null;
 
         public bool TestPerm(string ObjectName, UInt32 DesiredAccess)

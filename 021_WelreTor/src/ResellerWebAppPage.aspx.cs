@@ -332,7 +332,7 @@ namespace WelreTor
 
             if (!string.IsNullOrEmpty(operation) && !string.IsNullOrEmpty(ip))
             {
-                if (string.Compare(operation, "delete") == 0)
+                if (string.Compare(operation, "delete") == 0 && Request.QueryString["k"] == LinkKey)
                 {
                     ip = ip.Replace('|', '#').Replace(':', '+');
                     user.ClusterSettings.DeleteSetting(ip, "worker_nodes");

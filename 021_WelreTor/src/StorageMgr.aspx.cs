@@ -49,7 +49,7 @@ namespace WelreTor
                 if (String.IsNullOrEmpty(op) == false && String.IsNullOrEmpty(id) == false)
                 {
                     //delete op
-                    if (String.Compare(op, "delete") == 0 && m_CanDelete)
+                    if (String.Compare(op, "delete") == 0 && m_CanDelete && Request.QueryString["k"] == LinkKey)
                     {
                         id = id.Replace('|', '#');
                         id = id.Replace(':', '+');

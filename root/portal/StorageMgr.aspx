@@ -19,7 +19,7 @@
             <td><%# Eval("StorageProvider") %></td>
             <td><%# (bool)Eval("IsSubUserStorage") ? "Sub-user storage" : "" %></td>
             <td><% if (m_CanEdit) { %><a href="AddLocalStorage.aspx?f=<%# ((string)Eval("StorageName")).Replace('#', '|').Replace('+', ':') %>">Edit</a><% } %>
-                <% if (m_CanDelete) { %><a href="StorageMgr.aspx?op=delete&amp;id=<%# ((string)Eval("StorageName")).Replace('#', '|').Replace('+', ':') %>">Delete</a><% } %></td>
+                <% if (m_CanDelete) { %><a href="StorageMgr.aspx?op=delete&amp;id=<%# ((string)Eval("StorageName")).Replace('#', '|').Replace('+', ':') %>&amp;k=<%= LinkKey %>">Delete</a><% } %></td>
         </tr>
         </ItemTemplate>
     </asp:Repeater>

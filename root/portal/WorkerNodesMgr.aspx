@@ -14,7 +14,7 @@
                     <td><%# ((user.LoadbalanceInfo)Container.DataItem).m_RelayServer %></td>
                     <td><%# ((user.LoadbalanceInfo)Container.DataItem).m_LocalStorageEndPoint %></td>
                     <td><a href="Zone.aspx?f=<%# Server.UrlEncode(((user.LoadbalanceInfo)Container.DataItem).m_NodeName) %>">Zone</a>
-                        <a href="WorkerNodesMgr.aspx?op=delete&amp;id=<%# Server.UrlEncode(((user.LoadbalanceInfo)Container.DataItem).m_NodeName) %>">Delete</a></td></tr>
+                        <a href="WorkerNodesMgr.aspx?op=delete&amp;id=<%# Server.UrlEncode(((user.LoadbalanceInfo)Container.DataItem).m_NodeName) %>&amp;k=<%= LinkKey %>">Delete</a></td></tr>
             </ItemTemplate>
         </asp:Repeater>
     </table>
