@@ -280,6 +280,7 @@ namespace Enterprise.Tests
             PeerShareACL acl = Assert.Single(acls.ACLList);
             Assert.Contains("ShareFile.aspx?t=", acl.PublicLink);
             Assert.Single(lib.User_PeerEnumShareReceived(friend).ACLList);
+            Assert.False(new UserMgmtLib(Rest).User_PeerEnumShareReceived(friend).Success);   // not for a caller who is not signed in
 
             string ticket = Uri.UnescapeDataString(acl.PublicLink.Split(new[] { "t=" }, StringSplitOptions.None)[1].Split('&')[0]);
             LoginResult peer = new UserMgmtLib(Rest).User_PeerGetToken(ticket, friend);

@@ -2750,7 +2750,15 @@ public class Service1 : IUserMgmt
 
 		if (!String.IsNullOrEmpty(UserEmail))
 		{
-			
+			// By e-mail or id only for a signed-in caller, or for a peer's link (peertoken) with its share ticket.
+			DateTime Issued;
+			if (!WebServiceLib.GetUserIdByIdentityToken(GetTokenFromHeader()).Success
+				&& AccessTicket.GetShareInfoByTicket(WebOperationContext.Current.IncomingRequest.UriTemplateMatch.QueryParameters["t"], out Issued) == Guid.Empty)
+			{
+				r.Success = false;
+				r.Reason = FAILED_REASON.INVALID_TOKEN.ToString("f");
+				return r;
+			}
 			UserEmail = UserEmail.Trim().ToLower();
 			Guid Uida = Guid.Empty;
 			if ((Uida = WebServiceLib.IsGuid(UserEmail)) != Guid.Empty)
