@@ -143,7 +143,9 @@ namespace Enterprise.Tests
             WcfClientLibStorage sub = Client(subToken);
             for (int i = 0; i < 52; i++)
                 Assert.True(sub.Storage_MkDir("Team/d" + i).Success);
-            Assert.True(long.Parse(Field(XElement.Parse(poll.DownloadString(NS + "pollsysstatus")), "DChangeVer")) > before);
+            XElement polled = XElement.Parse(poll.DownloadString(NS + "pollsysstatus"));
+            Assert.True(long.Parse(Field(polled, "DChangeVer")) > before);
+            Assert.Contains("Team/d0", polled.Descendants().Where(e => e.Name.LocalName == "Target").Select(e => e.Value));   // the member's change, among the domain's recent changes
             using (var wc = new WebClient())
                 Assert.Contains("create new folder", wc.DownloadString("http://127.0.0.1:1080/api/email?to.address=" + Uri.EscapeDataString(email)));
             Assert.Equal("true", Field(Post("unsubscribetofolderchange", "UnSubscribeToFolderChange", token, "Path", "Team"), "Success"));

@@ -201,9 +201,8 @@ namespace VelteZo
 
         public void AddChangeNotificationToChangesQ(user.FileSysNotification n)
         {
-            // Only read and remove operations are kept in the change list; every other kind is
-            // dropped.
-            if (!(n.OpType == user.FileSysOperationType.FSOP_READ || n.OpType == user.FileSysOperationType.FSOP_REMOVE))
+            // A read changes nothing and is left out of the change list.
+            if (n.OpType == user.FileSysOperationType.FSOP_READ)
                 return;
             lock (CHANGE_LOCK)
             {                             
