@@ -41,10 +41,10 @@ namespace Enterprise.Tests
                 return r.ReadToEnd();
         }
 
-        /// <summary>Posts the page back as a browser does when the button is clicked.</summary>
-        static string Click(string page, string token, string button, Dictionary<string, string> fields = null)
+        /// <summary>Posts the page back as a browser does when the button is clicked (on the page as shown, else as fetched now).</summary>
+        static string Click(string page, string token, string button, Dictionary<string, string> fields = null, string shown = null)
         {
-            string html = Send(page, token);
+            string html = shown ?? Send(page, token);
             var form = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(html, "<input type=\"hidden\" name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\""))
                 form[m.Groups[1].Value] = HttpUtility.HtmlDecode(m.Groups[2].Value);
@@ -200,6 +200,12 @@ namespace Enterprise.Tests
             string hit = Regex.Match(html, "<div class=\"SResult\".*?</div>", RegexOptions.Singleline).Value;    // the tag hit with its size and date
             Assert.Contains("7 Bytes", hit);
             Assert.Contains(DateTime.Now.Year.ToString(), hit);
+
+            // A search on the page after one with a hit, that finds nothing, shows nothing of the first.
+            html = Click("TFFileSearch.aspx", token, "SearchFiles", new Dictionary<string, string> { { "SearchText", "c.tx" } });
+            Assert.Contains("File.aspx?f=Documents%2fc.txt", html);
+            html = Click("TFFileSearch.aspx", token, "SearchFiles", new Dictionary<string, string> { { "SearchText", "none" + Guid.NewGuid().ToString("N") } }, html);
+            Assert.DoesNotContain("SResult", html);
         }
 
         /// <summary>A tenant's share of Path to each of Friends; the share's id.</summary>

@@ -121,9 +121,6 @@ namespace WelreTor
                 }
             }
 
-            if (result.Count == 0)
-                return;
-
             SResultRepeater.DataSource = result;
             SResultRepeater.DataBind();
         }
