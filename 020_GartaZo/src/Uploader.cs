@@ -282,6 +282,7 @@ namespace GartaZo
                             Array.Copy(buffer, chunk, bytesRead);
                         }
                         bytesUploaded += bytesRead;
+                        totalBytesUploaded += bytesRead;
                         if (bytesUploaded == fInfo.Length)
                         {
                             transfer.AppendFile(uploadNode.AccessToken, destinationPath, chunk, true);
@@ -291,7 +292,6 @@ namespace GartaZo
                         {
                             transfer.AppendFile(uploadNode.AccessToken, destinationPath, chunk, false);
                         }
-                        totalBytesUploaded += bytesRead;
                     }
                 }
                 finally
@@ -299,7 +299,6 @@ namespace GartaZo
                     if ( null != sourceStream )
                         sourceStream.Dispose();
                 }
-                totalBytesUploaded += bytesUploaded;
             }
             catch (SoapException e)
             {
