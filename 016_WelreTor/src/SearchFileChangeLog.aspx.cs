@@ -487,14 +487,14 @@ public class SearchFileChangeLog : WebAppBasePage
                     str.Append("\n");
                 }
 
-                // German cultures get UTF-16 big-endian output; all others get UTF-8. No
-                // byte-order mark is written in either case.
+                // German cultures get UTF-16 big-endian output, after its byte-order mark so that
+                // spreadsheet programs read it as such; all others get UTF-8 without one.
                 bool isGerman = UICulture.Equals("German") || UICulture.Equals("German (Switzerland)");
 
                 byte[] arr;
                 if (isGerman)
                 {
-                    arr = System.Text.Encoding.BigEndianUnicode.GetBytes(str.ToString());
+                    arr = System.Text.Encoding.BigEndianUnicode.GetPreamble().Concat(System.Text.Encoding.BigEndianUnicode.GetBytes(str.ToString())).ToArray();
                 }
                 else
                 {
